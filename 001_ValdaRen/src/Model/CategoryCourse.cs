@@ -1,0 +1,32 @@
+using System;
+
+namespace ValdaRen.Model
+{
+    public class CategoryCourse
+    {
+        public int Id { get; set; }
+        public DateTime LastViewedDate { get; set; }
+        public double Percentage { get; set; }
+        public bool viewed { get; set; }
+        public int _id { get; set; }
+
+        public Course Course { get; set; }
+
+        /// <summary>
+        /// Two entries match only when Id and Percentage are both equal; Course is not compared, so
+        /// a course change alone reads as equal. A null argument never matches.
+        /// </summary>
+        public bool Compare<T>(T serverCategoryCourse) where T : CategoryCourse
+        {
+            if (serverCategoryCourse != null)
+            {
+                if (Id == serverCategoryCourse.Id &&
+                    Percentage == serverCategoryCourse.Percentage)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Android.Accounts;
+using Android.Content;
+using Android.OS;
+using ValdaRen.Manager;
+
+namespace ValdaRen.Droid.Util
+{
+    public class SyncManagerAndroid : ISyncManager
+    {
+        public SyncManagerAndroid()
+        {
+
+        }
+
+        public void PerformSync()
+        {
+            if (MainActivity.SyncAccount != null)
+            {
+                ContentResolver.RequestSync(MainActivity.SyncAccount, MainActivity.AUTHORITY, Bundle.Empty);
+            }
+        }
+    }
+}

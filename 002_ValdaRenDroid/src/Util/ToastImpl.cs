@@ -1,0 +1,19 @@
+using Android.App;
+using Android.Widget;
+using ValdaRen.Manager;
+
+namespace ValdaRen.Droid.Util
+{
+    internal class ToastImpl : IToastImpl
+    {
+        public void ShowToast(string toastString, bool showLong = false)
+        {
+            var toastLength = ToastLength.Short;
+            if (showLong)
+            {
+                toastLength = ToastLength.Long;
+            }
+            Android.Widget.Toast.MakeText(Application.Context, toastString, toastLength).Show();
+        }
+    }
+}
