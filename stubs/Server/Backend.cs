@@ -18,6 +18,9 @@ namespace ValdaRen.Server
 {
     public sealed class Backend
     {
+        /// <summary>HttpContext.Items key of the request path before it was unescaped.</summary>
+        public const string PathAsSent = "PathAsSent";
+
         private static readonly string[] SignedExtensions = { ".doc", ".docx", ".ppt", ".pptx", ".xls", ".xlsx", ".pdf", ".epub", ".html" };
         private static readonly string[] NotificationStatusNames = { "Unread", "Read", "ActionPerformed" };
         private static readonly string[] Providers = { "AADHAAR", "EMAIL", "PHONE", "AZUREAD", "KAIZALA", "ALL" };
@@ -149,12 +152,12 @@ namespace ValdaRen.Server
                 if (user == null)
                 {
                     // The app's UserIdNotWhiteListedErrorCode.
-                    return Results.Redirect(BaseUrl(ctx) + "/ExternalAuthentication/Redirect#error=1379&error_description=" + Uri.EscapeDataString("User " + login + " is not registered"));
+                    return Results.Redirect(RedirectUrl(ctx) + "#error=1379&error_description=" + Uri.EscapeDataString("User " + login + " is not registered"));
                 }
                 user.Language = ctx.Request.Query["language"];
                 var (access, refresh) = IssueTokens(user);
-                return Results.Redirect(BaseUrl(ctx) + "/ExternalAuthentication/Redirect#access_token=" + access + "&refresh_token=" + refresh
-                    + "&token_type=bearer&expires_in=" + (data.AccessTokenMinutes * 60).ToString(CultureInfo.InvariantCulture));
+                return Results.Redirect(RedirectUrl(ctx) + "#access_token=" + access + "&refresh_token=" + refresh
+                    + "&token_type=bearer&expires_in=" + ((int)(data.AccessTokenMinutes * 60)).ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -174,8 +177,15 @@ namespace ValdaRen.Server
                 }
                 refreshTokens.Remove(refresh);
                 var (access, newRefresh) = IssueTokens(user);
-                return Results.Json(new { AccessToken = access, RefreshToken = newRefresh, ExpiresIn = data.AccessTokenMinutes * 60 });
+                return Results.Json(new { AccessToken = access, RefreshToken = newRefresh, ExpiresIn = (int)(data.AccessTokenMinutes * 60) });
             }
+        }
+
+        /// <summary>The redirect page beside the login page, on the path the app asked for ({BaseURL}/ExternalAuthentication/Redirect).</summary>
+        private static string RedirectUrl(HttpContext ctx)
+        {
+            var path = ctx.Items[PathAsSent] as string ?? ctx.Request.Path.Value;
+            return BaseUrl(ctx) + path.Substring(0, path.LastIndexOf('/') + 1) + "Redirect";
         }
 
         private (string, string) IssueTokens(UserState user)
@@ -869,8 +879,9 @@ namespace ValdaRen.Server
 
         private void Notify(UserState user, int action, string message, JsonObject details)
         {
-            var now = TruncateToSeconds(DateTime.UtcNow);
-            // Paging goes by whole seconds: keep each of the user's times distinct.
+            // The app asks for what was made before the current second, and pages by whole seconds:
+            // date it a second back, and keep each of the user's times distinct.
+            var now = TruncateToSeconds(DateTime.UtcNow).AddSeconds(-1);
             while (notifications.Any(n => (n.UserId == null || n.UserId == user.User.UserId) && n.CreateDateTime == now))
             {
                 now = now.AddSeconds(-1);
@@ -1184,7 +1195,7 @@ namespace ValdaRen.Server
                         return Results.Text("The link has expired or is not valid.", "text/plain", statusCode: 403);
                     }
                 }
-                return Results.Bytes(file.Data, file.ContentType);
+                return Results.Bytes(file.Data, file.ContentType, enableRangeProcessing: true);
             }
         }
 

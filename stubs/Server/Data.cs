@@ -12,7 +12,7 @@ namespace ValdaRen.Server
     public sealed class DataFile
     {
         public string DefaultUser { get; set; }
-        public int AccessTokenMinutes { get; set; } = 60;
+        public double AccessTokenMinutes { get; set; } = 60;
         public int SignedUrlMinutes { get; set; } = 60;
         public int NotificationPageSize { get; set; } = 5;
         public string PrivacyUrl { get; set; }

@@ -36,12 +36,15 @@ namespace ValdaRen.Server
 
             var app = builder.Build();
             // Refit escapes the '/' inside a route parameter ("v1%2FCourses"); Kestrel leaves %2F escaped.
+            // A BaseURL ending in '/' gives "//api/…": repeated slashes are one. The path as sent is kept
+            // for the sign-in redirect.
             app.Use((context, next) =>
             {
                 var path = context.Request.Path.Value;
-                if (path != null && path.Contains('%'))
+                if (path != null)
                 {
-                    context.Request.Path = new PathString(Regex.Replace(path, "%(25)?2F", "/", RegexOptions.IgnoreCase));
+                    context.Items[Backend.PathAsSent] = path;
+                    context.Request.Path = new PathString(Regex.Replace(Regex.Replace(path, "%(25)?2F", "/", RegexOptions.IgnoreCase), "/{2,}", "/"));
                 }
                 return next(context);
             });
