@@ -12,7 +12,6 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Routing;
 
 namespace ValdaRen.Server
 {
@@ -33,7 +32,6 @@ namespace ValdaRen.Server
         private readonly Dictionary<int, UserState> users = new Dictionary<int, UserState>();
         private readonly Dictionary<string, TokenInfo> accessTokens = new Dictionary<string, TokenInfo>();
         private readonly Dictionary<string, UserState> refreshTokens = new Dictionary<string, UserState>();
-        private readonly Dictionary<string, DateTime> videoTokens = new Dictionary<string, DateTime>();
         private readonly Dictionary<string, ServedFile> files = new Dictionary<string, ServedFile>(StringComparer.OrdinalIgnoreCase);
         private readonly List<ForumPost> forumPosts;
         private readonly List<NotificationData> notifications;
@@ -631,7 +629,6 @@ namespace ValdaRen.Server
             }
             var expires = DateTime.UtcNow.AddHours(1);
             var token = Sign(user.User.UserId + ":" + courseId + ":" + expires.Ticks);
-            videoTokens[token] = expires;
             return Results.Json(new { Token = token, Expires = expires.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture) });
         }
 
