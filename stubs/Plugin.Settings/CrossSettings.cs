@@ -80,7 +80,7 @@ namespace Plugin.Settings
 
             private static string PathOf(string fileName)
             {
-                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Settings");
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Settings");
                 return Path.Combine(folder, (string.IsNullOrEmpty(fileName) ? DefaultStore : fileName) + ".json");
             }
 

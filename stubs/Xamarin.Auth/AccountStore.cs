@@ -73,7 +73,7 @@ namespace Xamarin.Auth
 
         private static string StorePath
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Accounts", "accounts.json"); }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Accounts", "accounts.json"); }
         }
 
         private static Dictionary<string, List<Account>> Load()
