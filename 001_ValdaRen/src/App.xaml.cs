@@ -14,7 +14,6 @@ using Microsoft.Identity.Client;
 using ValdaRen.Model;
 using Newtonsoft.Json;
 using ValdaRen.ViewModel;
-using ValdaRen.Model.JsonModel;
 
 [assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 

@@ -1,4 +1,6 @@
 using System;
+using SQLite;
+using SQLiteNetExtensions.Attributes;
 
 namespace ValdaRen.Model
 {
@@ -8,8 +10,25 @@ namespace ValdaRen.Model
         public DateTime LastViewedDate { get; set; }
         public double Percentage { get; set; }
         public bool viewed { get; set; }
+        [PrimaryKey, AutoIncrement]
         public int _id { get; set; }
 
+        /// <summary>
+        /// Local key (_id) of the category.
+        /// </summary>
+        [ForeignKey(typeof(Category))]
+        public int CategoryId { get; set; }
+
+        /// <summary>
+        /// Local key (_id) of the course.
+        /// </summary>
+        [ForeignKey(typeof(Course))]
+        public int CourseId { get; set; }
+
+        [ManyToOne]
+        public Category Category { get; set; }
+
+        [ManyToOne]
         public Course Course { get; set; }
 
         /// <summary>

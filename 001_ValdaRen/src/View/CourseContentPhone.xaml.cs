@@ -38,7 +38,7 @@ namespace ValdaRen.View
             // Menu items keep the lessons' order; the snapshot taken by ToList is what gets
             // iterated.
             foreach (var lesson in lessonsData.ToList())
-                menuItems.Add(new MasterDetailMenuItem { Id = lesson.Id, CourseMenuItem = lesson, CompletionPercentage = lesson.CompletionPercentage, Title = lesson.Title, ItemType = MenuItemType.Browse, TargetType = typeof(LessonDetailsView) });
+                menuItems.Add(new MasterDetailMenuItem { Id = lesson.Id, CourseMenuItem = lesson, CompletionPercentage = lesson.CompletionPercentage, Title = lesson.Title, ItemType = lesson.ItemType, TargetType = typeof(LessonDetailsView) });
 
             return menuItems;
         }

@@ -9,7 +9,7 @@ using Xamarin.Forms;
 
 namespace ValdaRen.View
 {
-    public partial class CourseContentTablet : BaseContentView, ITrackEventListener, ViewUpdateListener
+    public partial class CourseContentTablet : BaseContentView, ITrackEventListener, IViewUpdateListener
     {
         /// <summary>
         /// Builds the row template for the lesson list. Every lookup runs inside the DataTemplate

@@ -1,4 +1,5 @@
 using ValdaRen.Helpers;
+using ValdaRen.Model;
 using ValdaRen.LocResources;
 using ValdaRen.ViewModel;
 using Rg.Plugins.Popup.Extensions;
@@ -11,7 +12,7 @@ using static ValdaRen.Helpers.EnumHelper;
 
 namespace ValdaRen.View
 {
-    public partial class CourseContentTablet : BaseContentView, ITrackEventListener, ViewUpdateListener
+    public partial class CourseContentTablet : BaseContentView, ITrackEventListener, IViewUpdateListener
     {
         /// <summary>
         /// Index fields default to 0 until the lessons load.
@@ -356,7 +357,7 @@ namespace ValdaRen.View
             await Navigation.PushModalAsync(new WelcomeView(this));
         }
 
-        void ViewUpdateListener.NavigateViewHandling(string token)
+        void IViewUpdateListener.NavigateViewHandling(string token)
         {
             courseContentModelTablet.GetCourseContentFromService();
         }

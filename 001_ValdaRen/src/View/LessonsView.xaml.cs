@@ -6,7 +6,6 @@ using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Manager.Firebase;
 using ValdaRen.Manager.Interfaces;
 using ValdaRen.Model;
-using ValdaRen.Model.UpdateModels;
 using ValdaRen.Services;
 using ValdaRen.View.ContentViews;
 using ValdaRen.ViewModel;

@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using ValdaRen.ViewModel;
 using FFImageLoading.Transformations;
 using ValdaRen.Model;
+using Menu = ValdaRen.Model.Menu;
 using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Manager;

@@ -4,6 +4,7 @@ using ValdaRen.Manager;
 using ValdaRen.Manager.ClientManager;
 using ValdaRen.Manager.ServiceManager;
 using ValdaRen.Model;
+using ValdaRen.Model.T;
 using ValdaRen.View;
 using ValdaRen.View.ContentViews;
 using Plugin.Connectivity;

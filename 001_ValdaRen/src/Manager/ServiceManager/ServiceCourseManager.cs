@@ -10,6 +10,7 @@ using ValdaRen.Constants;
 using System.Web;
 using static ValdaRen.Helpers.EnumHelper;
 using ValdaRen.Model.T;
+using ValdaRen.Model.CKBModels;
 using Newtonsoft.Json;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;

@@ -1,0 +1,9 @@
+namespace ValdaRen.Model
+{
+    /// <summary>
+    /// An offer of an organisation.
+    /// </summary>
+    public class Offer
+    {
+    }
+}
