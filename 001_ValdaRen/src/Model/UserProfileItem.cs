@@ -47,7 +47,7 @@ namespace ValdaRen.Model
         /// The label shown beside a field that need not be filled in.
         /// </summary>
         [JsonIgnore]
-        public string OptionalLabel => AppResource.Optional;
+        public string OptionalLabel => $"({AppResource.Optional})";
     }
 
     /// <summary>
