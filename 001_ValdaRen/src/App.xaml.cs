@@ -11,6 +11,7 @@ using ValdaRen.Manager;
 using ValdaRen.LocResources;
 using ValdaRen.Manager.ErrorManager;
 using Microsoft.Identity.Client;
+using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using ValdaRen.Model;
 using Newtonsoft.Json;
 using ValdaRen.ViewModel;

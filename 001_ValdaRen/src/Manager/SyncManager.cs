@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ValdaRen.Helpers;
-using ValdaRen.Manager.ClientManager.ClientConstants;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using ValdaRen.Helpers;
-using ValdaRen.ManagerInterfaces;
 using ValdaRen.Model;
 using ValdaRen.Manager.ErrorManager;
 using System;

@@ -3,7 +3,6 @@ using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
 using System;
 using System.Threading.Tasks;
-using ValdaRen.ServicesLayer;
 using static ValdaRen.Helpers.ErrorHelper;
 
 namespace ValdaRen.Manager.ClientManager

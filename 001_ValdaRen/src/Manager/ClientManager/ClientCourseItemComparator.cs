@@ -1,4 +1,3 @@
-using ValdaRen.DatabaseManager;
 using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Manager.ServiceManager;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using ValdaRen.CoursesViewModelLocator;
+using static ValdaRen.CoursesViewModelLocator;
 using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;

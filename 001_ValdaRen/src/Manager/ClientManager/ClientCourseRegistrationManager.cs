@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DBGateway.CDBAbstractionLayer;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Helpers;
-using ValdaRen.Helpers.CommonFunctions;
-using ValdaRen.Containers;
 using ValdaRen.Model;
 
 namespace ValdaRen.Manager.ClientManager

@@ -1,4 +1,3 @@
-using DBGateway.CDBAbstractionLayer;
 using System;
 
 namespace ValdaRen.Manager.ClientManager

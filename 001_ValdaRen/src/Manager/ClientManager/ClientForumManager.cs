@@ -1,5 +1,3 @@
-using DBGateway.CDBAbstractionLayer;
-using ValdaRen.Containers;
 using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;

@@ -1,4 +1,3 @@
-using ValdaRen.ManagerInterfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
-using ValdaRen.ManagerInterfaces;
 using System;
 using System.Collections.Generic;
 

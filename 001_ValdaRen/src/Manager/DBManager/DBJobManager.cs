@@ -1,5 +1,4 @@
 using ValdaRen.Helpers;
-using ValdaRen.ManagerInterfaces;
 using ValdaRen.Model;
 using System;
 using System.Collections.Generic;

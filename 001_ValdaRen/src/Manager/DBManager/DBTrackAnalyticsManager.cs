@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ValdaRen.Helpers;
-using ValdaRen.ManagerInterfaces;
 using ValdaRen.Model;
 using ValdaRen.Manager.ErrorManager;
 

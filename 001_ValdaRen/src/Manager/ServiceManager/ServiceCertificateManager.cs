@@ -8,7 +8,6 @@ using ValdaRen.Manager;
 
 using Refit;
 using Xamarin.Forms;
-using ValdaRen.Constants;
 using static ValdaRen.Helpers.EnumHelper;
 using ValdaRen;
 using Newtonsoft.Json.Linq;

@@ -6,7 +6,6 @@ using ValdaRen.Helpers;
 using Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using ValdaRen.Constants;
 using System.Web;
 using static ValdaRen.Helpers.EnumHelper;
 using ValdaRen.Model.T;

@@ -1,4 +1,3 @@
-using ValdaRen.Constants;
 using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;

@@ -1,4 +1,3 @@
-using ValdaRen.Constants;
 using ValdaRen.Helpers;
 using ValdaRen.Model;
 using Newtonsoft.Json;
