@@ -199,7 +199,14 @@ namespace ValdaRen.Helpers
             xlsx,
             pdf,
             epub,
-            html
+            html,
+            zip,
+            /// <summary>
+            /// Kinds of file rather than extensions, for the platform viewers.
+            /// </summary>
+            None,
+            Text,
+            Image
         }
         /// <summary>
         /// Profile fields enum
@@ -283,7 +290,18 @@ namespace ValdaRen.Helpers
         }
         public enum LessonMode {
             ViewLesson,
-            DownloadLesson
+            DownloadLesson,
+            DownloadWithNotification
+        }
+        /// <summary>
+        /// Parent client class types, set as ViewEventArgs.ParentId.
+        /// </summary>
+        public enum ParentClientClassTypes
+        {
+            /// <summary>
+            /// Starts at 1, so it differs from the 0 that the other managers set.
+            /// </summary>
+            ClientCourseManager = 1
         }
     }
 }

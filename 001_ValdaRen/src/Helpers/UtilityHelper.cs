@@ -262,7 +262,7 @@ namespace ValdaRen.Helpers
         }
 
         /// <summary>
-        /// ActionPerformed ranks above Read, and Read above Seen. The method returns 1 when status1
+        /// ActionPerformed ranks above Read, and Read above Unread. The method returns 1 when status1
         /// ranks higher, -1 otherwise, and 0 for equal statuses.
         /// </summary>
         public static int NotificationStatusComparator(NotificationStatus status1, NotificationStatus status2)
@@ -271,7 +271,7 @@ namespace ValdaRen.Helpers
             if (status1 != status2)
             {
                 if (status1 == NotificationStatus.ActionPerformed && status2 != NotificationStatus.ActionPerformed ||
-                    status1 == NotificationStatus.Read && status2 == NotificationStatus.Seen)
+                    status1 == NotificationStatus.Read && status2 == NotificationStatus.Unread)
                 {
                     comparisonResult = 1;
                 }

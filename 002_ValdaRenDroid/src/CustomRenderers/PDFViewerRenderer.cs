@@ -55,7 +55,7 @@ namespace ValdaRen.Droid.CustomRenderers
                     if (fileType != null)
                     {
                         var fileTypeEnum = (EnumHelper.FileType)fileType;
-                        if (fileTypeEnum == EnumHelper.FileType.PDF)
+                        if (fileTypeEnum == EnumHelper.FileType.pdf)
                         {
                             if (!customWebView.Source.StartsWith("http"))
                             {
@@ -75,9 +75,9 @@ namespace ValdaRen.Droid.CustomRenderers
                                 Control.LoadUrl(customWebView.Source);
                             }
                         }
-                        else if (fileTypeEnum == EnumHelper.FileType.Word || fileTypeEnum == EnumHelper.FileType.Excel
-                            || fileTypeEnum == EnumHelper.FileType.PowerPoint || fileTypeEnum == EnumHelper.FileType.Text
-                            || fileTypeEnum == EnumHelper.FileType.Image || fileTypeEnum == EnumHelper.FileType.Html)
+                        else if (fileTypeEnum == EnumHelper.FileType.doc || fileTypeEnum == EnumHelper.FileType.docx || fileTypeEnum == EnumHelper.FileType.xls || fileTypeEnum == EnumHelper.FileType.xlsx
+                            || fileTypeEnum == EnumHelper.FileType.ppt || fileTypeEnum == EnumHelper.FileType.pptx || fileTypeEnum == EnumHelper.FileType.Text
+                            || fileTypeEnum == EnumHelper.FileType.Image || fileTypeEnum == EnumHelper.FileType.html)
                         {
                             Control.LoadUrl(string.Format(DroidConstants.OfficeFilesPath, fileId));
                         }

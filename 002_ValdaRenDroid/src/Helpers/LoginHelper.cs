@@ -13,7 +13,7 @@ namespace ValdaRen.Droid.Helpers
     {
         public static object GetPlatformParameters(Android.App.Activity activity)
         {
-            if (StringConstants.loginFlowType == EnumHelper.LoginFlowType.ADAL)
+            if (StringConstants.loginFlowType == EnumHelper.LoginFlowType.AzureAD)
                 return new Microsoft.IdentityModel.Clients.ActiveDirectory.PlatformParameters(activity);
             else
                 return new Microsoft.Identity.Client.PlatformParameters(activity);
@@ -22,7 +22,7 @@ namespace ValdaRen.Droid.Helpers
         public static void SetAuthenticationAgentContinuationEventArgs(int requestCode, Android.App.Result resultCode, Android.Content.Intent data)
         {
            
-            if (StringConstants.loginFlowType == EnumHelper.LoginFlowType.ADAL)
+            if (StringConstants.loginFlowType == EnumHelper.LoginFlowType.AzureAD)
                 Microsoft.IdentityModel.Clients.ActiveDirectory.AuthenticationAgentContinuationHelper.SetAuthenticationAgentContinuationEventArgs(requestCode, resultCode, data);
             else
                 Microsoft.Identity.Client.AuthenticationAgentContinuationHelper.SetAuthenticationAgentContinuationEventArgs(requestCode, resultCode, data);

@@ -69,7 +69,7 @@ namespace ValdaRen.Droid.Util
             // The extension is everything after the last dot, e.g. "cert.pdf" gives "pdf". A name
             // with no dot gives the whole name, because LastIndexOf returns -1.
             string fileExtension = name.Substring(name.LastIndexOf(".") + 1);
-            if (fileExtension != null && UtilityHelper.GetFileTypeForLesson(fileExtension) == EnumHelper.FileType.Zip)
+            if (fileExtension != null && UtilityHelper.GetFileTypeForLesson(fileExtension) == EnumHelper.FileType.zip)
             {
                 // Only zip names are URL-decoded, e.g. "my%20file.zip" becomes "my file.zip".
                 // Other names are used as given.
@@ -164,13 +164,13 @@ namespace ValdaRen.Droid.Util
             // An empty name or an invalid URL returns NoFile before any notification is shown.
             if (string.IsNullOrEmpty(name))
             {
-                downloadResult.statusCode = (int)MessageType.NoFile;
+                downloadResult.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
                 return downloadResult;
             }
             var url = Droid.Helpers.DroidConstants.ValidateCreateUri(urlAddress);
             if (url is null)
             {
-                downloadResult.statusCode = (int)MessageType.NoFile;
+                downloadResult.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
                 return downloadResult;
             }
 
@@ -187,7 +187,7 @@ namespace ValdaRen.Droid.Util
                 else
                 {
                     completedDownload = true;
-                    downloadResult.statusCode = (int)MessageType.HasFile;
+                    downloadResult.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Success;
                 }
 
                 if (progress == NotificationProgress)
@@ -252,7 +252,7 @@ namespace ValdaRen.Droid.Util
                             {
                                 File.Delete(downloadPath);
                             }
-                            downloadResult.statusCode = (int)MessageType.NoFile;
+                            downloadResult.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
                             downloadPath = null;
                         }
                     }
@@ -265,11 +265,11 @@ namespace ValdaRen.Droid.Util
                     if ((ex is WebException && ((WebException)ex).Status == WebExceptionStatus.ConnectFailure) ||
                         (ex is WebException && ((WebException)ex).Status == WebExceptionStatus.NameResolutionFailure))
                     {
-                        downloadResult.statusCode = (int)MessageType.CannotConnect;
+                        downloadResult.statusCode = (int)ErrorHelper.StatusCodes.No_Internet_Connectivity;
                     }
                     else
                     {
-                        downloadResult.statusCode = (int)MessageType.NoFile;
+                        downloadResult.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
                     }
 
                     if (File.Exists(downloadPath))

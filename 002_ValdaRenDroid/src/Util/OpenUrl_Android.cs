@@ -205,7 +205,7 @@ namespace ValdaRen.Droid.Util
         {
             // Decoding comes first, so "%20" and "+" become spaces before PDF names are cleaned.
             name = WebUtility.UrlDecode(name);
-            if (UtilityHelper.GetFileTypeForLesson(fileType) == EnumHelper.FileType.Pdf)
+            if (UtilityHelper.GetFileTypeForLesson(fileType) == EnumHelper.FileType.pdf)
             {
                 return GetPdfFileNameWithValidCharacters(name);
             }
@@ -256,7 +256,7 @@ namespace ValdaRen.Droid.Util
                 // reaching the caller.
                 AppCenterSDK_Android.Instance.TrackCustomException(ex);
 
-                downloadResultData.statusCode = (int)EnumHelper.DownloadResultStatus.GenericDownloadError;
+                downloadResultData.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
             }
 
             return downloadResultData;
@@ -377,7 +377,7 @@ namespace ValdaRen.Droid.Util
         {
             var downloadResultData = new StringConstants.DownloadResultData
             {
-                statusCode = (int)EnumHelper.DownloadResultStatus.Completed
+                statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Success
             };
             // Other modes save into the public ".SkillZen" folder. The notification mode below
             // switches to private storage.
@@ -414,7 +414,7 @@ namespace ValdaRen.Droid.Util
             //For cases in which the api call for download lessons to phone return empty name
             if (string.IsNullOrEmpty(name))
             {
-                downloadResultData.statusCode = (int)EnumHelper.DownloadResultStatus.GenericDownloadError;
+                downloadResultData.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
                 return downloadResultData;
             }
 
@@ -422,7 +422,7 @@ namespace ValdaRen.Droid.Util
             var uri = DroidConstants.ValidateCreateUri(urlAddress);
             if (uri == null)
             {
-                downloadResultData.statusCode = (int)EnumHelper.DownloadResultStatus.GenericDownloadError;
+                downloadResultData.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
                 return downloadResultData;
             }
 
@@ -490,7 +490,7 @@ namespace ValdaRen.Droid.Util
                             else
                             {
                                 completedDownload = true;
-                                downloadResultData.statusCode = (int)EnumHelper.DownloadResultStatus.Completed;
+                                downloadResultData.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Success;
                             }
 
                             //Update the progressbar in case cancel doesn't complete the progress for DownloadWithNotification only
@@ -583,7 +583,7 @@ namespace ValdaRen.Droid.Util
                         System.IO.File.Delete(documentsPath);//We delete the file in this case
                     }
 
-                    downloadResultData.statusCode = (int)EnumHelper.DownloadResultStatus.GenericDownloadError;
+                    downloadResultData.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
                     documentsPath = null;
                 }
                 else
@@ -619,15 +619,15 @@ namespace ValdaRen.Droid.Util
                 // Cancelled, and anything else maps to GenericDownloadError.
                 if (ex is WebException exception && (exception.Status == WebExceptionStatus.ConnectFailure || exception.Status == WebExceptionStatus.NameResolutionFailure))
                 {
-                    downloadResultData.statusCode = (int)EnumHelper.DownloadResultStatus.NoInternetAccess;
+                    downloadResultData.statusCode = (int)ErrorHelper.StatusCodes.No_Internet_Connectivity;
                 }
                 else if (ex is WebException exception2 && exception2.Status == WebExceptionStatus.RequestCanceled)
                 {
-                    downloadResultData.statusCode = (int)EnumHelper.DownloadResultStatus.Cancelled;
+                    downloadResultData.statusCode = (int)ErrorHelper.StatusCodes.Request_Cancelled_Error;
                 }
                 else
                 {
-                    downloadResultData.statusCode = (int)EnumHelper.DownloadResultStatus.GenericDownloadError;
+                    downloadResultData.statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error;
                 }
 
                 // The path survives only when the completion handler marked success. For example,

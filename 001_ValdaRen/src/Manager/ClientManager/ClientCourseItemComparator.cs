@@ -22,7 +22,7 @@ namespace ValdaRen.Manager.ClientManager
         }
 
         /// <summary>
-        /// Returns 1 when the local item's sync state is LocalAndNotSynced, else -1; x is the
+        /// Returns 1 when the local item's sync state is NotSynced, else -1; x is the
         /// server item and y the local one.
         /// </summary>
         public int Compare(Object x, Object y)
@@ -30,7 +30,7 @@ namespace ValdaRen.Manager.ClientManager
             CourseItem serverCourseItem = (CourseItem)x;
             CourseItem localCourseItem = (CourseItem)y;
 
-            if (localCourseItem.SyncStateEnum == ConversionHelper.ConvertValue<int>(EnumHelper.SyncState.LocalAndNotSynced))
+            if (localCourseItem.SyncStateEnum == ConversionHelper.ConvertValue<int>(EnumHelper.SyncState.NotSynced))
                 return 1;
 
             return -1;

@@ -183,7 +183,7 @@ namespace ValdaRen.Manager.ClientManager
             // no event fires.
             string lessonUrl = lesson.LessonDownloadUrl;
             bool success = true;
-            int downloadResultStatusCode = (int)EnumHelper.StatusCode.Loaded;
+            int downloadResultStatusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Success;
 
             if (!string.IsNullOrEmpty(lessonUrl))
             {
@@ -282,7 +282,7 @@ namespace ValdaRen.Manager.ClientManager
                                 // Offline with no local copy: the result has no path and carries
                                 // the NetConnection code. The lesson is then marked Online below.
                                 downloadResultString = null;
-                                downloadResultStatusCode = (int)EnumHelper.StatusCode.NetConnection;
+                                downloadResultStatusCode = (int)ErrorHelper.StatusCodes.No_Internet_Connectivity;
                             }
                         }
                         else
@@ -344,7 +344,7 @@ namespace ValdaRen.Manager.ClientManager
                         ViewerEventArgs viewerArgs = new ViewerEventArgs()
                         {
                             LocalFilePath = null,
-                            StatusCode = (int)EnumHelper.StatusCode.Error
+                            StatusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error
                         };
 
                         ViewDownloadListener?.Invoke(this, viewerArgs);
@@ -454,7 +454,7 @@ namespace ValdaRen.Manager.ClientManager
         public bool OpenLesson(int lessonId, string lessonUrl, string lessonName)
         {
             bool success = true;
-            int downloadResultCode = (int)EnumHelper.StatusCode.Loaded;
+            int downloadResultCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Success;
 
             if (!string.IsNullOrEmpty(lessonUrl))
             {
@@ -485,7 +485,7 @@ namespace ValdaRen.Manager.ClientManager
                         else
                         {
                             downloadedFilePath = null;
-                            downloadResultCode = (int)EnumHelper.StatusCode.NetConnection;
+                            downloadResultCode = (int)ErrorHelper.StatusCodes.No_Internet_Connectivity;
                         }
                     }
                     else
@@ -526,7 +526,7 @@ namespace ValdaRen.Manager.ClientManager
         public async Task<bool> OpenLesson(int lessonId, string lessonUrl, string lessonName, int courseDBPrimaryKey)
         {
             bool success = true;
-            int downloadResultCode = (int)EnumHelper.StatusCode.Loaded;
+            int downloadResultCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Success;
 
             if (!string.IsNullOrEmpty(lessonUrl))
             {
@@ -577,13 +577,13 @@ namespace ValdaRen.Manager.ClientManager
                             else
                             {
                                 downloadedFilePath = null;
-                                downloadResultCode = (int)EnumHelper.StatusCode.Loaded;
+                                downloadResultCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Success;
                             }
                         }
                         else
                         {
                             downloadedFilePath = null;
-                            downloadResultCode = (int)EnumHelper.StatusCode.NetConnection;
+                            downloadResultCode = (int)ErrorHelper.StatusCodes.No_Internet_Connectivity;
 
                             // Offline with no local copy returns false, but ViewPlayListener still
                             // fires with the NetConnection code.
@@ -641,7 +641,7 @@ namespace ValdaRen.Manager.ClientManager
                     ViewerEventArgs viewerArgs = new ViewerEventArgs()
                     {
                         LocalFilePath = null,
-                        StatusCode = (int)EnumHelper.StatusCode.Error
+                        StatusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error
                     };
 
                     ViewDownloadListener?.Invoke(this, viewerArgs);

@@ -1166,7 +1166,7 @@ namespace ValdaRen.Manager.DBManager
             string queryString = "SELECT * FROM Lesson WHERE lesson.isLocal = ?";
             try
             {
-                LessonList = database.Query<Lesson>(queryString, (int)EnumHelper.LessonStatus.Downloaded);
+                LessonList = database.Query<Lesson>(queryString, (int)EnumHelper.LessonStatus.Local);
             }
             catch (Exception ex)
             {
@@ -2782,7 +2782,7 @@ namespace ValdaRen.Manager.DBManager
             {
                 // CreatedBy -1 marks notifications that did not come from an admin. The
                 // announcement filter applies only when asked for.
-                notificationList = database.Table<Notification>().Where(notification => notification.Status == (int)EnumHelper.NotificationStatus.New
+                notificationList = database.Table<Notification>().Where(notification => notification.Status == (int)EnumHelper.NotificationStatus.Unread
                 && (!adminOnlyNotifications || notification.CreatedBy != -1)
                 && (!retrieveAnnouncementsOnly || notification.Type == (int)EnumHelper.NotificationType.Announcement)).ToList();
             }

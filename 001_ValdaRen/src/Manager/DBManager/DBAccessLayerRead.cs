@@ -999,7 +999,7 @@ namespace ValdaRen.Manager.DBManager
         /// </summary>
         public List<CourseItem> GetDownloadedCourseItemLessons()
         {
-            List<CourseItem> downloadedCourseItemLessons = SQLiteNetExtensions.Extensions.ReadOperations.GetAllWithChildren<CourseItem>(database, e => e.ItemType == (int)EnumHelper.CourseItemType.Lesson).Where(x => x.LessonData.isLocal == (int)EnumHelper.LessonStatus.Downloaded).ToList();
+            List<CourseItem> downloadedCourseItemLessons = SQLiteNetExtensions.Extensions.ReadOperations.GetAllWithChildren<CourseItem>(database, e => e.ItemType == (int)EnumHelper.CourseItemType.Lesson).Where(x => x.LessonData.isLocal == (int)EnumHelper.LessonStatus.Local).ToList();
 
             return downloadedCourseItemLessons;
         }

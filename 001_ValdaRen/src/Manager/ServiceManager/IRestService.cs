@@ -773,7 +773,7 @@ namespace ValdaRen.Manager.ServiceManager
             {
                 // A null parentPost is a first post; otherwise it is a reply. The error code
                 // reports which one failed.
-                HandleServiceException("Error SubmitForumCommentForLesson", ex, parentPost == null ? EnumRestApi.LessonFirstPost : EnumRestApi.LessonFirstPostReply);
+                HandleServiceException("Error SubmitForumCommentForLesson", ex, parentPost == null ? EnumRestApi.ForumCommentPost : EnumRestApi.ForumReplyCommentPost);
             }
 
             return forumCommentInfo;
