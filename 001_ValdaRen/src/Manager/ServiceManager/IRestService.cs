@@ -139,7 +139,7 @@ namespace ValdaRen.Manager.ServiceManager
                 // into an ApiException so it takes the common error path.
                 if (!result.StatusCode.Equals(System.Net.HttpStatusCode.OK))
                 {
-                    throw await ApiException.Create(result.RequestMessage?.RequestUri, HttpMethod.Post, result);
+                    throw await ApiException.Create(result.RequestMessage, HttpMethod.Post, result, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -184,7 +184,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage?.RequestUri, HttpMethod.Get, momResult);
+                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Get, momResult, new RefitSettings());
                 }
 
             }
@@ -217,7 +217,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage?.RequestUri, HttpMethod.Get, momResult);
+                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Get, momResult, new RefitSettings());
                 }
 
             }
@@ -259,7 +259,7 @@ namespace ValdaRen.Manager.ServiceManager
                 {
                     // Reported as GET in the exception even though the request carries a JSON
                     // body.
-                    throw await ApiException.Create(result.RequestMessage?.RequestUri, HttpMethod.Get, result);
+                    throw await ApiException.Create(result.RequestMessage, HttpMethod.Get, result, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -304,7 +304,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(result.RequestMessage?.RequestUri, HttpMethod.Get, result);
+                    throw await ApiException.Create(result.RequestMessage, HttpMethod.Get, result, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -333,7 +333,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(result.RequestMessage?.RequestUri, HttpMethod.Get, result);
+                    throw await ApiException.Create(result.RequestMessage, HttpMethod.Get, result, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -392,7 +392,7 @@ namespace ValdaRen.Manager.ServiceManager
                     "Bearer " + Settings.AuthData, jsonBody);
                 if (updateUserProfileDataResponse.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    ApiException exception = await ApiException.Create(updateUserProfileDataResponse.RequestMessage?.RequestUri, HttpMethod.Post, updateUserProfileDataResponse);
+                    ApiException exception = await ApiException.Create(updateUserProfileDataResponse.RequestMessage, HttpMethod.Post, updateUserProfileDataResponse, new RefitSettings());
                     //ErrorCode 412 - Precondition Failure for Client side Validddations incomplete
                     if (updateUserProfileDataResponse.StatusCode == System.Net.HttpStatusCode.PreconditionFailed)
                     {
@@ -501,7 +501,7 @@ namespace ValdaRen.Manager.ServiceManager
                     // This failure response is never returned, because the throw that follows ends
                     // in HandleServiceException.
                     submitQuizResponse = new SubmitQuizResponse {  Status = EnumHelper.Status.Failure };
-                    throw await ApiException.Create(momResult.RequestMessage?.RequestUri, HttpMethod.Post, momResult);
+                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Post, momResult, new RefitSettings());
                 }
                 submitQuizResponse = JsonConvert.DeserializeObject<SubmitQuizResponse>(await momResult.Content.ReadAsStringAsync());
 
@@ -536,7 +536,7 @@ namespace ValdaRen.Manager.ServiceManager
 
                 if (!httpResponseMsg.StatusCode.Equals(System.Net.HttpStatusCode.OK))
                 {
-                    throw await ApiException.Create(httpResponseMsg.RequestMessage?.RequestUri, HttpMethod.Post, httpResponseMsg);
+                    throw await ApiException.Create(httpResponseMsg.RequestMessage, HttpMethod.Post, httpResponseMsg, new RefitSettings());
                 }
 
             }
@@ -724,7 +724,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage?.RequestUri, HttpMethod.Get, momResult);
+                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Get, momResult, new RefitSettings());
                 }
 
             }
@@ -766,7 +766,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage?.RequestUri, HttpMethod.Post, momResult);
+                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Post, momResult, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -796,7 +796,7 @@ namespace ValdaRen.Manager.ServiceManager
                     jsonBody);
                 if (!response.StatusCode.Equals(System.Net.HttpStatusCode.OK))
                 {
-                    throw await ApiException.Create(response.RequestMessage?.RequestUri, HttpMethod.Post, response);
+                    throw await ApiException.Create(response.RequestMessage, HttpMethod.Post, response, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -876,7 +876,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(registerCoursesResult.RequestMessage?.RequestUri, HttpMethod.Get, registerCoursesResult);
+                    throw await ApiException.Create(registerCoursesResult.RequestMessage, HttpMethod.Get, registerCoursesResult, new RefitSettings());
                 }
             }
             catch (ApiException ex)
@@ -968,7 +968,7 @@ namespace ValdaRen.Manager.ServiceManager
                     // other non-200 status throws.
                     if (cateogoryAllCoursesResult.StatusCode != System.Net.HttpStatusCode.NoContent)
                     {
-                        throw await ApiException.Create(cateogoryAllCoursesResult.RequestMessage?.RequestUri, HttpMethod.Get, cateogoryAllCoursesResult);
+                        throw await ApiException.Create(cateogoryAllCoursesResult.RequestMessage, HttpMethod.Get, cateogoryAllCoursesResult, new RefitSettings());
                     }
                 }
             }
@@ -993,7 +993,7 @@ namespace ValdaRen.Manager.ServiceManager
                     "Bearer " + Settings.AuthData);
                 if (!response.StatusCode.Equals(System.Net.HttpStatusCode.OK))
                 {
-                    throw await ApiException.Create(response.RequestMessage?.RequestUri, HttpMethod.Post, response);
+                    throw await ApiException.Create(response.RequestMessage, HttpMethod.Post, response, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -1098,7 +1098,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage?.RequestUri, HttpMethod.Get, momResult);
+                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Get, momResult, new RefitSettings());
                 }
 
             }
@@ -1165,7 +1165,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage?.RequestUri, HttpMethod.Put, momResult);
+                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Put, momResult, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -1196,7 +1196,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(userProfileDataResult.RequestMessage?.RequestUri, HttpMethod.Get, userProfileDataResult);
+                    throw await ApiException.Create(userProfileDataResult.RequestMessage, HttpMethod.Get, userProfileDataResult, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -1227,7 +1227,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(result.RequestMessage?.RequestUri, HttpMethod.Get, result);
+                    throw await ApiException.Create(result.RequestMessage, HttpMethod.Get, result, new RefitSettings());
                 }
             }
             catch (Exception ex)
