@@ -173,7 +173,7 @@ namespace ValdaRen.Manager.ClientManager
         }
         public Task<JobApplyStatus> ApplyJob(Job selectedJob)
         {
-            return ClientJobManager.Instance.ApplyJob(selectedJob);
+            return ((IClientJobManager)ClientJobManager.Instance).ApplyJob(selectedJob);
 
         }
         public void RegisterJobResponseListener(JobResponseListener callBack)
@@ -227,7 +227,7 @@ namespace ValdaRen.Manager.ClientManager
 
         public void DownloadCourse()
         {
-            ClientCourseManager.Instance.DownloadCourse();
+            ((IClientCourseManager)ClientCourseManager.Instance).DownloadCourse();
         }
 
         public void UnRegisterCourseListener(CourseResponseListener callback)

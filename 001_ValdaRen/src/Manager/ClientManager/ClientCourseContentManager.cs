@@ -292,6 +292,19 @@ namespace ValdaRen.Manager.ClientManager
         {
             this.loginObject = loginObject;
         }
+
+        //Messaging
+        public void GetMessages()
+        {
+        }
+
+        public void SendMessage()
+        {
+        }
+
+        public void ReceiveMessages()
+        {
+        }
         #endregion
 
         #region INTERNAL_METHODS

@@ -250,6 +250,18 @@ namespace ValdaRen.Manager.ClientManager
             return loginObject.TokenRefreshRequired(ex);
         }
 
+        public void SetCourseDetails(Course course, int OrganizationValue)
+        {
+            try
+            {
+                DBAbstractionLayer.Instance().GetDefaultDB().SetCourseDetails(course, OrganizationValue);
+            }
+            catch (DBManagerError e)
+            {
+                throw;
+            }
+        }
+
         public void SetCourseDetails(List<Course> courses, int OrganizationValue)
         {
             try

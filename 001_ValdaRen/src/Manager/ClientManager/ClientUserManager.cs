@@ -90,7 +90,7 @@ namespace ValdaRen.Manager.ClientManager
                 }
                 catch (Exception e)
                 {
-                    ExceptionHandler.HandleException(e: e, message: "Error in ClientUserManager.GetUserProfileDetails");
+                    ExceptionHandler.HandleException("Error in ClientUserManager.GetUserProfileDetails", e);
                     // Other exceptions are logged and swallowed. The method then returns the
                     // status from the last assignment, which is Failure unless a retry set it
                     // otherwise.
@@ -153,7 +153,7 @@ namespace ValdaRen.Manager.ClientManager
             }
             catch (Exception e)
             {
-                ExceptionHandler.HandleException(e: e, message: "Error in ClientUserManager.UpdateUserDetails");
+                ExceptionHandler.HandleException("Error in ClientUserManager.UpdateUserDetails", e);
 
             }
             return EnumHelper.Status.Failure;
@@ -173,7 +173,7 @@ namespace ValdaRen.Manager.ClientManager
             }
             catch (DBManagerError e)
             {
-                ExceptionHandler.HandleException(e: e, message: "Error in ClientUserManager.SaveUserProfileDetails");
+                ExceptionHandler.HandleException("Error in ClientUserManager.SaveUserProfileDetails", e);
             }
         }
 
@@ -210,13 +210,13 @@ namespace ValdaRen.Manager.ClientManager
                 }
                 catch (ServiceManagerError e)
                 {
-                    ExceptionHandler.HandleException(e: e, message: "Error in ClientUserManager.UpdateProfilePicture");
+                    ExceptionHandler.HandleException("Error in ClientUserManager.UpdateProfilePicture", e);
                     throw;
 
                 }
                 catch (Exception e)
                 {
-                    ExceptionHandler.HandleException(e: e, message: "Error in ClientUserManager.UpdateProfilePicture");
+                    ExceptionHandler.HandleException("Error in ClientUserManager.UpdateProfilePicture", e);
                     throw;
                 }
             });

@@ -2841,6 +2841,35 @@ namespace ValdaRen.Manager.DBManager
         }
 
         /// <summary>
+        /// Deletes the given notifications by primary key in one transaction.
+        /// </summary>
+        public void DeleteNotifications(List<Notification> notificationDeleteList)
+        {
+            if (notificationDeleteList == null)
+            {
+                return;
+            }
+            try
+            {
+                lock (collisionLock)
+                {
+                    database.RunInTransaction(() =>
+                    {
+                        foreach (Notification notification in notificationDeleteList)
+                        {
+                            database.Delete(notification);
+                        }
+                    });
+                    database.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                HandleDBException("Error deleting notifications", ex);
+            }
+        }
+
+        /// <summary>
         /// Writes only when the state differs, so a repeated call changes nothing.
         /// </summary>
         public void SetNotificationSyncFlag(int _id, int state)

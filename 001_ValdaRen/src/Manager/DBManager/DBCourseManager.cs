@@ -95,6 +95,14 @@ namespace ValdaRen.Manager.DBManager
             return course;
         }
 
+        public void SetCourseComplete()
+        {
+        }
+
+        public void DownloadCourse()
+        {
+        }
+
         public void SetCourseDetails(Course course, int OrganizationValue)
         {
             // An organization id of zero or below is rejected before any write, so no course row

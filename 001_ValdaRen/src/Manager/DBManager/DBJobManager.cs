@@ -65,6 +65,22 @@ namespace ValdaRen.Manager.DBManager
             return jobList;
         }
 
+        /// <summary>
+        /// The jobs stored on the device.
+        /// </summary>
+        public List<Job> GetAllDownloadedJobs()
+        {
+            return GetAllJobs();
+        }
+
+        /// <summary>
+        /// Stores one job; the course link comes with the job's own children.
+        /// </summary>
+        public void SetJobDetails(Job Job, int CourseValue)
+        {
+            SetJobDetails(new List<Job> { Job });
+        }
+
         public void SetJobDetails(List<Job> JobList)
         {
             try

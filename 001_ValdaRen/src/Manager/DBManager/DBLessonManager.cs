@@ -91,6 +91,13 @@ namespace ValdaRen.Manager.DBManager
         /// <summary>
         /// The false flag marks a normal save; DeleteDownloadedLesson passes true for its reset.
         /// </summary>
+        /// <summary>
+        /// Sets the lesson complete.
+        /// </summary>
+        public void SetLessonComplete()
+        {
+        }
+
         public void SetLessonDetails(Lesson Lesson, int lessonId)
         {
             try
