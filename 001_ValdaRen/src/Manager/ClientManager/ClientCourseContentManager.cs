@@ -1,4 +1,3 @@
-using ValdaRen.DatabaseManager;
 using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Manager.ServiceManager;
@@ -292,6 +291,19 @@ namespace ValdaRen.Manager.ClientManager
         public void SetLoginObjectType(IClientLoginManager loginObject)
         {
             this.loginObject = loginObject;
+        }
+
+        //Messaging
+        public void GetMessages()
+        {
+        }
+
+        public void SendMessage()
+        {
+        }
+
+        public void ReceiveMessages()
+        {
         }
         #endregion
 

@@ -1,4 +1,3 @@
-using ValdaRen.ManagerInterfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,6 +93,14 @@ namespace ValdaRen.Manager.DBManager
                 course = listCourses.ElementAt(0);
             }
             return course;
+        }
+
+        public void SetCourseComplete()
+        {
+        }
+
+        public void DownloadCourse()
+        {
         }
 
         public void SetCourseDetails(Course course, int OrganizationValue)
