@@ -1,0 +1,34 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using ValdaRen.LocResources;
+using ValdaRen.Model;
+using Xamarin.Forms;
+
+namespace ValdaRen.View.Converters
+{
+    public class ProfileListItemIndexToHelptextConverter : IValueConverter
+    {
+        #region IValueConverter
+        /// <summary>
+        /// Tells the screen reader where the field stands in the list passed as parameter, e.g. "2" + InListText + "5" + ItemsText, followed by the double-tap-to-edit hint.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            ListView listView = parameter as ListView;
+            var items = listView?.ItemsSource?.Cast<object>().ToList();
+            if (items == null)
+            {
+                return string.Empty;
+            }
+            int index = items.FindIndex(item => (item as UserProfileItem)?.Name == value as string);
+            return (index + 1).ToString(CultureInfo.CurrentCulture) + AccessibilityResource.InListText + items.Count.ToString(CultureInfo.CurrentCulture) + AccessibilityResource.ItemsText + AccessibilityResource.DoubleTapToEditHelpText;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+        #endregion
+    }
+}
