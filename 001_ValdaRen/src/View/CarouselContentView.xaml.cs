@@ -10,6 +10,11 @@ namespace ValdaRen.View
 
 	public partial class CarouselContentView : ContentView
 	{
+		public CarouselContentView()
+		{
+			InitializeComponent();
+		}
+
 		private void AnsPicker_CheckedChanged(object sender, int e)
 		{
 			// Ignores the selection unless the page is bound to a Question.

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+namespace ValdaRen.CustomRenderers
+{
+    /// <summary>
+    /// An Entry that the platform draws without its own underline and without the full-screen
+    /// landscape editor.
+    /// </summary>
+    public class CustomEntry : Entry
+    {
+    }
+}
