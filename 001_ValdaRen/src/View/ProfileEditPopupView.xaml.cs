@@ -40,6 +40,7 @@ namespace ValdaRen.View
 
         public async void ClosePopup(bool status)
         {
+            MessagingCenter.Send<ProfileEditPopupView, bool>(this, "messageRefreshProfileData", status);
             var topMostPopup = PopupNavigation.Instance.PopupStack.LastOrDefault();
 
             if (topMostPopup != null)

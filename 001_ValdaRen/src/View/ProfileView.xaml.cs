@@ -115,7 +115,7 @@ namespace ValdaRen.View
             // told it disappeared.
             if (Parent is null)
             {
-                ProfileViewModel.OnViewDisAppear();
+                ProfileViewModel.OnViewDisappear();
             }
         }
 
