@@ -60,9 +60,10 @@ namespace ValdaRen.Helpers
 
         /// <summary>
         /// Does nothing when no handler is attached. propName must match the property name exactly
-        /// for bindings to refresh.
+        /// for bindings to refresh; called from a property's setter without it, it is that
+        /// property's name.
         /// </summary>
-        public void RaisePropertyChanged(string propName)
+        public void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propName = null)
         {
             if (this.PropertyChanged != null)
             {

@@ -72,7 +72,7 @@ namespace ValdaRen.Helpers
         public enum Action
         {
             /// <summary>
-            /// Sequential ids from 0 to 16. New actions go at the end so that existing numbers keep
+            /// Sequential ids from 0 to 18. New actions go at the end so that existing numbers keep
             /// their meaning.
             /// </summary>
             CourseEnrollment = 0,
@@ -92,6 +92,8 @@ namespace ValdaRen.Helpers
             CourseAnnouncement = 14,
             GroupAnnouncement = 15,
             GroupCourseAdded = 16,
+            NewLessonGraded = 17,
+            NewQuizGraded = 18,
         }
         /// <summary>
         /// Entity enum

@@ -173,7 +173,7 @@ namespace ValdaRen.View
 
         void CommentView_IsReplyUpdate(object sender, ViewEventArgs<ForumComment> eventArgs)
         {
-            if (eventArgs.Status == ResultStatus.Success)
+            if (eventArgs.Status == EnumHelper.Status.Success)
             {
                 CommentEntryBox.Focus();
                 viewModel.IsReplyOnExistingComment = true;
@@ -186,7 +186,7 @@ namespace ValdaRen.View
 
         void UpdateCommentStatus(object sender, ViewEventArgs<ForumComment> viewEventArgs)
         {
-            if (viewEventArgs.Status == ResultStatus.Success)
+            if (viewEventArgs.Status == EnumHelper.Status.Success)
             {
                 var existingGStackLength = Navigation.NavigationStack;
 

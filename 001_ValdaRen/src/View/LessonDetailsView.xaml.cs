@@ -536,7 +536,7 @@ namespace ValdaRen.View
             // The web view's general callback is used here only for the full-screen enter and exit
             // messages.
             webview.RegisterAction((data) => TrackVideoAnalytics(data, lesson.Name));
-            webview.RegisterVideoAction(() =>
+            webview.RegisterVideoAction(_ =>
             {
                 // The web view signals when a video ends, and the lesson is then marked complete.
                 lessonDetailsViewModel.UpdateLessonCompletedStatus(lesson.Id);
@@ -551,7 +551,7 @@ namespace ValdaRen.View
         }
         }
 
-        private void onTap(View arg1, object arg2)
+        private void onTap(Xamarin.Forms.View arg1, object arg2)
         {
             Navigation.PopAsync();
         }

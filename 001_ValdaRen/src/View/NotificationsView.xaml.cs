@@ -57,8 +57,8 @@ namespace ValdaRen.View
                          course = new Course { Id = notification.Details.CourseId, Name = notification.Details.CourseName };
                     await Navigation.PushAsync(new LessonsView(course, null));
                   break;
-                case (int)EnumHelper.Action.ForumThreadAnswer:
-                case (int)EnumHelper.Action.ForumThreadComment:
+                case (int)EnumHelper.Action.ForumReply:
+                case (int)EnumHelper.Action.ForumPost:
                     // Phones open the forum thread directly, while other devices open the course
                     // lessons at that lesson.
                     if (StringConstants.IsPhone)
@@ -73,8 +73,8 @@ namespace ValdaRen.View
                         await Navigation.PushAsync(new LessonsView(courseDetails ,courseItem1));
                     }
                     break;
-                case (int)EnumHelper.Action.NewAnnouncement:
-                case (int)EnumHelper.Action.AnnouncementMessage:
+                case (int)EnumHelper.Action.CourseAnnouncement:
+                case (int)EnumHelper.Action.GroupAnnouncement:
                     // Leave this page first, then switch the root tabbed page to the announcements
                     // tab.
                     await Navigation.PopAsync();

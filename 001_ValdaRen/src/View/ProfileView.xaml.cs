@@ -88,7 +88,7 @@ namespace ValdaRen.View
             }
             catch (Exception ex)
             {
-                ErrorManager.ExceptionHandler.HandleException("Error on ProfileView.Profile_EditClick ", ex);
+                ExceptionHandler.HandleException("Error on ProfileView.Profile_EditClick ", ex);
             }
         }
 

@@ -40,7 +40,7 @@ namespace ValdaRen.View
 
         async void IsQuizSubmittedUpdate(object sender, ViewEventArgs<Quiz> viewEventArgs)
         {
-            if (viewEventArgs.Status == CallbackStatus.Succeed)
+            if (viewEventArgs.Status == EnumHelper.Status.Success)
             {
                 var quizResultView = new QuizResultView(viewEventArgs.Result.FirstOrDefault(), currentServerCourseItemId, QuizViewModel.SubmitQuizResponse,
                 QuizViewModel.QuizPercentage, QuizViewModel.UserAnswerList, (quizId) => UpdateQuizCompletedStatus(quizId));

@@ -71,9 +71,9 @@ namespace ValdaRen.View
         /// <param name="viewEventArgs"></param>
         async void IsQuizSubmittedUpdate(object sender, ViewEventArgs<Quiz> viewEventArgs)
         {
-            if (viewEventArgs.Status == ViewAction.Success)
+            if (viewEventArgs.Status == EnumHelper.Status.Success)
             {
-                QuizResultView quizResultView = new QuizResultView(viewEventArgs.Result.FirstOrDefault(), ServerCourseItemId, (quizId)=> { updateQuizCompletedStatus(quizId); });
+                QuizResultView quizResultView = new QuizResultView(viewEventArgs.Result.FirstOrDefault(), ServerCourseItemId, quizViewModel.SubmitQuizResponse, quizViewModel.QuizPercentage, quizViewModel.UserAnswerList, (quizId)=> { updateQuizCompletedStatus(quizId); });
                 quizResultView.QuizRetryClick += QuizRetryClicked;
                 await Navigation.PushAsync(quizResultView);
                 // Unsubscribe once the results page is pushed, so a repeat submit from this view

@@ -41,9 +41,9 @@ namespace ValdaRen.View
 
                 var c = (Course)e.Item;
                 var result = await unRegisteredCoursesModel.RegisterCourse(c);
-                if (result == LoadingEnum.Loaded)
+                if (result == EnumHelper.Status.Success)
                 {
-                    // Only a Loaded result flags the course list for refresh; any other result
+                    // Only a Success result flags the course list for refresh; any other result
                     // leaves the flag as it was.
                     CourseView.IsRefreshCourseList = true;
                 }

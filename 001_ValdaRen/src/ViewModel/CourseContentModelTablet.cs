@@ -237,7 +237,7 @@ namespace ValdaRen.ViewModel
 
         public async void getCourseItem(Course courseObj)
         {
-            List<CourseItem> c = await ServiceAbstractionLayer.Instance().GetDefaultService().GetAllCourseContent(courseObj);
+            List<CourseItem> c = (await ServiceAbstractionLayer.Instance().GetDefaultService().GetAllCourseContent(courseObj))?.CourseItems;
 
             ViewEventArgs<CourseItem> response = new ViewEventArgs<CourseItem>();
 
@@ -312,7 +312,7 @@ namespace ValdaRen.ViewModel
                             //Delete all temp user images
                             DeleteTempUserImagesForExam();
                         }
-                        ExamQuizView examQuizView = new ExamQuizView(examQuiz, courseName);
+                        ExamQuizView examQuizView = new ExamQuizView(examQuiz, courseName, CertificateAvailable);
 
                         // The actual start is deferred until the user confirms in ExamQuizView.
                         // With audit on, the picture instructions screen is shown first.

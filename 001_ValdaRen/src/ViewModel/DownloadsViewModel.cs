@@ -238,7 +238,7 @@ namespace ValdaRen.ViewModel
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    if (e.Status == ExecutionStatus.Successful)
+                    if (e.Status == EnumHelper.Status.Success)
                     {
                         var selectedCourse = DownloadedCourseList.FirstOrDefault(p => p.Id == courseItem?.Course?.Id);
                         if (selectedCourse != null && selectedCourse.CourseItems?.Count > 0)

@@ -420,7 +420,7 @@ namespace ValdaRen.ViewModel
             // This local variable hides the field of the same name and holds a newly fetched
             // default client.
             IClientConfigurationManager iClientConfigurationManager = ClientAbstractionLayer.Instance().GetDefaultClient();
-            if (!iClientConfigurationManager.DownloadLesson(lesson, coursePvtId, lesson.Title, new ClientConstants.LessonDownloadListener(DownloadLesson)))
+            if (!iClientConfigurationManager.DownloadLesson(lesson, coursePvtId, lesson.Title, new ClientConstants.LessonDownloadListener(DownloadLesson), null))
             {
                 ResetActiveBarIndicator();
                 iClientConfigurationManager.UnregisterDownloadListener(new ClientConstants.LessonDownloadListener(DownloadLesson));

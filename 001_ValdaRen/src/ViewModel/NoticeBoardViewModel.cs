@@ -126,7 +126,7 @@ namespace ValdaRen.ViewModel
                 IsLoading = false;
                 IsRefreshing = false;
 
-                if (viewEventArgs.Status == ClientConstants.ActionStatus.Successful)
+                if (viewEventArgs.Status == EnumHelper.Status.Success)
                 {
                     if (viewEventArgs.Result != null && viewEventArgs.Result.Count > 0)
                     {
@@ -145,7 +145,7 @@ namespace ValdaRen.ViewModel
                         // paging relies on the last item being the oldest.
                         var SortedListCompleted = new ObservableCollectionExtended<Notification>(NoticeBoardAnnouncements.OrderByDescending(n => n.CreateDateTime));
                         NoticeBoardAnnouncements.Reset(SortedListCompleted);
-                        unReadAnnouncements = NoticeBoardAnnouncements.Where(n => n.Status == (int)ClientConstants.AnnouncementStatus.Unread).ToList();
+                        unReadAnnouncements = NoticeBoardAnnouncements.Where(n => n.Status == (int)EnumHelper.NotificationStatus.Unread).ToList();
                         ErrorMessageVisible = false;
                     }
                     else if (NoticeBoardAnnouncements.Count == 0)
@@ -168,15 +168,15 @@ namespace ValdaRen.ViewModel
         /// </summary>
         public void UpdateAnnouncementsReadState()
         {
-            unReadAnnouncements = NoticeBoardAnnouncements.Where(n => n.Status == (int)ClientConstants.AnnouncementStatus.Unread).ToList();
+            unReadAnnouncements = NoticeBoardAnnouncements.Where(n => n.Status == (int)EnumHelper.NotificationStatus.Unread).ToList();
             if (unReadAnnouncements != null && unReadAnnouncements.Count > 0)
             {
                 foreach (var notification in unReadAnnouncements)
                 {
-                    notification.Status = (int)ClientConstants.AnnouncementStatus.Read;
+                    notification.Status = (int)EnumHelper.NotificationStatus.Read;
                     // This assumes each unread item is still in the list; a missing id would make
                     // FirstOrDefault return null and throw.
-                    NoticeBoardAnnouncements.FirstOrDefault(n => n.NotificationId == notification.NotificationId).Status = (int)ClientConstants.AnnouncementStatus.Read;
+                    NoticeBoardAnnouncements.FirstOrDefault(n => n.NotificationId == notification.NotificationId).Status = (int)EnumHelper.NotificationStatus.Read;
                 }
                 iClientConfigurationManager.UpdateNotificationStatus(unReadAnnouncements);
             }
@@ -187,7 +187,7 @@ namespace ValdaRen.ViewModel
         /// </summary>
         public void UpdateActionPerformedState(Notification notification)
         {
-            notification.Status = (int)ClientConstants.AnnouncementStatus.ActionPerformed;
+            notification.Status = (int)EnumHelper.NotificationStatus.ActionPerformed;
             iClientConfigurationManager.UpdateNotificationStatus(new List<Notification> { notification });
         }
 
@@ -213,7 +213,7 @@ namespace ValdaRen.ViewModel
             {
                 IsLoading = false;
 
-                if (viewEventArgs.Status == ClientConstants.ActionStatus.Successful)
+                if (viewEventArgs.Status == EnumHelper.Status.Success)
                 {
                     ErrorMessageVisible = false;
                     if (viewEventArgs.Result != null && viewEventArgs.Result.Count > 0)
@@ -222,7 +222,7 @@ namespace ValdaRen.ViewModel
                         NotificaitonHelper.ParseNotificationDetails(NoticeBoardAnnouncements);
                         var SortedListCompleted = new ObservableCollectionExtended<Notification>(NoticeBoardAnnouncements.OrderByDescending(n => n.CreateDateTime));
                         NoticeBoardAnnouncements.Reset(SortedListCompleted);
-                        unReadAnnouncements = NoticeBoardAnnouncements.Where(n => n.Status == (int)ClientConstants.AnnouncementStatus.Unread).ToList();
+                        unReadAnnouncements = NoticeBoardAnnouncements.Where(n => n.Status == (int)EnumHelper.NotificationStatus.Unread).ToList();
                     }
                     else
                     {

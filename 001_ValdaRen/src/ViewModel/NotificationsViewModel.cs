@@ -123,7 +123,7 @@ namespace ValdaRen.ViewModel
                 // collection.
                 IsRefreshing = false;
 
-                if (viewEventArgs.Status == ClientConstants.ActionStatus.Successful)
+                if (viewEventArgs.Status == EnumHelper.Status.Success)
                 {
                     if (viewEventArgs.Result != null && viewEventArgs.Result.Count > 0)
                     {
@@ -141,7 +141,7 @@ namespace ValdaRen.ViewModel
                         // newest-first; the last item must stay the oldest for paging.
                         var SortedListCompleted = new ObservableCollectionExtended<Notification>(Notifications.OrderByDescending(n => n.CreateDateTime));
                         Notifications.Reset(SortedListCompleted);
-                        UnReadNotifications = Notifications.Where(n => n.Status == (int)ClientConstants.AnnouncementStatus.Unread).ToList();
+                        UnReadNotifications = Notifications.Where(n => n.Status == (int)EnumHelper.NotificationStatus.Unread).ToList();
                         ErrorMessageVisible = false;
                     }
                     else if (Notifications.Count == 0)
@@ -164,15 +164,15 @@ namespace ValdaRen.ViewModel
         /// </summary>
         public void UpdateNotificationsReadState()
         {
-            UnReadNotifications = Notifications.Where(n => n.Status == (int)ClientConstants.AnnouncementStatus.Unread).ToList();
+            UnReadNotifications = Notifications.Where(n => n.Status == (int)EnumHelper.NotificationStatus.Unread).ToList();
             if (UnReadNotifications != null && UnReadNotifications.Count > 0)
             {
                 foreach (var notification in UnReadNotifications)
                 {
-                    notification.Status = (int)ClientConstants.AnnouncementStatus.Read;
+                    notification.Status = (int)EnumHelper.NotificationStatus.Read;
                     // Throws if an unread item's id is no longer in the list, since FirstOrDefault
                     // would return null.
-                    Notifications.FirstOrDefault(n => n.NotificationId == notification.NotificationId).Status = (int)ClientConstants.AnnouncementStatus.Read;
+                    Notifications.FirstOrDefault(n => n.NotificationId == notification.NotificationId).Status = (int)EnumHelper.NotificationStatus.Read;
                 }
                 IClientConfigurationManager.UpdateNotificationStatus(UnReadNotifications);
             }
@@ -180,7 +180,7 @@ namespace ValdaRen.ViewModel
 
         public void UpdateActionPerformedState(Notification notification)
         {
-            notification.Status = (int)ClientConstants.AnnouncementStatus.ActionPerformed;
+            notification.Status = (int)EnumHelper.NotificationStatus.ActionPerformed;
             IClientConfigurationManager.UpdateNotificationStatus(new List<Notification> { notification });
         }
 
@@ -204,7 +204,7 @@ namespace ValdaRen.ViewModel
             {
                 IsLoading = false;
 
-                if (viewEventArgs.Status == ClientConstants.ActionStatus.Successful)
+                if (viewEventArgs.Status == EnumHelper.Status.Success)
                 {
                     ErrorMessageVisible = false;
                     if (viewEventArgs.Result != null && viewEventArgs.Result.Count > 0)
@@ -213,7 +213,7 @@ namespace ValdaRen.ViewModel
                         NotificaitonHelper.ParseNotificationDetails(Notifications);
                         var SortedListCompleted = new ObservableCollectionExtended<Notification>(Notifications.OrderByDescending(n => n.CreateDateTime));
                         Notifications.Reset(SortedListCompleted);
-                        UnReadNotifications = Notifications.Where(n => n.Status == (int)ClientConstants.AnnouncementStatus.Unread).ToList();
+                        UnReadNotifications = Notifications.Where(n => n.Status == (int)EnumHelper.NotificationStatus.Unread).ToList();
                     }
                     else
                     {

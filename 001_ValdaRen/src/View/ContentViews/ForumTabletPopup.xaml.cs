@@ -137,7 +137,7 @@ namespace ValdaRen.View.ContentViews
 
         void CommentView_IsReplyUpdate(object sender, ViewEventArgs<ForumComment> eventArgs)
         {
-            if (eventArgs.Status == Status.Success)
+            if (eventArgs.Status == EnumHelper.Status.Success)
             {
                 CommentEntryBox.Focus();
                 viewModel.IsReplyOnExistingComment = true;
@@ -149,7 +149,7 @@ namespace ValdaRen.View.ContentViews
 
         async void LoadMoreReplyComment(object sender, ViewEventArgs<ForumComment> viewEventArgs)
         {
-            if (viewEventArgs.Status == Status.Success)
+            if (viewEventArgs.Status == EnumHelper.Status.Success)
             {
                 currentActiveComment = viewEventArgs.Result.FirstOrDefault();
                 viewModel.RegisterListenerForReplyUpdate();
