@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using ValdaRen.Model;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Helpers;
-using ValdaRen.Service;
 using ValdaRen.LocResources;
 using ValdaRen.View;
 using ValdaRen.ViewModel;

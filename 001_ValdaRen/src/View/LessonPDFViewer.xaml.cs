@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ValdaRen.ApiService;
 using ValdaRen.Helpers;
 using ValdaRen.Manager;
 using ValdaRen.Model;

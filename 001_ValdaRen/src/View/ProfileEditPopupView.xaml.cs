@@ -7,7 +7,6 @@ using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
 using ValdaRen.Resource;
-using ValdaRen.View.Cells;
 using ValdaRen.ViewModel;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;

@@ -2,7 +2,6 @@ using ValdaRen.Helpers;
 using ValdaRen.LocResources;
 using ValdaRen.View;
 using ValdaRen.Model;
-using ValdaRen.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using ValdaRen.Helpers;
 using ValdaRen.LocResources;
 using ValdaRen.Manager;
 using ValdaRen.Manager.ClientManager;
-using ValdaRen.Manager.ClientManager.DataGovernanceService.Portal;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
 

@@ -7,7 +7,6 @@ using ValdaRen.LocResources;
 using ValdaRen.Manager;
 using ValdaRen.Manager.ClientManager;
 using ValdaRen.Manager.ErrorManager;
-using ValdaRen.Manager.MediaManager;
 using ValdaRen.Model;
 using ValdaRen.View;
 using ValdaRen.View.ContentViews;

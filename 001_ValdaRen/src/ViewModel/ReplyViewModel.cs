@@ -1,7 +1,6 @@
 using ValdaRen.Helpers;
 using ValdaRen.Manager;
 using ValdaRen.Manager.ClientManager;
-using ValdaRen.Manager.ClientManager.ClientConstants;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
 using ValdaRen.View.ContentViews;
