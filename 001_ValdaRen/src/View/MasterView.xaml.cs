@@ -8,7 +8,6 @@ using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Manager;
 using ValdaRen.LocResources;
-using Menu = ValdaRen.Model.Menu;
 
 namespace ValdaRen.View
 {

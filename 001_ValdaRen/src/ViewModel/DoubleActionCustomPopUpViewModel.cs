@@ -72,7 +72,7 @@ namespace ValdaRen.ViewModel
         {
             switch (popupState)
             {
-                case DoubleActionDialogEnum.DownloadConfirmation:
+                case DoubleActionDialogEnum.StartCourseDownload:
                     PopupTitle = LocResources.AppResource.DownloadCourseConfirmTitle;
                     SecondaryMessage = LocResources.AppResource.DownloadCourseConfirmMessage;
                     PositiveBtnLabel = LocResources.AppResource.DownloadCourse;
@@ -99,7 +99,7 @@ namespace ValdaRen.ViewModel
         {
             switch (popupState)
             {
-                case DoubleActionDialogEnum.DownloadConfirmation:
+                case DoubleActionDialogEnum.StartCourseDownload:
                     DownloadAllLessonsFromCourse();
                     break;
                 case DoubleActionDialogEnum.CancelCourseDownload:

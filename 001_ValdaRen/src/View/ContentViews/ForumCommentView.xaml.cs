@@ -8,7 +8,6 @@ using Xamarin.Forms.Internals;
 
 namespace ValdaRen.View.ContentViews
 {
-    [XamlFilePath("View\\ContentViews\\ForumCommentView.xaml")]
     public partial class ForumCommentView : ViewCell
     {
         #region Fields
