@@ -88,7 +88,7 @@ namespace ValdaRen.View
             }
             catch (Exception ex)
             {
-                ErrorManager.ExceptionHandler.HandleException("Error on ProfileView.Profile_EditClick ", ex);
+                ExceptionHandler.HandleException("Error on ProfileView.Profile_EditClick ", ex);
             }
         }
 
@@ -115,7 +115,7 @@ namespace ValdaRen.View
             // told it disappeared.
             if (Parent is null)
             {
-                ProfileViewModel.OnViewDisAppear();
+                ProfileViewModel.OnViewDisappear();
             }
         }
 
