@@ -9,6 +9,17 @@ namespace ValdaRen.View
 {
     public partial class CourseContentTablet
     {
+        private Grid parentLayout;
+        private Image softBackButton;
+        private Label courseTitle;
+        private StackLayout CourseContentLayout;
+        private StackLayout DownloadStackLayout;
+        private Image NoDownloadsImage;
+        private Frame SidePane;
+        private ListView CourseLessonsListView;
+        private StackLayout CertificateStack;
+        private ActivityIndicator Loader;
+
         /// <summary>
         /// Layout is placed mostly by view-model bindings for row, column and span.
         /// </summary>
@@ -87,6 +98,11 @@ namespace ValdaRen.View
 
             // Lesson details
             CourseContentLayout = new StackLayout { Spacing = 0 };
+            // CourseContentModelTablet finds this layout by name, so it is registered in the
+            // page's name scope.
+            var nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("CourseContentLayout", CourseContentLayout);
             CourseContentLayout.SetBinding(Grid.RowProperty, "ContentViewRow");
             CourseContentLayout.SetBinding(Grid.RowSpanProperty, "ContentViewRowSpan");
             CourseContentLayout.SetBinding(Grid.ColumnProperty, "ContentViewColumn");
@@ -253,8 +269,7 @@ namespace ValdaRen.View
 
             CourseLessonsListView.Footer = CertificateStack;
 
-            var lessonItemTemplate = new LessonItemTemplate { root = this };
-            CourseLessonsListView.ItemTemplate = new DataTemplate(lessonItemTemplate.LoadDataTemplate);
+            CourseLessonsListView.ItemTemplate = CreateLessonItemTemplate();
 
             sidePaneGrid.Children.Add(CourseLessonsListView);
             SidePane.Content = sidePaneGrid;

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using ValdaRen.Helpers;
-using ValdaRen.InterfaceMethod;
 using ValdaRen.Resource;
-using ValdaRen.View.InputView;
 using Xamarin.Forms;
 
 namespace ValdaRen.View

@@ -15,7 +15,7 @@ namespace ValdaRen.View
 		/// Builds the row template for one job entry; every binding path starts with "job.", so the
 		/// cell's BindingContext must expose a job property holding the posting.
 		/// </summary>
-		private ViewCell CreateJobCell()
+		private ViewCell LoadGroupHeaderTemplate()
 		{
 			var cell = new ViewCell();
 

@@ -1,15 +1,11 @@
 using LabelHtml.Forms.Plugin.Abstractions;
 using ValdaRen.Helpers;
-using ValdaRen.Interfaces;
 using ValdaRen.Resource;
-using ValdaRen.ViewModels;
-using ProgressRing.Forms.Plugin;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ValdaRen.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JobsView : BaseContentView
     {
         /// <summary>
@@ -29,7 +25,7 @@ namespace ValdaRen.View
         /// the left and the Know More and Apply buttons on the right. Every binding reads the row's
         /// item as its binding context.
         /// </summary>
-        private ViewCell CreateJobCell()
+        private ViewCell LoadJobItemTemplate()
         {
             var descriptionLabel = new HtmlLabel
             {

@@ -5,6 +5,7 @@ using ValdaRen.LocResources;
 using Xamarin.Forms;
 using ValdaRen.Manager;
 using ValdaRen.Helpers;
+using ValdaRen.View.Converters;
 
 namespace ValdaRen.View
 {
@@ -14,6 +15,9 @@ namespace ValdaRen.View
         internal JobGroup jobGroup { get; set; }
         internal JobsViewModel jobsViewModel { get; set; }
         internal string jobNameAndID;
+        private Image linkedInIconImage;
+        private ListView jobsListView;
+        private ActivityIndicator Loader;
 
         public JobsView()
         {
@@ -151,6 +155,206 @@ namespace ValdaRen.View
                 // handler.
                 jobsViewModel.IsJobAvailableUpdate -= UpdateJobAvailableStatus;
             }
+        }
+
+        private static Color GetResourceColor(string key)
+        {
+            // Throws if the key is missing from the application resources or holds something other
+            // than a Color.
+            return (Color)Application.Current.Resources[key];
+        }
+
+        /// <summary>
+        /// The jobs list is hidden whenever ErrorMessageVisible is true; the centred error label
+        /// shows instead.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            Resources = new ResourceDictionary
+            {
+                { "stringtoboolean", new StringToBooleanConverter() },
+                { "inversestringtoboolean", new InverseStringToBooleanConverter() },
+                { "inverse", new InverseBooleanConverter() },
+                { "jobapplytoboolean", new JobApplyToBooleanConverter() },
+                { "addingellipsizetodesc", new AddingEllipsisToStringConverter() },
+                { "jobappliedbtnvisibilityConverter", new JobAppliedBtnVisibilityBooleanConverter() },
+                { "jobappliedmessagevisibilityConverter", new JobAppliedMessageVisibilityBooleanConverter() },
+                { "jobapplyingbtnvisibilityConverter", new JobApplyingBtnVisibilityBooleanConverter() }
+            };
+            Title = AppResource.JobsTabTitle;
+
+            var rootLayout = new AbsoluteLayout
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = GetResourceColor("AppBackgroundColor")
+            };
+
+            // Header background
+            var headerFrame = new Frame
+            {
+                HasShadow = true,
+                BorderColor = ColorConstants.AppHeaderColor,
+                BackgroundColor = ColorConstants.AppHeaderColor,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+            var headerBackground = new StackLayout();
+            AbsoluteLayout.SetLayoutFlags(headerBackground, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(headerBackground, new Rectangle(0, 0, 1, 0.3));
+            headerBackground.Children.Add(headerFrame);
+            rootLayout.Children.Add(headerBackground);
+
+            // Page content
+            var contentStack = new StackLayout
+            {
+                Padding = new Thickness(25, 30, 25, 0),
+                Spacing = 0,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+            AbsoluteLayout.SetLayoutFlags(contentStack, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutBounds(contentStack, new Rectangle(0, 0, 1, 1));
+
+            var headerRow = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.Start
+            };
+
+            var titleStack = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                HorizontalOptions = LayoutOptions.StartAndExpand
+            };
+            var recommendedJobsLabel = new Label
+            {
+                Text = AppResource.RecommendedJobs,
+                TextColor = GetResourceColor("AppHeaderTextColor"),
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
+            };
+            titleStack.Children.Add(recommendedJobsLabel);
+            var underline = new BoxView
+            {
+                HorizontalOptions = LayoutOptions.Start,
+                WidthRequest = 50,
+                HeightRequest = 2,
+                BackgroundColor = GetResourceColor("UnderLineColor")
+            };
+            titleStack.Children.Add(underline);
+            headerRow.Children.Add(titleStack);
+
+            var poweredByLabel = new Label
+            {
+                Text = AppResource.PoweredBy,
+                HorizontalOptions = LayoutOptions.End,
+                TextColor = ColorConstants.PoweredByColor,
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label))
+            };
+            headerRow.Children.Add(poweredByLabel);
+
+            linkedInIconImage = new Image
+            {
+                Source = "linkedin.png",
+                VerticalOptions = LayoutOptions.Start
+            };
+            headerRow.Children.Add(linkedInIconImage);
+            contentStack.Children.Add(headerRow);
+
+            // Jobs list
+            var listContainer = new StackLayout
+            {
+                Padding = new Thickness(0, 25, 0, 0),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+            listContainer.SetBinding(VisualElement.IsVisibleProperty, "ErrorMessageVisible", converter: (IValueConverter)Resources["inverse"]);
+
+            var listFrame = new Frame
+            {
+                HasShadow = true,
+                BorderColor = Color.Transparent,
+                BackgroundColor = GetResourceColor("AppHeaderTextColor"),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Padding = new Thickness(0)
+            };
+
+            jobsListView = new ListView(ListViewCachingStrategy.RecycleElement);
+            jobsListView.SetBinding(ListView.ItemsSourceProperty, "JobsData");
+            jobsListView.IsGroupingEnabled = true;
+            jobsListView.HasUnevenRows = true;
+            jobsListView.AutomationId = "JobsList";
+            jobsListView.SeparatorVisibility = SeparatorVisibility.Default;
+            jobsListView.SeparatorColor = ColorConstants.MenuSeparatorColor;
+            jobsListView.GroupHeaderTemplate = new DataTemplate(LoadGroupHeaderTemplate);
+            jobsListView.ItemTemplate = new DataTemplate(LoadJobItemTemplate);
+
+            listFrame.Content = jobsListView;
+            listContainer.Children.Add(listFrame);
+            contentStack.Children.Add(listContainer);
+            rootLayout.Children.Add(contentStack);
+
+            // Loading overlay
+            var loadingOverlay = new StackLayout
+            {
+                BackgroundColor = GetResourceColor("ActivityProgressBgColor"),
+                Opacity = 0.4,
+                Padding = new Thickness(12)
+            };
+            AbsoluteLayout.SetLayoutFlags(loadingOverlay, AbsoluteLayoutFlags.PositionProportional);
+            AbsoluteLayout.SetLayoutBounds(loadingOverlay, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+            loadingOverlay.SetBinding(VisualElement.IsVisibleProperty, "IsLoading");
+
+            Loader = new ActivityIndicator
+            {
+                Color = Color.FromHex("#EBC936")
+            };
+            Loader.SetBinding(ActivityIndicator.IsRunningProperty, "IsLoading");
+            Loader.SetBinding(VisualElement.IsVisibleProperty, "IsLoading");
+            loadingOverlay.Children.Add(Loader);
+
+            var loadingLabel = new Label
+            {
+                Text = AppResource.LoadingJobsData,
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
+            };
+            loadingLabel.SetBinding(VisualElement.IsVisibleProperty, "IsLoading");
+            loadingOverlay.Children.Add(loadingLabel);
+
+            var overlayErrorLabel = new Label
+            {
+                AutomationId = "JobsErrorMessage",
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
+            };
+            overlayErrorLabel.SetBinding(Label.TextProperty, "ErrorMessage");
+            overlayErrorLabel.SetBinding(VisualElement.IsVisibleProperty, "ErrorMessageVisible");
+            loadingOverlay.Children.Add(overlayErrorLabel);
+            rootLayout.Children.Add(loadingOverlay);
+
+            // Error message
+            var errorStack = new StackLayout
+            {
+                Padding = new Thickness(12)
+            };
+            AbsoluteLayout.SetLayoutFlags(errorStack, AbsoluteLayoutFlags.PositionProportional);
+            AbsoluteLayout.SetLayoutBounds(errorStack, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+
+            var errorLabel = new Label
+            {
+                AutomationId = "JobsErrorMessage",
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
+            };
+            errorLabel.SetBinding(Label.TextProperty, "ErrorMessage");
+            errorLabel.SetBinding(VisualElement.IsVisibleProperty, "ErrorMessageVisible");
+            errorStack.Children.Add(errorLabel);
+            rootLayout.Children.Add(errorStack);
+
+            Content = rootLayout;
         }
     }
 }

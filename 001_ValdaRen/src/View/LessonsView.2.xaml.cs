@@ -10,7 +10,6 @@ using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
 
 using ValdaRen.View.ContentViews;
-using ValdaRen.View.ContentViews.PopupContentViews;
 using ValdaRen.ViewModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -705,8 +704,8 @@ namespace ValdaRen.View
                     // empty values, so the converted numbers decide the result on a miss.
                     if (match != null && match.Groups?.Count >= 3)
                     {
-                        var height = match.Groups[1].Value.ConvertValue<double>();
-                        var width = match.Groups[2].Value.ConvertValue<double>();
+                        var height = ConversionHelper.ConvertValue<double>(match.Groups[1].Value);
+                        var width = ConversionHelper.ConvertValue<double>(match.Groups[2].Value);
                         isVertical = (height < width);
                     }
                 }

@@ -1,6 +1,7 @@
 using FFImageLoading.Svg.Forms;
 using FFImageLoading.Transformations;
 using ValdaRen.Helpers;
+using ValdaRen.LocResources;
 using ValdaRen.Manager;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Manager.Firebase;
@@ -10,6 +11,7 @@ using ValdaRen.Model.UpdateModels;
 using ValdaRen.Services;
 using ValdaRen.View.ContentViews;
 using ValdaRen.ViewModel;
+using ValdaRen.Resource;
 using Plugin.Connectivity;
 using Plugin.Media;
 using Rg.Plugins.Popup.Extensions;
@@ -85,6 +87,7 @@ namespace ValdaRen.View
             ExternalWebViewStackLayout.IsVisible = false;
             StartQuizBtn.Clicked += StartQuizBtn_Clicked;
             QuizStack.IsVisible = false;
+            listView.ItemTemplate = LoadDataTemplate();
             // Tapping a row clears every highlight first, so exactly one item stays highlighted.
             // It also stops the view model timer and hides the next-lesson loader.
             listView.ItemTapped += (sender, e) =>
@@ -125,6 +128,7 @@ namespace ValdaRen.View
             lessonsViewModel.IsLessonAvailableUpdate += UpdateLessonAvailableStatus;
             lessonsViewModel.lessonViewDataListener += OnLessonsLoaded;
             lessonsViewModel.ShowLoginViewOnTokenFailure += ShowLoginView;
+            lessonsViewModel.IsShowPdf += (sender, eventArgs) => ShowPdfView(eventArgs);
             var TapComment = new TapGestureRecognizer();
             TapComment.Tapped += CommentTapGestureRecognizer_Tapped;
             commentBtn.GestureRecognizers.Add(TapComment);
@@ -447,6 +451,305 @@ namespace ValdaRen.View
             }
             return base.OnBackButtonPressed();
 
+        }
+
+        public DataTemplate LoadDataTemplate()
+        {
+            var groupDataTemplate = new DataTemplate(() =>
+            {
+                Grid grid = new Grid();
+                grid.Margin = new Thickness(0, 0, 0, 0);
+                grid.ColumnSpacing = 10;
+                grid.RowSpacing = 0;
+                grid.IsClippedToBounds = true;
+                // Fixed row height; the 60-high thumbnail and title stack fit inside it.
+                grid.HeightRequest = 80;
+                grid.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
+                Binding lockVerbose = new Binding { Path = nameof(CourseItem.Title) };
+                // Screen readers get the title as the name and lock-dependent help text.
+                Binding isLockedhelp = new Binding { Path = nameof(CourseItem.IsLockedItem), Converter = (IValueConverter)App.Current.Resources["LockedHelpText"] };
+                grid.SetBinding(AutomationProperties.NameProperty, lockVerbose);
+                grid.SetBinding(AutomationProperties.HelpTextProperty, isLockedhelp);
+                Binding highLightSelectedLesson = new Binding { Path = nameof(CourseItem.IsHighlightSelectedItem), Converter = (IValueConverter)App.Current.Resources["highLightSelectedLessonItem"] };
+                grid.SetBinding(Grid.BackgroundColorProperty, highLightSelectedLesson);
+
+                // Define 5 columns and 1 row
+                grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+                // Columns: 0 selection bar, 1 status icon, 2 thumbnail, 3 quiz header and title, 4
+                // downloaded tick.
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(80) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto }); //local download icon 
+
+                var detectColorChange = new BoxView()
+                {
+                    Color = (Color)Application.Current.Resources["LessonListBackgroundColor"],
+                    WidthRequest = 6,
+                    Margin = new Thickness(0, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.Fill
+                };
+                var inverse = new Binding { Path = nameof(CourseItem.IsHighlightSelectedItem), Converter = (IValueConverter)Application.Current.Resources["inverse"] };
+                // This box and the indicator below share cell 0 with opposite visibility, so
+                // exactly one of them shows for a row.
+                detectColorChange.SetBinding(BoxView.IsVisibleProperty, inverse);
+                grid.Children.Add(detectColorChange, 0, 0);
+
+                var VerticalIndicator = new BoxView
+                {
+                    WidthRequest = 6,
+                    Margin = new Thickness(0, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.Fill,
+                    Color = ColorConstants.AppHeaderColor,
+                };
+                VerticalIndicator.SetBinding(BoxView.IsVisibleProperty, new Binding { Path = nameof(CourseItem.IsHighlightSelectedItem) });
+                grid.Children.Add(VerticalIndicator, 0, 0);
+
+                var ic_LessonCompleted = new FFImageLoading.Svg.Forms.SvgCachedImage()
+                {
+                    Source = "resource://ValdaRen.Images.lesson_completed_icon.svg",
+                    Margin = new Thickness(0, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    Aspect = Aspect.AspectFit,
+                    WidthRequest = 30,
+                    HeightRequest = 30,
+                };
+                // Condition values are strings, compared against the converter's result.
+                var trigger1 = new Binding { Path = nameof(CourseItem.CompletionPercentage), Converter = (IValueConverter)Application.Current.Resources["ShowLessonCompletedTick"] };
+                // Completed and not locked shows the tick; the lock icon and the two elements
+                // below cover the other cases in the same cell.
+                var const1 = new BindingCondition { Binding = trigger1, Value = "True" };
+                var const2 = new BindingCondition { Binding = new Binding { Path = nameof(CourseItem.IsLockedItem) }, Value = "False" };
+                var trig1 = new MultiTrigger(typeof(FFImageLoading.Svg.Forms.SvgCachedImage));
+                trig1.Conditions.Add(const1);
+                trig1.Conditions.Add(const2);
+                trig1.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
+                ic_LessonCompleted.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
+                ic_LessonCompleted.SetValue(AutomationProperties.HelpTextProperty, "LessonCompleted");
+                ic_LessonCompleted.SetValue(VisualElement.AutomationIdProperty, "LessonCompleted");
+                // Starts hidden; only the trigger makes it visible, and it hides again when a
+                // condition stops holding.
+                ic_LessonCompleted.IsVisible = false;
+                ic_LessonCompleted.Triggers.Add(trig1);
+                grid.Children.Add(ic_LessonCompleted, 1, 0);
+
+                var lockedImage = new FFImageLoading.Svg.Forms.SvgCachedImage()
+                {
+                    Source = "resource://ValdaRen.Images.lock.svg",
+                    Margin = new Thickness(0, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    Aspect = Aspect.AspectFit,
+                    WidthRequest = 30,
+                    HeightRequest = 30,
+                };
+                // Locked rows show only the lock, since every other icon in this cell requires
+                // IsLockedItem to be false.
+                lockedImage.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = nameof(CourseItem.IsLockedItem) });
+                grid.Children.Add(lockedImage, 1, 0);
+                var ic_LessonNoBackground = new FFImageLoading.Svg.Forms.SvgCachedImage()
+                {
+                    Source = "resource://ValdaRen.Images.lesson_no_bg.svg",
+                    Margin = new Thickness(0, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    Aspect = Aspect.AspectFit,
+                    WidthRequest = 30,
+                    HeightRequest = 30,
+                    IsVisible = false,
+                };
+                var trigger2 = new Binding { Path = nameof(CourseItem.CompletionPercentage), Converter = (IValueConverter)Application.Current.Resources["ShowLessonCompletedTick"] };
+                // Not completed and not locked: this background icon and the number label on top
+                // of it are shown together.
+                var cons1 = new BindingCondition { Binding = trigger2, Value = "False" };
+                var cons2 = new BindingCondition { Binding = new Binding { Path = nameof(CourseItem.IsLockedItem) }, Value = "False" };
+                var trig2 = new MultiTrigger(typeof(FFImageLoading.Svg.Forms.SvgCachedImage));
+                trig2.Conditions.Add(cons1);
+                trig2.Conditions.Add(cons2);
+                trig2.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
+                ic_LessonNoBackground.Triggers.Add(trig2);
+                grid.Children.Add(ic_LessonNoBackground, 1, 0);
+
+                var LessonTypeToString = Application.Current.Resources["LessonToString"] as IValueConverter;
+                // The list view is passed as the parameter, so the converter can produce text from
+                // the module's context in the list.
+                var lessonTypeToString = new Binding { Path = ".", Converter = LessonTypeToString, ConverterParameter = listView };
+                Label lbl = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["WhiteColor"],
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                lbl.SetBinding(Label.TextProperty, lessonTypeToString);
+                var ShowLessonNumber = Application.Current.Resources["ShowLessonNumber"] as IValueConverter;
+                var showNumber = new Binding { Path = nameof(CourseItem.CompletionPercentage), Converter = (IValueConverter)ShowLessonNumber };
+                // The label stays in the accessibility tree according to completion, independent
+                // of its trigger-driven visibility.
+                lbl.SetBinding(AutomationProperties.IsInAccessibleTreeProperty, showNumber);
+                var lessonTransationBinding = new Binding { Path = ".", Converter = LessonTypeToString, ConverterParameter = listView };
+                lbl.SetBinding(AutomationProperties.HelpTextProperty, lessonTransationBinding);
+                // Hidden by default like the tick; the trigger below turns it on.
+                lbl.IsVisible = false;
+                var trigger = new Binding { Path = nameof(CourseItem.CompletionPercentage), Converter = (IValueConverter)Application.Current.Resources["ShowLessonCompletedTick"] };
+                var constraint1 = new BindingCondition { Binding = trigger, Value = "False" };
+                var constraint2 = new BindingCondition { Binding = new Binding { Path = nameof(CourseItem.IsLockedItem) }, Value = "False" };
+                var trig = new MultiTrigger(typeof(Label));
+                trig.Conditions.Add(constraint1);
+                trig.Conditions.Add(constraint2);
+                trig.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
+                lbl.Triggers.Add(trig);
+
+                grid.Children.Add(lbl, 1, 0);
+
+                var rowView = new FFImageLoading.Svg.Forms.SvgCachedImage()
+                {
+                    WidthRequest = 80,
+                    Margin = new Thickness(0),
+                    Aspect = Aspect.AspectFill,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    DownsampleToViewSize = true
+                };
+                var svgImageSourceConverter = Application.Current.Resources["SvgImageSourceConverter"] as IValueConverter;
+                Binding bindingThumbnailUrl = new Binding { Path = "ThumbUrl", Converter = svgImageSourceConverter };
+                var imageOpacity = Application.Current.Resources["ImageOpacity"] as IValueConverter;
+                // Locked lessons get their thumbnail opacity from the lock state.
+                var imageopacity = new Binding { Path = nameof(CourseItem.IsLockedItem), Converter = imageOpacity };
+                rowView.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, bindingThumbnailUrl);
+                rowView.LoadingPlaceholder = "resource://ValdaRen.Images.lesson_fallback_Img.svg";
+                rowView.HeightRequest = 60;
+                rowView.SetBinding(VisualElement.OpacityProperty, imageopacity);
+                // The frame clips the thumbnail to its rounded corners.
+                var lockedView = new Frame
+                {
+                    CornerRadius = (int)(4),
+                    Padding = 0,
+                    Content = rowView,
+                    IsClippedToBounds = true,
+                    BackgroundColor = Color.Transparent,
+                    VerticalOptions = LayoutOptions.Center,
+                };
+
+                grid.Children.Add(lockedView, 2, 0);
+
+                var playIconFrame = new Frame
+                {
+                    CornerRadius = (int)(4),
+                    Padding = 0,
+                    VerticalOptions = LayoutOptions.Center,
+                    BackgroundColor = Color.Transparent
+                };
+                var ShowPlayIcon = Application.Current.Resources["showPlayIcon"] as IValueConverter;
+                var showplayIcon = new Binding { Path = "LessonData", Converter = ShowPlayIcon };
+                // The play icon shares cell 2 with the thumbnail and appears over it depending on
+                // LessonData.
+                playIconFrame.SetBinding(VisualElement.IsVisibleProperty, showplayIcon);
+                var playIcon = new FFImageLoading.Svg.Forms.SvgCachedImage()
+                {
+                    Source = "resource://ValdaRen.Images.lesson_play_icon.svg",
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    Aspect = Aspect.AspectFit,
+                    HeightRequest = 40,
+                    WidthRequest = 60,
+                    Margin = new Thickness(3, 0, 0, 0)
+
+                };
+                playIconFrame.Content = playIcon;
+                grid.Children.Add(playIconFrame, 2, 0);
+
+                StackLayout indicationLayout = new StackLayout
+                {
+                    Spacing = 2,
+                    Orientation = StackOrientation.Vertical, // <- stack vertically
+                    HeightRequest = 60,
+                    Margin = new Thickness(0, 0, 10, 0),
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    HorizontalOptions = LayoutOptions.StartAndExpand
+                };
+                var LessonTypeToHeaderString = (IValueConverter)App.Current.Resources["LessonTypeToHeaderString"];
+                var headerText = new Binding { Path = ".", Converter = LessonTypeToHeaderString };
+
+                var lessonQuizHeader = new Label
+                {
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    TextColor = (Color)Application.Current.Resources["WhiteColor"],
+                    HorizontalOptions = LayoutOptions.StartAndExpand
+                };
+                // The header's background comes from the row item's QuizSelectionColor.
+                var backGraphBinding = new Binding { Path = nameof(CourseItem.QuizSelectionColor) };
+                lessonQuizHeader.SetBinding(Label.BackgroundColorProperty, backGraphBinding);
+                lessonQuizHeader.SetBinding(Label.TextProperty, headerText);
+                var showQuizBinding = (IValueConverter)App.Current.Resources["ShowQuizIndicationLabel"];
+                var isVisbleBinding = new Binding { Path = ".", Converter = showQuizBinding };
+                // Visibility and accessibility use the same converter, so a hidden header is not
+                // announced.
+                lessonQuizHeader.SetBinding(Label.IsVisibleProperty, isVisbleBinding);
+
+                var isAccessibleBinding = new Binding { Path = ".", Converter = showQuizBinding };
+                lessonQuizHeader.SetBinding(AutomationProperties.IsInAccessibleTreeProperty, isAccessibleBinding);
+                lessonQuizHeader.LineBreakMode = LineBreakMode.TailTruncation;
+                lessonQuizHeader.Margin = new Thickness(0);
+
+                indicationLayout.Children.Add(lessonQuizHeader);
+
+                var lessonTitle = new Label
+                {
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    VerticalTextAlignment = TextAlignment.Center,
+                    VerticalOptions = LayoutOptions.CenterAndExpand
+                };
+                lessonTitle.SetBinding(Label.TextProperty, new Binding { Path = nameof(CourseItem.Title) });
+                lessonTitle.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
+                var highLightSelectedItemFont = new Binding { Path = nameof(CourseItem.IsHighlightSelectedItem), Converter = (IValueConverter)App.Current.Resources["highLightSelectedLessonFont"] };
+                lessonTitle.SetBinding(Label.FontAttributesProperty, highLightSelectedItemFont);
+                var converter = (IValueConverter)App.Current.Resources["highLightSelectedLesson"];
+                var titleColorBinding = new Binding { Path = nameof(CourseItem.IsHighlightSelectedItem), Converter = converter };
+                lessonTitle.SetBinding(Label.TextColorProperty, titleColorBinding);
+                lessonTitle.HorizontalOptions = LayoutOptions.StartAndExpand;
+                // Fixed height keeps wrapped titles within the 80-high row.
+                lessonTitle.HeightRequest = 35;
+                lessonTitle.LineBreakMode = LineBreakMode.WordWrap;
+                lessonTitle.Margin = new Thickness(0);
+                indicationLayout.Children.Add(lessonTitle);
+                grid.Children.Add(indicationLayout, 3, 0);
+
+                var tickToDonwloadedVideo = new FFImageLoading.Svg.Forms.SvgCachedImage()
+                {
+                    WidthRequest = 25,
+                    HeightRequest = 25,
+                    Margin = new Thickness(0, 0, 20, 0),
+                    Aspect = Aspect.AspectFit,
+                    Source = "resource://ValdaRen.Images.downloaded_lesson.svg",
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    BackgroundColor = Color.Yellow
+                };
+                var showLocalLessonIndicatorConverter = Application.Current.Resources["showLocalLessonIndicator"] as IValueConverter;
+                var showLocalLessonIndicator = new Binding { Path = "LessonData", Converter = showLocalLessonIndicatorConverter };
+                // Visibility and accessibility both depend on LessonData, so the tick is announced
+                // only when shown.
+                tickToDonwloadedVideo.SetBinding(VisualElement.IsVisibleProperty, showLocalLessonIndicator);
+
+                var showLocalLessonIndicatorConverterAccessible = Application.Current.Resources["showLocalLessonIndicator"] as IValueConverter;
+                var showLocalLessonIndicatorAccessible = new Binding { Path = "LessonData", Converter = showLocalLessonIndicatorConverterAccessible };
+                tickToDonwloadedVideo.SetBinding(AutomationProperties.IsInAccessibleTreeProperty, showLocalLessonIndicatorAccessible);
+                var downloadedString = new TranslateExtension { Text = nameof(AppResource.Downloaded) };
+                // Resolves the translated text once, when each cell is created.
+                tickToDonwloadedVideo.SetValue(AutomationProperties.HelpTextProperty, downloadedString.ProvideValue(null));
+                grid.Children.Add(tickToDonwloadedVideo, 4, 0);
+
+                var viewCell = new ViewCell { View = grid };
+                // Each created cell subscribes, so the handler runs whenever a recycled cell gets
+                // a new item.
+                viewCell.BindingContextChanged += ViewCellBindingContextChanged;
+                return viewCell;
+            });
+            return groupDataTemplate;
         }
     }
 }
