@@ -1,0 +1,25 @@
+using System;
+using System.Globalization;
+using ValdaRen.Helpers;
+using Xamarin.Forms;
+
+namespace ValdaRen.View.Converters
+{
+    public class JobApplyToBooleanConverter : IValueConverter
+    {
+        #region IValueConverter
+        /// <summary>
+        /// True while the job is not applied, so it can still be applied to.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ConversionHelper.ConvertValue<int>(value) == ConversionHelper.ConvertValue<int>(EnumHelper.JobApplyStatus.NotApplied);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Globalization;
+using ValdaRen.Helpers;
+using Xamarin.Forms;
+
+namespace ValdaRen.View.Converters
+{
+    public class ShowLessonNumberForIncompleteLessons : IValueConverter
+    {
+        #region IValueConverter
+        /// <summary>
+        /// True while the completion percentage is below 100, when the row shows its number instead of the tick.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ConversionHelper.ConvertValue<double>(value) < 100;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+        #endregion
+    }
+}
