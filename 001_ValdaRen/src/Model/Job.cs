@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using Xamarin.Forms;
@@ -118,5 +119,19 @@ namespace ValdaRen.Model
         /// </summary>
         public int applyStatus { get; set; }
         public Job jobData { get; set; }
+    }
+
+    /// <summary>
+    /// The body of a job application: the job posting applied for.
+    /// </summary>
+    public class ApplyJobRequestParam
+    {
+        public ApplyJobRequestParam(int jobId)
+        {
+            JobPosting = "urn:li:jobPosting:" + jobId;
+        }
+
+        [JsonProperty("jobPosting")]
+        public string JobPosting { get; set; }
     }
 }
