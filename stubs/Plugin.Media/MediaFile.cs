@@ -28,18 +28,19 @@ namespace Plugin.Media.Abstractions
     public enum PhotoSize
     {
         Full,
+        /// <summary>A quarter of the full size.</summary>
         Small
     }
 
     public class StoreCameraMediaOptions
     {
-        public int CompressionQuality { get; set; } = 100;
+        public int CompressionQuality { get; set; }
         public PhotoSize PhotoSize { get; set; }
     }
 
     public class PickMediaOptions
     {
-        public int CompressionQuality { get; set; } = 100;
+        public int CompressionQuality { get; set; }
         public PhotoSize PhotoSize { get; set; }
     }
 }
