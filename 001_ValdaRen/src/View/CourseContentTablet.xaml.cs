@@ -338,7 +338,7 @@ namespace ValdaRen.View
 
                 // When the lesson file's extension fails checkFileFormat, the platform video is
                 // paused before the certificate popup covers it.
-                if (!UtilityHelper.checkFileFormat(fileName.Substring(fileName.LastIndexOf(".") + 1)))
+                if (!UtilityHelper.CheckFileFormat(fileName.Substring(fileName.LastIndexOf(".") + 1)))
                 {
                     DependencyService.Get<Manager.IOpenUrl>().PauseVideo();
                 }

@@ -83,7 +83,7 @@ namespace ValdaRen.View
             }
             catch (Exception exception)
             {
-                ErrorManager.ExceptionHandler.HandleException("Error on CourseView.CourseListView_ItemTapped ", exception);
+                Manager.ErrorManager.ExceptionHandler.HandleException("Error on CourseView.CourseListView_ItemTapped ", exception);
             }
         }
 
@@ -240,7 +240,7 @@ namespace ValdaRen.View
             }
             catch (Exception ex)
             {
-                ErrorManager.ExceptionHandler.HandleException("Error in CourseView.OnSizeAllocated(): ", ex);
+                Manager.ErrorManager.ExceptionHandler.HandleException("Error in CourseView.OnSizeAllocated(): ", ex);
             }
 
         }
@@ -296,9 +296,9 @@ namespace ValdaRen.View
 
 		void UpdateCourseAvailableStatus(object sender, ViewEventArgs<string> eventArgs)
 		{
-			if (eventArgs.Status == ResponseStatus.Ok)
+			if (eventArgs.Status == EnumHelper.Status.Success)
 			{
-				// Only an Ok status records the load time that OnAppearing uses to decide whether
+				// Only a Success status records the load time that OnAppearing uses to decide whether
 				// to refetch.
 				callTime = DateTime.Now;
 			}

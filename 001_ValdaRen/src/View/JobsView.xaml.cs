@@ -123,10 +123,10 @@ namespace ValdaRen.View
 
         void UpdateJobAvailableStatus(object sender, ViewEventArgs<String> viewEventArgs)
         {
-            if (viewEventArgs.Status == JobsViewModel.JobAvailabilityStatus.AVAILABLE)
+            if (viewEventArgs.Status == EnumHelper.Status.Success)
             {
                 callTime = DateTime.Now;
-                // Unsubscribed after the first AVAILABLE result, so callTime is set at most once
+                // Unsubscribed after the first Success result, so callTime is set at most once
                 // by this handler.
                 jobsViewModel.IsJobAvailableUpdate -= UpdateJobAvailableStatus;
             }
