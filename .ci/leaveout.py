@@ -18,8 +18,11 @@ def parse(t):
     return ent
 def write(ent):
     t = read()
-    body = "\n".join(f'    <{k} Remove="{p}" /> <!-- {r} -->' for p,(k,r) in sorted(ent.items()))
-    block = f'{BEGIN}\n  <ItemGroup Label="Leave-out list: first-commit files not in the build, each with why" Condition="{COND}">\n{body}\n  </ItemGroup>\n  {END}'
+    line = lambda p,k,r: f'    <{k} Remove="{p}" /> <!-- {r} -->'
+    perm = "\n".join(line(p,k,r) for p,(k,r) in sorted(ent.items()) if not r.startswith('does not compile yet'))
+    pend = "\n".join(line(p,k,r) for p,(k,r) in sorted(ent.items()) if r.startswith('does not compile yet'))
+    block = (f'{BEGIN}\n  <ItemGroup Label="Leave-out list: first-commit files not in the build, each with why">\n{perm}\n  </ItemGroup>\n'
+             f'  <ItemGroup Label="Leave-out list, pending: first-commit files that do not compile yet" Condition="{COND}">\n{pend}\n  </ItemGroup>\n  {END}')
     if BEGIN in t:
         t = re.sub(re.escape(BEGIN)+r'.*?'+re.escape(END), lambda m: block, t, flags=re.S)
     else:
@@ -46,7 +49,7 @@ def rel(f):
 ent = parse(read())
 if reset:
     ent = {p:v for p,v in ent.items() if not v[1].startswith('does not compile yet')}
-    write(ent)
+write(ent)
 for it in range(60):
     rc, errs, out = build()
     if rc == 0 and not errs:
