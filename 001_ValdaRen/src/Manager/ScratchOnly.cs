@@ -1,0 +1,1 @@
+namespace ValdaRen.Manager.ServiceManager { class ApplyJobRequestParam { public ApplyJobRequestParam(int id) { } } }
