@@ -25,6 +25,12 @@ namespace ValdaRen.View
         public event EventHandler<int> CheckedChanged;
 
         /// <summary>
+        /// Set while SelectedIndex checks and unchecks the buttons, so those changes are not taken
+        /// for the user's.
+        /// </summary>
+        private bool isApplyingSelectedIndex;
+
+        /// <summary>
         /// The buttons built from ItemsSource, in its order; each one's Id is its index.
         /// </summary>
         public ObservableCollection<CustomRadioButton> Items { get; } = new ObservableCollection<CustomRadioButton>();
@@ -79,6 +85,7 @@ namespace ValdaRen.View
         static void HandleSelectedIndexPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             BindableRadioGroup radioGroup = (BindableRadioGroup)bindable;
+            radioGroup.isApplyingSelectedIndex = true;
             foreach (CustomRadioButton radioButton in radioGroup.Items)
             {
                 bool isSelected = radioButton.Id == (int)newValue;
@@ -87,16 +94,21 @@ namespace ValdaRen.View
                     radioButton.Checked = isSelected;
                 }
             }
+            radioGroup.isApplyingSelectedIndex = false;
         }
 
         /// <summary>
         /// Checking a button unchecks the others and selects it; unchecking the selected one
         /// leaves the group with no selection. CheckedChanged is raised only for a new
-        /// selection, not when SelectedIndex itself checked the button.
+        /// selection made on a button, not when SelectedIndex itself checks one.
         /// </summary>
         void OnButtonCheckedChanged(object sender, bool isChecked)
         {
             CustomRadioButton radioButton = (CustomRadioButton)sender;
+            if (isApplyingSelectedIndex)
+            {
+                return;
+            }
             if (isChecked && radioButton.Id != SelectedIndex)
             {
                 SelectedIndex = radioButton.Id;
