@@ -10,7 +10,7 @@ namespace ValdaRen.View.Converters
     {
         #region IValueConverter
         /// <summary>
-        /// Tells the screen reader where the menu row stands in the list passed as parameter, e.g. "2" + InListText + "4" + ItemsText, followed by the double-tap-to-activate hint.
+        /// Tells the screen reader where the menu row stands in the list passed as parameter, e.g. "2 In list, 4 items. " followed by the double-tap-to-activate hint.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -21,7 +21,7 @@ namespace ValdaRen.View.Converters
                 return string.Empty;
             }
             int index = items.FindIndex(item => (item as ValdaRen.Model.Menu)?.Title == value as string);
-            return (index + 1).ToString(CultureInfo.CurrentCulture) + AccessibilityResource.InListText + items.Count.ToString(CultureInfo.CurrentCulture) + AccessibilityResource.ItemsText + AccessibilityResource.DoubleTapToActivateHelpText;
+            return (index + 1).ToString(CultureInfo.CurrentCulture) + " " + AccessibilityResource.InListText + items.Count.ToString(CultureInfo.CurrentCulture) + AccessibilityResource.ItemsText + AccessibilityResource.DoubleTapToActivateHelpText;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -11,7 +11,7 @@ namespace ValdaRen.View.Converters
     {
         #region IValueConverter
         /// <summary>
-        /// Tells the screen reader where the field stands in the list passed as parameter, e.g. "2" + InListText + "5" + ItemsText, followed by the double-tap-to-edit hint.
+        /// Tells the screen reader where the field stands in the list passed as parameter, e.g. "2 In list, 5 items. Double tap to edit".
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -22,7 +22,7 @@ namespace ValdaRen.View.Converters
                 return string.Empty;
             }
             int index = items.FindIndex(item => (item as UserProfileItem)?.Name == value as string);
-            return (index + 1).ToString(CultureInfo.CurrentCulture) + AccessibilityResource.InListText + items.Count.ToString(CultureInfo.CurrentCulture) + AccessibilityResource.ItemsText + AccessibilityResource.DoubleTapToEditHelpText;
+            return (index + 1).ToString(CultureInfo.CurrentCulture) + " " + AccessibilityResource.InListText + items.Count.ToString(CultureInfo.CurrentCulture) + AccessibilityResource.ItemsText + AccessibilityResource.DoubleTapToEditHelpText;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
