@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -230,6 +231,15 @@ namespace ValdaRen.ViewModel
                 IsLoading = false;
                 if (status == EnumHelper.Status.Success)
                 {
+                    // A first name filled in here replaces the blank greeting on the courses page
+                    // and in the menu, as the profile edit popup does.
+                    string firstName = missingMandatoryFields.FirstOrDefault(x => x.MappingId == (int)EnumHelper.ProfileFields.FirstName)?.Value?.ToString();
+                    if (!string.IsNullOrEmpty(firstName))
+                    {
+                        string userFirstName = string.Format(CultureInfo.InvariantCulture, "{0} {1}!", AppResource.Hi, firstName);
+                        CoursesViewModelLocator.CoursesViewModel.SetUserFirstName(userFirstName);
+                        ((MasterView)((MasterDetailsView)Application.Current.MainPage).Master)?.UpdateUserName(userFirstName);
+                    }
                     popupView.ClosePopup();
                     return;
                 }
