@@ -2,14 +2,12 @@ using System.Collections.Generic;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using ValdaRen.Helpers;
-using ValdaRen.InterfaceMethod;
 using ValdaRen.Resource;
-using ValdaRen.View.InputView;
 using Xamarin.Forms;
 
 namespace ValdaRen.View
 {
-    public partial class CourseContentTablet : BaseContentView, ITrackEventListener, ViewUpdateListener
+    public partial class CourseContentTablet : BaseContentView, ITrackEventListener, IViewUpdateListener
     {
         /// <summary>
         /// Builds the row template for the lesson list. Every lookup runs inside the DataTemplate

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using ValdaRen.CoursesViewModelLocator;
+using static ValdaRen.CoursesViewModelLocator;
 using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
@@ -248,6 +248,18 @@ namespace ValdaRen.Manager.ClientManager
         private bool TokenRefreshRequired(Exception ex)
         {
             return loginObject.TokenRefreshRequired(ex);
+        }
+
+        public void SetCourseDetails(Course course, int OrganizationValue)
+        {
+            try
+            {
+                DBAbstractionLayer.Instance().GetDefaultDB().SetCourseDetails(course, OrganizationValue);
+            }
+            catch (DBManagerError e)
+            {
+                throw;
+            }
         }
 
         public void SetCourseDetails(List<Course> courses, int OrganizationValue)

@@ -1,5 +1,4 @@
 using ValdaRen.Helpers;
-using ValdaRen.ManagerInterfaces;
 using ValdaRen.Model;
 using System;
 using System.Collections.Generic;
@@ -92,6 +91,13 @@ namespace ValdaRen.Manager.DBManager
         /// <summary>
         /// The false flag marks a normal save; DeleteDownloadedLesson passes true for its reset.
         /// </summary>
+        /// <summary>
+        /// Sets the lesson complete.
+        /// </summary>
+        public void SetLessonComplete()
+        {
+        }
+
         public void SetLessonDetails(Lesson Lesson, int lessonId)
         {
             try
