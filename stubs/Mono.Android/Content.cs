@@ -571,4 +571,10 @@ namespace Android.Runtime
         public string FullName { get; }
         public bool IsApplication { get; set; }
     }
+
+    /// <summary>Fixes up library resource ids at run time on a phone; the app's ids here are final.</summary>
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues() { }
+    }
 }

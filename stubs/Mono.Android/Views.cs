@@ -409,3 +409,12 @@ namespace Xamarin.Android.Net
     {
     }
 }
+
+namespace Android.Text.Method
+{
+    /// <summary>Moves through the links of a text view (002 imports the namespace only).</summary>
+    public class LinkMovementMethod : Java.Lang.Object
+    {
+        public static LinkMovementMethod Instance { get; } = new LinkMovementMethod();
+    }
+}

@@ -4,6 +4,8 @@ using Android.Views.Accessibility;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ResolutionGroupName("Effects")]
+[assembly: ExportEffect(typeof(ValdaRen.Droid.CustomEffects.FocusEffect), "FocusEffect")]
 namespace ValdaRen.Droid.CustomEffects
 {
     /// <summary>

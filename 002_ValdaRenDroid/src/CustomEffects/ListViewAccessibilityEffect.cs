@@ -3,6 +3,7 @@ using ValdaRen.Droid.CustomEffects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportEffect(typeof(ListViewAccessibilityEffect), "ListViewAccessibilityEffect")]
 namespace ValdaRen.Droid.CustomEffects
 {
     /// <summary>

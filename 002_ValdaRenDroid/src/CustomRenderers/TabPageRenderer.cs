@@ -12,7 +12,6 @@ using Xamarin.Forms.Platform.Android;
 using Android.Content.Res;
 using ValdaRen.Helpers;
 using ValdaRen.Droid;
-using DisplayMetricsHelper = ValdaRen.Droid.Helpers.DisplayMetricsHelper;
 
 namespace ValdaRen.Droid.CustomRenderers
 {

@@ -7,6 +7,7 @@ using ValdaRen.Manager;
 using System;
 using System.Collections.Generic;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.AppCenterAnalyticsService))]
 namespace ValdaRen.Droid.Util
 {
     public class AppCenterAnalyticsService : IAppCenterAnalyticsService

@@ -6,6 +6,7 @@ using ValdaRen.Manager;
 using System;
 using System.Collections.Generic;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.AppCenterSDK_Android))]
 namespace ValdaRen.Droid.Util
 {
     public class AppCenterSDK_Android : IAppCenterAnalytics

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Xamarin.Android.Net;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.AppInformation_Android))]
 namespace ValdaRen.Droid.Util
 {
     /// <summary>
@@ -203,7 +204,7 @@ namespace ValdaRen.Droid.Util
                 {
                     context = Android.App.Application.Context;
                 }
-                animatorDurationScale = Settings.Global.GetFloat(context.ContentResolver, Settings.Global.AnimatorDurationScale, 0);
+                animatorDurationScale = Android.Provider.Settings.Global.GetFloat(context.ContentResolver, Android.Provider.Settings.Global.AnimatorDurationScale, 0);
             }
             catch (Exception)
             {

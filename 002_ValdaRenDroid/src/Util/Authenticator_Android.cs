@@ -6,6 +6,7 @@ using ValdaRen.Droid.Util;
 using ValdaRen.Helpers;
 using ValdaRen.Model.ExternalAuthentication;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.Authenticator_Android))]
 namespace ValdaRen.Droid.Util
 {
     public class Authenticator_Android : IAuthenticator

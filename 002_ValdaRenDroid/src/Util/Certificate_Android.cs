@@ -32,7 +32,7 @@ namespace ValdaRen.Droid.Util
     /// notificationManager and progress fields are reset by each download, so one instance serves
     /// one download at a time.
     /// </summary>
-    class Certificate_Android : ICertificate
+    class Certificate_Android : ICertificate, IFileManager
     {
         NotificationManagerCompat notificationManager;
         NotificationCompat.Builder builder;
@@ -123,6 +123,14 @@ namespace ValdaRen.Droid.Util
             }
 
             return downloadResult;
+        }
+
+        /// <summary>
+        /// The certificate download as IFileManager asks for it; the result is not waited for.
+        /// </summary>
+        void IFileManager.DownloadCertificate(string url, string fileName, int courseId)
+        {
+            DownloadCertificate(url, fileName, courseId);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace ValdaRen.Droid.Util
     {
         internal Activity Activity;
         internal WebView Webview;
-        internal View frameLayoutView;
+        internal Android.Views.View frameLayoutView;
 
 
         public CustomWebChromeClient(Activity activityArg, WebView webviewArg)
@@ -28,7 +28,7 @@ namespace ValdaRen.Droid.Util
             Activity.RequestedOrientation = ScreenOrientation.Unspecified; // For landscape change while video full screen
         }
 
-        public override void OnShowCustomView(View view, ICustomViewCallback callback)
+        public override void OnShowCustomView(Android.Views.View view, ICustomViewCallback callback)
         {
             base.OnShowCustomView(view, callback);
             // add webview to our framelayout

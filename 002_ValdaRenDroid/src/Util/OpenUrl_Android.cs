@@ -25,6 +25,7 @@ using Xamarin.Forms;
 using Environment = System.Environment;
 using Path = System.IO.Path;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.OpenUrl_Android))]
 namespace ValdaRen.Droid.Util
 {
     internal class OpenUrl_Android : IOpenUrl

@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Environment = Android.OS.Environment;
 using Locale = Java.Util.Locale;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.PlatformCultureInfo))]
 namespace ValdaRen.Droid.Util
 {
     internal class PlatformCultureInfo : ICultureInfo

@@ -5,6 +5,7 @@ using System.IO;
 using Android.OS;
 using ValdaRen.Helpers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.SQLite_Android))]
 namespace ValdaRen.Droid.Util
 {
     internal class SQLite_Android : ISQLite

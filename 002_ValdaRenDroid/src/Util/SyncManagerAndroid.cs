@@ -3,6 +3,7 @@ using Android.Content;
 using Android.OS;
 using ValdaRen.Manager;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.SyncManagerAndroid))]
 namespace ValdaRen.Droid.Util
 {
     public class SyncManagerAndroid : ISyncManager

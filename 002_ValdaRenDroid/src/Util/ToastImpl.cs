@@ -2,6 +2,7 @@ using Android.App;
 using Android.Widget;
 using ValdaRen.Manager;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.ToastImpl))]
 namespace ValdaRen.Droid.Util
 {
     internal class ToastImpl : IToastImpl

@@ -5,6 +5,7 @@ using Microsoft.AppCenter.Crashes;
 using System;
 using Xamarin.Auth;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValdaRen.Droid.Util.WebRedirectAuthenticator_Android))]
 namespace ValdaRen.Droid.Util
 {
     public class WebRedirectAuthenticator_Android : IWebRedirectAuthenicator
