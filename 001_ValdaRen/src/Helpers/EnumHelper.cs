@@ -72,7 +72,7 @@ namespace ValdaRen.Helpers
         public enum Action
         {
             /// <summary>
-            /// Sequential ids from 0 to 16. New actions go at the end so that existing numbers keep
+            /// Sequential ids from 0 to 18. New actions go at the end so that existing numbers keep
             /// their meaning.
             /// </summary>
             CourseEnrollment = 0,
@@ -92,6 +92,8 @@ namespace ValdaRen.Helpers
             CourseAnnouncement = 14,
             GroupAnnouncement = 15,
             GroupCourseAdded = 16,
+            NewLessonGraded = 17,
+            NewQuizGraded = 18,
         }
         /// <summary>
         /// Entity enum
@@ -199,7 +201,14 @@ namespace ValdaRen.Helpers
             xlsx,
             pdf,
             epub,
-            html
+            html,
+            zip,
+            /// <summary>
+            /// Kinds of file rather than extensions, for the platform viewers.
+            /// </summary>
+            None,
+            Text,
+            Image
         }
         /// <summary>
         /// Profile fields enum
@@ -283,7 +292,18 @@ namespace ValdaRen.Helpers
         }
         public enum LessonMode {
             ViewLesson,
-            DownloadLesson
+            DownloadLesson,
+            DownloadWithNotification
+        }
+        /// <summary>
+        /// Parent client class types, set as ViewEventArgs.ParentId.
+        /// </summary>
+        public enum ParentClientClassTypes
+        {
+            /// <summary>
+            /// Starts at 1, so it differs from the 0 that the other managers set.
+            /// </summary>
+            ClientCourseManager = 1
         }
     }
 }

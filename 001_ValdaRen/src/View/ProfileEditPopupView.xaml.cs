@@ -7,7 +7,6 @@ using ValdaRen.Helpers;
 using ValdaRen.Manager.ErrorManager;
 using ValdaRen.Model;
 using ValdaRen.Resource;
-using ValdaRen.View.Cells;
 using ValdaRen.ViewModel;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
@@ -40,6 +39,7 @@ namespace ValdaRen.View
 
         public async void ClosePopup(bool status)
         {
+            MessagingCenter.Send<ProfileEditPopupView, bool>(this, "messageRefreshProfileData", status);
             var topMostPopup = PopupNavigation.Instance.PopupStack.LastOrDefault();
 
             if (topMostPopup != null)

@@ -4,6 +4,7 @@ using ValdaRen.Manager;
 using ValdaRen.Manager.ClientManager;
 using ValdaRen.Manager.ServiceManager;
 using ValdaRen.Model;
+using ValdaRen.Model.T;
 using ValdaRen.View;
 using ValdaRen.View.ContentViews;
 using Plugin.Connectivity;
@@ -237,7 +238,7 @@ namespace ValdaRen.ViewModel
 
         public async void getCourseItem(Course courseObj)
         {
-            List<CourseItem> c = await ServiceAbstractionLayer.Instance().GetDefaultService().GetAllCourseContent(courseObj);
+            List<CourseItem> c = (await ServiceAbstractionLayer.Instance().GetDefaultService().GetAllCourseContent(courseObj))?.CourseItems;
 
             ViewEventArgs<CourseItem> response = new ViewEventArgs<CourseItem>();
 
@@ -312,7 +313,7 @@ namespace ValdaRen.ViewModel
                             //Delete all temp user images
                             DeleteTempUserImagesForExam();
                         }
-                        ExamQuizView examQuizView = new ExamQuizView(examQuiz, courseName);
+                        ExamQuizView examQuizView = new ExamQuizView(examQuiz, courseName, CertificateAvailable);
 
                         // The actual start is deferred until the user confirms in ExamQuizView.
                         // With audit on, the picture instructions screen is shown first.

@@ -1166,7 +1166,7 @@ namespace ValdaRen.Manager.DBManager
             string queryString = "SELECT * FROM Lesson WHERE lesson.isLocal = ?";
             try
             {
-                LessonList = database.Query<Lesson>(queryString, (int)EnumHelper.LessonStatus.Downloaded);
+                LessonList = database.Query<Lesson>(queryString, (int)EnumHelper.LessonStatus.Local);
             }
             catch (Exception ex)
             {
@@ -2782,7 +2782,7 @@ namespace ValdaRen.Manager.DBManager
             {
                 // CreatedBy -1 marks notifications that did not come from an admin. The
                 // announcement filter applies only when asked for.
-                notificationList = database.Table<Notification>().Where(notification => notification.Status == (int)EnumHelper.NotificationStatus.New
+                notificationList = database.Table<Notification>().Where(notification => notification.Status == (int)EnumHelper.NotificationStatus.Unread
                 && (!adminOnlyNotifications || notification.CreatedBy != -1)
                 && (!retrieveAnnouncementsOnly || notification.Type == (int)EnumHelper.NotificationType.Announcement)).ToList();
             }
@@ -2837,6 +2837,35 @@ namespace ValdaRen.Manager.DBManager
                 {
                     insert("Notification", notification);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Deletes the given notifications by primary key in one transaction.
+        /// </summary>
+        public void DeleteNotifications(List<Notification> notificationDeleteList)
+        {
+            if (notificationDeleteList == null)
+            {
+                return;
+            }
+            try
+            {
+                lock (collisionLock)
+                {
+                    database.RunInTransaction(() =>
+                    {
+                        foreach (Notification notification in notificationDeleteList)
+                        {
+                            database.Delete(notification);
+                        }
+                    });
+                    database.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                HandleDBException("Error deleting notifications", ex);
             }
         }
 

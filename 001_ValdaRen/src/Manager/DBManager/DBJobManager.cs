@@ -1,5 +1,4 @@
 using ValdaRen.Helpers;
-using ValdaRen.ManagerInterfaces;
 using ValdaRen.Model;
 using System;
 using System.Collections.Generic;
@@ -64,6 +63,22 @@ namespace ValdaRen.Manager.DBManager
                 throw;
             }
             return jobList;
+        }
+
+        /// <summary>
+        /// The jobs stored on the device.
+        /// </summary>
+        public List<Job> GetAllDownloadedJobs()
+        {
+            return GetAllJobs();
+        }
+
+        /// <summary>
+        /// Stores one job; the course link comes with the job's own children.
+        /// </summary>
+        public void SetJobDetails(Job Job, int CourseValue)
+        {
+            SetJobDetails(new List<Job> { Job });
         }
 
         public void SetJobDetails(List<Job> JobList)
