@@ -5,7 +5,6 @@ using Android.Text.Method;
 using Com.ViewPagerIndicator;
 using ValdaRen.Droid.Util;
 using ValdaRen.Droid.CustomRenderers;
-using ValdaRen.Common;
 using ValdaRen.View.ContentViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ValdaRen.Droid.CustomRenderers;
 using ValdaRen.View.ContentViews;
-using ValdaRen.Common;
 
 [assembly: ExportRenderer(typeof(ValdaRen.View.ContentViews.CustomRadioButton), typeof(RadioButtonRenderer))]
 namespace ValdaRen.Droid.CustomRenderers

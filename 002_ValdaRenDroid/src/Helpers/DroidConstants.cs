@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Net;
 using ValdaRen.Helpers;
-using ValdaRen.Helpers.Json;
 using Org.Apache.Http.Conn;
 using System;
 using Uri = System.Uri;

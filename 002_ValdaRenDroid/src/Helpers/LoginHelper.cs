@@ -1,9 +1,7 @@
 using ValdaRen.Helpers;
-using ValdaRen.Helpers.Json;
 using ValdaRen.LocResources;
 using Microsoft.Identity.Client;
 using ValdaRen.Model;
-using ValdaRen.Helpers.Exceptions;
 
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 

@@ -4,7 +4,6 @@ using Android.Graphics;
 using ValdaRen.LocResources;
 using Android.Graphics.Drawables;
 using ValdaRen.Helpers;
-using ValdaRen.View.Pages.Others;
 
 namespace ValdaRen.Droid.Util
 {
