@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms' FormsAppCompatActivity: the activity that hosts the Xamarin.Forms
 // Application. It starts, sleeps and resumes the Application with the activity's lifecycle, passes the back
-// key to the shown page, and shows the pages' alerts and action sheets as Android dialogs.
+// key to the shown page, shows the pages (PagePresenter), and shows the pages' alerts and action sheets as Android dialogs.
 using System;
 using System.Linq;
 using Android.App;
@@ -13,6 +13,7 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : Activity
     {
         FormsApplication application;
+        PagePresenter presenter;
         bool started;
         bool paused;
 
@@ -20,6 +21,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             FormsApplication.SetCurrentApplication(application);
+            presenter = new PagePresenter(application);
+            presenter.Refresh();
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (sender, arguments) => ShowAlert(arguments));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (sender, arguments) => ShowActionSheet(arguments));
         }

@@ -1,0 +1,101 @@
+// Stand-in for what Xamarin.Forms' Android platform does to pages when it shows them: the pages on screen
+// (the top modal page, or the main page, down through navigation, tabbed and flyout pages) are
+// platform-enabled and get Appearing; pages that leave the screen get Disappearing.
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Android.OS;
+using FormsApplication = Xamarin.Forms.Application;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    sealed class PagePresenter
+    {
+        readonly FormsApplication application;
+        readonly HashSet<Page> watched = new HashSet<Page>();
+        List<Page> shown = new List<Page>();
+        bool refreshPosted;
+
+        public PagePresenter(FormsApplication application)
+        {
+            this.application = application;
+            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(FormsApplication.MainPage)) PostRefresh(); };
+            application.DescendantAdded += (s, e) => PostRefresh();
+            application.DescendantRemoved += (s, e) => PostRefresh();
+            application.ModalPushed += (s, e) => PostRefresh();
+            application.ModalPopped += (s, e) => PostRefresh();
+        }
+
+        /// <summary>The pages on screen, outermost first.</summary>
+        public IReadOnlyList<Page> Shown => shown;
+
+        void PostRefresh()
+        {
+            if (refreshPosted)
+                return;
+            refreshPosted = true;
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                refreshPosted = false;
+                Refresh();
+            });
+        }
+
+        /// <summary>Works out the pages on screen and tells those that come and go.</summary>
+        public void Refresh()
+        {
+            var mainPage = application.MainPage;
+            var now = new List<Page>();
+            if (mainPage != null)
+            {
+                var modalStack = mainPage.Navigation.ModalStack;
+                Collect(modalStack.Count > 0 ? modalStack.Last() : mainPage, now);
+            }
+
+            foreach (var page in Enumerable.Reverse(shown).Where(p => !now.Contains(p)).ToList())
+                page.SendDisappearing();
+            var before = shown;
+            shown = now;
+            foreach (var page in now)
+            {
+                page.IsPlatformEnabled = true;
+                if (watched.Add(page))
+                    page.PropertyChanged += OnPagePropertyChanged;
+            }
+            foreach (var page in now.Where(p => !before.Contains(p)))
+                page.SendAppearing();
+        }
+
+        void OnPagePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case "CurrentPage":
+                case "Detail":
+                case "Flyout":
+                case "Master":
+                case "IsPresented":
+                    PostRefresh();
+                    break;
+            }
+        }
+
+        static void Collect(Page page, List<Page> pages)
+        {
+            if (page == null || pages.Contains(page))
+                return;
+            pages.Add(page);
+            switch (page)
+            {
+                case FlyoutPage flyoutPage:
+                    if (flyoutPage.IsPresented)
+                        Collect(flyoutPage.Flyout, pages);
+                    Collect(flyoutPage.Detail, pages);
+                    break;
+                case IPageContainer<Page> container:
+                    Collect(container.CurrentPage, pages);
+                    break;
+            }
+        }
+    }
+}
