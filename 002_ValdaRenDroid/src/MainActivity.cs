@@ -88,9 +88,12 @@ namespace ValdaRen.Droid
             LoginHelper.SetAuthenticationAgentContinuationEventArgs(requestCode, resultCode, data);
         }
 
-        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+        /// <summary>
+        /// Back goes to the popup on top first; with none, to the page.
+        /// </summary>
+        public override void OnBackPressed()
         {
-            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            Rg.Plugins.Popup.Popup.SendBackPressed(base.OnBackPressed);
         }
 
         /// <summary>
