@@ -22,6 +22,13 @@ namespace Android.App
 
         internal static Application Current => (Application)Context;
 
+        /// <summary>The installed app: its private folders (files and settings) exist, as on a phone.</summary>
+        Application()
+        {
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create);
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create);
+        }
+
         public override Context ApplicationContext => this;
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
@@ -62,9 +69,11 @@ namespace Android.App
     /// </summary>
     public class Activity : ContextWrapper
     {
+        /// <summary>Android creates the app (Application.Context) and the main thread before any activity.</summary>
         public Activity()
         {
             Looper.PrepareMainLooper();
+            _ = Application.Context;
         }
 
         public Intent Intent { get; set; } = new Intent(Android.Content.Intent.ActionMain);

@@ -116,7 +116,8 @@ namespace Java.Util
 
         Locale(string name) { this.name = name; }
 
-        public static Locale Default => new Locale(CultureInfo.CurrentCulture.Name.Replace('-', '_'));
+        /// <summary>The culture's locale; the invariant culture stands for the system's default, en_US.</summary>
+        public static Locale Default => new Locale(CultureInfo.CurrentCulture.Name.Length == 0 ? "en_US" : CultureInfo.CurrentCulture.Name.Replace('-', '_'));
 
         public override string ToString() => name;
     }
