@@ -502,6 +502,20 @@ namespace Android.Content.Res
             return GetStringByName(name);
         }
 
+        /// <summary>A colour resource's value (Resources/values/colors.xml, "#RRGGBB" or "#AARRGGBB") as ARGB.</summary>
+        public int GetColor(int id)
+        {
+            var name = ResourceName("Color", id) ?? throw new NotFoundException("Color resource ID #0x" + id.ToString("x"));
+            var path = Path.Combine(AppContext.BaseDirectory, "Resources", "values", "colors.xml");
+            var value = File.Exists(path)
+                ? XDocument.Load(path).Root.Elements("color").Where(c => (string)c.Attribute("name") == name).Select(c => c.Value.Trim()).FirstOrDefault()
+                : null;
+            if (value == null || !value.StartsWith("#"))
+                throw new NotFoundException("Color resource " + name);
+            var argb = Convert.ToUInt32(value.Substring(1), 16);
+            return unchecked((int)(value.Length == 7 ? 0xFF000000 | argb : argb));
+        }
+
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable { Id = id };
 
         internal string GetStringByName(string name)

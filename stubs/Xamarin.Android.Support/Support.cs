@@ -69,7 +69,7 @@ namespace Android.Support.V4.Content
     public static class ContextCompat
     {
         /// <summary>The colour of a colour resource; the app's colours are those of Resources/values/colors.xml.</summary>
-        public static int GetColor(Context context, int id) => Android.Graphics.Color.Black.ToArgb();
+        public static int GetColor(Context context, int id) => context.Resources.GetColor(id);
     }
 }
 
