@@ -92,7 +92,7 @@ namespace ValdaRen.Manager.DBManager
         /// The false flag marks a normal save; DeleteDownloadedLesson passes true for its reset.
         /// </summary>
         /// <summary>
-        /// Sets the lesson complete.
+        /// Takes no lesson, like ClientLessonManager.SetLessonComplete, so it has nothing to store.
         /// </summary>
         public void SetLessonComplete()
         {
