@@ -1,1 +1,0 @@
-namespace ValdaRen.Manager.ServiceManager { class ApplyJobRequestParam { public ApplyJobRequestParam(int id) { } } }
