@@ -1,0 +1,125 @@
+// The phone: it creates MainActivity and takes it through its lifecycle as Android does, runs the main
+// thread's loop, and passes touch (tap, type, back) to the screen. The example and the tests drive it.
+using System;
+using System.Linq;
+using Android.App;
+using Android.OS;
+using Android.Widget;
+using ValdaRen.Droid;
+
+namespace ValdaRen.Example
+{
+    public sealed class Phone
+    {
+        public MainActivity Activity { get; private set; }
+
+        /// <summary>The last toast shown, until the next screen is read.</summary>
+        public string Toast { get; set; }
+
+        /// <summary>Starts the app as the launcher does: MainActivity through OnCreate, OnStart and OnResume.</summary>
+        public void Start(bool tablet = false)
+        {
+            Looper.PrepareMainLooper();
+            Android.App.Application.Context.Resources.SetTablet(tablet);
+            Android.Widget.Toast.ToastShown += text => Toast = text;
+            Activity = new MainActivity();
+            Activity.PerformCreate(null);
+            Activity.PerformStart();
+            Activity.PerformResume();
+            Settle();
+        }
+
+        /// <summary>The app goes to the background and stops, as when the user leaves it.</summary>
+        public void Stop()
+        {
+            Activity.PerformPause();
+            Activity.PerformStop();
+            Settle();
+        }
+
+        /// <summary>Runs the main thread until nothing has been due for the quiet time (or the limit passes).</summary>
+        public void Settle(int quietMillis = 300, int limitMillis = 15000)
+        {
+            var looper = Looper.MainLooper;
+            var start = DateTime.UtcNow;
+            var quietSince = DateTime.UtcNow;
+            while ((DateTime.UtcNow - start).TotalMilliseconds < limitMillis)
+            {
+                if (looper.RunNext(TimeSpan.FromMilliseconds(20)))
+                    quietSince = DateTime.UtcNow;
+                else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMillis)
+                    return;
+            }
+        }
+
+        /// <summary>The dialog on top of the screen, if one shows.</summary>
+        public static AlertDialog Dialog => Android.App.Dialog.Showing.OfType<AlertDialog>().LastOrDefault();
+
+        /// <summary>The screen as text: a dialog over the page, the page, and a toast.</summary>
+        public string Read()
+        {
+            var text = Screen.Render();
+            var dialog = Dialog;
+            if (dialog != null)
+            {
+                text += "-- dialog: " + dialog.Title + "\n" + (dialog.Message == null ? "" : dialog.Message + "\n");
+                foreach (var which in new[] { DialogButtonType.Positive, DialogButtonType.Neutral, DialogButtonType.Negative })
+                    if (dialog.GetButton((int)which) is Button button)
+                        text += "[button " + button.Text + "]\n";
+                foreach (var item in dialog.Items ?? new string[0])
+                    text += "[item " + item + "]\n";
+            }
+            if (Toast != null)
+                text += "-- toast: " + Toast + "\n";
+            return text;
+        }
+
+        /// <summary>Taps a control by AutomationId, x:Name or text; a dialog's button or item first when one shows.</summary>
+        public bool Tap(string what)
+        {
+            Toast = null;
+            var dialog = Dialog;
+            bool done;
+            if (dialog != null)
+            {
+                var button = new[] { DialogButtonType.Positive, DialogButtonType.Neutral, DialogButtonType.Negative }
+                    .Select(w => dialog.GetButton((int)w)).FirstOrDefault(b => b != null && b.Text == what);
+                int item = Array.IndexOf(dialog.Items ?? new string[0], what);
+                if (button != null)
+                    done = button.PerformClick();
+                else if (item >= 0)
+                {
+                    dialog.PerformItemClick(item);
+                    done = true;
+                }
+                else
+                    done = false;
+            }
+            else
+                done = Screen.Tap(what);
+            Settle();
+            return done;
+        }
+
+        /// <summary>Types into an entry found by AutomationId, x:Name or text, then presses return.</summary>
+        public bool Type(string what, string text)
+        {
+            Toast = null;
+            var done = Screen.Type(what, text);
+            Settle();
+            return done;
+        }
+
+        /// <summary>The hardware back button: closes a dialog, else goes to the activity.</summary>
+        public void Back()
+        {
+            Toast = null;
+            var dialog = Dialog;
+            if (dialog != null)
+                dialog.Cancel();
+            else
+                Activity.OnBackPressed();
+            Settle();
+        }
+    }
+}

@@ -1,0 +1,303 @@
+// The phone's screen and touch, as text: what the example (and the tests) read off the running app
+// and how they tap, type and go back, through Xamarin.Forms' own members.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Xamarin.Forms;
+
+namespace ValdaRen.Example
+{
+    public static class Screen
+    {
+        /// <summary>The page the user sees: the top popup, else the top modal page, else the shown page.</summary>
+        public static Page Top
+        {
+            get
+            {
+                var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
+                if (popups.Count > 0)
+                    return popups[popups.Count - 1];
+                var root = Application.Current?.MainPage;
+                if (root == null)
+                    return null;
+                var modal = root.Navigation.ModalStack;
+                return Shown(modal.Count > 0 ? modal[modal.Count - 1] : root);
+            }
+        }
+
+        static Page Shown(Page page)
+        {
+            switch (page)
+            {
+                case MasterDetailPage md: return md.IsPresented ? Shown(md.Master) : Shown(md.Detail);
+                case FlyoutPage fp: return fp.IsPresented ? Shown(fp.Flyout) : Shown(fp.Detail);
+                case NavigationPage nav: return nav.CurrentPage == null ? nav : Shown(nav.CurrentPage);
+                case TabbedPage tabs: return tabs.CurrentPage == null ? tabs : Shown(tabs.CurrentPage);
+                default: return page;
+            }
+        }
+
+        /// <summary>The screen as text: title, then each visible control with the name it can be tapped by.</summary>
+        public static string Render()
+        {
+            var page = Top;
+            if (page == null)
+                return "(no page)";
+            var sb = new StringBuilder();
+            sb.AppendLine("== " + (page.Title ?? page.GetType().Name) + " (" + page.GetType().Name + ")");
+            var root = Application.Current?.MainPage;
+            if (root is TabbedPage || (root as MasterDetailPage)?.Detail is NavigationPage nav && nav.CurrentPage is TabbedPage)
+            {
+                var tabs = root as TabbedPage ?? (TabbedPage)((NavigationPage)((MasterDetailPage)root).Detail).CurrentPage;
+                sb.AppendLine("tabs: " + string.Join(" | ", tabs.Children.Select(c => (c == tabs.CurrentPage ? "*" : "") + (c.Title ?? c.GetType().Name))));
+            }
+            foreach (var item in ToolbarItems(page))
+                sb.AppendLine("[toolbar " + (item.Text ?? "") + "]" + Id(item));
+            foreach (var (element, depth) in Controls(page))
+            {
+                var line = Describe(element);
+                if (line != null)
+                    sb.AppendLine(new string(' ', Math.Min(depth, 12)) + line);
+            }
+            return sb.ToString();
+        }
+
+        static IEnumerable<ToolbarItem> ToolbarItems(Page page)
+        {
+            for (Element e = page; e != null; e = e.Parent)
+                if (e is Page p)
+                    foreach (var item in p.ToolbarItems)
+                        yield return item;
+        }
+
+        static string Describe(Element e)
+        {
+            switch (e)
+            {
+                case Label l:
+                    var text = l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
+                    return string.IsNullOrWhiteSpace(text) ? (Tappable(l) ? "[tap]" + Id(l) : null) : (Tappable(l) ? "[tap " + text + "]" + Id(l) : text);
+                case Button b: return "[button " + b.Text + "]" + Id(b);
+                case ImageButton ib: return "[button]" + Id(ib);
+                case Entry en: return "[entry \"" + en.Text + "\" " + en.Placeholder + "]" + Id(en);
+                case Editor ed: return "[editor \"" + ed.Text + "\" " + ed.Placeholder + "]" + Id(ed);
+                case SearchBar sb: return "[search \"" + sb.Text + "\" " + sb.Placeholder + "]" + Id(sb);
+                case Switch sw: return "[switch " + (sw.IsToggled ? "on" : "off") + "]" + Id(sw);
+                case CheckBox cb: return "[check " + (cb.IsChecked ? "x" : " ") + "]" + Id(cb);
+                case ListView lv: return "[list]" + Id(lv);
+                case View v when Tappable(v): return "[tap]" + Id(v);
+                default: return null;
+            }
+        }
+
+        static bool Tappable(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+        static string Id(Element e)
+        {
+            var name = e.AutomationId ?? NameOf(e);
+            return name == null ? "" : " #" + name;
+        }
+
+        /// <summary>The x:Name an element has in the XAML class that holds it (XamlG keeps it as a field).</summary>
+        public static string NameOf(object element)
+        {
+            for (var e = element as Element; e != null; e = e.Parent)
+            {
+                if (e.GetType().Assembly == typeof(Page).Assembly)
+                    continue;
+                foreach (var f in e.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+                    if (typeof(BindableObject).IsAssignableFrom(f.FieldType) && ReferenceEquals(f.GetValue(e), element))
+                        return f.Name;
+            }
+            return null;
+        }
+
+        /// <summary>Every visible control under a page, rows of lists made from their templates.</summary>
+        public static IEnumerable<(Element, int)> Controls(Element root, int depth = 0)
+        {
+            if (root is VisualElement ve && !ve.IsVisible)
+                yield break;
+            if (root != null && !(root is Page))
+                yield return (root, depth);
+            if (root is ListView list)
+            {
+                foreach (var row in Rows(list))
+                    foreach (var c in Controls(row.View, depth + 1))
+                        yield return c;
+                yield break;
+            }
+            if (root is ItemsView items && !(root is CarouselView))
+            {
+                foreach (var row in ItemViews(items))
+                    foreach (var c in Controls(row, depth + 1))
+                        yield return c;
+                yield break;
+            }
+            if (root == null)
+                yield break;
+            foreach (var child in ((IElementController)root).LogicalChildren.ToList())
+                foreach (var c in Controls(child, depth + 1))
+                    yield return c;
+        }
+
+        public class Row
+        {
+            public int Group, Index;
+            public object Item;
+            public Cell Cell;
+            public View View => (Cell as ViewCell)?.View ?? CellText(Cell);
+        }
+
+        static View CellText(Cell cell)
+        {
+            if (cell is TextCell tc)
+                return new Label { Text = tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " / " + tc.Detail), BindingContext = tc.BindingContext };
+            return null;
+        }
+
+        /// <summary>The rows of a ListView: each item's cell from the list's own templates, bound to the item.</summary>
+        public static List<Row> Rows(ListView list)
+        {
+            var rows = new List<Row>();
+            if (list.ItemsSource == null)
+                return rows;
+            if (list.IsGroupingEnabled)
+            {
+                int g = 0;
+                foreach (var group in list.ItemsSource)
+                {
+                    if (list.GroupHeaderTemplate != null)
+                        rows.Add(new Row { Group = g, Index = -1, Item = group, Cell = Make(list.GroupHeaderTemplate, group, list) });
+                    int i = 0;
+                    foreach (var item in (IEnumerable)group)
+                        rows.Add(new Row { Group = g, Index = i++, Item = item, Cell = Make(list.ItemTemplate, item, list) });
+                    g++;
+                }
+            }
+            else
+            {
+                int i = 0;
+                foreach (var item in list.ItemsSource)
+                    rows.Add(new Row { Group = 0, Index = i++, Item = item, Cell = Make(list.ItemTemplate, item, list) });
+            }
+            return rows;
+        }
+
+        static readonly Dictionary<(ListView, object), Cell> cells = new Dictionary<(ListView, object), Cell>();
+
+        static Cell Make(DataTemplate template, object item, ListView list)
+        {
+            if (cells.TryGetValue((list, item), out var made))
+                return made;
+            if (template is DataTemplateSelector selector)
+                template = selector.SelectTemplate(item, list);
+            var cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
+            cell.BindingContext = item;
+            cell.Parent = list;
+            cells[(list, item)] = cell;
+            return cell;
+        }
+
+        static readonly Dictionary<(ItemsView, object), View> itemViews = new Dictionary<(ItemsView, object), View>();
+
+        static List<View> ItemViews(ItemsView items)
+        {
+            var views = new List<View>();
+            if (items.ItemsSource == null)
+                return views;
+            foreach (var item in items.ItemsSource)
+            {
+                if (!itemViews.TryGetValue((items, item), out var view))
+                {
+                    var template = items.ItemTemplate is DataTemplateSelector s ? s.SelectTemplate(item, items) : items.ItemTemplate;
+                    view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
+                    view.BindingContext = item;
+                    view.Parent = items;
+                    itemViews[(items, item)] = view;
+                }
+                views.Add(view);
+            }
+            return views;
+        }
+
+        /// <summary>Finds a visible control by AutomationId, x:Name or text (the first that fits), or a toolbar item.</summary>
+        public static object Find(string what)
+        {
+            var page = Top;
+            if (page == null)
+                return null;
+            var item = ToolbarItems(page).FirstOrDefault(t => t.AutomationId == what || t.Text == what || NameOf(t) == what);
+            if (item != null)
+                return item;
+            var all = Controls(page).Select(c => c.Item1).ToList();
+            return all.FirstOrDefault(e => e.AutomationId == what)
+                ?? all.FirstOrDefault(e => NameOf(e) == what)
+                ?? all.FirstOrDefault(e => TextOf(e) == what)
+                ?? all.FirstOrDefault(e => TextOf(e)?.Contains(what) == true);
+        }
+
+        static string TextOf(Element e) => e switch
+        {
+            Label l => l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text,
+            Button b => b.Text,
+            _ => null,
+        };
+
+        /// <summary>Taps a control as a finger would: a button's click, a tap gesture, a list row, a toolbar item.</summary>
+        public static bool Tap(string what)
+        {
+            var target = Find(what);
+            switch (target)
+            {
+                case null: return false;
+                case ToolbarItem t: ((IMenuItemController)t).Activate(); return true;
+                case Button b: b.SendClicked(); return true;
+                case ImageButton ib: ib.SendClicked(); return true;
+                case CheckBox cb: cb.IsChecked = !cb.IsChecked; return true;
+                case Switch sw: sw.IsToggled = !sw.IsToggled; return true;
+            }
+            // the nearest element up the tree that answers a tap: a gesture, else the list row that holds it
+            for (var e = target as Element; e != null; e = e.Parent)
+            {
+                if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
+                {
+                    if (tap.Command != null)
+                        tap.Command.Execute(tap.CommandParameter);
+                    else
+                        tap.SendTapped(v);
+                    return true;
+                }
+                if (e.Parent is ListView list)
+                {
+                    var row = Rows(list).FirstOrDefault(r => r.Cell == e);
+                    if (row != null && row.Index >= 0)
+                    {
+                        list.NotifyRowTapped(row.Group, row.Index, row.Cell);
+                        return true;
+                    }
+                }
+                if (e.Parent is CollectionView cv && cv.SelectionMode != SelectionMode.None)
+                {
+                    cv.SelectedItem = e.BindingContext;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>Types text into an entry, editor or search bar, then presses the keyboard's return key.</summary>
+        public static bool Type(string what, string text)
+        {
+            switch (Find(what))
+            {
+                case Entry en: en.Text = text; en.SendCompleted(); return true;
+                case SearchBar sb: sb.Text = text; sb.OnSearchButtonPressed(); return true;
+                case Editor ed: ed.Text = text; ed.SendCompleted(); return true;
+                default: return false;
+            }
+        }
+    }
+}
