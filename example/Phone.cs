@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using Android.App;
 using Android.OS;
+using Android.Content;
 using Android.Widget;
 using ValdaRen.Droid;
 
@@ -20,7 +21,7 @@ namespace ValdaRen.Example
         public void Start(bool tablet = false)
         {
             Looper.PrepareMainLooper();
-            Android.App.Application.Context.Resources.SetTablet(tablet);
+            Android.Content.Res.Resources.System.SetTablet(tablet);
             Android.Widget.Toast.ToastShown += text => Toast = text;
             Activity = new MainActivity();
             Activity.PerformCreate(null);

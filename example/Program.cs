@@ -16,19 +16,9 @@ namespace ValdaRen.Example
             phone.Start(Array.IndexOf(args, "--tablet") >= 0);
             Console.WriteLine(Help);
             string shown = null;
-            while (true)
+            while (!phone.Activity.IsFinishing)
             {
-                var screen = phone.Read();
-                if (screen != shown)
-                {
-                    Console.WriteLine();
-                    Console.Write(screen);
-                    shown = screen;
-                }
-                if (phone.Activity.IsFinishing)
-                    break;
-                Console.Write("> ");
-                var line = ReadLine(phone);
+                var line = ReadLine(phone, ref shown);
                 if (line == null || line.Trim() == "quit")
                     break;
                 line = line.Trim();
@@ -53,15 +43,32 @@ namespace ValdaRen.Example
                 Console.WriteLine("(nothing there to do that with)");
         }
 
-        /// <summary>Waits for a typed line while the main thread keeps running.</summary>
-        static string ReadLine(Phone phone)
+        /// <summary>Waits for a typed line while the main thread keeps running; shows the screen each time it changes.</summary>
+        static string ReadLine(Phone phone, ref string shown)
         {
             string line = null;
             bool read = false;
             var reader = new Thread(() => { line = Console.ReadLine(); read = true; }) { IsBackground = true };
             reader.Start();
-            while (!read)
-                Looper.MainLooper.RunNext(TimeSpan.FromMilliseconds(50));
+            var quiet = DateTime.UtcNow;
+            while (!read || (DateTime.UtcNow - quiet).TotalMilliseconds < 300)
+            {
+                if (Looper.MainLooper.RunNext(TimeSpan.FromMilliseconds(50)))
+                    quiet = DateTime.UtcNow;
+                else if ((DateTime.UtcNow - quiet).TotalMilliseconds >= 300)
+                {
+                    var screen = phone.Read();
+                    if (screen != shown)
+                    {
+                        Console.WriteLine();
+                        Console.Write(screen);
+                        Console.Write("> ");
+                        shown = screen;
+                    }
+                    if (phone.Activity.IsFinishing)
+                        return null;
+                }
+            }
             return line;
         }
     }

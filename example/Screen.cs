@@ -10,6 +10,8 @@ using Xamarin.Forms;
 
 namespace ValdaRen.Example
 {
+    using View = Xamarin.Forms.View;
+
     public static class Screen
     {
         /// <summary>The page the user sees: the top popup, else the top modal page, else the shown page.</summary>
@@ -129,7 +131,7 @@ namespace ValdaRen.Example
                         yield return c;
                 yield break;
             }
-            if (root is ItemsView items && !(root is CarouselView))
+            if (root is ItemsView items && !(root is Xamarin.Forms.CarouselView))
             {
                 foreach (var row in ItemViews(items))
                     foreach (var c in Controls(row, depth + 1))
