@@ -2,6 +2,7 @@
 // thread's loop, and passes touch (tap, type, back) to the screen. The example and the tests drive it.
 using System;
 using System.Linq;
+using System.Threading;
 using Android.App;
 using Android.OS;
 using Android.Content;
@@ -14,6 +15,8 @@ namespace ValdaRen.Example
     {
         public MainActivity Activity { get; private set; }
 
+        SynchronizationContext main;
+
         /// <summary>The last toast shown, until the next screen is read.</summary>
         public string Toast { get; set; }
 
@@ -21,6 +24,7 @@ namespace ValdaRen.Example
         public void Start(bool tablet = false)
         {
             Looper.PrepareMainLooper();
+            main = SynchronizationContext.Current;
             Android.Content.Res.Resources.System.SetTablet(tablet);
             Android.Widget.Toast.ToastShown += text => Toast = text;
             Activity = new MainActivity();
@@ -41,6 +45,8 @@ namespace ValdaRen.Example
         /// <summary>Runs the main thread until nothing has been due for the quiet time (or the limit passes).</summary>
         public void Settle(int quietMillis = 300, int limitMillis = 15000)
         {
+            // whichever thread touches the phone acts as its main thread: awaits come back to the main queue
+            SynchronizationContext.SetSynchronizationContext(main);
             var looper = Looper.MainLooper;
             var start = DateTime.UtcNow;
             var quietSince = DateTime.UtcNow;
@@ -78,6 +84,7 @@ namespace ValdaRen.Example
         /// <summary>Taps a control by AutomationId, x:Name or text; a dialog's button or item first when one shows.</summary>
         public bool Tap(string what)
         {
+            SynchronizationContext.SetSynchronizationContext(main);
             Toast = null;
             var dialog = Dialog;
             bool done;
@@ -105,6 +112,7 @@ namespace ValdaRen.Example
         /// <summary>Types into an entry found by AutomationId, x:Name or text, then presses return.</summary>
         public bool Type(string what, string text)
         {
+            SynchronizationContext.SetSynchronizationContext(main);
             Toast = null;
             var done = Screen.Type(what, text);
             Settle();
@@ -114,6 +122,7 @@ namespace ValdaRen.Example
         /// <summary>The hardware back button: closes a dialog, else goes to the activity.</summary>
         public void Back()
         {
+            SynchronizationContext.SetSynchronizationContext(main);
             Toast = null;
             var dialog = Dialog;
             if (dialog != null)
