@@ -15,7 +15,9 @@ namespace ValdaRen.Tests
     {
         public const string ServerUrl = "http://127.0.0.1:5080";
 
-        readonly Process server;
+        Process server;
+
+        string serverDll;
 
         public Phone Phone { get; } = new Phone();
 
@@ -29,13 +31,23 @@ namespace ValdaRen.Tests
             while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
                 root = Path.GetDirectoryName(root);
             var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-            var dll = Path.Combine(root, "stubs", "Server", "bin", config, "net10.0", "ValdaRen.Server.dll");
-            server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {ServerUrl}")
+            serverDll = Path.Combine(root, "stubs", "Server", "bin", config, "net10.0", "ValdaRen.Server.dll");
+            StartServer("--user", "asha");
+            Phone.Start();
+        }
+
+        /// <summary>Starts stubs/Server anew (its state is lost) with the given options, e.g. --user demo.</summary>
+        public void StartServer(params string[] options)
+        {
+            if (server != null)
             {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            });
-            server.OutputDataReceived += (s, e) => { };
+                server.Kill(true);
+                server.WaitForExit();
+            }
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var a in new[] { serverDll, "--urls", ServerUrl }.Concat(options))
+                info.ArgumentList.Add(a);
+            server = Process.Start(info);
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
             for (var until = DateTime.UtcNow.AddSeconds(30); ; Thread.Sleep(200))
@@ -43,7 +55,17 @@ namespace ValdaRen.Tests
                 try { using (new TcpClient("127.0.0.1", 5080)) break; }
                 catch (SocketException) when (DateTime.UtcNow < until) { }
             }
-            Phone.Start();
+        }
+
+        /// <summary>Brings the app to the courses tab, signing in from the language screen when it shows.</summary>
+        public string AtCourses()
+        {
+            Phone.Settle();
+            if (Phone.Read().Contains("#languageslistview"))
+                Phone.Tap("ContinueBtn");
+            for (int i = 0; i < 5 && !Phone.Read().Contains("#CourseListView"); i++)
+                Phone.Back();
+            return WaitFor("#CourseListView");
         }
 
         /// <summary>Runs the phone until the screen shows the text (or fails after the time).</summary>
