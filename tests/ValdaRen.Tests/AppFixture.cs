@@ -13,7 +13,10 @@ namespace ValdaRen.Tests
     /// </summary>
     public sealed class AppFixture : IDisposable
     {
-        public const string ServerUrl = "http://127.0.0.1:5080";
+        /// <summary>stubs/Server on a free port of this machine; app.config's BaseURL is pointed at it.</summary>
+        public readonly string ServerUrl;
+
+        readonly int port;
 
         Process server;
 
@@ -31,6 +34,14 @@ namespace ValdaRen.Tests
             while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
                 root = Path.GetDirectoryName(root);
             var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            ServerUrl = "http://127.0.0.1:" + port;
+            using (var appConfig = new StreamReader(typeof(App).Assembly.GetManifestResourceStream("ValdaRen.app.config")))
+                PCLAppConfig.ConfigurationManager.Initialise(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                    appConfig.ReadToEnd().Replace("http://127.0.0.1:5080", ServerUrl))));
             serverDll = Path.Combine(root, "stubs", "Server", "bin", config, "net10.0", "ValdaRen.Server.dll");
             StartServer("--user", "asha");
             Phone.Start();
@@ -52,7 +63,7 @@ namespace ValdaRen.Tests
             server.BeginErrorReadLine();
             for (var until = DateTime.UtcNow.AddSeconds(30); ; Thread.Sleep(200))
             {
-                try { using (new TcpClient("127.0.0.1", 5080)) break; }
+                try { using (new TcpClient("127.0.0.1", port)) break; }
                 catch (SocketException) when (DateTime.UtcNow < until) { }
             }
         }
