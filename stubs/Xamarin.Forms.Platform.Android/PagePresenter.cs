@@ -77,6 +77,11 @@ namespace Xamarin.Forms.Platform.Android
                 case "IsPresented":
                     PostRefresh();
                     break;
+                case "IsGestureEnabled":
+                    // the drawer locked closed closes, as Android's DrawerLayout does
+                    if (sender is FlyoutPage flyoutPage && !flyoutPage.IsGestureEnabled && flyoutPage.IsPresented)
+                        flyoutPage.IsPresented = false;
+                    break;
             }
         }
 

@@ -2,6 +2,7 @@ using Android.Webkit;
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using ValdaRen.Droid.Helpers;
 using ValdaRen.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -47,9 +48,9 @@ namespace ValdaRen.Droid.Util
         }
         public async Task<bool> ClearOfflineContent()
         {
-            // Offline content lives under "DrabeVan". Its files are deleted first, then the folder
-            // tree. Returns false if the folder is missing or deletion throws.
-            var downloadFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DrabeVan");
+            // Offline content lives under the private folder the downloads are written to. Its files
+            // are deleted first, then the folder tree. Returns false if the folder is missing or deletion throws.
+            var downloadFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DroidConstants.PrivateFolderName);
             if (Directory.Exists(downloadFolderPath))
             {
                 try
