@@ -4,6 +4,8 @@ using ValdaRen.Example;
 using ValdaRen.Helpers;
 using ValdaRen.LocResources;
 using ValdaRen.Manager;
+using ValdaRen.View;
+using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xunit;
 
@@ -58,6 +60,64 @@ namespace ValdaRen.Tests
             app.AtCourses();
         }
 
+
+        [Fact]
+        public void FirstTimeProfileIsAskedFieldByFieldSavedAndThePhotoTaken()
+        {
+            AtLanguages();
+            try
+            {
+                app.StartServer("--user", "demo");
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("#RegistrationFlowFirstName");
+                Assert.False(Enabled("ContinueBtn"));
+                app.Phone.Type("RegistrationFlowFirstName", "Dev");
+                Assert.True(Enabled("ContinueBtn"));
+                app.Phone.Tap("ContinueBtn");
+
+                app.Phone.Type("RegistrationFlowLastName", "Rao");
+                app.Phone.Type("RegistrationFlowLastName", "");
+                Assert.Contains(string.Format(AppResource.ProfileMandatoryFields, AppResource.LastName), app.Phone.Read());
+                Assert.False(Enabled("ContinueBtn"));
+                // typed key by key: the text is valid again from the second key
+                app.Phone.Type("RegistrationFlowLastName", "R");
+                app.Phone.Type("RegistrationFlowLastName", "Rao");
+                Assert.DoesNotContain(string.Format(AppResource.ProfileMandatoryFields, AppResource.LastName), app.Phone.Read());
+                app.Phone.Tap("ContinueBtn");
+                app.Phone.Type("RegistrationFlowEntryType", "E-7");
+                app.Phone.Tap("ContinueBtn");
+
+                // the dropdown opens its popup on focus; Done only on one of its values
+                Focus("RegistrationFlowDropDownType");
+                Assert.IsType<ProfileEditPopupView>(Screen.Top);
+                app.Phone.Type("DropdownEntry", "north");
+                Assert.False(Enabled("DonePickerBtn"));
+                app.Phone.Type("DropdownEntry", "No");
+                Assert.True(app.Phone.Tap("North"));
+
+                // saved with PUT v1/Profile, then the photo step
+                app.WaitFor("#RegistrationFlowTakePhoto");
+                var profile = ServerProfile();
+                Assert.Contains("\"Value\":\"Rao\"", profile);
+                Assert.Contains("\"Value\":\"North\"", profile);
+                Plugin.Media.CrossMedia.Current.PhotoPath = Path.Combine(app.Home, "me.png");
+                File.WriteAllBytes(Plugin.Media.CrossMedia.Current.PhotoPath, Convert.FromBase64String(
+                    "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+                app.Phone.Tap("RegistrationFlowTakePhoto");
+                app.Phone.Tap("RegistrationFlowSubmitButton");
+                app.WaitFor("#CourseListView");
+                app.WaitFor("Hi Dev!");
+                Assert.True(Settings.IsProfileCompleted);
+                Assert.Contains("/files/profile/", ServerProfile());
+            }
+            finally
+            {
+                Plugin.Media.CrossMedia.Current.PhotoPath = null;
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
         /// <summary>The language screen of a first run: signs out first when a user is signed in.</summary>
         string AtLanguages()
         {
@@ -78,6 +138,39 @@ namespace ValdaRen.Tests
             app.Phone.Settle();
             Assert.True(app.Phone.Tap("LogoutMenu"));
             Assert.NotNull(Phone.Dialog);
+        }
+
+        /// <summary>Signs out as the side menu's Yes does, from wherever the app is, and shows the language screen.</summary>
+        void SignOutNow()
+        {
+            foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.ToList())
+                popup.Navigation.RemovePopupPageAsync(popup, false);
+            var done = App.SignoutUser();
+            while (!done.IsCompleted)
+                app.Phone.Settle(100, 500);
+            App.SetMainPageToLogin();
+            app.WaitFor("#languageslistview");
+        }
+
+        /// <summary>Touches an entry: it takes the focus, as the platform gives it.</summary>
+        void Focus(string id)
+        {
+            var key = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey",
+                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            ((VisualElement)Screen.Find(id)).SetValue(key, true);
+            app.Phone.Settle();
+        }
+
+        static bool Enabled(string id) => ((VisualElement)Screen.Find(id)).IsEnabled;
+
+        /// <summary>The profile the server holds for the signed-in user (GET v2/Profile).</summary>
+        string ServerProfile()
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Settings.AuthData);
+                return http.GetStringAsync(app.ServerUrl + "/api/v2/Profile").Result;
+            }
         }
     }
 }
