@@ -140,6 +140,10 @@ namespace ValdaRen.Example
             }
             if (root == null)
                 yield break;
+            // a page's title view (the navigation bar's content) shows above its own controls
+            if (root is Page page && NavigationPage.GetTitleView(page) is View titleView)
+                foreach (var c in Controls(titleView, depth + 1))
+                    yield return c;
             foreach (var child in ((IElementController)root).LogicalChildren.ToList())
                 foreach (var c in Controls(child, depth + 1))
                     yield return c;

@@ -1,0 +1,224 @@
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text.Json.Nodes;
+using System.Windows.Input;
+using ValdaRen.Example;
+using ValdaRen.Helpers;
+using ValdaRen.LocResources;
+using ValdaRen.Manager;
+using ValdaRen.Model;
+using Plugin.Connectivity;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ValdaRen.Tests
+{
+    /// <summary>My courses (CourseView), the catalogue and registering (UnRegisteredCoursesView), and search.</summary>
+    [Collection("App")]
+    public class CoursesTests
+    {
+        readonly AppFixture app;
+
+        public CoursesTests(AppFixture app) { this.app = app; }
+
+        /// <summary>Taps a course's tile beside its name (the name itself expands the title), i.e. its row in the list.</summary>
+        bool TapCourse(string list, string name)
+        {
+            var view = (ListView)Screen.Find(list);
+            var row = Screen.Rows(view).FirstOrDefault(r => (r.Item as Course)?.Name == name);
+            if (row == null)
+                return false;
+            view.NotifyRowTapped(row.Group, row.Index, row.Cell);
+            app.Phone.Settle();
+            return true;
+        }
+
+        /// <summary>The course names a list shows, in order.</summary>
+        static string[] Courses(string list) =>
+            Screen.Rows((ListView)Screen.Find(list)).Select(r => ((Course)r.Item).Name).ToArray();
+
+        /// <summary>GET v1/Courses?RegistrationStatus=Registered on the server, as the signed-in user.</summary>
+        JsonNode ServerRegistered()
+        {
+            using var http = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Get, app.ServerUrl + "/api/v1/Courses?RegistrationStatus=Registered");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", AccountStoreHelper.GetAccountStoreHelper().GetUserTokenFromAccount());
+            return JsonNode.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void MyCoursesShowByCategoryWithTheirCompletionAndOpenTheirLessons()
+        {
+            var screen = app.AtCourses();
+            app.Phone.Settle(500);
+            var categories = ((IElementController)((Element)Screen.Find("CourseListView")).Parent.Parent).LogicalChildren.OfType<ListView>().First();
+            var names = Screen.Rows(categories).Select(r => ((Category)r.Item).DisplayName).ToList();
+            Assert.Equal(AppResource.AllCourses, names[0]);
+            Assert.Contains("Retail", names);
+
+            // each course the server has the user registered for, with the server's completion; saved in the database
+            var server = ServerRegistered()["Courses"].AsArray();
+            var saved = ClientAbstractionLayer.Instance().GetDefaultClient().GetAllCoursesFromDB();
+            Assert.Equal(server.Select(c => (string)c["CourseName"]).OrderBy(n => n), Courses("CourseListView"));
+            foreach (var course in server)
+            {
+                var pct = double.Parse((string)course["CompletionPercentage"], System.Globalization.CultureInfo.InvariantCulture);
+                var row = Screen.Rows((ListView)Screen.Find("CourseListView")).First(r => ((Course)r.Item).Name == (string)course["CourseName"]);
+                var rowText = string.Join("\n", Screen.Controls(row.View).Select(c => (c.Item1 as Label)?.Text));
+                Assert.Contains((pct < 100 ? (int)pct + "% " : "") + AppResource.CourseProgressCompleted, rowText);
+                Assert.Contains(saved, c => c.Id == (int)course["ProductId"] && c.RegistrationStatus && c.CompletionPercentage == pct);
+            }
+
+            // a category shows only its courses; All Courses shows them all again
+            Assert.True(app.Phone.Tap("Retail"));
+            Assert.Equal(new[] { "Customer care basics", "Store safety" }, Courses("CourseListView"));
+            Assert.True(app.Phone.Tap(AppResource.AllCourses));
+            Assert.Equal(server.Count, Courses("CourseListView").Length);
+
+            Assert.True(TapCourse("CourseListView", "Store safety"));
+            screen = app.WaitFor("(LessonsView)");
+            Assert.Contains("== Store safety", screen);
+            Assert.Contains("Safety checklist", screen);
+            app.Phone.Back();
+            app.WaitFor("#CourseListView");
+        }
+
+        [Fact]
+        public void OfflineMyCoursesStayAsTheDatabaseHasThem()
+        {
+            app.AtCourses();
+            var shown = Courses("CourseListView");
+            var model = ((Element)Screen.Find("CourseListView")).BindingContext;
+            bool Is(string property) => (bool)model.GetType().GetProperty(property).GetValue(model);
+            try
+            {
+                CrossConnectivity.Current.IsConnected = false;
+                ((ICommand)model.GetType().GetProperty("OnRefreshCommand").GetValue(model)).Execute(null);
+                app.Phone.Settle(500);
+                Assert.Equal(shown, Courses("CourseListView"));
+                Assert.False(Is("ErrorMessageVisible"));
+                Assert.False(Is("IsRefreshing"));
+            }
+            finally
+            {
+                CrossConnectivity.Current.IsConnected = true;
+            }
+        }
+
+        [Fact]
+        public void TheCatalogueAddsACourseOnTheServerAndToMyCourses()
+        {
+            app.AtCourses();
+            Assert.True(app.Phone.Tap(AutomationConstants.FindMoreCourses));
+            var screen = app.WaitFor("#UnRegCourseList");
+            Assert.Contains("== " + AppResource.FindMoreCourses, screen);
+            Assert.Equal(new[] { "Customer care basics", "Spreadsheet skills", "Store safety" }, Courses("UnRegCourseList"));
+            Assert.True(app.Phone.Tap("Office skills"));
+            Assert.Equal(new[] { "Spreadsheet skills" }, Courses("UnRegCourseList"));
+            Assert.DoesNotContain(ServerRegistered()["Courses"].AsArray(), c => (int)c["ProductId"] == 201);
+
+            // offline: the network alert, no popup
+            try
+            {
+                CrossConnectivity.Current.IsConnected = false;
+                Assert.True(TapCourse("UnRegCourseList", "Spreadsheet skills"));
+                Assert.Equal("Spreadsheet skills", Phone.Dialog?.Title);
+                Assert.Equal(AppResource.ServiceNetworkFailureRetry, Phone.Dialog.Message);
+                Assert.True(app.Phone.Tap(AppResource.OKTitle));
+            }
+            finally
+            {
+                CrossConnectivity.Current.IsConnected = true;
+            }
+
+            // the details popup lists the lessons; Cancel registers nothing
+            Assert.True(TapCourse("UnRegCourseList", "Spreadsheet skills"));
+            screen = app.WaitFor("(CourseDetailsPopupView)");
+            Assert.Contains("Getting started with sheets", screen);
+            Assert.Contains("Formulas", screen);
+            Assert.True(app.Phone.Tap(AppResource.Cancel));
+            Assert.Contains("#UnRegCourseList", app.Phone.Read());
+            Assert.DoesNotContain(ServerRegistered()["Courses"].AsArray(), c => (int)c["ProductId"] == 201);
+
+            // Add registers it on the server and in the database, and opens its lessons
+            Assert.True(TapCourse("UnRegCourseList", "Spreadsheet skills"));
+            app.WaitFor("(CourseDetailsPopupView)");
+            Assert.True(app.Phone.Tap(AppResource.AddTxt));
+            screen = app.WaitFor("(LessonsView)");
+            Assert.Contains("== Spreadsheet skills", screen);
+            Assert.Contains(ServerRegistered()["Courses"].AsArray(), c => (int)c["ProductId"] == 201);
+            Assert.Contains(ClientAbstractionLayer.Instance().GetDefaultClient().GetAllCoursesFromDB(), c => c.Id == 201 && c.RegistrationStatus);
+
+            app.Phone.Back();
+            screen = app.WaitFor("#UnRegCourseList");
+            Assert.Contains(AppResource.AddedTxt, screen);
+            app.Phone.Back();
+            app.WaitFor("#CourseListView");
+            Assert.Contains("Spreadsheet skills", Courses("CourseListView"));
+            Assert.Contains("Office skills", app.Phone.Read());
+        }
+
+        [Fact]
+        public void ACourseTheServerNoLongerHasCannotBeAdded()
+        {
+            app.AtCourses();
+            Assert.True(app.Phone.Tap(AppResource.AddCoursesButtonText));
+            app.WaitFor("#UnRegCourseList");
+            var model = ((Element)Screen.Find("UnRegCourseList")).BindingContext;
+            var courseClicked = (ICommand)model.GetType().GetProperty("CourseClickedCommand").GetValue(model);
+            courseClicked.Execute(new Course { Id = 999, Name = "Withdrawn course" });
+            app.Phone.Settle();
+            Assert.Equal("Withdrawn course", Phone.Dialog?.Title);
+            Assert.Equal(AppResource.CourseRegisterFailure, Phone.Dialog.Message);
+            Assert.True(app.Phone.Tap(AppResource.OKTitle));
+            Assert.DoesNotContain("(CourseDetailsPopupView)", app.Phone.Read());
+            app.Phone.Back();
+            app.WaitFor("#CourseListView");
+        }
+
+        [Fact]
+        public void SearchFiltersByNameAsksTheServerOnReturnAndClearsBackToAll()
+        {
+            app.AtCourses();
+            Assert.True(app.Phone.Tap(AutomationConstants.FindMoreCourses));
+            app.WaitFor("#UnRegCourseList");
+            var all = Courses("UnRegCourseList");
+            var search = (Entry)Screen.Find(AutomationConstants.SearchTextEntryAutomationId);
+
+            // typing filters the shown courses by name, without the category buttons
+            search.Text = "SHEET";
+            app.Phone.Settle();
+            var screen = app.Phone.Read();
+            Assert.Contains(string.Format(AppResource.SearchResults, "SHEET"), screen);
+            Assert.DoesNotContain("[button Office skills]", screen);
+            Assert.Equal(new[] { "Spreadsheet skills" }, Courses("UnRegCourseList"));
+            search.Text = "";
+            app.Phone.Settle();
+            Assert.Equal(all, Courses("UnRegCourseList"));
+            Assert.Contains("[button Office skills]", app.Phone.Read());
+
+            // return asks the server, which finds the course through its lesson "Handling complaints"
+            Assert.True(app.Phone.Type(AutomationConstants.SearchTextEntryAutomationId, "complaints"));
+            Assert.Contains(string.Format(AppResource.SearchResults, "complaints"), app.Phone.Read());
+            Assert.Equal(new[] { "Customer care basics" }, Courses("UnRegCourseList"));
+
+            Assert.True(app.Phone.Type(AutomationConstants.SearchTextEntryAutomationId, "nothing like this"));
+            screen = app.Phone.Read();
+            Assert.Contains(AppResource.FindMoreCoursesInvalidSearchMsg, screen);
+            Assert.DoesNotContain("#CourseName", screen);
+
+            // the clear icon beside the entry shows all courses again
+            var clear = ((IElementController)search.Parent).LogicalChildren.OfType<Xamarin.Forms.View>()
+                .Single(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                .GestureRecognizers.OfType<TapGestureRecognizer>().First();
+            clear.Command.Execute(clear.CommandParameter);
+            app.Phone.Settle();
+            Assert.Equal("", search.Text);
+            Assert.Equal(all, Courses("UnRegCourseList"));
+            Assert.DoesNotContain(AppResource.FindMoreCoursesInvalidSearchMsg, app.Phone.Read());
+            app.Phone.Back();
+            app.WaitFor("#CourseListView");
+        }
+    }
+}
