@@ -131,7 +131,16 @@ namespace ValdaRen.Example
                         yield return c;
                 yield break;
             }
-            if (root is ItemsView items && !(root is Xamarin.Forms.CarouselView))
+            if (root is Xamarin.Forms.CarouselView carousel)
+            {
+                // a carousel shows one page: the item at its position
+                var pages = ItemViews(carousel);
+                if (carousel.Position >= 0 && carousel.Position < pages.Count)
+                    foreach (var c in Controls(pages[carousel.Position], depth + 1))
+                        yield return c;
+                yield break;
+            }
+            if (root is ItemsView items)
             {
                 foreach (var row in ItemViews(items))
                     foreach (var c in Controls(row, depth + 1))
