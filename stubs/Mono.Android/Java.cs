@@ -107,6 +107,15 @@ namespace Java.IO
     }
 }
 
+namespace Java.Net
+{
+    /// <summary>java.net.UnknownHostException: a request's host can't be reached, as when the phone has no network.</summary>
+    public class UnknownHostException : Java.IO.IOException
+    {
+        public UnknownHostException(string message) : base(message) { }
+    }
+}
+
 namespace Java.Util
 {
     /// <summary>java.util.Locale. Default follows the current culture, written as Java does ("en_US").</summary>

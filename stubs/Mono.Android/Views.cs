@@ -404,9 +404,18 @@ namespace Android.Graphics.Drawables
 
 namespace Xamarin.Android.Net
 {
-    /// <summary>Android's HttpClient handler: this machine's network stack.</summary>
+    /// <summary>Android's HttpClient handler: this machine's network stack; with the phone offline
+    /// (CrossConnectivity) a request fails as Android's does, with UnknownHostException.</summary>
     public class AndroidClientHandler : System.Net.Http.HttpClientHandler
     {
+        protected override System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
+        {
+            if (!Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
+            {
+                throw new Java.Net.UnknownHostException("Unable to resolve host \"" + request.RequestUri?.Host + "\": No address associated with hostname");
+            }
+            return base.SendAsync(request, cancellationToken);
+        }
     }
 }
 

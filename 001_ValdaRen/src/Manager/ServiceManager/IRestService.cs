@@ -94,7 +94,9 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 // serviceApiCode lets callers tell which endpoint failed. It defaults to
                 // EnumRestApi.None when a method passes none.
-                throw new ServiceManagerError(message, ex, serviceApiCode);
+                // Refit wraps a request that never reached the server (e.g. no network) in
+                // ApiRequestException; the cause is passed on, which GetErrorInfo reads.
+                throw new ServiceManagerError(message, ex is ApiRequestException ? ex.InnerException : ex, serviceApiCode);
             }
         }
 
