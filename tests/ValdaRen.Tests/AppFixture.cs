@@ -71,7 +71,9 @@ namespace ValdaRen.Tests
         /// <summary>Brings the app to the courses tab, signing in from the language screen when it shows.</summary>
         public string AtCourses()
         {
-            Phone.Settle();
+            // while the app starts or signs in, the main page shows only its loader
+            for (var until = DateTime.UtcNow.AddSeconds(20); Phone.Read().Contains(LocResources.AppResource.PleaseWait) && DateTime.UtcNow < until; )
+                Phone.Settle(100, 500);
             if (Phone.Read().Contains("#languageslistview"))
                 Phone.Tap("ContinueBtn");
             for (int i = 0; i < 5 && !Phone.Read().Contains("#CourseListView"); i++)

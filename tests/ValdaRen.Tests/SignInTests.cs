@@ -118,6 +118,37 @@ namespace ValdaRen.Tests
             }
         }
 
+
+        [Fact]
+        public void AnExpiredTokenIsRefreshedAndTheCallRetried()
+        {
+            app.AtCourses();
+            try
+            {
+                // a new server knows no token of the app's; there the user is also enrolled in course 201
+                var root = AppContext.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
+                    root = Path.GetDirectoryName(root);
+                var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
+                data["Users"].AsArray().First(u => (string)u["Login"] == "asha")["Registered"].AsArray().Add(201);
+                var dataFile = Path.Combine(app.Home, "data-201.json");
+                File.WriteAllText(dataFile, data.ToJsonString());
+                app.StartServer("--user", "asha", "--data", dataFile);
+                var expired = Settings.AuthData;
+
+                // pull to refresh: GET v1/Courses answers 401, the provider signs in anew, the call is made again
+                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                app.WaitFor("Spreadsheet skills");
+                Assert.NotEqual(expired, Settings.AuthData);
+                Assert.Contains("\"Value\":\"Asha\"", ServerProfile());
+            }
+            finally
+            {
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
         /// <summary>The language screen of a first run: signs out first when a user is signed in.</summary>
         string AtLanguages()
         {
