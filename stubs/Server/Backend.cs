@@ -149,8 +149,8 @@ namespace ValdaRen.Server
                 var user = users.Values.FirstOrDefault(u => string.Equals(u.User.Login, login, StringComparison.OrdinalIgnoreCase));
                 if (user == null)
                 {
-                    // The app's UserIdNotWhiteListedErrorCode.
-                    return Results.Redirect(RedirectUrl(ctx) + "#error=1379&error_description=" + Uri.EscapeDataString("User " + login + " is not registered"));
+                    // The app's UserIdNotWhiteListedErrorCode, also in the description the browser reports.
+                    return Results.Redirect(RedirectUrl(ctx) + "#error=1379&error_description=" + Uri.EscapeDataString("1379: User " + login + " is not registered"));
                 }
                 user.Language = ctx.Request.Query["language"];
                 var (access, refresh) = IssueTokens(user);

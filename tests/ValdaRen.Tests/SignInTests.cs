@@ -149,6 +149,37 @@ namespace ValdaRen.Tests
             }
         }
 
+        [Fact]
+        public void AnUnknownUserIsToldSoAndCanSignInAgain()
+        {
+            AtLanguages();
+            var known = false;
+            try
+            {
+                // the sign-in service answers #error=1379 for a user it does not know
+                app.StartServer("--user", "nobody");
+                app.Phone.Tap("ContinueBtn");
+                var screen = app.WaitFor("-- dialog: " + AppResource.UnauthorizedTitle);
+                Assert.Contains(AppResource.UnauthorizedMessage, screen);
+                Assert.Null(Settings.AuthData);
+
+                app.StartServer("--user", "asha");
+                known = true;
+                app.Phone.Tap(AppResource.OKTitle);
+                app.WaitFor("Hi Asha!");
+                Assert.True(Settings.IsLoggedIn);
+                Assert.NotNull(Settings.AuthData);
+            }
+            finally
+            {
+                if (!known)
+                {
+                    app.StartServer("--user", "asha");
+                    app.Phone.Tap(AppResource.OKTitle);
+                }
+            }
+        }
+
         /// <summary>The language screen of a first run: signs out first when a user is signed in.</summary>
         string AtLanguages()
         {
