@@ -126,14 +126,7 @@ namespace ValdaRen.Tests
             try
             {
                 // a new server knows no token of the app's; there the user is also enrolled in course 201
-                var root = AppContext.BaseDirectory;
-                while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
-                    root = Path.GetDirectoryName(root);
-                var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
-                data["Users"].AsArray().First(u => (string)u["Login"] == "asha")["Registered"].AsArray().Add(201);
-                var dataFile = Path.Combine(app.Home, "data-201.json");
-                File.WriteAllText(dataFile, data.ToJsonString());
-                app.StartServer("--user", "asha", "--data", dataFile);
+                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
                 var expired = Settings.AuthData;
 
                 // pull to refresh: GET v1/Courses answers 401, the provider signs in anew, the call is made again
@@ -177,6 +170,38 @@ namespace ValdaRen.Tests
                     app.StartServer("--user", "asha");
                     app.Phone.Tap(AppResource.OKTitle);
                 }
+            }
+        }
+
+        [Fact]
+        public void ANewlyMandatoryFieldIsAskedUntilSaved()
+        {
+            AtLanguages();
+            try
+            {
+                // the server now asks every user for a Zone, which Asha has not given
+                StartServerWith(data =>
+                {
+                    data["ProfileFields"].AsArray().First(f => (string)f["Name"] == "Zone")["Mandatory"] = true;
+                    Asha(data)["Profile"].AsObject().Remove("Zone");
+                });
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("(MandatoryProfileFieldsPopupView)");
+                app.Phone.Back();
+                Assert.IsType<MandatoryProfileFieldsPopupView>(Screen.Top);
+
+                app.Phone.Type("DropdownEntry", "so");
+                Assert.False(Enabled("DoneBtn"));
+                app.Phone.Tap("South");
+                Assert.True(Enabled("DoneBtn"));
+                app.Phone.Tap("DoneBtn");
+                app.WaitFor("#CourseListView");
+                Assert.Contains("\"Value\":\"South\"", ServerProfile());
+            }
+            finally
+            {
+                SignOutNow();
+                app.StartServer("--user", "asha");
             }
         }
 
@@ -234,5 +259,21 @@ namespace ValdaRen.Tests
                 return http.GetStringAsync(app.ServerUrl + "/api/v2/Profile").Result;
             }
         }
+
+        /// <summary>Starts the server anew (user asha) on a copy of its data changed as given.</summary>
+        void StartServerWith(Action<System.Text.Json.Nodes.JsonNode> change)
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
+                root = Path.GetDirectoryName(root);
+            var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
+            change(data);
+            var dataFile = Path.Combine(app.Home, "data.json");
+            File.WriteAllText(dataFile, data.ToJsonString());
+            app.StartServer("--user", "asha", "--data", dataFile);
+        }
+
+        static System.Text.Json.Nodes.JsonNode Asha(System.Text.Json.Nodes.JsonNode data) =>
+            data["Users"].AsArray().First(u => (string)u["Login"] == "asha");
     }
 }
