@@ -71,11 +71,22 @@ namespace ValdaRen.Tests
         /// <summary>Brings the app to the courses tab, signing in from the language screen when it shows.</summary>
         public string AtCourses()
         {
-            // while the app starts or signs in, the main page shows only its loader
-            for (var until = DateTime.UtcNow.AddSeconds(20); Phone.Read().Contains(LocResources.AppResource.PleaseWait) && DateTime.UtcNow < until; )
-                Phone.Settle(100, 500);
+            // while the app starts or signs in, it shows the main page's loader or the sign-in page
+            void WhileLoading()
+            {
+                for (var until = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < until; Phone.Settle(100, 500))
+                {
+                    var screen = Phone.Read();
+                    if (!screen.Contains(LocResources.AppResource.PleaseWait) && !screen.Contains("(WelcomeView)"))
+                        break;
+                }
+            }
+            WhileLoading();
             if (Phone.Read().Contains("#languageslistview"))
+            {
                 Phone.Tap("ContinueBtn");
+                WhileLoading();
+            }
             for (int i = 0; i < 5 && !Phone.Read().Contains("#CourseListView"); i++)
                 Phone.Back();
             return WaitFor("#CourseListView");

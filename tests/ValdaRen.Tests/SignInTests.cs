@@ -34,6 +34,24 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void ATappedLanguageIsStoredAndSetsTheCulture()
+        {
+            AtLanguages();
+            try
+            {
+                Assert.True(app.Phone.Tap("Français"));
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("#CourseListView");
+                Assert.Equal("Français", Settings.LocalizedLanguage);
+                Assert.Equal("fr", System.Globalization.CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName);
+            }
+            finally
+            {
+                SignOutNow();
+            }
+        }
+
+        [Fact]
         public void SignOutFromTheSideMenuClearsTheUserAndShowsTheLanguagesAgain()
         {
             app.AtCourses();
