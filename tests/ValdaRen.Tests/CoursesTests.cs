@@ -107,6 +107,29 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void AUserWithNoCourseIsToldNoCoursesWereFound()
+        {
+            // lena (stubs/Server/data.json) has no course: the server answers 204
+            string fragment;
+            using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                fragment = http.GetAsync(app.ServerUrl + "/ExternalAuthentication/Login?user=lena").Result.Headers.Location.Fragment;
+            var tokens = fragment.TrimStart('#').Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
+            var store = AccountStoreHelper.GetAccountStoreHelper();
+            var (token, refresh) = (store.GetUserTokenFromAccount(), store.GetUserRefreshTokenFromAccount());
+            store.SaveCredentials(tokens["access_token"], tokens["refresh_token"]);
+            try
+            {
+                var error = Assert.ThrowsAny<System.Exception>(() => ServiceAbstractionLayer.Instance().GetDefaultService().GetRegisteredCategoriesData().GetAwaiter().GetResult());
+                var info = (System.Tuple<ErrorHelper.EnumRestApi, ErrorHelper.StatusCodes>)error.GetType().GetMethod("GetErrorInfo").Invoke(error, null);
+                Assert.Equal(string.Format(AppResource.CoursesNotFound, app.ServerUrl), ErrorHelper.GetErrorMessage(info.Item1, info.Item2));
+            }
+            finally
+            {
+                store.SaveCredentials(token, refresh);
+            }
+        }
+
+        [Fact]
         public void TheCatalogueAddsACourseOnTheServerAndToMyCourses()
         {
             app.AtCourses();

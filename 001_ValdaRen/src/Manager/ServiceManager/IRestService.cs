@@ -71,6 +71,20 @@ namespace ValdaRen.Manager.ServiceManager
         }
 
 
+        /// <summary>
+        /// A successful reply without the expected data (204) as an ApiException, which
+        /// ApiException.Create refuses for a successful status; callers tell "no content" by its
+        /// StatusCode.
+        /// </summary>
+        private sealed class NoContentApiException : ApiException
+        {
+            public NoContentApiException(HttpResponseMessage response)
+                : base(response.RequestMessage, response.RequestMessage?.Method, null, response.StatusCode,
+                      response.ReasonPhrase, response.Headers, new RefitSettings())
+            {
+            }
+        }
+
         //Method to handle Service Exception and throws Service Manager Error
         private void HandleServiceException(string message, Exception ex, EnumRestApi serviceApiCode = EnumRestApi.None)
         {
@@ -876,7 +890,8 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(registerCoursesResult.RequestMessage, HttpMethod.Get, registerCoursesResult, new RefitSettings());
+                    throw registerCoursesResult.IsSuccessStatusCode ? new NoContentApiException(registerCoursesResult)
+                        : await ApiException.Create(registerCoursesResult.RequestMessage, HttpMethod.Get, registerCoursesResult, new RefitSettings());
                 }
             }
             catch (ApiException ex)
