@@ -1,0 +1,172 @@
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using ValdaRen.Example;
+using ValdaRen.Helpers;
+using ValdaRen.Model;
+using ValdaRen.View.ContentViews;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ValdaRen.Tests
+{
+    /// <summary>Studying a course: its items and locks, lessons of each kind completed, the discussion entry, the certificate.</summary>
+    [Collection("App")]
+    public class LessonsTests
+    {
+        readonly AppFixture app;
+
+        public LessonsTests(AppFixture app) { this.app = app; }
+
+        /// <summary>The courses tab, once the app has left its start screen.</summary>
+        string AtCourses()
+        {
+            for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; app.Phone.Settle(100, 500))
+            {
+                var screen = app.Phone.Read();
+                if (screen.Contains("#languageslistview") || screen.Contains("#CourseListView") || screen.Contains("(LessonsView)"))
+                    break;
+            }
+            return app.AtCourses();
+        }
+
+        /// <summary>Taps the row of a list (AutomationId or x:Name) whose item fits, as a finger on the row.</summary>
+        void TapRow(string list, Func<object, bool> item)
+        {
+            var view = (ListView)Screen.Find(list);
+            var row = Screen.Rows(view).First(r => r.Index >= 0 && item(r.Item));
+            view.NotifyRowTapped(row.Group, row.Index, row.Cell);
+            app.Phone.Settle(500);
+        }
+
+        /// <summary>Opens a course from My courses and waits for its items.</summary>
+        List<CourseItem> OpenCourse(string name)
+        {
+            AtCourses();
+            TapRow("CourseListView", i => ((Course)i).Name == name);
+            app.WaitFor("(LessonsView)");
+            for (var until = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < until && Items().Count == 0; )
+                app.Phone.Settle(100, 500);
+            app.Phone.Settle(500);
+            return Items();
+        }
+
+        List<CourseItem> Items() =>
+            ((ListView)Screen.Find("LessonsList"))?.ItemsSource?.Cast<CourseItem>().ToList() ?? new List<CourseItem>();
+
+        CourseItem Open(string title)
+        {
+            TapRow("LessonsList", i => ((CourseItem)i).Title == title);
+            app.Phone.Settle(1000);
+            return Items().First(i => i.Title == title);
+        }
+
+        /// <summary>Runs the phone until the condition holds (the completion is sent off the main thread), or fails.</summary>
+        void Eventually(Func<bool> condition, string what)
+        {
+            for (var until = DateTime.UtcNow.AddSeconds(15); !condition(); app.Phone.Settle(100, 500))
+                if (DateTime.UtcNow > until)
+                    throw new Xunit.Sdk.XunitException(what + " did not come true");
+        }
+
+        /// <summary>The tick of a row: its LessonCompleted icon shows.</summary>
+        static bool Ticked(string title)
+        {
+            var row = Screen.Rows((ListView)Screen.Find("LessonsList")).First(r => ((CourseItem)r.Item).Title == title);
+            return Screen.Controls(row.View).Any(c => c.Item1 is VisualElement v && v.AutomationId == "LessonCompleted" && v.IsVisible);
+        }
+
+        /// <summary>The server's API with the app's own token.</summary>
+        HttpResponseMessage Server(HttpMethod method, string path, string json = null)
+        {
+            var request = new HttpRequestMessage(method, app.ServerUrl + "/api/" + path);
+            request.Headers.TryAddWithoutValidation("Authorization", "Bearer " + AccountStoreHelper.GetAccountStoreHelper().GetUserTokenFromAccount());
+            if (json != null)
+                request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            return new HttpClient().Send(request);
+        }
+
+        JsonNode ServerJson(string path) => JsonNode.Parse(Server(HttpMethod.Get, path).Content.ReadAsStringAsync().Result);
+
+        /// <summary>The server's completion of each item of a course, by item id.</summary>
+        Dictionary<int, string> ServerCompletion(int courseId) =>
+            ServerJson("v2/Courses/" + courseId + "/Content")["CourseItems"].AsArray()
+                .Where(i => (string)i["ItemType"] != "Certificate")
+                .ToDictionary(i => (int)(i["Data"]["Id"] ?? i["Data"]["QuizData"]["Id"]), i => (string)i["CompletionPercentage"]);
+
+        void SetLessons(string status, params int[] ids) =>
+            Server(HttpMethod.Put, "v1/Courses/Status", new JsonObject
+            {
+                ["courseModuleStatus"] = new JsonArray(ids.Select(id => (JsonNode)new JsonObject { ["id"] = id, ["status"] = status }).ToArray())
+            }.ToJsonString()).EnsureSuccessStatusCode();
+
+        [Fact]
+        public void ACourseShowsItsItemsInOrderAndASerialFlowLocksEachUntilTheOneBeforeIsComplete()
+        {
+            AtCourses();
+            SetLessons("notCompleted", 21, 22);
+            var items = OpenCourse("Store safety");
+            Assert.Equal(new[] { "Safety briefing", "Safety checklist", "Safety practice" }, items.Select(i => i.Title));
+            Assert.Equal(new[] { false, true, true }, items.Select(i => i.IsLockedItem));
+            Assert.False(Ticked("Safety briefing"));
+
+            Open("Safety checklist");
+            Assert.Contains("Complete the previous lesson.", app.Phone.Read());
+            app.Phone.Back();
+        }
+
+        [Fact]
+        public void OpeningALessonOfEachKindMarksItCompleteOnTheServerAndInTheCourseList()
+        {
+            AtCourses();
+            SetLessons("notCompleted", 11, 12, 13, 14);
+            var items = OpenCourse("Customer care basics");
+            Assert.Equal(new[] { "Welcome to customer care", "Handling complaints", "Service guide online", "Interactive store tour", "Check your understanding", "Customer care exam" },
+                items.Select(i => i.Title));
+
+            foreach (var title in new[] { "Handling complaints", "Service guide online", "Interactive store tour" })
+            {
+                var item = Open(title);
+                Eventually(() => item.CompletionPercentage == 100 && Ticked(title), title + " ticked");
+            }
+
+            // the video plays in the player page with the course's token; the player reports its end through the bridge
+            Assert.Equal(0, Open("Welcome to customer care").CompletionPercentage);
+            var player = (JSEnabledWebView)Screen.Controls(Screen.Top).Select(c => c.Item1).OfType<JSEnabledWebView>().Single(w => w.IsVisible);
+            Assert.False(string.IsNullOrEmpty(player.secureToken));
+            Assert.EndsWith("/files/lessons/101/welcome.mp4", player.playURL);
+            player.InvokeOnVideoCompletedAction(false);
+            Eventually(() => Ticked("Welcome to customer care"), "the video ticked");
+
+            var server = ServerCompletion(101);
+            Assert.All(new[] { 11, 12, 13, 14 }, id => Assert.Equal("100", server[id]));
+
+            app.Phone.Back();
+            AtCourses();
+            var percentage = (string)ServerJson("v1/Courses?RegistrationStatus=Registered")["Courses"].AsArray().First(c => (int)c["ProductId"] == 101)["CompletionPercentage"];
+            var row = Screen.Rows((ListView)Screen.Find("CourseListView")).First(r => ((Course)r.Item).Name == "Customer care basics");
+            Assert.Contains(Math.Round(double.Parse(percentage, System.Globalization.CultureInfo.InvariantCulture)) + "% Completed", string.Concat(Screen.Controls(row.View).Select(c => (c.Item1 as Label)?.Text + "\n")));
+        }
+
+        [Fact]
+        public void TheDiscussionEntryShowsOnlyWhenCommentsAreEnabled()
+        {
+            OpenCourse("Store safety");
+            Assert.Contains("#commentBtn", app.Phone.Read());
+            app.Phone.Back();
+
+            PCLAppConfig.ConfigurationManager.AppSettings["IsCommentDisabled"] = "true";
+            try
+            {
+                OpenCourse("Store safety");
+                Assert.Contains("#LessonTitle", app.Phone.Read());
+                Assert.DoesNotContain("#commentBtn", app.Phone.Read());
+            }
+            finally
+            {
+                PCLAppConfig.ConfigurationManager.AppSettings["IsCommentDisabled"] = "false";
+                app.Phone.Back();
+            }
+        }
+    }
+}
