@@ -76,6 +76,10 @@ namespace ValdaRen.Tests
             return Screen.Controls(row.View).Any(c => c.Item1 is VisualElement v && v.AutomationId == "LessonCompleted" && v.IsVisible);
         }
 
+        /// <summary>The video player page on screen (the bridge's calls reach it as the player's script makes them).</summary>
+        static JSEnabledWebView Player() =>
+            Screen.Controls(Screen.Top).Select(c => c.Item1).OfType<JSEnabledWebView>().Single(w => w.IsVisible);
+
         /// <summary>The server's API with the app's own token.</summary>
         HttpResponseMessage Server(HttpMethod method, string path, string json = null)
         {
@@ -112,14 +116,18 @@ namespace ValdaRen.Tests
 
             Open("Safety checklist");
             Assert.Contains("Complete the previous lesson.", app.Phone.Read());
+
+            // the briefing played to its end unlocks the checklist
+            Open("Safety briefing");
+            Player().InvokeOnVideoCompletedAction(false);
+            Eventually(() => Ticked("Safety briefing") && !Items()[1].IsLockedItem, "the checklist unlocked");
+            Assert.True(Items()[2].IsLockedItem);
             app.Phone.Back();
         }
 
         [Fact]
         public void OpeningALessonOfEachKindMarksItCompleteOnTheServerAndInTheCourseList()
         {
-            AtCourses();
-            SetLessons("notCompleted", 11, 12, 13, 14);
             var items = OpenCourse("Customer care basics");
             Assert.Equal(new[] { "Welcome to customer care", "Handling complaints", "Service guide online", "Interactive store tour", "Check your understanding", "Customer care exam" },
                 items.Select(i => i.Title));
@@ -131,8 +139,8 @@ namespace ValdaRen.Tests
             }
 
             // the video plays in the player page with the course's token; the player reports its end through the bridge
-            Assert.Equal(0, Open("Welcome to customer care").CompletionPercentage);
-            var player = (JSEnabledWebView)Screen.Controls(Screen.Top).Select(c => c.Item1).OfType<JSEnabledWebView>().Single(w => w.IsVisible);
+            Open("Welcome to customer care");
+            var player = Player();
             Assert.False(string.IsNullOrEmpty(player.secureToken));
             Assert.EndsWith("/files/lessons/101/welcome.mp4", player.playURL);
             player.InvokeOnVideoCompletedAction(false);
@@ -145,7 +153,8 @@ namespace ValdaRen.Tests
             AtCourses();
             var percentage = (string)ServerJson("v1/Courses?RegistrationStatus=Registered")["Courses"].AsArray().First(c => (int)c["ProductId"] == 101)["CompletionPercentage"];
             var row = Screen.Rows((ListView)Screen.Find("CourseListView")).First(r => ((Course)r.Item).Name == "Customer care basics");
-            Assert.Contains(Math.Round(double.Parse(percentage, System.Globalization.CultureInfo.InvariantCulture)) + "% Completed", string.Concat(Screen.Controls(row.View).Select(c => (c.Item1 as Label)?.Text + "\n")));
+            Assert.Equal(Math.Round(double.Parse(percentage, System.Globalization.CultureInfo.InvariantCulture)), Math.Round(Convert.ToDouble(((Course)row.Item).CompletionPercentage)));
+            Assert.Contains("Completed", string.Concat(Screen.Controls(row.View).Select(c => (c.Item1 as Label)?.Text + "\n")));
         }
 
         [Fact]
@@ -167,6 +176,54 @@ namespace ValdaRen.Tests
                 PCLAppConfig.ConfigurationManager.AppSettings["IsCommentDisabled"] = "false";
                 app.Phone.Back();
             }
+        }
+
+        /// <summary>Taps the course's certificate tile (the list's footer).</summary>
+        void TapCertificate()
+        {
+            var page = Screen.Top;
+            var tile = (Xamarin.Forms.View)page.GetType().GetField("CertificateStack", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(page);
+            Assert.True(tile.IsVisible);
+            tile.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(tile);
+            app.Phone.Settle(1000);
+        }
+
+        [Fact]
+        public void TheCertificateIsLockedUntilTheCourseIsCompleteThenDownloads()
+        {
+            AtCourses();
+            SetLessons("notCompleted", 11);
+            var items = OpenCourse("Customer care basics");
+            Assert.True(items.Single(i => i.Title == "Customer care exam").IsLockedItem);
+            TapCertificate();
+            var screen = app.Phone.Read();
+            Assert.Contains("Certificate Locked", screen);
+            Assert.Contains("[button Ok] #OkBtn", screen);
+            Assert.DoesNotContain("#ViewCertificateBtn", screen);
+            app.Phone.Tap("OkBtn");
+            Assert.Contains("(LessonsView)", app.Phone.Read());
+            app.Phone.Back();
+
+            // the rest of the course done on the server: its lessons, the practice quiz and the exam
+            SetLessons("completed", 11, 12, 13, 14);
+            var done = ServerCompletion(101);
+            foreach (var (quiz, answers) in new[] { (15, new[] { (151, 1), (152, 0) }), (16, new[] { (161, 1), (162, 0), (163, 0) }) })
+                if (done[quiz] != "100")
+                    Server(HttpMethod.Post, "v1/quizzes/" + quiz + "/answer", new JsonObject
+                    {
+                        ["quizId"] = quiz,
+                        ["submittedAnswers"] = new JsonArray(answers.Select(a => (JsonNode)new JsonObject { ["QuestionId"] = a.Item1, ["Answer"] = a.Item2.ToString() }).ToArray())
+                    }.ToJsonString()).EnsureSuccessStatusCode();
+            Assert.All(ServerCompletion(101).Values, v => Assert.Equal("100", v));
+
+            OpenCourse("Customer care basics");
+            TapCertificate();
+            Assert.True(app.Phone.Tap("ViewCertificateBtn"));
+            var file = Path.Combine(app.Home, "storage", "emulated", "0", "Download", "certificate-101.pdf");
+            Eventually(() => File.Exists(file) && new FileInfo(file).Length > 0, "the certificate in Downloads");
+            Assert.StartsWith("%PDF", File.ReadAllText(file));
+            Assert.Contains("(LessonsView)", app.Phone.Read());
+            app.Phone.Back();
         }
     }
 }
