@@ -5,6 +5,8 @@ using ValdaRen.Manager.DBManager;
 using ValdaRen.Example;
 using ValdaRen.Helpers;
 using ValdaRen.Model;
+using Plugin.Connectivity;
+using Plugin.Media;
 using Xamarin.Forms;
 using Xunit;
 
@@ -17,6 +19,18 @@ namespace ValdaRen.Tests
         readonly AppFixture app;
 
         public QuizTests(AppFixture app) { this.app = app; }
+
+        /// <summary>Sends a call to the server as the signed-in user.</summary>
+        string Server(HttpMethod method, string path, string json = null)
+        {
+            using var http = new HttpClient();
+            var request = new HttpRequestMessage(method, app.ServerUrl + "/api/" + path);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", AccountStoreHelper.GetAccountStoreHelper().GetUserTokenFromAccount());
+            if (json != null)
+                request.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+            var response = http.Send(request);
+            return response.Content.ReadAsStringAsync().Result;
+        }
 
         /// <summary>Taps a course's row (its name only expands the name) and waits for its items.</summary>
         string OpenCourse(string name)
@@ -99,6 +113,138 @@ namespace ValdaRen.Tests
             app.Phone.Back();
             app.WaitFor("#LessonsList");
             app.Phone.Back();
+        }
+        /// <summary>Sets lessons complete or not on the server; gives back what they were.</summary>
+        Dictionary<int, string> SetLessons(IEnumerable<int> ids, Func<int, string> status)
+        {
+            var before = ids.ToDictionary(id => id, id => (string)ServerItem(101, id)["CompletionPercentage"] == "100" ? "completed" : "notCompleted");
+            var entries = string.Join(",", before.Keys.Select(id => "{\"id\":" + id + ",\"status\":\"" + status(id) + "\"}"));
+            Server(HttpMethod.Put, "v1/Courses/Status", "{\"courseModuleStatus\":[" + entries + "]}");
+            return before;
+        }
+
+        /// <summary>Starts the exam from its item: Proceed, the rules (Next), the photo step (START EXAM).</summary>
+        string StartExam()
+        {
+            Assert.True(app.Phone.Tap("StartQuizBtn"));
+            var screen = app.WaitFor("(ExamQuizStartView)");
+            Assert.Contains("3 Questions", screen);
+            Assert.Contains("Score 60% or more to pass", screen);
+            Assert.True(app.Phone.Tap("StartQuizBtn"));
+            Assert.Contains("Before you start", app.WaitFor("START EXAM"));
+            Assert.True(app.Phone.Tap("StartQuizBtn"));
+            app.WaitFor("Question 1 of 3");
+            return screen;
+        }
+
+        string AnswerExam(params string[] answers)
+        {
+            for (int i = 0; i < answers.Length; i++)
+            {
+                app.WaitFor("Question " + (i + 1) + " of 3");
+                Assert.True(app.Phone.Tap(answers[i]));
+                Assert.True(app.Phone.Tap(i < answers.Length - 1 ? "Next" : "SubmitQuizBtn"));
+            }
+            return app.WaitFor("(QuizResultView)");
+        }
+
+        [Fact]
+        public void ExamWithPhotosPassesOnlyAtThePassMarkThenItsAttemptsRunOut()
+        {
+            var photo = Path.Combine(app.Home, "face.png");
+            File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+            app.AtCourses();
+            var lessons = SetLessons(new[] { 11, 12, 13, 14 }, id => "completed");
+            Server(HttpMethod.Post, "v1/quizzes/15/answer", "{\"quizId\":15,\"submittedAnswers\":[{\"QuestionId\":151,\"Answer\":1},{\"QuestionId\":152,\"Answer\":0}]}");
+            Assert.Equal(0, (int)ServerItem(101, 16)["Data"]["QuizData"]["NumOfUserAttempts"]);
+            try
+            {
+                CrossMedia.Current.PhotoPath = photo;
+                OpenCourse("Customer care basics");
+                Assert.True(app.Phone.Tap("Customer care exam"));
+                Assert.Contains("[button Proceed]", app.Phone.Read());
+
+                // offline, the exam does not start
+                CrossConnectivity.Current.IsConnected = false;
+                Assert.True(app.Phone.Tap("StartQuizBtn"));
+                Assert.Contains("Please check your internet access", app.WaitFor("Please check your internet access"));
+                Assert.DoesNotContain("(ExamQuizStartView)", app.Phone.Read());
+                Assert.True(app.Phone.Tap("Ok"));
+                CrossConnectivity.Current.IsConnected = true;
+
+                // 1 of 3 (33.33%) is below the pass mark of 60%: the attempt counts, the item stays open
+                StartExam();
+                var screen = AnswerExam("Three", "No", "Online");
+                Assert.Contains("33.33%", screen);
+                Assert.DoesNotContain("#RetryButton", screen);
+                var server = ServerItem(101, 16);
+                Assert.Equal("0", (string)server["CompletionPercentage"]);
+                Assert.Equal(1, (int)server["Data"]["QuizData"]["NumOfUserAttempts"]);
+                using (var db = DependencyService.Get<ISQLite>().GetConnection())
+                {
+                    int itemKey = DbItem(16)._courseItemid;
+                    var quiz = db.Table<Quiz>().Where(q => q.CourseItemId == itemKey).First();
+                    Assert.Equal(33.33, quiz.Score);
+                    Assert.Equal(1, quiz.NumOfUserAttempts);
+                }
+                // the photo taken for the exam reached the server (the server counts it and the one sent here)
+                Assert.Equal(2, ExamImagesOnServer(photo));
+                Assert.True(app.Phone.Tap("DoneButton"));
+
+                // the second attempt shows the previous score; 3 of 3 passes and completes the item
+                Assert.Contains("Previous Attempt Score: 33.33%", StartExam());
+                screen = AnswerExam("Five", "Yes", "Online");
+                Assert.Contains("100%", screen);
+                Assert.Equal("100", (string)ServerItem(101, 16)["CompletionPercentage"]);
+                Assert.Equal(4, ExamImagesOnServer(photo));
+                Assert.True(app.Phone.Tap("DoneButton"));
+
+                // all attempts used
+                Assert.True(app.Phone.Tap("StartQuizBtn"));
+                screen = app.WaitFor("YOU CAN REATTEMPT ONLY 2 TIMES");
+                Assert.Contains("Previous Attempt Score: 100%", screen);
+                Assert.DoesNotContain("PASSING SCORE", screen);
+                Assert.True(app.Phone.Tap("Ok"));
+                Assert.DoesNotContain("(ExamQuizStartView)", app.Phone.Read());
+            }
+            finally
+            {
+                CrossConnectivity.Current.IsConnected = true;
+                CrossMedia.Current.PhotoPath = null;
+                SetLessons(lessons.Keys, id => lessons[id]);
+                app.Phone.Back();
+            }
+        }
+
+        /// <summary>How many exam photos the server holds for exam 16, counting one more sent here.</summary>
+        int ExamImagesOnServer(string photo)
+        {
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", AccountStoreHelper.GetAccountStoreHelper().GetUserTokenFromAccount());
+            var form = new MultipartFormDataContent { { new ByteArrayContent(File.ReadAllBytes(photo)), "stream", "face.png" } };
+            var reply = http.PostAsync(app.ServerUrl + "/api/v1/quizzes/16/UserImages", form).Result.Content.ReadAsStringAsync().Result;
+            return (int)JsonNode.Parse(reply)["ImageCount"];
+        }
+
+        [Fact]
+        public void ExamStaysLockedWhileALessonIsIncomplete()
+        {
+            app.AtCourses();
+            var lesson = SetLessons(new[] { 14 }, id => "notCompleted");
+            try
+            {
+                OpenCourse("Customer care basics");
+                Assert.True(app.Phone.Tap("Customer care exam"));
+                Assert.True(app.Phone.Tap("StartQuizBtn"));
+                Assert.Contains("[button Ok]", app.WaitFor("Complete the course to unlock the assessment."));
+                Assert.True(app.Phone.Tap("Ok"));
+                Assert.DoesNotContain("(ExamQuizStartView)", app.Phone.Read());
+            }
+            finally
+            {
+                SetLessons(lesson.Keys, id => lesson[id]);
+                app.Phone.Back();
+            }
         }
     }
 }

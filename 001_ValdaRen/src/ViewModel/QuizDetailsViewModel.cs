@@ -132,12 +132,28 @@ namespace ValdaRen.ViewModel
 
         /// <summary>
         /// Loads the quiz's questions from the device and starts a fresh attempt on the first one;
-        /// also used to retry.
+        /// also used to retry. An exam with auditing on first takes the user's picture, which is
+        /// uploaded on submit.
         /// </summary>
         public void StartQuiz()
         {
             IsLoading = true;
+            if (currentQuiz.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam) && StringConstants.EnableExamAudit)
+            {
+                DependencyService.Get<IOpenCamera>().TakePicture(OnUserImageTaken);
+            }
             ClientConfigurationManager.GetQuizQuestions(currentQuiz._id, OnQuizQuestionsReceived);
+        }
+
+        /// <summary>
+        /// Tells the user when the camera could not take the exam picture.
+        /// </summary>
+        private void OnUserImageTaken(object sender, ViewEventArgs<string> viewEventArgs)
+        {
+            if (viewEventArgs.Status != EnumHelper.Status.Success)
+            {
+                Device.BeginInvokeOnMainThread(async () => await UtilityHelper.ShowErrorAlert(AppResource.CameraFailureHeader, AppResource.CameraFailureMsg, AppResource.OKTitle));
+            }
         }
 
         /// <summary>

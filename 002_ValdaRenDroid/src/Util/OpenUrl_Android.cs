@@ -846,10 +846,7 @@ namespace ValdaRen.Droid.Util
                 // An empty name resolves to the camerapics folder itself.
                 foreach (string file in System.IO.Directory.GetFiles(GetPrivateStorageFolderPathForCamera(string.Empty)))
                 {
-                    using (System.IO.Stream stream = new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file)))
-                    {
-                        imageBytes.Add(stream);
-                    }
+                    imageBytes.Add(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file)));
                 }
 
                 return imageBytes;
