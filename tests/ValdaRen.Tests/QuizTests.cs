@@ -36,6 +36,7 @@ namespace ValdaRen.Tests
         string OpenCourse(string name)
         {
             app.AtCourses();
+            app.WaitFor(name);
             var list = (ListView)Screen.Find("CourseListView");
             var row = Screen.Rows(list).First(r => ((Course)r.Item).Name == name);
             list.NotifyRowTapped(row.Group, row.Index, row.Cell);
