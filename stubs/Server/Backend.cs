@@ -858,7 +858,7 @@ namespace ValdaRen.Server
                     {
                         ["CourseId"] = course.ProductId,
                         ["LessonId"] = lessonId,
-                        ["ThreadId"] = parent.Id,
+                        ["ThreadId"] = post.Id,
                         ["CourseName"] = course.CourseName,
                         ["adminDetails"] = new JsonObject
                         {

@@ -29,6 +29,13 @@ namespace ValdaRen.Tests
             Assert.Contains("[tap " + Lesson + "] #ForumTopicLabel", screen);
             Assert.Contains(FirstComment, app.WaitFor(FirstComment));
             Assert.Contains(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId), c => c.Id == "p1" && c.PostMessage == FirstComment);
+
+            // Another learner's comment shows on pulling the list down.
+            var other = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            PostAs("demo", LessonId, other, null);
+            ((Xamarin.Forms.IListViewController)Example.Screen.Find("CommentsList")).SendRefreshing();
+            Assert.Contains(FirstComment, app.WaitFor(other));
+            Assert.Contains(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId), c => c.PostMessage == other);
             app.Phone.Back();
 
             // A lesson nobody has discussed.
@@ -66,7 +73,7 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
-        public void ARepliesGoesWithItsParentOnTheForumAndOnTheReplyPage()
+        public void AReplyGoesWithItsParentOnTheForumAndOnTheReplyPage()
         {
             OpenForum(Course, Lesson);
             app.WaitFor(FirstComment);
@@ -138,10 +145,52 @@ namespace ValdaRen.Tests
             app.Phone.Back();
         }
 
+        [Fact]
+        public void ANotificationAboutAReplyOpensTheForumWithThatThreadHighlighted()
+        {
+            OpenForum(Course, Lesson);
+            app.WaitFor(FirstComment);
+            var reply = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var replyId = PostAs("demo", LessonId, reply, "p1");
+
+            AtCourses();
+            var bell = ToolbarItemsOf(Example.Screen.Top).First(t => (t.IconImageSource as Xamarin.Forms.FileImageSource)?.File?.StartsWith("bell") == true);
+            ((Xamarin.Forms.IMenuItemController)bell).Activate();
+            app.WaitFor("replied to your comment on " + Lesson);
+            TapRow("NotificationsList", "replied to your comment on " + Lesson);
+            var screen = app.WaitFor(reply);
+            Assert.Contains("[tap " + Lesson + "] #ForumTopicLabel", screen);
+            var comments = (IEnumerable<ValdaRen.Model.ForumComment>)((Xamarin.Forms.ListView)Example.Screen.Find("CommentsList")).ItemsSource;
+            Assert.All(comments, c => Assert.Equal(c.RepliesList.Any(r => r.Id == replyId), c.IsHighlightSelectedItem));
+            Assert.Contains(comments, c => c.Id == "p1" && c.IsHighlightSelectedItem);
+            app.Phone.Back();
+        }
+
+        static IEnumerable<Xamarin.Forms.ToolbarItem> ToolbarItemsOf(Xamarin.Forms.Element e)
+        {
+            for (; e != null; e = e.Parent)
+                if (e is Xamarin.Forms.Page p)
+                    foreach (var t in p.ToolbarItems)
+                        yield return t;
+        }
+
+        /// <summary>Posts on the lesson's forum as another user of the server, signed in through its sign-in page.</summary>
+        string PostAs(string login, int lessonId, string message, string parent)
+        {
+            using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            var location = http.GetAsync(app.ServerUrl + "/ExternalAuthentication/Login?language=en-US&user=" + Uri.EscapeDataString(login)).Result.Headers.Location.ToString();
+            var token = location.Split("access_token=")[1].Split('&')[0];
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var body = new StringContent(JsonSerializer.Serialize(new { PostMessage = message, ParentPost = parent }), System.Text.Encoding.UTF8, "application/json");
+            var json = http.PostAsync(app.ServerUrl + "/api/v1/lessons/" + lessonId + "/forums", body).Result.Content.ReadAsStringAsync().Result;
+            return JsonDocument.Parse(json).RootElement.GetProperty("Id").GetString();
+        }
+
         /// <summary>Opens the course from the courses tab, shows the lesson, and taps its discussion entry.</summary>
         string OpenForum(string course, string lesson)
         {
             AtCourses();
+            app.WaitFor("[tap " + course + "] #CourseName");
             TapRow("CourseListView", course);
             app.WaitFor("#LessonTitle");
             if (!app.Phone.Read().Contains("[tap " + lesson + "] #LessonTitle"))
@@ -167,7 +216,7 @@ namespace ValdaRen.Tests
         void TapRow(string list, string text)
         {
             var view = (Xamarin.Forms.ListView)Example.Screen.Find(list);
-            var row = Example.Screen.Rows(view).First(r => Example.Screen.Controls(r.View).Any(c => (c.Item1 as Xamarin.Forms.Label)?.Text == text));
+            var row = Example.Screen.Rows(view).First(r => Example.Screen.Controls(r.View).Any(c => (c.Item1 as Xamarin.Forms.Label)?.Text?.Contains(text) == true));
             view.NotifyRowTapped(row.Group, row.Index, row.Cell);
             app.Phone.Settle();
         }
