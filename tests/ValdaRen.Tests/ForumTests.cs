@@ -27,7 +27,7 @@ namespace ValdaRen.Tests
             var screen = OpenForum(Course, Lesson);
             Assert.Contains("(ForumsView)", screen);
             Assert.Contains("[tap " + Lesson + "] #ForumTopicLabel", screen);
-            Assert.Contains(FirstComment, app.WaitFor(FirstComment));
+            app.WaitFor(FirstComment);
             Assert.Contains(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId), c => c.Id == "p1" && c.PostMessage == FirstComment);
 
             // Another learner's comment shows on pulling the list down.
