@@ -110,8 +110,8 @@ namespace ValdaRen.Tests
 
             // Back on the forum the thread shows its latest reply.
             app.Phone.Back();
-            screen = app.WaitFor("(ForumsView)");
-            Assert.Contains(second, screen);
+            app.WaitFor("(ForumsView)");
+            app.WaitFor(second);
             app.Phone.Back();
         }
 
