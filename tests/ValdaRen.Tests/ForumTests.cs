@@ -27,20 +27,20 @@ namespace ValdaRen.Tests
             var screen = OpenForum(Course, Lesson);
             Assert.Contains("(ForumsView)", screen);
             Assert.Contains("[tap " + Lesson + "] #ForumTopicLabel", screen);
-            app.WaitFor(FirstComment);
+            Wait(FirstComment);
             Assert.Contains(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId), c => c.Id == "p1" && c.PostMessage == FirstComment);
 
             // Another learner's comment shows on pulling the list down.
             var other = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
             PostAs("demo", LessonId, other, null);
             ((Xamarin.Forms.IListViewController)Example.Screen.Find("CommentsList")).SendRefreshing();
-            Assert.Contains(FirstComment, app.WaitFor(other));
+            Assert.Contains(FirstComment, Wait(other));
             Assert.Contains(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId), c => c.PostMessage == other);
             app.Phone.Back();
 
             // A lesson nobody has discussed.
             OpenForum(Course, "Handling complaints");
-            screen = app.WaitFor(AppResource.NoCommentsData);
+            screen = Wait(AppResource.NoCommentsData);
             Assert.DoesNotContain(FirstComment, screen);
             app.Phone.Back();
         }
@@ -49,7 +49,7 @@ namespace ValdaRen.Tests
         public void ACommentIsSentToTheServerAndShown()
         {
             OpenForum(Course, Lesson);
-            app.WaitFor(FirstComment);
+            Wait(FirstComment);
             Assert.DoesNotContain("#PostCommentAutomationID", app.Phone.Read());
 
             // Blank text shows no post icon: nothing to tap, nothing sent.
@@ -61,7 +61,7 @@ namespace ValdaRen.Tests
             app.Phone.Type("CommentEntryBox", text);
             Assert.Contains("#PostCommentAutomationID", app.Phone.Read());
             Assert.True(app.Phone.Tap("PostCommentIcon"));
-            var screen = app.WaitFor("-- toast: " + AppResource.CommentSentText);
+            var screen = Wait("-- toast: " + AppResource.CommentSentText);
             Assert.Contains(text, screen);
             Assert.Contains("[entry \"\" ", screen);
 
@@ -76,7 +76,7 @@ namespace ValdaRen.Tests
         public void AReplyGoesWithItsParentOnTheForumAndOnTheReplyPage()
         {
             OpenForum(Course, Lesson);
-            app.WaitFor(FirstComment);
+            Wait(FirstComment);
 
             // Reply mode shows the comment replied to; closing it leaves a plain comment entry.
             Assert.True(app.Phone.Tap("PostedCommentReplyAutomationID"));
@@ -90,7 +90,7 @@ namespace ValdaRen.Tests
             app.Phone.Tap("PostedCommentReplyAutomationID");
             app.Phone.Type("CommentEntryBox", reply);
             app.Phone.Tap("PostCommentIcon");
-            screen = app.WaitFor("-- toast: " + AppResource.CommentSentText);
+            screen = Wait("-- toast: " + AppResource.CommentSentText);
             Assert.Contains(reply, screen);
             Assert.DoesNotContain("#CloseImgIcon", screen);
             Assert.Contains(ServerPosts(LessonId), p => p.GetProperty("PostMessage").GetString() == reply && p.GetProperty("ParentPost").GetString() == "p1");
@@ -98,20 +98,20 @@ namespace ValdaRen.Tests
 
             // "n Replies" opens the thread, where a reply is posted too.
             Assert.True(app.Phone.Tap("MoreCommentsButton"));
-            screen = app.WaitFor("(ReplyViewPhone)");
+            screen = Wait("(ReplyViewPhone)");
             Assert.Contains(FirstComment, screen);
             Assert.Contains(reply, screen);
             var second = "Reply " + Guid.NewGuid().ToString("N").Substring(0, 8);
             app.Phone.Tap("ReplyLabel");
             app.Phone.Type("CommentEntryBox", second);
             Assert.True(app.Phone.Tap("PostReplyCommentIcon"));
-            app.WaitFor(second);
+            Wait(second);
             Assert.Contains(ServerPosts(LessonId), p => p.GetProperty("PostMessage").GetString() == second && p.GetProperty("ParentPost").GetString() == "p1");
 
             // Back on the forum the thread shows its latest reply.
             app.Phone.Back();
-            app.WaitFor("(ForumsView)");
-            app.WaitFor(second);
+            Wait("(ForumsView)");
+            Wait(second);
             app.Phone.Back();
         }
 
@@ -119,23 +119,23 @@ namespace ValdaRen.Tests
         public void OfflineTheForumShowsTheStoredCommentsAndAPostFailsWithTheNetworkError()
         {
             OpenForum(Course, Lesson);
-            app.WaitFor(FirstComment);
+            Wait(FirstComment);
             app.Phone.Back();
             var text = "Offline " + Guid.NewGuid().ToString("N").Substring(0, 8);
             CrossConnectivity.Current.IsConnected = false;
             try
             {
                 app.Phone.Tap("commentBtn");
-                var screen = app.WaitFor(FirstComment);
+                var screen = Wait(FirstComment);
                 Assert.DoesNotContain(AppResource.CommentsRetrieveFailure, screen);
                 app.Phone.Type("CommentEntryBox", text);
                 app.Phone.Tap("PostCommentIcon");
-                app.WaitFor("-- toast: " + AppResource.NetworkError);
+                Wait("-- toast: " + AppResource.NetworkError);
 
                 app.Phone.Tap("PostedCommentReplyAutomationID");
                 app.Phone.Type("CommentEntryBox", text);
                 app.Phone.Tap("PostCommentIcon");
-                app.WaitFor("-- toast: " + AppResource.NetworkError);
+                Wait("-- toast: " + AppResource.NetworkError);
             }
             finally
             {
@@ -149,16 +149,16 @@ namespace ValdaRen.Tests
         public void ANotificationAboutAReplyOpensTheForumWithThatThreadHighlighted()
         {
             OpenForum(Course, Lesson);
-            app.WaitFor(FirstComment);
+            Wait(FirstComment);
             var reply = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
             var replyId = PostAs("demo", LessonId, reply, "p1");
 
             AtCourses();
             var bell = ToolbarItemsOf(Example.Screen.Top).First(t => (t.IconImageSource as Xamarin.Forms.FileImageSource)?.File?.StartsWith("bell") == true);
             ((Xamarin.Forms.IMenuItemController)bell).Activate();
-            app.WaitFor("replied to your comment on " + Lesson);
+            Wait("replied to your comment on " + Lesson);
             TapRow("NotificationsList", "replied to your comment on " + Lesson);
-            var screen = app.WaitFor(reply);
+            var screen = Wait(reply);
             Assert.Contains("[tap " + Lesson + "] #ForumTopicLabel", screen);
             var comments = (IEnumerable<ValdaRen.Model.ForumComment>)((Xamarin.Forms.ListView)Example.Screen.Find("CommentsList")).ItemsSource;
             Assert.All(comments, c => Assert.Equal(c.RepliesList.Any(r => r.Id == replyId), c.IsHighlightSelectedItem));
@@ -190,27 +190,33 @@ namespace ValdaRen.Tests
         string OpenForum(string course, string lesson)
         {
             AtCourses();
-            app.WaitFor("[tap " + course + "] #CourseName");
+            Wait("[tap " + course + "] #CourseName");
             TapRow("CourseListView", course);
-            app.WaitFor("#LessonTitle");
+            Wait("#LessonTitle");
             if (!app.Phone.Read().Contains("[tap " + lesson + "] #LessonTitle"))
                 TapRow("LessonsList", lesson);
-            app.WaitFor("[tap " + lesson + "] #LessonTitle");
+            Wait("[tap " + lesson + "] #LessonTitle");
             Assert.True(app.Phone.Tap("commentBtn"));
-            return app.WaitFor("#ForumTopicLabel");
+            return Wait("#ForumTopicLabel");
         }
 
-        /// <summary>The courses tab, once the app has left its first loader (the language list or the courses).</summary>
+        /// <summary>The courses tab, once the app is past its start (loader, language list, sign-in); a loaded phone is slow.</summary>
         string AtCourses()
         {
-            for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; app.Phone.Settle(100, 500))
+            for (var until = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < until; app.Phone.Settle(100, 500))
             {
                 var screen = app.Phone.Read();
-                if (!screen.Contains("Please wait") || screen.Contains("#languageslistview") || screen.Contains("#CourseListView"))
+                if (screen.Contains("#languageslistview"))
+                    app.Phone.Tap("ContinueBtn");
+                else if (!screen.Contains("(MainPage)") && !screen.Contains("(WelcomeView)"))
                     break;
             }
-            return app.AtCourses();
+            app.AtCourses();
+            return Wait("#CourseListView");
         }
+
+        /// <summary>Runs the phone until the screen shows the text, with room for a loaded machine.</summary>
+        string Wait(string text) => app.WaitFor(text, 60);
 
         /// <summary>Taps a list's row away from its labels' own taps, as a finger on the tile's empty part.</summary>
         void TapRow(string list, string text)
