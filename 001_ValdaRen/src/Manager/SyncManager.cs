@@ -207,7 +207,7 @@ namespace ValdaRen.Manager
 
                                         //Downlaod all subtitles
                                         var trackResult = await DependencyService.Get<IOpenUrl>().DownloadFile(textTrack.Src, trackFileName,
-                                            lesson.Id, lessonName, LessonMode.DownloadLesson, DownloadProgressListener);
+                                            lesson.Id, lessonName, LessonMode.DownloadWithNotification, DownloadProgressListener);
                                         // The track now points to the downloaded file's URI, and
                                         // this is what gets saved in TextTracksLocal.
                                         textTrack.Src = new Uri(trackResult.documentPath).AbsoluteUri;
@@ -216,7 +216,7 @@ namespace ValdaRen.Manager
                                 }
 
                                 var downloadResult = await DependencyService.Get<IOpenUrl>().DownloadFile(formattedLessonUrl,
-                                    fileName, lesson.Id, lessonName, LessonMode.DownloadLesson, DownloadProgressListener);
+                                    fileName, lesson.Id, lessonName, LessonMode.DownloadWithNotification, DownloadProgressListener);
                                 localPath = downloadResult.documentPath;
                                 statusCode = downloadResult.statusCode;
                         }

@@ -252,7 +252,7 @@ namespace ValdaRen.Manager.ClientManager
                                                                                                             textTrackFileName,
                                                                                                             lesson.Id,
                                                                                                             lessonName,
-                                                                                                            EnumHelper.LessonMode.DownloadLesson,
+                                                                                                            EnumHelper.LessonMode.DownloadWithNotification,
                                                                                                             ViewDownloadProgressListener
                                                                                                         );
                                         // The track source is replaced with the file URI of the
@@ -271,7 +271,7 @@ namespace ValdaRen.Manager.ClientManager
                                                                                             fileName,
                                                                                             lesson.Id,
                                                                                             lessonName,
-                                                                                            EnumHelper.LessonMode.DownloadLesson,
+                                                                                            EnumHelper.LessonMode.DownloadWithNotification,
                                                                                             ViewDownloadProgressListener
                                                                                         );
                                 downloadResultString = downloadResult.documentPath;

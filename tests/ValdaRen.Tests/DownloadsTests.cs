@@ -1,0 +1,303 @@
+using System.Net;
+using System.Net.Sockets;
+using Plugin.Connectivity;
+using ValdaRen.Example;
+using ValdaRen.Helpers;
+using ValdaRen.LocResources;
+using ValdaRen.Manager;
+using ValdaRen.Model;
+using ValdaRen.View.ContentViews;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ValdaRen.Tests
+{
+    /// <summary>
+    /// Downloading a lesson (its download icon), a whole course (the toolbar item and the queue), and the
+    /// Downloads screen of the side menu.
+    /// </summary>
+    [Collection("App")]
+    public class DownloadsTests
+    {
+        const int Local = 3, Online = 1;
+
+        readonly AppFixture app;
+
+        public DownloadsTests(AppFixture app) { this.app = app; }
+
+        [Fact]
+        public void DownloadingALessonStoresItsFileAndItOpensFromTheFileOffline()
+        {
+            Forget(12);
+            OpenCourse("Customer care basics");
+            TapRow("LessonsList", "Handling complaints");
+            TapQuick("DownloadImage");
+            app.WaitFor("Downloaded");
+
+            var lesson = Lesson(12);
+            Assert.Equal(Local, lesson.isLocal);
+            Assert.Contains("Handling complaints", File.ReadAllText(lesson.LocalPath));
+            Assert.StartsWith(app.Home, lesson.LocalPath);
+            app.Phone.Back();
+
+            CrossConnectivity.Current.IsConnected = false;
+            try
+            {
+                OpenCourse("Customer care basics");
+                TapRow("LessonsList", "Handling complaints");
+                var viewer = (PDFViewer)Screen.Find("ExternalWebView");
+                Assert.Equal(lesson.LocalPath, viewer.Source);
+                Assert.DoesNotContain(AppResource.CheckInternetMsg, app.Phone.Read());
+            }
+            finally
+            {
+                CrossConnectivity.Current.IsConnected = true;
+                app.Phone.Back();
+            }
+        }
+
+        [Fact]
+        public void ALessonWithNoDownloadLinkOrAFailedDownloadShowsTheFailureAndStaysOnline()
+        {
+            Forget(12);
+            OpenCourse("Customer care basics");
+            TapRow("LessonsList", "Handling complaints");
+            var shown = (CourseItem)Screen.Top.BindingContext.GetType().GetProperty("CourseItem").GetValue(Screen.Top.BindingContext);
+            var link = shown.LessonData.LessonDownloadUrl;
+            try
+            {
+                foreach (var broken in new[] { null, app.ServerUrl + "/files/lessons/101/missing.pdf" })
+                {
+                    shown.LessonData.LessonDownloadUrl = broken;
+                    TapQuick("DownloadImage");
+                    var screen = app.WaitFor("-- dialog: " + AppResource.DownloadFailedTitle);
+                    Assert.Contains(AppResource.DownloadFailedMsg, screen);
+                    app.Phone.Tap(AppResource.OKTitle);
+                    Assert.DoesNotContain(AppResource.Downloaded, app.Phone.Read());
+                    Assert.Equal(Online, Lesson(12).isLocal);
+                    Assert.Null(Lesson(12).LocalPath);
+                }
+                Assert.False(File.Exists(Path.Combine(app.Home, ".config", "SkillZen", "missing.pdf")));
+            }
+            finally
+            {
+                shown.LessonData.LessonDownloadUrl = link;
+                var stored = Lesson(12);
+                stored.LessonDownloadUrl = link;
+                Client.SetLessonDetails(stored, 12);
+                app.Phone.Back();
+            }
+        }
+
+        [Fact]
+        public void DownloadingACourseAsksThenQueuesItAndStoresEachOfItsLessons()
+        {
+            Forget(21, 22);
+            OpenCourse("Store safety");
+            TapQuick(AppResource.DownloadCourse);
+            var screen = app.WaitFor(AppResource.DownloadCourseConfirmMessage);
+            Assert.Contains("[button " + AppResource.Cancel + "]", screen);
+            Assert.True(Screen.Tap(AppResource.DownloadCourse));
+            app.WaitFor(AppResource.CourseDownloadSuccessMsg);
+
+            foreach (var id in new[] { 21, 22 })
+                Assert.True(File.Exists(Lesson(id).LocalPath) && Lesson(id).isLocal == Local, "lesson " + id);
+            var toolbar = Assert.Single(((Page)Screen.Top).ToolbarItems);
+            Assert.Equal("downloaded_course_toolbaritem.png", ((FileImageSource)toolbar.IconImageSource).File);
+            WaitUntil(() => Client.CheckShouldAllowDownloadCourseFromDB() == -1);
+            app.Phone.Back();
+        }
+
+        [Fact]
+        public void WhileACourseIsQueuedAnotherCannotBeAndCancelTakesItOffTheQueue()
+        {
+            Forget(21, 22);
+            OpenCourse("Store safety");
+            // the first lesson's file comes from a host that answers nothing, so the course stays downloading
+            var hang = new TcpListener(IPAddress.Loopback, 0);
+            hang.Start();
+            var held = new List<Socket>();
+            hang.BeginAcceptSocket(Hold, null);
+            void Hold(IAsyncResult r) { try { held.Add(hang.EndAcceptSocket(r)); } catch (ObjectDisposedException) { } }
+            var first = Lesson(21);
+            var link = first.LessonDownloadUrl;
+            first.LessonDownloadUrl = "http://127.0.0.1:" + ((IPEndPoint)hang.LocalEndpoint).Port + "/briefing.mp3";
+            Client.SetLessonDetails(first, 21);
+            try
+            {
+                TapQuick(AppResource.DownloadCourse);
+                app.WaitFor(AppResource.DownloadCourseConfirmMessage);
+                Assert.True(Screen.Tap(AppResource.DownloadCourse));
+                app.WaitFor(AppResource.NotificationDownloading);
+                Assert.Equal(102, Client.CheckShouldAllowDownloadCourseFromDB());
+                app.Phone.Back();
+
+                OpenCourse("Customer care basics");
+                TapQuick(AppResource.DownloadCourse);
+                var screen = app.WaitFor("-- dialog: " + AppResource.Oops);
+                Assert.Contains(AppResource.CannotDownloadCourseMsg, screen);
+                app.Phone.Tap(AppResource.OKTitle);
+                Assert.Null(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.FirstOrDefault());
+                app.Phone.Back();
+
+                OpenCourse("Store safety");
+                app.WaitFor(AppResource.NotificationDownloading);
+                TapQuick(AppResource.Cancel);
+                app.WaitFor(AppResource.CancelDownloadMsg);
+                Assert.True(Screen.Tap(AppResource.YesTitle));
+                screen = app.WaitFor("[toolbar " + AppResource.DownloadCourse + "]");
+                Assert.DoesNotContain(AppResource.NotificationDownloading, screen);
+                Assert.Equal(-1, Client.CheckShouldAllowDownloadCourseFromDB());
+                Assert.NotEqual(Local, Lesson(21).isLocal);
+            }
+            finally
+            {
+                hang.Stop();
+                held.ForEach(s => s.Dispose());
+                first = Lesson(21);
+                first.LessonDownloadUrl = link;
+                Client.SetLessonDetails(first, 21);
+                Client.RemoveCourseEntryFromDownloadQueue(new DownloadQueue { CourseId = 102, DownloadFullCourse = true });
+                app.Phone.Back();
+            }
+        }
+
+        [Fact]
+        public void DownloadsListsTheLessonsByCourseOpensThemAndDeletesThemAfterAsking()
+        {
+            AtCourses();
+            if (SyncManager.GetLessonDetails(12).FirstOrDefault()?.isLocal != Local)
+            {
+                OpenCourse("Customer care basics");
+                TapRow("LessonsList", "Handling complaints");
+                TapQuick("DownloadImage");
+                WaitUntil(() => Lesson(12).isLocal == Local);
+                app.Phone.Back();
+            }
+            var path = Lesson(12).LocalPath;
+            OpenDownloads();
+            app.Phone.Tap("Customer care basics");
+            app.WaitFor("Handling complaints");
+
+            Assert.True(TapCommand("ListItemTappedCommand", "Handling complaints"));
+            app.WaitFor("== Customer care basics (LessonsView)");
+            app.Phone.Back();
+            app.WaitFor("== " + AppResource.DownloadsMenuTitle);
+            app.Phone.Tap("Customer care basics");
+            app.WaitFor("Handling complaints");
+
+            Assert.True(TapCommand("DeleteCommand", "Handling complaints"));
+            app.WaitFor("-- dialog: " + AppResource.DeleteLessonAlertTitle);
+            app.Phone.Tap(AppResource.Cancel);
+            Assert.Contains("Handling complaints", app.Phone.Read());
+            Assert.Equal(Local, Lesson(12).isLocal);
+            Assert.True(File.Exists(path));
+
+            // every downloaded lesson is deleted, course by course, then the empty state shows
+            for (int i = 0; i < 10 && !app.Phone.Read().Contains(AppResource.NoDownloadsHeaderMessage); i++)
+            {
+                if (TapCommand("DeleteCommand", null))
+                {
+                    app.WaitFor("-- dialog: " + AppResource.DeleteLessonAlertTitle);
+                    app.Phone.Tap(AppResource.Delete);
+                }
+                else
+                    TapCommand("ExpandCollapseCommand", null);
+            }
+            app.WaitFor(AppResource.NoDownloadsHeaderMessage);
+            WaitUntil(() => !File.Exists(path));
+            Assert.Equal(Online, Lesson(12).isLocal);
+            Assert.Null(Lesson(12).LocalPath);
+            app.Phone.Back();
+        }
+
+        static Manager.ClientManager.IClientConfigurationManager Client => ClientAbstractionLayer.Instance().GetDefaultClient();
+
+        static Lesson Lesson(int id) => SyncManager.GetLessonDetails(id).Single();
+
+        /// <summary>Makes the lessons not downloaded, as if never fetched: no record of a file, and no file.</summary>
+        void Forget(params int[] ids)
+        {
+            AtCourses();
+            Client.RemoveCourseEntryFromDownloadQueue(new DownloadQueue { CourseId = 102, DownloadFullCourse = true });
+            foreach (var id in ids)
+            {
+                if (SyncManager.GetLessonDetails(id).FirstOrDefault() is Lesson lesson && lesson.LocalPath != null)
+                {
+                    File.Delete(lesson.LocalPath);
+                    DBAbstractionLayer.Instance().GetDefaultDB().DeleteDownloadedLesson(lesson);
+                }
+            }
+        }
+
+        /// <summary>Opens a course from the courses tab by tapping its row.</summary>
+        void OpenCourse(string name)
+        {
+            AtCourses();
+            TapRow("CourseListView", name);
+            app.WaitFor("== " + name + " (LessonsView)");
+            app.WaitFor("#LessonsList");
+        }
+
+        void OpenDownloads()
+        {
+            AtCourses();
+            ((MasterDetailPage)Application.Current.MainPage).IsPresented = true;
+            app.Phone.Settle();
+            app.Phone.Tap("Downloads");
+            app.WaitFor("== " + AppResource.DownloadsMenuTitle);
+        }
+
+        /// <summary>The courses tab, once the app has started (the language screen or the courses show).</summary>
+        void AtCourses()
+        {
+            WaitUntil(() => app.Phone.Read() is var s && (s.Contains("#languageslistview") || s.Contains("#CourseListView") || s.Contains("(LessonsView)")
+                || s.Contains("(DownloadsView)")), 60);
+            if (app.Phone.Read().Contains("#languageslistview"))
+            {
+                app.Phone.Tap("ContinueBtn");
+                WaitUntil(() => app.Phone.Read().Contains("#CourseListView"), 90);
+            }
+            app.AtCourses();
+        }
+
+        /// <summary>Taps a list's row by its item's title (not a label in it), briefly letting the app run.</summary>
+        void TapRow(string list, string title)
+        {
+            var view = (ListView)Screen.Find(list);
+            var row = Screen.Rows(view).First(r => r.Index >= 0 && ((r.Item as CourseItem)?.Title == title || (r.Item as Course)?.Name == title));
+            view.NotifyRowTapped(row.Group, row.Index, row.Cell);
+            app.Phone.Settle(100, 1000);
+        }
+
+        /// <summary>
+        /// Taps and lets the app run only briefly: an opened lesson that is already complete counts down
+        /// to the next one, which a full settle would wait out.
+        /// </summary>
+        void TapQuick(string what)
+        {
+            Assert.True(Screen.Tap(what), what);
+            app.Phone.Settle(100, 1000);
+        }
+
+        /// <summary>Taps the control whose tap runs the command, on the row of that title (any row when null).</summary>
+        bool TapCommand(string command, string title)
+        {
+            var tap = Screen.Controls((Element)Screen.Top).Select(c => c.Item1).OfType<Xamarin.Forms.View>()
+                .SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>())
+                .FirstOrDefault(t => t.Command == Screen.Top.BindingContext.GetType().GetProperty(command).GetValue(Screen.Top.BindingContext)
+                    && (title == null || (t.CommandParameter as CourseItem)?.Title == title));
+            if (tap == null)
+                return false;
+            tap.Command.Execute(tap.CommandParameter);
+            app.Phone.Settle();
+            return true;
+        }
+
+        void WaitUntil(Func<bool> done, int seconds = 20)
+        {
+            for (var until = DateTime.UtcNow.AddSeconds(seconds); !done(); app.Phone.Settle(100, 500))
+                Assert.True(DateTime.UtcNow < until, "timed out");
+        }
+    }
+}
