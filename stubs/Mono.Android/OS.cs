@@ -275,12 +275,15 @@ namespace Android.Net
 
     public class NetworkInfo : Java.Lang.Object
     {
-        public bool IsConnected => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+        public bool IsConnected => ConnectivityManager.NetworkEnabled && System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
     }
 
     /// <summary>The active network is this machine's.</summary>
     public class ConnectivityManager : Java.Lang.Object
     {
+        /// <summary>The phone's own network switch: on by default; off, no request leaves the phone (AndroidClientHandler).</summary>
+        public static bool NetworkEnabled { get; set; } = true;
+
         public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
     }
 }

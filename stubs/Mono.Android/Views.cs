@@ -404,9 +404,18 @@ namespace Android.Graphics.Drawables
 
 namespace Xamarin.Android.Net
 {
-    /// <summary>Android's HttpClient handler: this machine's network stack.</summary>
+    /// <summary>Android's HttpClient handler: this machine's network stack, unreachable while the phone's network is off.</summary>
     public class AndroidClientHandler : System.Net.Http.HttpClientHandler
     {
+        protected override System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
+        {
+            if (!global::Android.Net.ConnectivityManager.NetworkEnabled)
+            {
+                return System.Threading.Tasks.Task.FromException<System.Net.Http.HttpResponseMessage>(new System.Net.Http.HttpRequestException("Network is unreachable",
+                    new System.Net.WebException("Network is unreachable", System.Net.WebExceptionStatus.ConnectFailure)));
+            }
+            return base.SendAsync(request, cancellationToken);
+        }
     }
 }
 

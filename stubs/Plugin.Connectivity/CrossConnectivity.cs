@@ -1,6 +1,7 @@
 // Stand-in for Xam.Plugin.Connectivity (Plugin.Connectivity.CrossConnectivity): whether the device
 // has a network connection. Connected by default; a test switches it off (and on) through
-// IsConnected to reach the offline paths, which raises ConnectivityChanged.
+// IsConnected to reach the offline paths, which raises ConnectivityChanged. As on Android, it is the phone's
+// network (Android.Net.ConnectivityManager): while it is off, no request reaches the server.
 using System;
 
 namespace Plugin.Connectivity
@@ -17,8 +18,6 @@ namespace Plugin.Connectivity
 
     public class ConnectivityImplementation
     {
-        private bool isConnected = true;
-
         /// <summary>
         /// Raised when IsConnected changes.
         /// </summary>
@@ -26,14 +25,14 @@ namespace Plugin.Connectivity
 
         public bool IsConnected
         {
-            get { return isConnected; }
+            get { return Android.Net.ConnectivityManager.NetworkEnabled; }
             set
             {
-                if (isConnected == value)
+                if (Android.Net.ConnectivityManager.NetworkEnabled == value)
                 {
                     return;
                 }
-                isConnected = value;
+                Android.Net.ConnectivityManager.NetworkEnabled = value;
                 ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = value });
             }
         }

@@ -17,7 +17,8 @@ namespace ValdaRen.View
 			BindableProperty.Create(propertyName: "NoticeBoardICon",
 									returnType: typeof(string),
 									declaringType: typeof(TabbedView),
-									defaultValue: default(string));
+									defaultValue: default(string),
+									propertyChanged: (bindable, oldValue, newValue) => ((TabbedView)bindable).noticeBoardView.Icon = (string)newValue);
 
 		public string NoticeBoardICon
 		{

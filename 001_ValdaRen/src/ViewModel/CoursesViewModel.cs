@@ -1114,9 +1114,9 @@ namespace ValdaRen.ViewModel
                     //only refresh the notice board when there are unread announcements.
                     if ((tabbedView.Children?.Count > 1) && statusArgs.CurrentStatus)
                     {
-                        // The notice board is expected as the second tab. If another page sits
-                        // there, nothing is flagged.
-                        if (tabbedView.Children[1] is NoticeBoardView newNoticeBoardPage)
+                        // The notice board is found among the tabs, whether or not the Jobs tab
+                        // sits before it.
+                        if (tabbedView.Children.OfType<NoticeBoardView>().FirstOrDefault() is NoticeBoardView newNoticeBoardPage)
                         {
                             newNoticeBoardPage.RefreshData = true;
                         }
