@@ -1,6 +1,8 @@
 using ValdaRen.Example;
+using ValdaRen.Helpers;
 using ValdaRen.Manager;
 using ValdaRen.Model;
+using ValdaRen.View;
 using Xamarin.Forms;
 using Xunit;
 
@@ -14,8 +16,29 @@ namespace ValdaRen.Tests
         public NotificationsTests(AppFixture app) { this.app = app; }
 
         /// <summary>What the server holds for the user, all pages, through the app's own service layer.</summary>
-        static List<Notification> OnServer() =>
+        internal static List<Notification> OnServer() =>
             Task.Run(() => ServiceAbstractionLayer.Instance().GetDefaultService().GetAllNotificationsForUser(false, false)).Result;
+
+        internal static int ServerStatus(int notificationId) => OnServer().Single(n => n.NotificationId == notificationId).Status;
+
+        /// <summary>The app's tabs (courses, [jobs,] notice board).</summary>
+        static TabbedPage Tabs => (TabbedPage)((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).RootPage;
+
+        /// <summary>Runs the phone until the condition holds (or fails after the time).</summary>
+        internal static void Until(AppFixture app, Func<bool> condition, string what, int seconds = 30)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                    throw new Xunit.Sdk.XunitException(what + " did not come true; the screen:\n" + app.Phone.Read());
+                app.Phone.Settle(100, 500);
+            }
+        }
+
+        /// <summary>All the server's notifications stored by the refresh that follows the course list.</summary>
+        internal static void UntilAllStored(AppFixture app) =>
+            Until(app, () => DBAbstractionLayer.Instance().GetDefaultDB().GetNotifications(DateTime.UtcNow, false, false, 100).Count >= 14, "the notifications refresh");
 
         /// <summary>Scrolls the list through every row, as the phone's list raises ItemAppearing for each row it shows.</summary>
         void ScrollToEnd(string list)
@@ -26,22 +49,73 @@ namespace ValdaRen.Tests
             app.Phone.Settle();
         }
 
-        static void Log(object o) => File.AppendAllText("/tmp/j18out.txt", o + "\n");
+        static void InOrder(string screen, params string[] texts)
+        {
+            for (int i = 1; i < texts.Length; i++)
+                Assert.True(screen.IndexOf(texts[i - 1]) >= 0 && screen.IndexOf(texts[i - 1]) < screen.IndexOf(texts[i]), texts[i - 1] + " before " + texts[i]);
+        }
 
         [Fact]
-        public void BellListsNewestFirstMarksShownReadPagesOlderAndOpensWhereTapped()
+        public void BellListsNewestFirstPagesOlderMarksShownReadAndTapOpensTheNoticeBoard()
         {
             app.AtCourses();
+            UntilAllStored(app);
             Assert.True(app.Phone.Tap("NotificationAutomationId"));
-            var screen = app.WaitFor("A new course was added: Spreadsheet skills.");
-            Log(screen);
+            var screen = app.WaitFor("Customer care basics is due in a week.");
+            InOrder(screen, "Store meeting on Friday at 9.", "A new course was added: Spreadsheet skills.", "Welcome to the new season.", "Customer care basics is due in a week.");
+            Assert.DoesNotContain("Uniform policy updated.", screen);
+
+            // the end of the list loads the older page, then there is none
             ScrollToEnd("NotificationsList");
-            Log(app.Phone.Read());
+            screen = app.WaitFor("The safety practice quiz is due soon.");
+            InOrder(screen, "Customer care basics is due in a week.", "Uniform policy updated.", "The safety practice quiz is due soon.");
             ScrollToEnd("NotificationsList");
-            Log(app.Phone.Read());
-            foreach (var n in OnServer())
-                Log(n.NotificationId + " " + n.Status + " " + n.Message);
-            app.Phone.Back();
+            Assert.Contains("-- toast: " + LocResources.AppResource.NoMoreNotificationsNotFound, app.Phone.Read());
+            Until(app, () => OnServer().All(n => n.Status != (int)EnumHelper.NotificationStatus.Unread), "shown rows read on the server");
+
+            // an announcement opens the notice board tab and is acted on
+            var tabs = Tabs;
+            try
+            {
+                Assert.True(app.Phone.Tap("Store meeting on Friday at 9."));
+                Assert.IsType<NoticeBoardView>(tabs.CurrentPage);
+                Assert.Contains("(NoticeBoardView)", app.Phone.Read());
+                Until(app, () => ServerStatus(1) == (int)EnumHelper.NotificationStatus.ActionPerformed, "action performed on the server");
+            }
+            finally
+            {
+                tabs.CurrentPage = tabs.Children[0];
+                app.Phone.Settle();
+            }
+        }
+
+        [Fact]
+        public void NoticeBoardTabListsAnnouncementsAndATappedOneExpandsAndIsActedOn()
+        {
+            app.AtCourses();
+            UntilAllStored(app);
+            var tabs = Tabs;
+            var board = tabs.Children.OfType<NoticeBoardView>().Single();
+            try
+            {
+                tabs.CurrentPage = board;
+                app.Phone.Settle();
+                var screen = app.WaitFor("Spreadsheet course is live.");
+                InOrder(screen, "Store meeting on Friday at 9.", "Welcome to the new season.", "Holiday hours posted.", "Spreadsheet course is live.");
+                Assert.DoesNotContain("A new course was added", screen);
+                Assert.Equal("noticeboard_icon.png", ((FileImageSource)board.IconImageSource).File);
+
+                Assert.True(app.Phone.Tap("Holiday hours posted."));
+                var list = (ListView)Screen.Find("NoticeBoardList");
+                var tapped = Screen.Rows(list).Select(r => (Notification)r.Item).Single(n => n.Message == "Holiday hours posted.");
+                Assert.True(tapped.IsHighlightSelectedItem);
+                Until(app, () => ServerStatus(5) == (int)EnumHelper.NotificationStatus.ActionPerformed, "action performed on the server");
+            }
+            finally
+            {
+                tabs.CurrentPage = tabs.Children[0];
+                app.Phone.Settle();
+            }
         }
     }
 }
