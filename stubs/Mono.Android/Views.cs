@@ -404,15 +404,15 @@ namespace Android.Graphics.Drawables
 
 namespace Xamarin.Android.Net
 {
-    /// <summary>Android's HttpClient handler: this machine's network stack, unreachable while the phone's network is off.</summary>
+    /// <summary>Android's HttpClient handler: this machine's network stack; with the phone offline
+    /// (CrossConnectivity) a request fails as Android's does, with UnknownHostException.</summary>
     public class AndroidClientHandler : System.Net.Http.HttpClientHandler
     {
         protected override System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
         {
-            if (!global::Android.Net.ConnectivityManager.NetworkEnabled)
+            if (!Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
             {
-                return System.Threading.Tasks.Task.FromException<System.Net.Http.HttpResponseMessage>(new System.Net.Http.HttpRequestException("Network is unreachable",
-                    new System.Net.WebException("Network is unreachable", System.Net.WebExceptionStatus.ConnectFailure)));
+                throw new Java.Net.UnknownHostException("Unable to resolve host \"" + request.RequestUri?.Host + "\": No address associated with hostname");
             }
             return base.SendAsync(request, cancellationToken);
         }

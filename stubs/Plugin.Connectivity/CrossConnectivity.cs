@@ -1,7 +1,6 @@
 // Stand-in for Xam.Plugin.Connectivity (Plugin.Connectivity.CrossConnectivity): whether the device
 // has a network connection. Connected by default; a test switches it off (and on) through
-// IsConnected to reach the offline paths, which raises ConnectivityChanged. As on Android, it is the phone's
-// network (Android.Net.ConnectivityManager): while it is off, no request reaches the server.
+// IsConnected to reach the offline paths, which raises ConnectivityChanged.
 using System;
 
 namespace Plugin.Connectivity
@@ -18,6 +17,8 @@ namespace Plugin.Connectivity
 
     public class ConnectivityImplementation
     {
+        private bool isConnected = true;
+
         /// <summary>
         /// Raised when IsConnected changes.
         /// </summary>
@@ -25,14 +26,14 @@ namespace Plugin.Connectivity
 
         public bool IsConnected
         {
-            get { return Android.Net.ConnectivityManager.NetworkEnabled; }
+            get { return isConnected; }
             set
             {
-                if (Android.Net.ConnectivityManager.NetworkEnabled == value)
+                if (isConnected == value)
                 {
                     return;
                 }
-                Android.Net.ConnectivityManager.NetworkEnabled = value;
+                isConnected = value;
                 ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = value });
             }
         }
