@@ -1,6 +1,7 @@
 using ValdaRen.Model;
 using ValdaRen.ViewModel;
 using System;
+using System.Linq;
 using ValdaRen.LocResources;
 using Xamarin.Forms;
 using ValdaRen.Manager;
@@ -57,7 +58,9 @@ namespace ValdaRen.View
         {
             if (selectedJob != null)
             {
-                int index = jobsViewModel.JobsData.IndexOf(selectedJob);
+                // Found by the job's Id: applying replaces the job's group in JobsData, so the
+                // group held here may be an earlier one.
+                int index = jobsViewModel.JobsData.IndexOf(jobsViewModel.JobsData.First(p => p.job.Id == selectedJob.job.Id));
                 // A group holds at most one item, its description row, so a non-empty group counts
                 // as expanded.
                 if (selectedJob.Count > 0)

@@ -105,7 +105,11 @@ namespace SQLiteNetExtensions.Extensions
                     conn.Insert(element);
                     break;
                 case WriteMode.InsertOrReplace:
-                    conn.InsertOrReplace(element);
+                    // A row whose auto-increment key is unset is new: it is inserted and given its key.
+                    if (mapping.PK.IsAutoInc && !Relationship.HasKey(mapping, element))
+                        conn.Insert(element);
+                    else
+                        conn.InsertOrReplace(element);
                     break;
                 default:
                     conn.Update(element);

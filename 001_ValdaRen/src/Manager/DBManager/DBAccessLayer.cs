@@ -1960,9 +1960,12 @@ namespace ValdaRen.Manager.DBManager
                                 // existing row.
                                 job._id = existingJob._id;
                                 // ApplyStatus is kept only on the device. The server copy does not
-                                // carry it, so it is restored from the stored row before the
-                                // update.
-                                job.ApplyStatus = existingJob.ApplyStatus;
+                                // carry it (NotApplied), so it is then restored from the stored row
+                                // before the update.
+                                if (job.ApplyStatus == (int)EnumHelper.JobApplyStatus.NotApplied)
+                                {
+                                    job.ApplyStatus = existingJob.ApplyStatus;
+                                }
                                 database.UpdateWithChildren(job);
                             }
                             else
