@@ -89,6 +89,10 @@ namespace ValdaRen.Tests
             var items = Screen.Rows((ListView)Screen.Find("listView")).Select(r => ((ValdaRen.Model.Menu)r.Item).Title).ToList();
             Assert.Equal(new[] { AppResource.ProfileMenuTitle, AppResource.DownloadsMenuTitle, AppResource.AboutTitle, AppResource.ExitTitle }, items);
             Assert.Contains(AppResource.LogoutMenuTitle, screen);
+            // the header shows the server's picture, else the default icon on its round background
+            var picture = ServerProfile()["ProfilePicUrl"]?.ToString();
+            var header = (Image)Screen.Find(picture == null ? "UserImage" : "UserCircularImage");
+            Assert.Equal(new Uri(picture ?? "resource://ValdaRen.Images.user.svg"), ((UriImageSource)header.Source).Uri);
 
             app.Phone.Tap(AppResource.DownloadsMenuTitle);
             Assert.False(Root.IsPresented);
@@ -196,9 +200,14 @@ namespace ValdaRen.Tests
             app.Phone.Tap("asha@valdaren.local");
             Assert.Null(Phone.Dialog);
             Assert.DoesNotContain("#MyProfileUpdateNameField", app.Phone.Read());
+            app.Phone.Back();
             try
             {
+                // offline the profile comes from the database
                 CrossConnectivity.Current.IsConnected = false;
+                var screen = OpenProfile();
+                foreach (var value in new[] { "Asha", "Kumar", "asha@valdaren.local", "E-1002" })
+                    Assert.Contains(value, screen);
                 app.Phone.Tap("Kumar");
                 Assert.Equal(AppResource.NetworkError, Phone.Dialog?.Message);
                 app.Phone.Tap(AppResource.OKTitle);
@@ -215,6 +224,7 @@ namespace ValdaRen.Tests
         public void PictureIsUploadedAndShownInTheMenu()
         {
             OpenMenu();
+            var before = ServerProfile()["ProfilePicUrl"]?.ToString();
             app.Phone.Tap("UserBgImage");
             app.WaitFor(AppResource.SubmitBtnString);
             app.Phone.Tap(AppResource.SubmitBtnString);
@@ -223,6 +233,7 @@ namespace ValdaRen.Tests
             app.Phone.Tap(AppResource.Cancel);
             app.WaitFor("#listView");
             Assert.True(Root.IsPresented);
+            Assert.Equal(before, ServerProfile()["ProfilePicUrl"]?.ToString());
 
             var photo = Path.Combine(app.Home, "photo.png");
             File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
