@@ -34,6 +34,25 @@ namespace ValdaRen.Example
             Settle();
         }
 
+        /// <summary>The user closes the app and opens it again: dialogs and popups go, the activity is destroyed and a new one launched.</summary>
+        public void Relaunch()
+        {
+            SynchronizationContext.SetSynchronizationContext(main);
+            foreach (var dialog in Android.App.Dialog.Showing)
+                dialog.Dismiss();
+            foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Reverse())
+                Rg.Plugins.Popup.Extensions.NavigationExtensions.RemovePopupPageAsync(popup.Navigation, popup, false);
+            Activity.PerformPause();
+            Activity.PerformStop();
+            Activity.PerformDestroy();
+            Toast = null;
+            Activity = new MainActivity();
+            Activity.PerformCreate(null);
+            Activity.PerformStart();
+            Activity.PerformResume();
+            Settle();
+        }
+
         /// <summary>The app goes to the background and stops, as when the user leaves it.</summary>
         public void Stop()
         {

@@ -68,19 +68,20 @@ namespace ValdaRen.Tests
             }
         }
 
-        /// <summary>Brings the app to the courses tab, signing in from the language screen when it shows.</summary>
+        /// <summary>Opens the app anew at the courses tab, signing in from the language screen when it shows.</summary>
         public string AtCourses()
         {
             // while the app starts or signs in, it shows the main page's loader or the sign-in page
             void WhileLoading()
             {
-                for (var until = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < until; Phone.Settle(100, 500))
+                for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; Phone.Settle(100, 500))
                 {
                     var screen = Phone.Read();
                     if (!screen.Contains(LocResources.AppResource.PleaseWait) && !screen.Contains("(WelcomeView)"))
                         break;
                 }
             }
+            Phone.Relaunch();
             WhileLoading();
             if (Phone.Read().Contains("#languageslistview"))
             {
@@ -89,7 +90,7 @@ namespace ValdaRen.Tests
             }
             for (int i = 0; i < 5 && !Phone.Read().Contains("#CourseListView"); i++)
                 Phone.Back();
-            return WaitFor("#CourseListView");
+            return WaitFor("#CourseListView", 60);
         }
 
         /// <summary>Runs the phone until the screen shows the text (or fails after the time).</summary>
