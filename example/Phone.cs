@@ -119,7 +119,7 @@ namespace ValdaRen.Example
             return done;
         }
 
-        /// <summary>The hardware back button: closes a dialog, else goes to the activity.</summary>
+        /// <summary>The hardware back button: closes a dialog or the side menu, else goes to the activity.</summary>
         public void Back()
         {
             SynchronizationContext.SetSynchronizationContext(main);
@@ -127,6 +127,8 @@ namespace ValdaRen.Example
             var dialog = Dialog;
             if (dialog != null)
                 dialog.Cancel();
+            else if (Xamarin.Forms.Application.Current?.MainPage is Xamarin.Forms.FlyoutPage menu && menu.IsPresented)
+                menu.IsPresented = false; // an open drawer takes the back key, as Android's DrawerLayout does
             else
                 Activity.OnBackPressed();
             Settle();

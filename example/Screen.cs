@@ -56,6 +56,8 @@ namespace ValdaRen.Example
                 var tabs = root as TabbedPage ?? (TabbedPage)((NavigationPage)((MasterDetailPage)root).Detail).CurrentPage;
                 sb.AppendLine("tabs: " + string.Join(" | ", tabs.Children.Select(c => (c == tabs.CurrentPage ? "*" : "") + (c.Title ?? c.GetType().Name))));
             }
+            if (Hamburger() is MasterDetailPage menu)
+                sb.AppendLine("[button menu]" + Id(menu.Master.IconImageSource));
             foreach (var item in ToolbarItems(page))
                 sb.AppendLine("[toolbar " + (item.Text ?? "") + "]" + Id(item));
             foreach (var (element, depth) in Controls(page))
@@ -261,9 +263,23 @@ namespace ValdaRen.Example
             _ => null,
         };
 
-        /// <summary>Taps a control as a finger would: a button's click, a tap gesture, a list row, a toolbar item.</summary>
+        /// <summary>The side menu's page when its button (the hamburger) shows: on the first page of the detail, the menu closed and enabled.</summary>
+        static MasterDetailPage Hamburger()
+        {
+            var root = Application.Current?.MainPage as MasterDetailPage;
+            return root != null && !root.IsPresented && root.IsGestureEnabled && root.Navigation.ModalStack.Count == 0
+                && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0
+                && root.Detail is NavigationPage nav && nav.Navigation.NavigationStack.Count == 1 ? root : null;
+        }
+
+        /// <summary>Taps a control as a finger would: a button's click, a tap gesture, a list row, a toolbar item, the menu button.</summary>
         public static bool Tap(string what)
         {
+            if (Hamburger() is MasterDetailPage menu && (what == "menu" || what == menu.Master.IconImageSource?.AutomationId))
+            {
+                menu.IsPresented = true;
+                return true;
+            }
             var target = Find(what);
             switch (target)
             {

@@ -63,6 +63,7 @@ namespace ValdaRen.Tests
             TapSignOut();
             Assert.Contains(AppResource.LogoutAlertMessage, app.Phone.Read());
             Assert.True(app.Phone.Tap(AppResource.NoTitle));
+            Assert.Contains("(MasterView)", app.Phone.Read());
             Assert.True(Settings.IsLoggedIn);
             Assert.NotEmpty(Settings.AuthData);
 
@@ -71,6 +72,7 @@ namespace ValdaRen.Tests
             app.WaitFor("#languageslistview");
             Assert.False(Settings.IsLoggedIn);
             Assert.Equal(string.Empty, Settings.LocalizedLanguage);
+            Assert.False(Settings.IsProfileCompleted);
             Assert.Null(AccountStoreHelper.GetAccountStoreHelper().GetUserTokenFromAccount());
             Assert.Empty(DBAbstractionLayer.Instance().GetDefaultDB().GetAllCourses());
             Assert.False(Directory.Exists(downloads));
@@ -236,11 +238,11 @@ namespace ValdaRen.Tests
             return app.WaitFor("#languageslistview");
         }
 
-        /// <summary>Opens the side menu as the hamburger does and taps Logout.</summary>
+        /// <summary>Opens the side menu with its button, unless it shows, and taps Logout.</summary>
         void TapSignOut()
         {
-            ((MasterDetailPage)App.NavRootpage).IsPresented = true;
-            app.Phone.Settle();
+            if (!app.Phone.Read().Contains("(MasterView)"))
+                Assert.True(app.Phone.Tap(AutomationConstants.HamburgerAutomationID));
             Assert.True(app.Phone.Tap("LogoutMenu"));
             Assert.NotNull(Phone.Dialog);
         }
