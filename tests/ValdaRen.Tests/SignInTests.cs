@@ -61,7 +61,9 @@ namespace ValdaRen.Tests
             File.WriteAllText(Path.Combine(downloads, "lesson.pdf"), "%PDF");
 
             TapSignOut();
-            Assert.Contains(AppResource.LogoutAlertMessage, app.Phone.Read());
+            var screen = app.Phone.Read();
+            Assert.Contains(AppResource.LogoutAlertMessage, screen);
+            Assert.Contains("[button NO]", screen);
             Assert.True(app.Phone.Tap(AppResource.NoTitle));
             Assert.Contains("(MasterView)", app.Phone.Read());
             Assert.True(Settings.IsLoggedIn);

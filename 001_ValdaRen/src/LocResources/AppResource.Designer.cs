@@ -1686,7 +1686,7 @@ namespace ValdaRen.LocResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No Title.
+        ///   Looks up a localized string similar to NO.
         /// </summary>
         public static string NoTitle {
             get {
