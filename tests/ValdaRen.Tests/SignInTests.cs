@@ -82,7 +82,6 @@ namespace ValdaRen.Tests
             app.AtCourses();
         }
 
-
         [Fact]
         public void FirstTimeProfileIsAskedFieldByFieldSavedAndThePhotoTaken()
         {
@@ -139,7 +138,6 @@ namespace ValdaRen.Tests
                 app.StartServer("--user", "asha");
             }
         }
-
 
         [Fact]
         public void AnExpiredTokenIsRefreshedAndTheCallRetried()
