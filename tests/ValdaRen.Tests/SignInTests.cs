@@ -61,8 +61,11 @@ namespace ValdaRen.Tests
             File.WriteAllText(Path.Combine(downloads, "lesson.pdf"), "%PDF");
 
             TapSignOut();
-            Assert.Contains(AppResource.LogoutAlertMessage, app.Phone.Read());
+            var screen = app.Phone.Read();
+            Assert.Contains(AppResource.LogoutAlertMessage, screen);
+            Assert.Contains("[button NO]", screen);
             Assert.True(app.Phone.Tap(AppResource.NoTitle));
+            Assert.Contains("(MasterView)", app.Phone.Read());
             Assert.True(Settings.IsLoggedIn);
             Assert.NotEmpty(Settings.AuthData);
 
@@ -71,13 +74,13 @@ namespace ValdaRen.Tests
             app.WaitFor("#languageslistview");
             Assert.False(Settings.IsLoggedIn);
             Assert.Equal(string.Empty, Settings.LocalizedLanguage);
+            Assert.False(Settings.IsProfileCompleted);
             Assert.Null(AccountStoreHelper.GetAccountStoreHelper().GetUserTokenFromAccount());
             Assert.Empty(DBAbstractionLayer.Instance().GetDefaultDB().GetAllCourses());
             Assert.False(Directory.Exists(downloads));
 
             app.AtCourses();
         }
-
 
         [Fact]
         public void FirstTimeProfileIsAskedFieldByFieldSavedAndThePhotoTaken()
@@ -135,7 +138,6 @@ namespace ValdaRen.Tests
                 app.StartServer("--user", "asha");
             }
         }
-
 
         [Fact]
         public void AnExpiredTokenIsRefreshedAndTheCallRetried()
@@ -236,11 +238,11 @@ namespace ValdaRen.Tests
             return app.WaitFor("#languageslistview");
         }
 
-        /// <summary>Opens the side menu as the hamburger does and taps Logout.</summary>
+        /// <summary>Opens the side menu with its button, unless it shows, and taps Logout.</summary>
         void TapSignOut()
         {
-            ((MasterDetailPage)App.NavRootpage).IsPresented = true;
-            app.Phone.Settle();
+            if (!app.Phone.Read().Contains("(MasterView)"))
+                Assert.True(app.Phone.Tap(AutomationConstants.HamburgerAutomationID));
             Assert.True(app.Phone.Tap("LogoutMenu"));
             Assert.NotNull(Phone.Dialog);
         }
