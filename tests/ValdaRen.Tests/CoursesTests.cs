@@ -85,30 +85,54 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
-        public void OfflineMyCoursesStayAsTheDatabaseHasThem()
+        public void MyCoursesShowWhatTheDatabaseHoldsThenWhatTheServerSendsAndSaveIt()
         {
             app.AtCourses();
-            var shown = Courses("CourseListView");
-            var model = ((Element)Screen.Find("CourseListView")).BindingContext;
-            bool Is(string property) => (bool)model.GetType().GetProperty(property).GetValue(model);
+            app.Phone.Settle(2000); // the courses the server sent are saved
+            var list = (ListView)Screen.Find("CourseListView");
+            string Completion() => string.Join("\n", Screen.Controls(Screen.Rows(list).First(r => ((Course)r.Item).Name == "Store safety").View)
+                .Select(c => (c.Item1 as Label)?.Text).Where(t => t?.EndsWith(AppResource.CourseProgressCompleted) == true));
+            var server = double.Parse((string)ServerRegistered()["Courses"].AsArray().First(c => (int)c["ProductId"] == 102)["CompletionPercentage"],
+                System.Globalization.CultureInfo.InvariantCulture);
+            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "valdarendb.db3")))
+                Assert.Equal(1, db.Execute("UPDATE Course SET CompletionPercentage = ? WHERE Id = ?", 77, 102));
+
+            // pull to refresh: the results the courses view gets, first the database's, then the server's
+            var seen = new System.Collections.Generic.List<double>();
+            Manager.ClientManager.ClientConstants.CourseResponseListener listener = (sender, e) =>
+            {
+                lock (seen)
+                    seen.Add(e.Result?.FirstOrDefault(c => c.Id == 102)?.CompletionPercentage ?? -1);
+            };
+            var manager = typeof(App).Assembly.GetType("ValdaRen.Manager.ClientManager.ClientCourseManager").GetProperty("Instance").GetValue(null);
+            var results = manager.GetType().GetEvent("ViewCourseListener");
+            results.AddEventHandler(manager, listener);
             try
             {
-                CrossConnectivity.Current.IsConnected = false;
-                ((ICommand)model.GetType().GetProperty("OnRefreshCommand").GetValue(model)).Execute(null);
-                app.Phone.Settle(500);
-                Assert.Equal(shown, Courses("CourseListView"));
-                Assert.False(Is("ErrorMessageVisible"));
-                Assert.False(Is("IsRefreshing"));
+                ((IListViewController)list).SendRefreshing();
+                var expected = (server < 100 ? (int)server + "% " : "") + AppResource.CourseProgressCompleted;
+                for (var until = System.DateTime.UtcNow.AddSeconds(20); !seen.Contains(server) && System.DateTime.UtcNow < until; )
+                    app.Phone.Settle(100, 500);
+                app.Phone.Settle();
+                Assert.Equal(expected, Completion());
+                Assert.False(list.IsRefreshing);
+                lock (seen)
+                {
+                    Assert.Equal(77, seen.First());
+                    Assert.Equal(server, seen.Last());
+                }
             }
             finally
             {
-                CrossConnectivity.Current.IsConnected = true;
+                results.RemoveEventHandler(manager, listener);
             }
+            Assert.Equal(server, ClientAbstractionLayer.Instance().GetDefaultClient().GetAllCoursesFromDB().First(c => c.Id == 102).CompletionPercentage);
         }
 
         [Fact]
         public void AUserWithNoCourseIsToldNoCoursesWereFound()
         {
+            app.AtCourses();
             // lena (stubs/Server/data.json) has no course: the server answers 204
             string fragment;
             using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
@@ -119,7 +143,7 @@ namespace ValdaRen.Tests
             store.SaveCredentials(tokens["access_token"], tokens["refresh_token"]);
             try
             {
-                var error = Assert.ThrowsAny<System.Exception>(() => ServiceAbstractionLayer.Instance().GetDefaultService().GetRegisteredCategoriesData().GetAwaiter().GetResult());
+                var error = Assert.ThrowsAny<System.Exception>(() => System.Threading.Tasks.Task.Run(() => ServiceAbstractionLayer.Instance().GetDefaultService().GetRegisteredCategoriesData()).GetAwaiter().GetResult());
                 var info = (System.Tuple<ErrorHelper.EnumRestApi, ErrorHelper.StatusCodes>)error.GetType().GetMethod("GetErrorInfo").Invoke(error, null);
                 Assert.Equal(string.Format(AppResource.CoursesNotFound, app.ServerUrl), ErrorHelper.GetErrorMessage(info.Item1, info.Item2));
             }

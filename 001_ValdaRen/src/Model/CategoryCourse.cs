@@ -32,15 +32,17 @@ namespace ValdaRen.Model
         public Course Course { get; set; }
 
         /// <summary>
-        /// Two entries match only when Id and Percentage are both equal; Course is not compared, so
-        /// a course change alone reads as equal. A null argument never matches.
+        /// Two entries match only when Id, Percentage and the course (Course.Compare, completion
+        /// included) are equal, so a course the server changed is saved. A null argument never
+        /// matches.
         /// </summary>
         public bool Compare<T>(T serverCategoryCourse) where T : CategoryCourse
         {
             if (serverCategoryCourse != null)
             {
                 if (Id == serverCategoryCourse.Id &&
-                    Percentage == serverCategoryCourse.Percentage)
+                    Percentage == serverCategoryCourse.Percentage &&
+                    (Course == null ? serverCategoryCourse.Course == null : Course.Compare(serverCategoryCourse.Course)))
                 {
                     return true;
                 }
