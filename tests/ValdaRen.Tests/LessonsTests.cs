@@ -1,22 +1,63 @@
 using System.Net.Http;
+using Plugin.Connectivity;
 using System.Text;
 using System.Text.Json.Nodes;
 using ValdaRen.Example;
 using ValdaRen.Helpers;
+using ValdaRen.Manager.DBManager;
 using ValdaRen.Model;
 using ValdaRen.View.ContentViews;
 using Xamarin.Forms;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 namespace ValdaRen.Tests
 {
     /// <summary>Studying a course: its items and locks, lessons of each kind completed, the discussion entry, the certificate.</summary>
     [Collection("App")]
+    [TestCaseOrderer("ValdaRen.Tests.LessonsTests+ByName", "ValdaRen.Tests")]
     public class LessonsTests
     {
         readonly AppFixture app;
 
         public LessonsTests(AppFixture app) { this.app = app; }
+
+        /// <summary>This class's tests in the order of their names: the lessons are completed before the certificate is asked for.</summary>
+        public class ByName : ITestCaseOrderer
+        {
+            public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase =>
+                testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+        }
+
+        /// <summary>The phone without a network: the connectivity state is off and the app's calls find no server.</summary>
+        sealed class NoNetwork : IDisposable
+        {
+            static readonly Type rest = typeof(App).Assembly.GetType("ValdaRen.Manager.ServiceManager.IRestService");
+            static readonly System.Reflection.FieldInfo api = rest.GetField("servicesApi", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            static readonly System.Reflection.FieldInfo url = typeof(App).Assembly.GetType("ValdaRen.Helpers.ApiConstants").GetField("ApiUrl");
+            readonly object instance = rest.GetProperty("Instance").GetValue(null), saved;
+            readonly string savedUrl = (string)url.GetValue(null);
+
+            public NoNetwork()
+            {
+                var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                closed.Start();
+                var port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+                closed.Stop();
+                saved = api.GetValue(instance);
+                api.SetValue(instance, null);
+                url.SetValue(null, "http://127.0.0.1:" + port + "/api");
+                CrossConnectivity.Current.IsConnected = false;
+            }
+
+            public void Dispose()
+            {
+                url.SetValue(null, savedUrl);
+                api.SetValue(instance, saved);
+                CrossConnectivity.Current.IsConnected = true;
+            }
+        }
 
         /// <summary>The courses tab, once the app has left its start screen.</summary>
         string AtCourses()
@@ -132,22 +173,38 @@ namespace ValdaRen.Tests
             Assert.Equal(new[] { "Welcome to customer care", "Handling complaints", "Service guide online", "Interactive store tour", "Check your understanding", "Customer care exam" },
                 items.Select(i => i.Title));
 
+            // offline, a page of the web can't be shown: the no-internet message, and the link stays not complete
+            using (new NoNetwork())
+            {
+                Assert.Equal(0, Open("Service guide online").CompletionPercentage);
+                Assert.Contains("internet", app.Phone.Read(), StringComparison.OrdinalIgnoreCase);
+            }
+
             foreach (var title in new[] { "Handling complaints", "Service guide online", "Interactive store tour" })
             {
                 var item = Open(title);
                 Eventually(() => item.CompletionPercentage == 100 && Ticked(title), title + " ticked");
             }
 
-            // the video plays in the player page with the course's token; the player reports its end through the bridge
-            Open("Welcome to customer care");
+            // the video plays in the player page with the course's token; the player reports its end through the
+            // bridge, here with the network gone: complete on the phone, kept as not synced
+            var video = Open("Welcome to customer care");
             var player = Player();
             Assert.False(string.IsNullOrEmpty(player.secureToken));
             Assert.EndsWith("/files/lessons/101/welcome.mp4", player.playURL);
-            player.InvokeOnVideoCompletedAction(false);
-            Eventually(() => Ticked("Welcome to customer care"), "the video ticked");
+            using (new NoNetwork())
+            {
+                player.InvokeOnVideoCompletedAction(false);
+                Eventually(() => video.CompletionPercentage == 100 && Ticked("Welcome to customer care"), "the video ticked");
+                Assert.Equal("0", ServerCompletion(101)[11]);
+                var db = Directory.GetFiles(app.Home, DatabaseConstants.DATABASE_STORAGE_FILE, SearchOption.AllDirectories).Single();
+                using (var connection = new SQLite.SQLiteConnection(db))
+                    Assert.Equal((int)EnumHelper.SyncState.NotSynced,
+                        connection.ExecuteScalar<int>("SELECT SyncStateEnum FROM CourseItem WHERE Id = ? AND ItemType = ?", 11, (int)EnumHelper.CourseItemType.Lesson));
+            }
 
             var server = ServerCompletion(101);
-            Assert.All(new[] { 11, 12, 13, 14 }, id => Assert.Equal("100", server[id]));
+            Assert.All(new[] { 12, 13, 14 }, id => Assert.Equal("100", server[id]));
 
             app.Phone.Back();
             AtCourses();
