@@ -273,7 +273,8 @@ namespace ValdaRen.Tests
                     }.ToJsonString()).EnsureSuccessStatusCode();
             Assert.All(ServerCompletion(101).Values, v => Assert.Equal("100", v));
 
-            OpenCourse("Customer care basics");
+            items = OpenCourse("Customer care basics");
+            Assert.All(items, i => Assert.False(i.IsLockedItem));
             TapCertificate();
             Assert.True(app.Phone.Tap("ViewCertificateBtn"));
             var file = Path.Combine(app.Home, "storage", "emulated", "0", "Download", "certificate-101.pdf");
