@@ -1,4 +1,12 @@
+using System.IO;
+using ValdaRen.Droid.Helpers;
+using ValdaRen.Example;
 using ValdaRen.Helpers;
+using ValdaRen.LocResources;
+using ValdaRen.Manager;
+using ValdaRen.View;
+using Rg.Plugins.Popup.Extensions;
+using Xamarin.Forms;
 using Xunit;
 
 namespace ValdaRen.Tests
@@ -13,16 +21,277 @@ namespace ValdaRen.Tests
         [Fact]
         public void FirstRunChoosesTheLanguageThenSignsInToTheCourses()
         {
-            var screen = app.WaitFor("#languageslistview");
+            var screen = AtLanguages();
             Assert.Contains("English", screen);
             Assert.Contains("Français", screen);
 
             Assert.True(app.Phone.Tap("ContinueBtn"));
-            screen = app.WaitFor("#CourseListView");
-            Assert.Contains("Hi Asha!", screen);
+            app.WaitFor("#CourseListView");
+            app.WaitFor("Hi Asha!");
 
             Assert.Equal("English", Settings.LocalizedLanguage);
             Assert.True(Settings.IsLoggedIn);
         }
+
+        [Fact]
+        public void ATappedLanguageIsStoredAndSetsTheCulture()
+        {
+            AtLanguages();
+            try
+            {
+                Assert.True(app.Phone.Tap("Français"));
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("#CourseListView");
+                Assert.Equal("Français", Settings.LocalizedLanguage);
+                Assert.Equal("fr", System.Globalization.CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName);
+            }
+            finally
+            {
+                SignOutNow();
+            }
+        }
+
+        [Fact]
+        public void SignOutFromTheSideMenuClearsTheUserAndShowsTheLanguagesAgain()
+        {
+            app.AtCourses();
+            // a lesson downloaded to the folder the downloads are written to
+            var downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DroidConstants.PrivateFolderName);
+            Directory.CreateDirectory(downloads);
+            File.WriteAllText(Path.Combine(downloads, "lesson.pdf"), "%PDF");
+
+            TapSignOut();
+            Assert.Contains(AppResource.LogoutAlertMessage, app.Phone.Read());
+            Assert.True(app.Phone.Tap(AppResource.NoTitle));
+            Assert.True(Settings.IsLoggedIn);
+            Assert.NotEmpty(Settings.AuthData);
+
+            TapSignOut();
+            Assert.True(app.Phone.Tap(AppResource.YesTitle));
+            app.WaitFor("#languageslistview");
+            Assert.False(Settings.IsLoggedIn);
+            Assert.Equal(string.Empty, Settings.LocalizedLanguage);
+            Assert.Null(AccountStoreHelper.GetAccountStoreHelper().GetUserTokenFromAccount());
+            Assert.Empty(DBAbstractionLayer.Instance().GetDefaultDB().GetAllCourses());
+            Assert.False(Directory.Exists(downloads));
+
+            app.AtCourses();
+        }
+
+
+        [Fact]
+        public void FirstTimeProfileIsAskedFieldByFieldSavedAndThePhotoTaken()
+        {
+            AtLanguages();
+            try
+            {
+                app.StartServer("--user", "demo");
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("#RegistrationFlowFirstName");
+                Assert.False(Enabled("ContinueBtn"));
+                app.Phone.Type("RegistrationFlowFirstName", "Dev");
+                Assert.True(Enabled("ContinueBtn"));
+                app.Phone.Tap("ContinueBtn");
+
+                app.Phone.Type("RegistrationFlowLastName", "Rao");
+                app.Phone.Type("RegistrationFlowLastName", "");
+                Assert.Contains(string.Format(AppResource.ProfileMandatoryFields, AppResource.LastName), app.Phone.Read());
+                Assert.False(Enabled("ContinueBtn"));
+                // typed key by key: the text is valid again from the second key
+                app.Phone.Type("RegistrationFlowLastName", "R");
+                app.Phone.Type("RegistrationFlowLastName", "Rao");
+                Assert.DoesNotContain(string.Format(AppResource.ProfileMandatoryFields, AppResource.LastName), app.Phone.Read());
+                app.Phone.Tap("ContinueBtn");
+                app.Phone.Type("RegistrationFlowEntryType", "E-7");
+                app.Phone.Tap("ContinueBtn");
+
+                // the dropdown opens its popup on focus; Done only on one of its values
+                Focus("RegistrationFlowDropDownType");
+                Assert.IsType<ProfileEditPopupView>(Screen.Top);
+                app.Phone.Type("DropdownEntry", "north");
+                Assert.False(Enabled("DonePickerBtn"));
+                app.Phone.Type("DropdownEntry", "No");
+                Assert.True(app.Phone.Tap("North"));
+
+                // saved with PUT v1/Profile, then the photo step
+                app.WaitFor("#RegistrationFlowTakePhoto");
+                var profile = ServerProfile();
+                Assert.Contains("\"Value\":\"Rao\"", profile);
+                Assert.Contains("\"Value\":\"North\"", profile);
+                Plugin.Media.CrossMedia.Current.PhotoPath = Path.Combine(app.Home, "me.png");
+                File.WriteAllBytes(Plugin.Media.CrossMedia.Current.PhotoPath, Convert.FromBase64String(
+                    "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+                app.Phone.Tap("RegistrationFlowTakePhoto");
+                app.Phone.Tap("RegistrationFlowSubmitButton");
+                app.WaitFor("#CourseListView");
+                app.WaitFor("Hi Dev!");
+                Assert.True(Settings.IsProfileCompleted);
+                Assert.Contains("/files/profile/", ServerProfile());
+            }
+            finally
+            {
+                Plugin.Media.CrossMedia.Current.PhotoPath = null;
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
+
+        [Fact]
+        public void AnExpiredTokenIsRefreshedAndTheCallRetried()
+        {
+            app.AtCourses();
+            try
+            {
+                // a new server knows no token of the app's; there the user is also enrolled in course 201
+                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                var expired = Settings.AuthData;
+
+                // pull to refresh: GET v1/Courses answers 401, the provider signs in anew, the call is made again
+                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                app.WaitFor("Spreadsheet skills");
+                Assert.NotEqual(expired, Settings.AuthData);
+                Assert.Contains("\"Value\":\"Asha\"", ServerProfile());
+            }
+            finally
+            {
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
+        [Fact]
+        public void AnUnknownUserIsToldSoAndCanSignInAgain()
+        {
+            AtLanguages();
+            var known = false;
+            try
+            {
+                // the sign-in service answers #error=1379 for a user it does not know
+                app.StartServer("--user", "nobody");
+                app.Phone.Tap("ContinueBtn");
+                var screen = app.WaitFor("-- dialog: " + AppResource.UnauthorizedTitle);
+                Assert.Contains(AppResource.UnauthorizedMessage, screen);
+                Assert.Null(Settings.AuthData);
+
+                app.StartServer("--user", "asha");
+                known = true;
+                app.Phone.Tap(AppResource.OKTitle);
+                app.WaitFor("Hi Asha!");
+                Assert.True(Settings.IsLoggedIn);
+                Assert.NotNull(Settings.AuthData);
+            }
+            finally
+            {
+                if (!known)
+                {
+                    app.StartServer("--user", "asha");
+                    app.Phone.Tap(AppResource.OKTitle);
+                }
+            }
+        }
+
+        [Fact]
+        public void ANewlyMandatoryFieldIsAskedUntilSaved()
+        {
+            AtLanguages();
+            try
+            {
+                // the server now asks every user for a Zone, which Asha has not given
+                StartServerWith(data =>
+                {
+                    data["ProfileFields"].AsArray().First(f => (string)f["Name"] == "Zone")["Mandatory"] = true;
+                    Asha(data)["Profile"].AsObject().Remove("Zone");
+                });
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("(MandatoryProfileFieldsPopupView)");
+                app.Phone.Back();
+                Assert.IsType<MandatoryProfileFieldsPopupView>(Screen.Top);
+
+                app.Phone.Type("DropdownEntry", "so");
+                Assert.False(Enabled("DoneBtn"));
+                app.Phone.Tap("South");
+                Assert.True(Enabled("DoneBtn"));
+                app.Phone.Tap("DoneBtn");
+                app.WaitFor("#CourseListView");
+                Assert.Contains("\"Value\":\"South\"", ServerProfile());
+            }
+            finally
+            {
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
+        /// <summary>The language screen of a first run: signs out first when a user is signed in.</summary>
+        string AtLanguages()
+        {
+            app.Phone.Settle();
+            if (!app.Phone.Read().Contains("#languageslistview"))
+            {
+                app.AtCourses();
+                TapSignOut();
+                app.Phone.Tap(AppResource.YesTitle);
+            }
+            return app.WaitFor("#languageslistview");
+        }
+
+        /// <summary>Opens the side menu as the hamburger does and taps Logout.</summary>
+        void TapSignOut()
+        {
+            ((MasterDetailPage)App.NavRootpage).IsPresented = true;
+            app.Phone.Settle();
+            Assert.True(app.Phone.Tap("LogoutMenu"));
+            Assert.NotNull(Phone.Dialog);
+        }
+
+        /// <summary>Signs out as the side menu's Yes does, from wherever the app is, and shows the language screen.</summary>
+        void SignOutNow()
+        {
+            foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.ToList())
+                popup.Navigation.RemovePopupPageAsync(popup, false);
+            var done = App.SignoutUser();
+            while (!done.IsCompleted)
+                app.Phone.Settle(100, 500);
+            App.SetMainPageToLogin();
+            app.WaitFor("#languageslistview");
+        }
+
+        /// <summary>Touches an entry: it takes the focus, as the platform gives it.</summary>
+        void Focus(string id)
+        {
+            var key = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey",
+                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            ((VisualElement)Screen.Find(id)).SetValue(key, true);
+            app.Phone.Settle();
+        }
+
+        static bool Enabled(string id) => ((VisualElement)Screen.Find(id)).IsEnabled;
+
+        /// <summary>The profile the server holds for the signed-in user (GET v2/Profile).</summary>
+        string ServerProfile()
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Settings.AuthData);
+                return http.GetStringAsync(app.ServerUrl + "/api/v2/Profile").Result;
+            }
+        }
+
+        /// <summary>Starts the server anew (user asha) on a copy of its data changed as given.</summary>
+        void StartServerWith(Action<System.Text.Json.Nodes.JsonNode> change)
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
+                root = Path.GetDirectoryName(root);
+            var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
+            change(data);
+            var dataFile = Path.Combine(app.Home, "data.json");
+            File.WriteAllText(dataFile, data.ToJsonString());
+            app.StartServer("--user", "asha", "--data", dataFile);
+        }
+
+        static System.Text.Json.Nodes.JsonNode Asha(System.Text.Json.Nodes.JsonNode data) =>
+            data["Users"].AsArray().First(u => (string)u["Login"] == "asha");
     }
 }

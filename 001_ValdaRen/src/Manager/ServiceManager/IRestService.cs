@@ -71,6 +71,20 @@ namespace ValdaRen.Manager.ServiceManager
         }
 
 
+        /// <summary>
+        /// A successful reply without the expected data (204) as an ApiException, which
+        /// ApiException.Create refuses for a successful status; callers tell "no content" by its
+        /// StatusCode.
+        /// </summary>
+        private sealed class NoContentApiException : ApiException
+        {
+            public NoContentApiException(HttpResponseMessage response)
+                : base(response.RequestMessage, response.RequestMessage?.Method, null, response.StatusCode,
+                      response.ReasonPhrase, response.Headers, new RefitSettings())
+            {
+            }
+        }
+
         //Method to handle Service Exception and throws Service Manager Error
         private void HandleServiceException(string message, Exception ex, EnumRestApi serviceApiCode = EnumRestApi.None)
         {
@@ -94,7 +108,9 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 // serviceApiCode lets callers tell which endpoint failed. It defaults to
                 // EnumRestApi.None when a method passes none.
-                throw new ServiceManagerError(message, ex, serviceApiCode);
+                // Refit wraps a request that never reached the server (e.g. no network) in
+                // ApiRequestException; the cause is passed on, which GetErrorInfo reads.
+                throw new ServiceManagerError(message, ex is ApiRequestException ? ex.InnerException : ex, serviceApiCode);
             }
         }
 
@@ -876,7 +892,8 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(registerCoursesResult.RequestMessage, HttpMethod.Get, registerCoursesResult, new RefitSettings());
+                    throw registerCoursesResult.IsSuccessStatusCode ? new NoContentApiException(registerCoursesResult)
+                        : await ApiException.Create(registerCoursesResult.RequestMessage, HttpMethod.Get, registerCoursesResult, new RefitSettings());
                 }
             }
             catch (ApiException ex)
