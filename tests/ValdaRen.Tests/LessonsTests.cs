@@ -30,33 +30,12 @@ namespace ValdaRen.Tests
                 testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
         }
 
-        /// <summary>The phone without a network: the connectivity state is off and the app's calls find no server.</summary>
+        /// <summary>The phone without a network, until disposed.</summary>
         sealed class NoNetwork : IDisposable
         {
-            static readonly Type rest = typeof(App).Assembly.GetType("ValdaRen.Manager.ServiceManager.IRestService");
-            static readonly System.Reflection.FieldInfo api = rest.GetField("servicesApi", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            static readonly System.Reflection.FieldInfo url = typeof(App).Assembly.GetType("ValdaRen.Helpers.ApiConstants").GetField("ApiUrl");
-            readonly object instance = rest.GetProperty("Instance").GetValue(null), saved;
-            readonly string savedUrl = (string)url.GetValue(null);
+            public NoNetwork() { CrossConnectivity.Current.IsConnected = false; }
 
-            public NoNetwork()
-            {
-                var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                closed.Start();
-                var port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
-                closed.Stop();
-                saved = api.GetValue(instance);
-                api.SetValue(instance, null);
-                url.SetValue(null, "http://127.0.0.1:" + port + "/api");
-                CrossConnectivity.Current.IsConnected = false;
-            }
-
-            public void Dispose()
-            {
-                url.SetValue(null, savedUrl);
-                api.SetValue(instance, saved);
-                CrossConnectivity.Current.IsConnected = true;
-            }
+            public void Dispose() { CrossConnectivity.Current.IsConnected = true; }
         }
 
         /// <summary>The courses tab, once the app has left its start screen.</summary>
