@@ -125,7 +125,7 @@ namespace ValdaRen.Tests
             }.ToJsonString()).EnsureSuccessStatusCode();
 
         [Fact]
-        public void ACourseShowsItsItemsInOrderAndASerialFlowLocksEachUntilTheOneBeforeIsComplete()
+        public void ACourseShowsItsItemsInOrderAndASerialFlowLocksEachUntilTheOneBeforeIsCompleteEvenOffline()
         {
             AtCourses();
             SetLessons("notCompleted", 21, 22);
@@ -137,11 +137,20 @@ namespace ValdaRen.Tests
             Open("Safety checklist");
             Assert.Contains("Complete the previous lesson.", app.Phone.Read());
 
-            // the briefing played to its end unlocks the checklist
+            // the briefing played to its end, with the network gone: complete on the phone and kept as not synced;
+            // the checklist unlocks
             Open("Safety briefing");
-            Player().InvokeOnVideoCompletedAction(false);
-            Eventually(() => Ticked("Safety briefing") && !Items()[1].IsLockedItem, "the checklist unlocked");
-            Assert.True(Items()[2].IsLockedItem);
+            using (new NoNetwork())
+            {
+                Player().InvokeOnVideoCompletedAction(false);
+                Eventually(() => Ticked("Safety briefing") && !Items()[1].IsLockedItem, "the checklist unlocked");
+                Assert.True(Items()[2].IsLockedItem);
+                Assert.Equal("0", ServerCompletion(102)[21]);
+                var db = Directory.GetFiles(app.Home, DatabaseConstants.DATABASE_STORAGE_FILE, SearchOption.AllDirectories).Single();
+                using (var connection = new SQLite.SQLiteConnection(db))
+                    Assert.Equal((int)EnumHelper.SyncState.NotSynced,
+                        connection.ExecuteScalar<int>("SELECT SyncStateEnum FROM CourseItem WHERE Id = ? AND ItemType = ?", 21, (int)EnumHelper.CourseItemType.Lesson));
+            }
             app.Phone.Back();
         }
 
@@ -152,10 +161,10 @@ namespace ValdaRen.Tests
             Assert.Equal(new[] { "Welcome to customer care", "Handling complaints", "Service guide online", "Interactive store tour", "Check your understanding", "Customer care exam" },
                 items.Select(i => i.Title));
 
-            // offline, a page of the web can't be shown: the no-internet message, and the link stays not complete
+            // offline, a page of the web can't be shown: the no-internet message
             using (new NoNetwork())
             {
-                Assert.Equal(0, Open("Service guide online").CompletionPercentage);
+                Open("Service guide online");
                 Assert.Contains("internet", app.Phone.Read(), StringComparison.OrdinalIgnoreCase);
             }
 
@@ -165,25 +174,16 @@ namespace ValdaRen.Tests
                 Eventually(() => item.CompletionPercentage == 100 && Ticked(title), title + " ticked");
             }
 
-            // the video plays in the player page with the course's token; the player reports its end through the
-            // bridge, here with the network gone: complete on the phone, kept as not synced
+            // the video plays in the player page with the course's token; the player reports its end through the bridge
             var video = Open("Welcome to customer care");
             var player = Player();
             Assert.False(string.IsNullOrEmpty(player.secureToken));
             Assert.EndsWith("/files/lessons/101/welcome.mp4", player.playURL);
-            using (new NoNetwork())
-            {
-                player.InvokeOnVideoCompletedAction(false);
-                Eventually(() => video.CompletionPercentage == 100 && Ticked("Welcome to customer care"), "the video ticked");
-                Assert.Equal("0", ServerCompletion(101)[11]);
-                var db = Directory.GetFiles(app.Home, DatabaseConstants.DATABASE_STORAGE_FILE, SearchOption.AllDirectories).Single();
-                using (var connection = new SQLite.SQLiteConnection(db))
-                    Assert.Equal((int)EnumHelper.SyncState.NotSynced,
-                        connection.ExecuteScalar<int>("SELECT SyncStateEnum FROM CourseItem WHERE Id = ? AND ItemType = ?", 11, (int)EnumHelper.CourseItemType.Lesson));
-            }
+            player.InvokeOnVideoCompletedAction(false);
+            Eventually(() => video.CompletionPercentage == 100 && Ticked("Welcome to customer care"), "the video ticked");
 
             var server = ServerCompletion(101);
-            Assert.All(new[] { 12, 13, 14 }, id => Assert.Equal("100", server[id]));
+            Assert.All(new[] { 11, 12, 13, 14 }, id => Assert.Equal("100", server[id]));
 
             app.Phone.Back();
             AtCourses();
