@@ -1,22 +1,42 @@
 using System.Net.Http;
+using Plugin.Connectivity;
 using System.Text;
 using System.Text.Json.Nodes;
 using ValdaRen.Example;
 using ValdaRen.Helpers;
+using ValdaRen.Manager.DBManager;
 using ValdaRen.Model;
 using ValdaRen.View.ContentViews;
 using Xamarin.Forms;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 namespace ValdaRen.Tests
 {
     /// <summary>Studying a course: its items and locks, lessons of each kind completed, the discussion entry, the certificate.</summary>
     [Collection("App")]
+    [TestCaseOrderer("ValdaRen.Tests.LessonsTests+ByName", "ValdaRen.Tests")]
     public class LessonsTests
     {
         readonly AppFixture app;
 
         public LessonsTests(AppFixture app) { this.app = app; }
+
+        /// <summary>This class's tests in the order of their names: the lessons are completed before the certificate is asked for.</summary>
+        public class ByName : ITestCaseOrderer
+        {
+            public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase =>
+                testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+        }
+
+        /// <summary>The phone without a network, until disposed.</summary>
+        sealed class NoNetwork : IDisposable
+        {
+            public NoNetwork() { CrossConnectivity.Current.IsConnected = false; }
+
+            public void Dispose() { CrossConnectivity.Current.IsConnected = true; }
+        }
 
         /// <summary>The courses tab, once the app has left its start screen.</summary>
         string AtCourses()
@@ -105,7 +125,7 @@ namespace ValdaRen.Tests
             }.ToJsonString()).EnsureSuccessStatusCode();
 
         [Fact]
-        public void ACourseShowsItsItemsInOrderAndASerialFlowLocksEachUntilTheOneBeforeIsComplete()
+        public void ACourseShowsItsItemsInOrderAndASerialFlowLocksEachUntilTheOneBeforeIsCompleteEvenOffline()
         {
             AtCourses();
             SetLessons("notCompleted", 21, 22);
@@ -117,11 +137,20 @@ namespace ValdaRen.Tests
             Open("Safety checklist");
             Assert.Contains("Complete the previous lesson.", app.Phone.Read());
 
-            // the briefing played to its end unlocks the checklist
+            // the briefing played to its end, with the network gone: complete on the phone and kept as not synced;
+            // the checklist unlocks
             Open("Safety briefing");
-            Player().InvokeOnVideoCompletedAction(false);
-            Eventually(() => Ticked("Safety briefing") && !Items()[1].IsLockedItem, "the checklist unlocked");
-            Assert.True(Items()[2].IsLockedItem);
+            using (new NoNetwork())
+            {
+                Player().InvokeOnVideoCompletedAction(false);
+                Eventually(() => Ticked("Safety briefing") && !Items()[1].IsLockedItem, "the checklist unlocked");
+                Assert.True(Items()[2].IsLockedItem);
+                Assert.Equal("0", ServerCompletion(102)[21]);
+                var db = Directory.GetFiles(app.Home, DatabaseConstants.DATABASE_STORAGE_FILE, SearchOption.AllDirectories).Single();
+                using (var connection = new SQLite.SQLiteConnection(db))
+                    Assert.Equal((int)EnumHelper.SyncState.NotSynced,
+                        connection.ExecuteScalar<int>("SELECT SyncStateEnum FROM CourseItem WHERE Id = ? AND ItemType = ?", 21, (int)EnumHelper.CourseItemType.Lesson));
+            }
             app.Phone.Back();
         }
 
@@ -132,6 +161,13 @@ namespace ValdaRen.Tests
             Assert.Equal(new[] { "Welcome to customer care", "Handling complaints", "Service guide online", "Interactive store tour", "Check your understanding", "Customer care exam" },
                 items.Select(i => i.Title));
 
+            // offline, a page of the web can't be shown: the no-internet message
+            using (new NoNetwork())
+            {
+                Open("Service guide online");
+                Assert.Contains("internet", app.Phone.Read(), StringComparison.OrdinalIgnoreCase);
+            }
+
             foreach (var title in new[] { "Handling complaints", "Service guide online", "Interactive store tour" })
             {
                 var item = Open(title);
@@ -139,12 +175,12 @@ namespace ValdaRen.Tests
             }
 
             // the video plays in the player page with the course's token; the player reports its end through the bridge
-            Open("Welcome to customer care");
+            var video = Open("Welcome to customer care");
             var player = Player();
             Assert.False(string.IsNullOrEmpty(player.secureToken));
             Assert.EndsWith("/files/lessons/101/welcome.mp4", player.playURL);
             player.InvokeOnVideoCompletedAction(false);
-            Eventually(() => Ticked("Welcome to customer care"), "the video ticked");
+            Eventually(() => video.CompletionPercentage == 100 && Ticked("Welcome to customer care"), "the video ticked");
 
             var server = ServerCompletion(101);
             Assert.All(new[] { 11, 12, 13, 14 }, id => Assert.Equal("100", server[id]));
@@ -216,7 +252,8 @@ namespace ValdaRen.Tests
                     }.ToJsonString()).EnsureSuccessStatusCode();
             Assert.All(ServerCompletion(101).Values, v => Assert.Equal("100", v));
 
-            OpenCourse("Customer care basics");
+            items = OpenCourse("Customer care basics");
+            Assert.All(items, i => Assert.False(i.IsLockedItem));
             TapCertificate();
             Assert.True(app.Phone.Tap("ViewCertificateBtn"));
             var file = Path.Combine(app.Home, "storage", "emulated", "0", "Download", "certificate-101.pdf");
