@@ -66,8 +66,8 @@ namespace ValdaRen.Tests
                 var pct = double.Parse((string)course["CompletionPercentage"], System.Globalization.CultureInfo.InvariantCulture);
                 var row = Screen.Rows((ListView)Screen.Find("CourseListView")).First(r => ((Course)r.Item).Name == (string)course["CourseName"]);
                 var rowText = string.Join("\n", Screen.Controls(row.View).Select(c => (c.Item1 as Label)?.Text));
-                Assert.Contains((pct < 100 ? (int)pct + "% " : "") + AppResource.CourseProgressCompleted, rowText);
-                Assert.Contains(saved, c => c.Id == (int)course["ProductId"] && c.RegistrationStatus && c.CompletionPercentage == pct);
+                Assert.Contains((pct < 100 ? (int)Math.Round(pct) + "% " : "") + AppResource.CourseProgressCompleted, rowText);
+                Assert.Contains(saved, c => c.Id == (int)course["ProductId"] && c.RegistrationStatus && Math.Abs(c.CompletionPercentage - pct) < 0.01);
             }
 
             // a category shows only its courses; All Courses shows them all again

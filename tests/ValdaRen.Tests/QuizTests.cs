@@ -124,6 +124,17 @@ namespace ValdaRen.Tests
             return before;
         }
 
+        /// <summary>Puts the lessons back as they were on the server, then opens the course and pulls the course list, so the app has them too.</summary>
+        void RestoreLessons(Dictionary<int, string> lessons)
+        {
+            SetLessons(lessons.Keys, id => lessons[id]);
+            OpenCourse("Customer care basics");
+            app.Phone.Settle(500);
+            app.AtCourses();
+            ((ListView)Screen.Find("CourseListView")).RefreshCommand.Execute(null);
+            app.Phone.Settle(500);
+        }
+
         /// <summary>Starts the exam from its item: Proceed, the rules (Next), the photo step (START EXAM).</summary>
         string StartExam()
         {
@@ -212,8 +223,7 @@ namespace ValdaRen.Tests
             {
                 CrossConnectivity.Current.IsConnected = true;
                 CrossMedia.Current.PhotoPath = null;
-                SetLessons(lessons.Keys, id => lessons[id]);
-                app.Phone.Back();
+                RestoreLessons(lessons);
             }
         }
 
@@ -243,8 +253,7 @@ namespace ValdaRen.Tests
             }
             finally
             {
-                SetLessons(lesson.Keys, id => lesson[id]);
-                app.Phone.Back();
+                RestoreLessons(lesson);
             }
         }
     }
