@@ -115,6 +115,48 @@ namespace ValdaRen.Tests
             app.WaitFor("#LessonsList");
             app.Phone.Back();
         }
+        [Fact]
+        public void OfflineAPracticeQuizIsGradedKeptOnTheDeviceThenSentOnceOnline()
+        {
+            OpenCourse("Customer care basics");
+            int attemptsBefore = (int)ServerItem(101, 15)["Data"]["QuizData"]["NumOfUserAttempts"];
+            try
+            {
+                Assert.True(app.Phone.Tap("Check your understanding"));
+                CrossConnectivity.Current.IsConnected = false;
+                Assert.True(app.Phone.Tap("StartQuizBtn"));
+                app.WaitFor("Question 1 of 2");
+                Assert.True(app.Phone.Tap("Listen"));
+                Assert.True(app.Phone.Tap("Next"));
+                Assert.True(app.Phone.Tap("Calm"));
+                Assert.True(app.Phone.Tap("SubmitQuizBtn"));
+                var screen = app.WaitFor("(QuizResultView)");
+                Assert.Contains("100%", screen);
+                Assert.Contains("#RetryButton", screen);
+                app.Phone.Settle(300, 3000);
+
+                // complete on the device, waiting to be sent; the server has not seen it
+                var item = DbItem(15);
+                Assert.Equal(100, item.CompletionPercentage);
+                Assert.Equal((int)EnumHelper.SyncState.NotSynced, item.SyncStateEnum);
+                CrossConnectivity.Current.IsConnected = true;
+                Assert.Equal(attemptsBefore, (int)ServerItem(101, 15)["Data"]["QuizData"]["NumOfUserAttempts"]);
+
+                // back on the courses tab, online, the offline job sends it
+                app.Phone.Back();
+                app.AtCourses();
+                for (var until = DateTime.UtcNow.AddSeconds(20); DbItem(15).SyncStateEnum != (int)EnumHelper.SyncState.Synced && DateTime.UtcNow < until;)
+                    app.Phone.Settle(100, 500);
+                Assert.Equal((int)EnumHelper.SyncState.Synced, DbItem(15).SyncStateEnum);
+                Assert.Equal(attemptsBefore + 1, (int)ServerItem(101, 15)["Data"]["QuizData"]["NumOfUserAttempts"]);
+            }
+            finally
+            {
+                CrossConnectivity.Current.IsConnected = true;
+                app.AtCourses();
+            }
+        }
+
         /// <summary>Sets lessons complete or not on the server; gives back what they were.</summary>
         Dictionary<int, string> SetLessons(IEnumerable<int> ids, Func<int, string> status)
         {
@@ -149,14 +191,21 @@ namespace ValdaRen.Tests
             return screen;
         }
 
-        string AnswerExam(params string[] answers)
+        /// <summary>Chooses an answer on each question in turn, up to the last (not submitted).</summary>
+        void AnswerExam(params string[] answers)
         {
             for (int i = 0; i < answers.Length; i++)
             {
                 app.WaitFor("Question " + (i + 1) + " of 3");
                 Assert.True(app.Phone.Tap(answers[i]));
-                Assert.True(app.Phone.Tap(i < answers.Length - 1 ? "Next" : "SubmitQuizBtn"));
+                if (i < answers.Length - 1)
+                    Assert.True(app.Phone.Tap("Next"));
             }
+        }
+
+        string SubmitExam()
+        {
+            Assert.True(app.Phone.Tap("SubmitQuizBtn"));
             return app.WaitFor("(QuizResultView)");
         }
 
@@ -186,7 +235,8 @@ namespace ValdaRen.Tests
 
                 // 1 of 3 (33.33%) is below the pass mark of 60%: the attempt counts, the item stays open
                 StartExam();
-                var screen = AnswerExam("Three", "No", "Online");
+                AnswerExam("Three", "No", "Online");
+                var screen = SubmitExam();
                 Assert.Contains("33.33%", screen);
                 Assert.DoesNotContain("#RetryButton", screen);
                 var server = ServerItem(101, 16);
@@ -205,7 +255,15 @@ namespace ValdaRen.Tests
 
                 // the second attempt shows the previous score; 3 of 3 passes and completes the item
                 Assert.Contains("Previous Attempt Score: 33.33%", StartExam());
-                screen = AnswerExam("Five", "Yes", "Online");
+                AnswerExam("Five", "Yes", "Online");
+                // offline, the answers cannot reach the server: the exam stays open to submit again
+                CrossConnectivity.Current.IsConnected = false;
+                Assert.True(app.Phone.Tap("SubmitQuizBtn"));
+                Assert.Contains("(QuizDetailsView)", app.WaitFor("Something went wrong, please activate your network"));
+                Assert.True(app.Phone.Tap("Ok"));
+                CrossConnectivity.Current.IsConnected = true;
+                Assert.Equal(1, (int)ServerItem(101, 16)["Data"]["QuizData"]["NumOfUserAttempts"]);
+                screen = SubmitExam();
                 Assert.Contains("100%", screen);
                 Assert.Equal("100", (string)ServerItem(101, 16)["CompletionPercentage"]);
                 Assert.Equal(4, ExamImagesOnServer(photo));
