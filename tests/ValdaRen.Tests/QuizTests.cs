@@ -198,6 +198,8 @@ namespace ValdaRen.Tests
             {
                 app.WaitFor("Question " + (i + 1) + " of 3");
                 Assert.True(app.Phone.Tap(answers[i]));
+                // as the photo step says, an audited exam does not go back
+                Assert.DoesNotContain("[button Previos]", app.Phone.Read());
                 if (i < answers.Length - 1)
                     Assert.True(app.Phone.Tap("Next"));
             }

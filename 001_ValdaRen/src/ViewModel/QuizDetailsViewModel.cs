@@ -211,12 +211,13 @@ namespace ValdaRen.ViewModel
 
         /// <summary>
         /// Updates the buttons for the question shown and gives its number the accessibility
-        /// focus when the label is known.
+        /// focus when the label is known. An audited exam never offers the previous question, as
+        /// its instructions tell the user.
         /// </summary>
         private void SetCurrentQuestion(int index)
         {
             currentQuestionIndex = index;
-            IsFirstQuestion = index == 0;
+            IsFirstQuestion = index == 0 || (currentQuiz.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam) && StringConstants.EnableExamAudit);
             IsLastQuestion = index == quizQuestions.Count - 1;
             IsNextButtonVisible = index < quizQuestions.Count - 1;
             string questionNumberText = index < quizQuestions.Count ? quizQuestions[index].QuestionNumberText : null;
