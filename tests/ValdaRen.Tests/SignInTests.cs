@@ -34,6 +34,24 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void ATappedLanguageIsStoredAndSetsTheCulture()
+        {
+            AtLanguages();
+            try
+            {
+                Assert.True(app.Phone.Tap("Français"));
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("#CourseListView");
+                Assert.Equal("Français", Settings.LocalizedLanguage);
+                Assert.Equal("fr", System.Globalization.CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName);
+            }
+            finally
+            {
+                SignOutNow();
+            }
+        }
+
+        [Fact]
         public void SignOutFromTheSideMenuClearsTheUserAndShowsTheLanguagesAgain()
         {
             app.AtCourses();
@@ -118,6 +136,93 @@ namespace ValdaRen.Tests
             }
         }
 
+
+        [Fact]
+        public void AnExpiredTokenIsRefreshedAndTheCallRetried()
+        {
+            app.AtCourses();
+            try
+            {
+                // a new server knows no token of the app's; there the user is also enrolled in course 201
+                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                var expired = Settings.AuthData;
+
+                // pull to refresh: GET v1/Courses answers 401, the provider signs in anew, the call is made again
+                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                app.WaitFor("Spreadsheet skills");
+                Assert.NotEqual(expired, Settings.AuthData);
+                Assert.Contains("\"Value\":\"Asha\"", ServerProfile());
+            }
+            finally
+            {
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
+        [Fact]
+        public void AnUnknownUserIsToldSoAndCanSignInAgain()
+        {
+            AtLanguages();
+            var known = false;
+            try
+            {
+                // the sign-in service answers #error=1379 for a user it does not know
+                app.StartServer("--user", "nobody");
+                app.Phone.Tap("ContinueBtn");
+                var screen = app.WaitFor("-- dialog: " + AppResource.UnauthorizedTitle);
+                Assert.Contains(AppResource.UnauthorizedMessage, screen);
+                Assert.Null(Settings.AuthData);
+
+                app.StartServer("--user", "asha");
+                known = true;
+                app.Phone.Tap(AppResource.OKTitle);
+                app.WaitFor("Hi Asha!");
+                Assert.True(Settings.IsLoggedIn);
+                Assert.NotNull(Settings.AuthData);
+            }
+            finally
+            {
+                if (!known)
+                {
+                    app.StartServer("--user", "asha");
+                    app.Phone.Tap(AppResource.OKTitle);
+                }
+            }
+        }
+
+        [Fact]
+        public void ANewlyMandatoryFieldIsAskedUntilSaved()
+        {
+            AtLanguages();
+            try
+            {
+                // the server now asks every user for a Zone, which Asha has not given
+                StartServerWith(data =>
+                {
+                    data["ProfileFields"].AsArray().First(f => (string)f["Name"] == "Zone")["Mandatory"] = true;
+                    Asha(data)["Profile"].AsObject().Remove("Zone");
+                });
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("(MandatoryProfileFieldsPopupView)");
+                app.Phone.Back();
+                Assert.IsType<MandatoryProfileFieldsPopupView>(Screen.Top);
+
+                app.Phone.Type("DropdownEntry", "so");
+                Assert.False(Enabled("DoneBtn"));
+                app.Phone.Tap("South");
+                Assert.True(Enabled("DoneBtn"));
+                app.Phone.Tap("DoneBtn");
+                app.WaitFor("#CourseListView");
+                Assert.Contains("\"Value\":\"South\"", ServerProfile());
+            }
+            finally
+            {
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
         /// <summary>The language screen of a first run: signs out first when a user is signed in.</summary>
         string AtLanguages()
         {
@@ -172,5 +277,21 @@ namespace ValdaRen.Tests
                 return http.GetStringAsync(app.ServerUrl + "/api/v2/Profile").Result;
             }
         }
+
+        /// <summary>Starts the server anew (user asha) on a copy of its data changed as given.</summary>
+        void StartServerWith(Action<System.Text.Json.Nodes.JsonNode> change)
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
+                root = Path.GetDirectoryName(root);
+            var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
+            change(data);
+            var dataFile = Path.Combine(app.Home, "data.json");
+            File.WriteAllText(dataFile, data.ToJsonString());
+            app.StartServer("--user", "asha", "--data", dataFile);
+        }
+
+        static System.Text.Json.Nodes.JsonNode Asha(System.Text.Json.Nodes.JsonNode data) =>
+            data["Users"].AsArray().First(u => (string)u["Login"] == "asha");
     }
 }
