@@ -115,6 +115,48 @@ namespace ValdaRen.Tests
             app.WaitFor("#LessonsList");
             app.Phone.Back();
         }
+        [Fact]
+        public void OfflineAPracticeQuizIsGradedKeptOnTheDeviceThenSentOnceOnline()
+        {
+            OpenCourse("Customer care basics");
+            int attemptsBefore = (int)ServerItem(101, 15)["Data"]["QuizData"]["NumOfUserAttempts"];
+            try
+            {
+                Assert.True(app.Phone.Tap("Check your understanding"));
+                CrossConnectivity.Current.IsConnected = false;
+                Assert.True(app.Phone.Tap("StartQuizBtn"));
+                app.WaitFor("Question 1 of 2");
+                Assert.True(app.Phone.Tap("Listen"));
+                Assert.True(app.Phone.Tap("Next"));
+                Assert.True(app.Phone.Tap("Calm"));
+                Assert.True(app.Phone.Tap("SubmitQuizBtn"));
+                var screen = app.WaitFor("(QuizResultView)");
+                Assert.Contains("100%", screen);
+                Assert.Contains("#RetryButton", screen);
+                app.Phone.Settle(300, 3000);
+
+                // complete on the device, waiting to be sent; the server has not seen it
+                var item = DbItem(15);
+                Assert.Equal(100, item.CompletionPercentage);
+                Assert.Equal((int)EnumHelper.SyncState.NotSynced, item.SyncStateEnum);
+                CrossConnectivity.Current.IsConnected = true;
+                Assert.Equal(attemptsBefore, (int)ServerItem(101, 15)["Data"]["QuizData"]["NumOfUserAttempts"]);
+
+                // back on the courses tab, online, the offline job sends it
+                app.Phone.Back();
+                app.AtCourses();
+                for (var until = DateTime.UtcNow.AddSeconds(20); DbItem(15).SyncStateEnum != (int)EnumHelper.SyncState.Synced && DateTime.UtcNow < until;)
+                    app.Phone.Settle(100, 500);
+                Assert.Equal((int)EnumHelper.SyncState.Synced, DbItem(15).SyncStateEnum);
+                Assert.Equal(attemptsBefore + 1, (int)ServerItem(101, 15)["Data"]["QuizData"]["NumOfUserAttempts"]);
+            }
+            finally
+            {
+                CrossConnectivity.Current.IsConnected = true;
+                app.AtCourses();
+            }
+        }
+
         /// <summary>Sets lessons complete or not on the server; gives back what they were.</summary>
         Dictionary<int, string> SetLessons(IEnumerable<int> ids, Func<int, string> status)
         {
@@ -122,6 +164,17 @@ namespace ValdaRen.Tests
             var entries = string.Join(",", before.Keys.Select(id => "{\"id\":" + id + ",\"status\":\"" + status(id) + "\"}"));
             Server(HttpMethod.Put, "v1/Courses/Status", "{\"courseModuleStatus\":[" + entries + "]}");
             return before;
+        }
+
+        /// <summary>Puts the lessons back as they were on the server, then opens the course and pulls the course list, so the app has them too.</summary>
+        void RestoreLessons(Dictionary<int, string> lessons)
+        {
+            SetLessons(lessons.Keys, id => lessons[id]);
+            OpenCourse("Customer care basics");
+            app.Phone.Settle(500);
+            app.AtCourses();
+            ((ListView)Screen.Find("CourseListView")).RefreshCommand.Execute(null);
+            app.Phone.Settle(500);
         }
 
         /// <summary>Starts the exam from its item: Proceed, the rules (Next), the photo step (START EXAM).</summary>
@@ -138,14 +191,23 @@ namespace ValdaRen.Tests
             return screen;
         }
 
-        string AnswerExam(params string[] answers)
+        /// <summary>Chooses an answer on each question in turn, up to the last (not submitted).</summary>
+        void AnswerExam(params string[] answers)
         {
             for (int i = 0; i < answers.Length; i++)
             {
                 app.WaitFor("Question " + (i + 1) + " of 3");
                 Assert.True(app.Phone.Tap(answers[i]));
-                Assert.True(app.Phone.Tap(i < answers.Length - 1 ? "Next" : "SubmitQuizBtn"));
+                // as the photo step says, an audited exam does not go back
+                Assert.DoesNotContain("[button Previos]", app.Phone.Read());
+                if (i < answers.Length - 1)
+                    Assert.True(app.Phone.Tap("Next"));
             }
+        }
+
+        string SubmitExam()
+        {
+            Assert.True(app.Phone.Tap("SubmitQuizBtn"));
             return app.WaitFor("(QuizResultView)");
         }
 
@@ -175,7 +237,8 @@ namespace ValdaRen.Tests
 
                 // 1 of 3 (33.33%) is below the pass mark of 60%: the attempt counts, the item stays open
                 StartExam();
-                var screen = AnswerExam("Three", "No", "Online");
+                AnswerExam("Three", "No", "Online");
+                var screen = SubmitExam();
                 Assert.Contains("33.33%", screen);
                 Assert.DoesNotContain("#RetryButton", screen);
                 var server = ServerItem(101, 16);
@@ -194,7 +257,15 @@ namespace ValdaRen.Tests
 
                 // the second attempt shows the previous score; 3 of 3 passes and completes the item
                 Assert.Contains("Previous Attempt Score: 33.33%", StartExam());
-                screen = AnswerExam("Five", "Yes", "Online");
+                AnswerExam("Five", "Yes", "Online");
+                // offline, the answers cannot reach the server: the exam stays open to submit again
+                CrossConnectivity.Current.IsConnected = false;
+                Assert.True(app.Phone.Tap("SubmitQuizBtn"));
+                Assert.Contains("(QuizDetailsView)", app.WaitFor("Something went wrong, please activate your network"));
+                Assert.True(app.Phone.Tap("Ok"));
+                CrossConnectivity.Current.IsConnected = true;
+                Assert.Equal(1, (int)ServerItem(101, 16)["Data"]["QuizData"]["NumOfUserAttempts"]);
+                screen = SubmitExam();
                 Assert.Contains("100%", screen);
                 Assert.Equal("100", (string)ServerItem(101, 16)["CompletionPercentage"]);
                 Assert.Equal(4, ExamImagesOnServer(photo));
@@ -212,8 +283,7 @@ namespace ValdaRen.Tests
             {
                 CrossConnectivity.Current.IsConnected = true;
                 CrossMedia.Current.PhotoPath = null;
-                SetLessons(lessons.Keys, id => lessons[id]);
-                app.Phone.Back();
+                RestoreLessons(lessons);
             }
         }
 
@@ -243,8 +313,7 @@ namespace ValdaRen.Tests
             }
             finally
             {
-                SetLessons(lesson.Keys, id => lesson[id]);
-                app.Phone.Back();
+                RestoreLessons(lesson);
             }
         }
     }
