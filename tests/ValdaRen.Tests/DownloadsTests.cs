@@ -33,6 +33,8 @@ namespace ValdaRen.Tests
             TapRow("LessonsList", "Handling complaints");
             TapQuick("DownloadImage");
             app.WaitFor("Downloaded");
+            var model = Screen.Top.BindingContext;
+            Assert.Equal(1.0, model.GetType().GetProperty("DownloadProgress").GetValue(model));
 
             var lesson = Lesson(12);
             Assert.Equal(Local, lesson.isLocal);
@@ -63,7 +65,8 @@ namespace ValdaRen.Tests
             OpenCourse("Customer care basics");
             TapRow("LessonsList", "Handling complaints");
             var shown = (CourseItem)Screen.Top.BindingContext.GetType().GetProperty("CourseItem").GetValue(Screen.Top.BindingContext);
-            var link = shown.LessonData.LessonDownloadUrl;
+            Assert.Equal(12, shown.Id);
+            var link = Lesson(12).LessonDownloadUrl;
             try
             {
                 foreach (var broken in new[] { null, app.ServerUrl + "/files/lessons/101/missing.pdf" })
@@ -94,6 +97,8 @@ namespace ValdaRen.Tests
         {
             Forget(21, 22);
             OpenCourse("Store safety");
+            var progress = new List<(int, int)>();
+            MessagingCenter.Subscribe<ViewerEventArgs>(this, "CourseProgressLessonWise", e => { lock (progress) progress.Add((e.Id, e.Progress)); });
             TapQuick(AppResource.DownloadCourse);
             var screen = app.WaitFor(AppResource.DownloadCourseConfirmMessage);
             Assert.Contains("[button " + AppResource.Cancel + "]", screen);
@@ -105,7 +110,48 @@ namespace ValdaRen.Tests
             var toolbar = Assert.Single(((Page)Screen.Top).ToolbarItems);
             Assert.Equal("downloaded_course_toolbaritem.png", ((FileImageSource)toolbar.IconImageSource).File);
             WaitUntil(() => Client.CheckShouldAllowDownloadCourseFromDB() == -1);
+            MessagingCenter.Unsubscribe<ViewerEventArgs>(this, "CourseProgressLessonWise");
+            Assert.Contains((21, 100), progress);
+            Assert.Contains((22, 100), progress);
             app.Phone.Back();
+        }
+
+        [Fact]
+        public void ALostConnectionShowsTheDownloadErrorAndRetryResumesTheCourse()
+        {
+            Forget(21, 22);
+            OpenCourse("Store safety");
+            var silent = new SilentHost(this, 21);
+            try
+            {
+                TapQuick(AppResource.DownloadCourse);
+                app.WaitFor(AppResource.DownloadCourseConfirmMessage);
+                Assert.True(Screen.Tap(AppResource.DownloadCourse));
+                app.WaitFor(AppResource.NotificationDownloading);
+
+                CrossConnectivity.Current.IsConnected = false;
+                silent.Dispose();
+                var screen = app.WaitFor(AppResource.DownloadErrorTitle);
+                Assert.DoesNotContain(AppResource.NotificationDownloading, screen);
+                Assert.Equal(102, Client.CheckShouldAllowDownloadCourseFromDB());
+                Assert.NotEqual(Local, Lesson(21).isLocal);
+                // the failed pass stored the lesson as it had it; the connection back gives the file its own host
+                silent.Dispose();
+
+                CrossConnectivity.Current.IsConnected = true;
+                Assert.True(Screen.Tap(AppResource.Retry));
+                app.WaitFor(AppResource.CourseDownloadSuccessMsg);
+                Assert.Equal(Local, Lesson(21).isLocal);
+                Assert.Equal(Local, Lesson(22).isLocal);
+                WaitUntil(() => Client.CheckShouldAllowDownloadCourseFromDB() == -1);
+            }
+            finally
+            {
+                CrossConnectivity.Current.IsConnected = true;
+                silent.Dispose();
+                Client.RemoveCourseEntryFromDownloadQueue(new DownloadQueue { CourseId = 102, DownloadFullCourse = true });
+                app.Phone.Back();
+            }
         }
 
         [Fact]
@@ -114,15 +160,7 @@ namespace ValdaRen.Tests
             Forget(21, 22);
             OpenCourse("Store safety");
             // the first lesson's file comes from a host that answers nothing, so the course stays downloading
-            var hang = new TcpListener(IPAddress.Loopback, 0);
-            hang.Start();
-            var held = new List<Socket>();
-            hang.BeginAcceptSocket(Hold, null);
-            void Hold(IAsyncResult r) { try { held.Add(hang.EndAcceptSocket(r)); } catch (ObjectDisposedException) { } }
-            var first = Lesson(21);
-            var link = first.LessonDownloadUrl;
-            first.LessonDownloadUrl = "http://127.0.0.1:" + ((IPEndPoint)hang.LocalEndpoint).Port + "/briefing.mp3";
-            Client.SetLessonDetails(first, 21);
+            var silent = new SilentHost(this, 21);
             try
             {
                 TapQuick(AppResource.DownloadCourse);
@@ -152,11 +190,7 @@ namespace ValdaRen.Tests
             }
             finally
             {
-                hang.Stop();
-                held.ForEach(s => s.Dispose());
-                first = Lesson(21);
-                first.LessonDownloadUrl = link;
-                Client.SetLessonDetails(first, 21);
+                silent.Dispose();
                 Client.RemoveCourseEntryFromDownloadQueue(new DownloadQueue { CourseId = 102, DownloadFullCourse = true });
                 app.Phone.Back();
             }
@@ -211,6 +245,50 @@ namespace ValdaRen.Tests
             app.Phone.Back();
         }
 
+        /// <summary>
+        /// A host that takes the connection for a lesson's file and answers nothing (a download that
+        /// hangs); disposing it drops the connection and gives the lesson its own link back.
+        /// </summary>
+        sealed class SilentHost : IDisposable
+        {
+            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            readonly List<Socket> held = new List<Socket>();
+            readonly int lessonId;
+            readonly string link;
+            bool disposed;
+
+            public SilentHost(DownloadsTests tests, int lessonId)
+            {
+                this.lessonId = lessonId;
+                listener.Start();
+                listener.BeginAcceptSocket(Hold, null);
+                var lesson = Lesson(lessonId);
+                link = lesson.LessonDownloadUrl;
+                lesson.LessonDownloadUrl = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/" + Path.GetFileName(new Uri(link).AbsolutePath);
+                Client.SetLessonDetails(lesson, lessonId);
+            }
+
+            void Hold(IAsyncResult result)
+            {
+                try { lock (held) held.Add(listener.EndAcceptSocket(result)); }
+                catch (ObjectDisposedException) { }
+            }
+
+            /// <summary>Drops the connection (once) and gives the lesson its own link back (each time).</summary>
+            public void Dispose()
+            {
+                if (!disposed)
+                {
+                    disposed = true;
+                    listener.Stop();
+                    lock (held) held.ForEach(s => s.Dispose());
+                }
+                var lesson = Lesson(lessonId);
+                lesson.LessonDownloadUrl = link;
+                Client.SetLessonDetails(lesson, lessonId);
+            }
+        }
+
         static Manager.ClientManager.IClientConfigurationManager Client => ClientAbstractionLayer.Instance().GetDefaultClient();
 
         static Lesson Lesson(int id) => SyncManager.GetLessonDetails(id).Single();
@@ -237,6 +315,8 @@ namespace ValdaRen.Tests
             TapRow("CourseListView", name);
             app.WaitFor("== " + name + " (LessonsView)");
             app.WaitFor("#LessonsList");
+            // the content from the database, then from the server, each selects the course's last lesson
+            app.Phone.Settle(1000);
         }
 
         void OpenDownloads()
