@@ -121,7 +121,7 @@ namespace ValdaRen.Tests
         {
             Forget(21, 22);
             OpenCourse("Store safety");
-            var silent = new SilentHost(this, 21);
+            var silent = new SilentHost(21);
             try
             {
                 TapQuick(AppResource.DownloadCourse);
@@ -160,7 +160,7 @@ namespace ValdaRen.Tests
             Forget(21, 22);
             OpenCourse("Store safety");
             // the first lesson's file comes from a host that answers nothing, so the course stays downloading
-            var silent = new SilentHost(this, 21);
+            var silent = new SilentHost(21);
             try
             {
                 TapQuick(AppResource.DownloadCourse);
@@ -257,7 +257,7 @@ namespace ValdaRen.Tests
             readonly string link;
             bool disposed;
 
-            public SilentHost(DownloadsTests tests, int lessonId)
+            public SilentHost(int lessonId)
             {
                 this.lessonId = lessonId;
                 listener.Start();
