@@ -38,7 +38,7 @@ namespace ValdaRen.Tests
 
         /// <summary>All the server's notifications stored by the refresh that follows the course list.</summary>
         internal static void UntilAllStored(AppFixture app) =>
-            Until(app, () => DBAbstractionLayer.Instance().GetDefaultDB().GetNotifications(DateTime.UtcNow, false, false, 100).Count >= 14, "the notifications refresh");
+            Until(app, () => DBAbstractionLayer.Instance().GetDefaultDB().GetNotifications(DateTime.UtcNow, false, false, 100).Count >= 16, "the notifications refresh");
 
         /// <summary>Scrolls the list through every row, as the phone's list raises ItemAppearing for each row it shows.</summary>
         void ScrollToEnd(string list)
@@ -67,8 +67,8 @@ namespace ValdaRen.Tests
 
             // the end of the list loads the older page, then there is none
             ScrollToEnd("NotificationsList");
-            screen = app.WaitFor("The safety practice quiz is due soon.");
-            InOrder(screen, "Customer care basics is due in a week.", "Uniform policy updated.", "The safety practice quiz is due soon.");
+            screen = app.WaitFor("Your lesson Handling complaints was graded.");
+            InOrder(screen, "Customer care basics is due in a week.", "Uniform policy updated.", "The safety practice quiz is due soon.", "Your lesson Handling complaints was graded.");
             ScrollToEnd("NotificationsList");
             Assert.Contains("-- toast: " + LocResources.AppResource.NoMoreNotificationsNotFound, app.Phone.Read());
             Until(app, () => OnServer().All(n => n.Status != (int)EnumHelper.NotificationStatus.Unread), "shown rows read on the server");
@@ -87,6 +87,28 @@ namespace ValdaRen.Tests
                 tabs.CurrentPage = tabs.Children[0];
                 app.Phone.Settle();
             }
+        }
+
+        [Fact]
+        public void TappedNotificationsOpenTheGradedLessonsCourseOrTheForumThread()
+        {
+            app.AtCourses();
+            UntilAllStored(app);
+            Assert.True(app.Phone.Tap("NotificationAutomationId"));
+            ScrollToEnd("NotificationsList");
+            app.WaitFor("Your lesson Handling complaints was graded.");
+            Assert.True(app.Phone.Tap("Your lesson Handling complaints was graded."));
+            var lessons = Assert.IsType<LessonsView>(Screen.Top);
+            Until(app, () => ServerStatus(16) == (int)EnumHelper.NotificationStatus.ActionPerformed, "action performed on the server");
+            app.Phone.Back();
+
+            ScrollToEnd("NotificationsList");
+            Assert.True(app.Phone.Tap("Ravi replied to your comment on Welcome to customer care."));
+            Assert.IsType<ForumsView>(Screen.Top);
+            app.WaitFor("Great start, the captions help.");
+            Until(app, () => ServerStatus(15) == (int)EnumHelper.NotificationStatus.ActionPerformed, "action performed on the server");
+            app.Phone.Back();
+            app.Phone.Back();
         }
 
         [Fact]
