@@ -118,6 +118,9 @@ namespace ValdaRen.Tests
             UntilAllStored(app);
             var tabs = Tabs;
             var board = tabs.Children.OfType<NoticeBoardView>().Single();
+            // the tab's icon shows the server's unread announcements
+            if (OnServer().Any(n => n.Type == (int)EnumHelper.NotificationType.Announcement && n.Status == (int)EnumHelper.NotificationStatus.Unread))
+                Until(app, () => ((FileImageSource)board.IconImageSource).File == "noticeboard_unread.png", "the unread notice board icon");
             try
             {
                 tabs.CurrentPage = board;
