@@ -27,13 +27,20 @@ namespace ValdaRen.Tests
             var screen = OpenForum(Course, Lesson);
             Assert.Contains("(ForumsView)", screen);
             Assert.Contains("[tap " + Lesson + "] #ForumTopicLabel", screen);
-            Assert.Contains(FirstComment, app.WaitFor(FirstComment));
+            Wait(FirstComment);
             Assert.Contains(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId), c => c.Id == "p1" && c.PostMessage == FirstComment);
+
+            // Another learner's comment shows on pulling the list down.
+            var other = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            PostAs("demo", LessonId, other, null);
+            ((Xamarin.Forms.IListViewController)Example.Screen.Find("CommentsList")).SendRefreshing();
+            Assert.Contains(FirstComment, Wait(other));
+            Assert.Contains(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId), c => c.PostMessage == other);
             app.Phone.Back();
 
             // A lesson nobody has discussed.
             OpenForum(Course, "Handling complaints");
-            screen = app.WaitFor(AppResource.NoCommentsData);
+            screen = Wait(AppResource.NoCommentsData);
             Assert.DoesNotContain(FirstComment, screen);
             app.Phone.Back();
         }
@@ -42,7 +49,7 @@ namespace ValdaRen.Tests
         public void ACommentIsSentToTheServerAndShown()
         {
             OpenForum(Course, Lesson);
-            app.WaitFor(FirstComment);
+            Wait(FirstComment);
             Assert.DoesNotContain("#PostCommentAutomationID", app.Phone.Read());
 
             // Blank text shows no post icon: nothing to tap, nothing sent.
@@ -54,7 +61,7 @@ namespace ValdaRen.Tests
             app.Phone.Type("CommentEntryBox", text);
             Assert.Contains("#PostCommentAutomationID", app.Phone.Read());
             Assert.True(app.Phone.Tap("PostCommentIcon"));
-            var screen = app.WaitFor("-- toast: " + AppResource.CommentSentText);
+            var screen = Wait("-- toast: " + AppResource.CommentSentText);
             Assert.Contains(text, screen);
             Assert.Contains("[entry \"\" ", screen);
 
@@ -66,10 +73,10 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
-        public void ARepliesGoesWithItsParentOnTheForumAndOnTheReplyPage()
+        public void AReplyGoesWithItsParentOnTheForumAndOnTheReplyPage()
         {
             OpenForum(Course, Lesson);
-            app.WaitFor(FirstComment);
+            Wait(FirstComment);
 
             // Reply mode shows the comment replied to; closing it leaves a plain comment entry.
             Assert.True(app.Phone.Tap("PostedCommentReplyAutomationID"));
@@ -83,7 +90,7 @@ namespace ValdaRen.Tests
             app.Phone.Tap("PostedCommentReplyAutomationID");
             app.Phone.Type("CommentEntryBox", reply);
             app.Phone.Tap("PostCommentIcon");
-            screen = app.WaitFor("-- toast: " + AppResource.CommentSentText);
+            screen = Wait("-- toast: " + AppResource.CommentSentText);
             Assert.Contains(reply, screen);
             Assert.DoesNotContain("#CloseImgIcon", screen);
             Assert.Contains(ServerPosts(LessonId), p => p.GetProperty("PostMessage").GetString() == reply && p.GetProperty("ParentPost").GetString() == "p1");
@@ -91,20 +98,20 @@ namespace ValdaRen.Tests
 
             // "n Replies" opens the thread, where a reply is posted too.
             Assert.True(app.Phone.Tap("MoreCommentsButton"));
-            screen = app.WaitFor("(ReplyViewPhone)");
+            screen = Wait("(ReplyViewPhone)");
             Assert.Contains(FirstComment, screen);
             Assert.Contains(reply, screen);
             var second = "Reply " + Guid.NewGuid().ToString("N").Substring(0, 8);
             app.Phone.Tap("ReplyLabel");
             app.Phone.Type("CommentEntryBox", second);
             Assert.True(app.Phone.Tap("PostReplyCommentIcon"));
-            app.WaitFor(second);
+            Wait(second);
             Assert.Contains(ServerPosts(LessonId), p => p.GetProperty("PostMessage").GetString() == second && p.GetProperty("ParentPost").GetString() == "p1");
 
             // Back on the forum the thread shows its latest reply.
             app.Phone.Back();
-            screen = app.WaitFor("(ForumsView)");
-            Assert.Contains(second, screen);
+            Wait("(ForumsView)");
+            Wait(second);
             app.Phone.Back();
         }
 
@@ -112,23 +119,23 @@ namespace ValdaRen.Tests
         public void OfflineTheForumShowsTheStoredCommentsAndAPostFailsWithTheNetworkError()
         {
             OpenForum(Course, Lesson);
-            app.WaitFor(FirstComment);
+            Wait(FirstComment);
             app.Phone.Back();
             var text = "Offline " + Guid.NewGuid().ToString("N").Substring(0, 8);
             CrossConnectivity.Current.IsConnected = false;
             try
             {
                 app.Phone.Tap("commentBtn");
-                var screen = app.WaitFor(FirstComment);
+                var screen = Wait(FirstComment);
                 Assert.DoesNotContain(AppResource.CommentsRetrieveFailure, screen);
                 app.Phone.Type("CommentEntryBox", text);
                 app.Phone.Tap("PostCommentIcon");
-                app.WaitFor("-- toast: " + AppResource.NetworkError);
+                Wait("-- toast: " + AppResource.NetworkError);
 
                 app.Phone.Tap("PostedCommentReplyAutomationID");
                 app.Phone.Type("CommentEntryBox", text);
                 app.Phone.Tap("PostCommentIcon");
-                app.WaitFor("-- toast: " + AppResource.NetworkError);
+                Wait("-- toast: " + AppResource.NetworkError);
             }
             finally
             {
@@ -138,36 +145,84 @@ namespace ValdaRen.Tests
             app.Phone.Back();
         }
 
+        [Fact]
+        public void ANotificationAboutAReplyOpensTheForumWithThatThreadHighlighted()
+        {
+            OpenForum(Course, Lesson);
+            Wait(FirstComment);
+            var reply = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var replyId = PostAs("demo", LessonId, reply, "p1");
+
+            AtCourses();
+            var bell = ToolbarItemsOf(Example.Screen.Top).First(t => (t.IconImageSource as Xamarin.Forms.FileImageSource)?.File?.StartsWith("bell") == true);
+            ((Xamarin.Forms.IMenuItemController)bell).Activate();
+            Wait("replied to your comment on " + Lesson);
+            TapRow("NotificationsList", "replied to your comment on " + Lesson);
+            var screen = Wait(reply);
+            Assert.Contains("[tap " + Lesson + "] #ForumTopicLabel", screen);
+            var comments = (IEnumerable<ValdaRen.Model.ForumComment>)((Xamarin.Forms.ListView)Example.Screen.Find("CommentsList")).ItemsSource;
+            Assert.All(comments, c => Assert.Equal(c.RepliesList.Any(r => r.Id == replyId), c.IsHighlightSelectedItem));
+            Assert.Contains(comments, c => c.Id == "p1" && c.IsHighlightSelectedItem);
+            app.Phone.Back();
+        }
+
+        static IEnumerable<Xamarin.Forms.ToolbarItem> ToolbarItemsOf(Xamarin.Forms.Element e)
+        {
+            for (; e != null; e = e.Parent)
+                if (e is Xamarin.Forms.Page p)
+                    foreach (var t in p.ToolbarItems)
+                        yield return t;
+        }
+
+        /// <summary>Posts on the lesson's forum as another user of the server, signed in through its sign-in page.</summary>
+        string PostAs(string login, int lessonId, string message, string parent)
+        {
+            using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            var location = http.GetAsync(app.ServerUrl + "/ExternalAuthentication/Login?language=en-US&user=" + Uri.EscapeDataString(login)).Result.Headers.Location.ToString();
+            var token = location.Split("access_token=")[1].Split('&')[0];
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var body = new StringContent(JsonSerializer.Serialize(new { PostMessage = message, ParentPost = parent }), System.Text.Encoding.UTF8, "application/json");
+            var json = http.PostAsync(app.ServerUrl + "/api/v1/lessons/" + lessonId + "/forums", body).Result.Content.ReadAsStringAsync().Result;
+            return JsonDocument.Parse(json).RootElement.GetProperty("Id").GetString();
+        }
+
         /// <summary>Opens the course from the courses tab, shows the lesson, and taps its discussion entry.</summary>
         string OpenForum(string course, string lesson)
         {
             AtCourses();
+            Wait("[tap " + course + "] #CourseName");
             TapRow("CourseListView", course);
-            app.WaitFor("#LessonTitle");
+            Wait("#LessonTitle");
             if (!app.Phone.Read().Contains("[tap " + lesson + "] #LessonTitle"))
                 TapRow("LessonsList", lesson);
-            app.WaitFor("[tap " + lesson + "] #LessonTitle");
+            Wait("[tap " + lesson + "] #LessonTitle");
             Assert.True(app.Phone.Tap("commentBtn"));
-            return app.WaitFor("#ForumTopicLabel");
+            return Wait("#ForumTopicLabel");
         }
 
-        /// <summary>The courses tab, once the app has left its first loader (the language list or the courses).</summary>
+        /// <summary>The courses tab, once the app is past its start (loader, language list, sign-in); a loaded phone is slow.</summary>
         string AtCourses()
         {
-            for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; app.Phone.Settle(100, 500))
+            for (var until = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < until; app.Phone.Settle(100, 500))
             {
                 var screen = app.Phone.Read();
-                if (!screen.Contains("Please wait") || screen.Contains("#languageslistview") || screen.Contains("#CourseListView"))
+                if (screen.Contains("#languageslistview"))
+                    app.Phone.Tap("ContinueBtn");
+                else if (!screen.Contains("(MainPage)") && !screen.Contains("(WelcomeView)"))
                     break;
             }
-            return app.AtCourses();
+            app.AtCourses();
+            return Wait("#CourseListView");
         }
+
+        /// <summary>Runs the phone until the screen shows the text, with room for a loaded machine.</summary>
+        string Wait(string text) => app.WaitFor(text, 60);
 
         /// <summary>Taps a list's row away from its labels' own taps, as a finger on the tile's empty part.</summary>
         void TapRow(string list, string text)
         {
             var view = (Xamarin.Forms.ListView)Example.Screen.Find(list);
-            var row = Example.Screen.Rows(view).First(r => Example.Screen.Controls(r.View).Any(c => (c.Item1 as Xamarin.Forms.Label)?.Text == text));
+            var row = Example.Screen.Rows(view).First(r => Example.Screen.Controls(r.View).Any(c => (c.Item1 as Xamarin.Forms.Label)?.Text?.Contains(text) == true));
             view.NotifyRowTapped(row.Group, row.Index, row.Cell);
             app.Phone.Settle();
         }
