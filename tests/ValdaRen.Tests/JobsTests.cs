@@ -66,6 +66,17 @@ namespace ValdaRen.Tests
             return JsonNode.Parse(http.GetStringAsync(app.ServerUrl + "/v2/recommendedJobs?q=byMember&start=0&count=20").GetAwaiter().GetResult())["elements"].AsArray();
         }
 
+        /// <summary>
+        /// Waits for the job on the list, then for the server's list that follows the stored one (it may
+        /// replace the job's row, folding an opened description).
+        /// </summary>
+        string WaitForJob(string name)
+        {
+            app.WaitFor(name);
+            app.Phone.Settle(2000);
+            return app.WaitFor(name);
+        }
+
         /// <summary>Shows the Jobs tab of a TabbedView built anew, as after the next sign-in, and waits for the list.</summary>
         void ReloadJobsTab(string text)
         {
@@ -94,7 +105,7 @@ namespace ValdaRen.Tests
                 var server = ServerJobs();
                 var job = server.First(j => !(bool)j["IsApplied"]);
                 string name = (string)job["JobName"];
-                var screen = app.WaitFor(name);
+                var screen = WaitForJob(name);
                 foreach (var j in server)
                     foreach (var field in new[] { "JobName", "CompanyName", "Location", "Salary" })
                         Assert.Contains((string)j[field], screen);
@@ -118,6 +129,7 @@ namespace ValdaRen.Tests
 
                 // the applied mark stays when the list is loaded again
                 ReloadJobsTab(name);
+                WaitForJob(name);
                 app.Phone.Tap(name);
                 screen = app.Phone.Read();
                 Assert.Contains(AppResource.AppliedJobMessage, screen);
@@ -132,7 +144,7 @@ namespace ValdaRen.Tests
             {
                 var job = ServerJobs().Last(j => !(bool)j["IsApplied"]);
                 string name = (string)job["JobName"];
-                app.WaitFor(name);
+                WaitForJob(name);
                 app.Phone.Tap(name);
                 Button apply;
                 try
