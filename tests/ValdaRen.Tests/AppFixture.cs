@@ -68,7 +68,7 @@ namespace ValdaRen.Tests
             }
         }
 
-        /// <summary>Opens the app anew at the courses tab, signing in from the language screen when it shows.</summary>
+        /// <summary>Brings the app to the courses tab, signing in from the language screen when it shows.</summary>
         public string AtCourses()
         {
             // while the app starts or signs in, it shows the main page's loader or the sign-in page
@@ -81,15 +81,22 @@ namespace ValdaRen.Tests
                         break;
                 }
             }
-            Phone.Relaunch();
-            WhileLoading();
-            if (Phone.Read().Contains("#languageslistview"))
+            for (int attempt = 0; attempt < 2; attempt++)
             {
-                Phone.Tap("ContinueBtn");
+                // a page or popup left open goes back; a screen that doesn't, the user closes and reopens the app
+                if (attempt > 0)
+                    Phone.Relaunch();
                 WhileLoading();
+                if (Phone.Read().Contains("#languageslistview"))
+                {
+                    Phone.Tap("ContinueBtn");
+                    WhileLoading();
+                }
+                for (int i = 0; i < 5 && !Phone.Read().Contains("#CourseListView"); i++)
+                    Phone.Back();
+                if (Phone.Read().Contains("#CourseListView"))
+                    break;
             }
-            for (int i = 0; i < 5 && !Phone.Read().Contains("#CourseListView"); i++)
-                Phone.Back();
             return WaitFor("#CourseListView", 60);
         }
 
