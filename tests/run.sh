@@ -1,10 +1,11 @@
 #!/usr/bin/env bash
 # Builds everything, then runs each test class in a process of its own: a fresh phone (HOME, database,
 # settings) and a fresh stubs/Server for each, as the app keeps its state on disk and in statics.
-# Usage: bash tests/run.sh [results folder]
+# The results (one .trx a class) go to TestResults/.
 set -uo pipefail
 cd "$(dirname "$0")/.."
-results="${1:-TestResults}"
+results=TestResults
+rm -rf "$results"
 dotnet build ValdaRen.sln -nologo -v:q || exit 1
 status=0
 for class in $(grep -ho 'public class [A-Za-z]*Tests\b' tests/ValdaRen.Tests/*.cs | awk '{print $3}' | sort); do
