@@ -425,10 +425,25 @@ namespace Android.Content.PM
     {
     }
 
-    /// <summary>The installed packages: this app alone, so no other app handles an intent.</summary>
+    /// <summary>
+    /// The installed packages: this app, whose activities take the intents their [IntentFilter]s declare, and the
+    /// apps installed on the phone (Install), each viewing the files of the MIME types it was installed for.
+    /// </summary>
     public class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager Instance = new PackageManager();
+        static readonly Dictionary<string, string[]> apps = new Dictionary<string, string[]>();
+
+        /// <summary>Installs an app that views (ACTION_VIEW, default category) files of these MIME types ("type/*" for a whole kind).</summary>
+        public static void Install(string packageName, params string[] mimeTypes)
+        {
+            lock (apps) apps[packageName] = mimeTypes;
+        }
+
+        public static void Uninstall(string packageName)
+        {
+            lock (apps) apps.Remove(packageName);
+        }
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
@@ -438,7 +453,39 @@ namespace Android.Content.PM
             return new PackageInfo { PackageName = package.PackageName, VersionName = package.VersionName, VersionCode = package.VersionCode };
         }
 
-        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+        /// <summary>The activities that take the intent: the app's own whose filters match it, and the installed viewers of its type.</summary>
+        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
+        {
+            var found = AppActivityFilters().Where(f => Matches(f, intent, flags)).Select(f => new ResolveInfo()).ToList();
+            lock (apps)
+                found.AddRange(apps.Values.Where(types => intent.Action == Intent.ActionView && intent.Type != null
+                    && types.Any(t => t == "*/*" || t == intent.Type || (t.EndsWith("/*") && intent.Type.StartsWith(t.TrimEnd('*')))))
+                    .Select(t => new ResolveInfo()));
+            return found;
+        }
+
+        // An app activity's filter takes an intent of its action and categories (the default one for MatchDefaultOnly), with
+        // no data or data of one of its schemes; these filters name no MIME type, so they take no typed intent.
+        static bool Matches(Android.App.IntentFilterAttribute filter, Intent intent, PackageInfoFlags flags)
+        {
+            var categories = filter.Categories ?? new string[0];
+            var schemes = (filter.DataSchemes ?? new string[0]).Concat(filter.DataScheme != null ? new[] { filter.DataScheme } : new string[0]).ToList();
+            return filter.Actions.Contains(intent.Action) && intent.Categories.All(categories.Contains)
+                && (!flags.HasFlag(PackageInfoFlags.MatchDefaultOnly) || categories.Contains(Intent.CategoryDefault))
+                && intent.Type == null && (intent.Data == null ? schemes.Count == 0 : schemes.Contains(intent.Data.Scheme));
+        }
+
+        static IEnumerable<Android.App.IntentFilterAttribute> AppActivityFilters()
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (var type in types.Where(t => t.GetCustomAttribute<Android.App.ActivityAttribute>() != null))
+                    foreach (var filter in type.GetCustomAttributes<Android.App.IntentFilterAttribute>())
+                        yield return filter;
+            }
+        }
 
         public class NameNotFoundException : Java.Lang.Throwable
         {

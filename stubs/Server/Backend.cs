@@ -70,6 +70,10 @@ namespace ValdaRen.Server
                 {
                     files[item.File] = Files.ForLesson(item.File, item.Title, item.Description);
                 }
+                if (item.Download != null)
+                {
+                    files[item.Download] = Files.ForLesson(item.Download, item.Title, item.Description);
+                }
                 if (item.TextTrack != null)
                 {
                     files[item.TextTrack] = Files.ForLesson(item.TextTrack, item.Title, item.Description);
@@ -470,7 +474,7 @@ namespace ValdaRen.Server
                 ["Description"] = item.Description,
                 ["ThumbnailUrl"] = FileUrl(ctx, "images/lesson-" + item.Id + ".png"),
                 ["Url"] = url,
-                ["DownloadUrl"] = url,
+                ["DownloadUrl"] = item.Download != null ? LessonFileUrl(ctx, item.Download) : url,
                 ["AuxPdfUrl"] = null,
                 ["AuxPptUrl"] = null,
                 ["AuxVideoUrl"] = null,

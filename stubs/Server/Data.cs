@@ -85,6 +85,8 @@ namespace ValdaRen.Server
         public string Description { get; set; }
         public string FileType { get; set; }
         public string File { get; set; }
+        /// <summary>The file a download fetches, when not File itself (for example a document's PDF).</summary>
+        public string Download { get; set; }
         public string Url { get; set; }
         public string TextTrack { get; set; }
         public string TotalDuration { get; set; }

@@ -245,6 +245,103 @@ namespace ValdaRen.Tests
             app.Phone.Back();
         }
 
+        [Fact]
+        public void ADownloadedOfficeLessonOrZipIsHandedToTheInstalledViewerAndWithNoneTheMessageShows()
+        {
+            Forget(14, 24);
+            SetStatus("completed", 21, 22);
+            SetStatus("notCompleted", 14, 24);
+            foreach (var (course, title, id, type) in new[] {
+                ("Store safety", "Spill report form", 24, "application/vnd.openxmlformats-officedocument.wordprocessingml.document"),
+                // a zip is kept unpacked: its index page is what there is to view
+                ("Customer care basics", "Interactive store tour", 14, "text/html") })
+            {
+                OpenCourse(course);
+                TapRow("LessonsList", title);
+                TapQuick("DownloadImage");
+                app.WaitFor("Downloaded");
+                app.Phone.Back();
+
+                OpenCourse(course);
+                TapRow("LessonsList", title);
+                WaitUntil(() => Item(id).CompletionPercentage == 100);
+                using (new Viewer())
+                    TapQuick(AppResource.ViewLessonTxt);
+                var (file, mime) = Viewed();
+                Assert.Equal(type, mime);
+                Assert.Contains(title, File.ReadAllText(file));
+                Assert.Contains(AppResource.Downloaded, app.Phone.Read());
+                Assert.Equal(Local, Lesson(id).isLocal);
+
+                TapQuick(AppResource.ViewLessonTxt);
+                app.WaitFor(AppResource.NoAppToOpenFileMsg);
+                app.Phone.Tap(AppResource.OKTitle);
+                Assert.Equal(Local, Lesson(id).isLocal);
+                app.Phone.Back();
+            }
+        }
+
+        [Fact]
+        public void DownloadsHandsAnOfficeFileToTheViewerThenOpensItsLessonAndWithNoneTheMessageShows()
+        {
+            AtCourses();
+            if (Lesson(24).isLocal != Local)
+            {
+                SetStatus("completed", 21, 22);
+                OpenCourse("Store safety");
+                TapRow("LessonsList", "Spill report form");
+                TapQuick("DownloadImage");
+                WaitUntil(() => Lesson(24).isLocal == Local);
+                app.Phone.Back();
+            }
+            OpenDownloads();
+            app.Phone.Tap("Store safety");
+            app.WaitFor("Spill report form");
+
+            Assert.True(TapCommand("ListItemTappedCommand", "Spill report form"));
+            app.WaitFor(AppResource.NoAppToOpenFileMsg);
+            app.Phone.Tap(AppResource.OKTitle);
+            Assert.Contains("== " + AppResource.DownloadsMenuTitle, app.Phone.Read());
+
+            using (new Viewer())
+                Assert.True(TapCommand("ListItemTappedCommand", "Spill report form"));
+            var (file, mime) = Viewed();
+            Assert.Equal("application/vnd.openxmlformats-officedocument.wordprocessingml.document", mime);
+            Assert.Contains("Spill report form", File.ReadAllText(file));
+            app.WaitFor("== Store safety (LessonsView)");
+            app.Phone.Back();
+            app.WaitFor("== " + AppResource.DownloadsMenuTitle);
+            app.Phone.Back();
+        }
+
+        /// <summary>An app on the phone that views files of every type, until disposed.</summary>
+        sealed class Viewer : IDisposable
+        {
+            public Viewer() { Android.Content.PM.PackageManager.Install("com.example.viewer", "*/*"); }
+
+            public void Dispose() { Android.Content.PM.PackageManager.Uninstall("com.example.viewer"); }
+        }
+
+        /// <summary>The file the last activity started was handed to view (through the chooser), and its type.</summary>
+        static (string file, string type) Viewed()
+        {
+            var chooser = Android.Content.Context.StartedActivities.Last();
+            Assert.Equal(Android.Content.Intent.ActionChooser, chooser.Action);
+            var view = (Android.Content.Intent)chooser.Extras.Get(Android.Content.Intent.ExtraIntent);
+            Assert.Equal(Android.Content.Intent.ActionView, view.Action);
+            return ("/" + Uri.UnescapeDataString(view.Data.ToString().Substring("content://com.valdaren.app.fileprovider/".Length)), view.Type);
+        }
+
+        /// <summary>Sets lessons' status on the server through the app's own call.</summary>
+        static void SetStatus(string status, params int[] ids) =>
+            Task.Run(() => Client.UpdateCourseModuleStatus(new Model.T.ModulesList
+            {
+                courseModuleStatus = ids.Select(id => new Model.T.CourseModule { id = id, type = "lesson", status = status }).ToList()
+            })).Wait();
+
+        static CourseItem Item(int id) =>
+            ((ListView)Screen.Find("LessonsList")).ItemsSource.Cast<CourseItem>().First(i => i.Id == id);
+
         /// <summary>
         /// A host that takes the connection for a lesson's file and answers nothing (a download that
         /// hangs); disposing it drops the connection and gives the lesson its own link back.

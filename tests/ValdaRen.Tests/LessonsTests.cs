@@ -128,10 +128,10 @@ namespace ValdaRen.Tests
         public void ACourseShowsItsItemsInOrderAndASerialFlowLocksEachUntilTheOneBeforeIsCompleteEvenOffline()
         {
             AtCourses();
-            SetLessons("notCompleted", 21, 22);
+            SetLessons("notCompleted", 21, 22, 24, 25);
             var items = OpenCourse("Store safety");
-            Assert.Equal(new[] { "Safety briefing", "Safety checklist", "Safety practice" }, items.Select(i => i.Title));
-            Assert.Equal(new[] { false, true, true }, items.Select(i => i.IsLockedItem));
+            Assert.Equal(new[] { "Safety briefing", "Safety checklist", "Spill report form", "Evacuation plan", "Safety practice" }, items.Select(i => i.Title));
+            Assert.Equal(new[] { false, true, true, true, true }, items.Select(i => i.IsLockedItem));
             Assert.False(Ticked("Safety briefing"));
 
             Open("Safety checklist");
@@ -144,7 +144,7 @@ namespace ValdaRen.Tests
             {
                 Player().InvokeOnVideoCompletedAction(false);
                 Eventually(() => Ticked("Safety briefing") && !Items()[1].IsLockedItem, "the checklist unlocked");
-                Assert.True(Items()[2].IsLockedItem);
+                Assert.True(Items()[2].IsLockedItem && Items()[4].IsLockedItem);
                 Assert.Equal("0", ServerCompletion(102)[21]);
                 var db = Directory.GetFiles(app.Home, DatabaseConstants.DATABASE_STORAGE_FILE, SearchOption.AllDirectories).Single();
                 using (var connection = new SQLite.SQLiteConnection(db))
@@ -194,6 +194,34 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void ADocumentDownloadedAsItsPdfIsShownInTheLessonByViewAndCompleted()
+        {
+            AtCourses();
+            SetLessons("completed", 21, 22, 24);
+            SetLessons("notCompleted", 25);
+            OpenCourse("Store safety");
+            var lesson = Open("Evacuation plan");
+            if (Manager.SyncManager.GetLessonDetails(25).Single().isLocal != (int)EnumHelper.LessonStatus.Local)
+            {
+                Assert.True(Screen.Tap("DownloadImage"));
+                Eventually(() => Manager.SyncManager.GetLessonDetails(25).Single().isLocal == (int)EnumHelper.LessonStatus.Local, "the download");
+            }
+            var pdf = Manager.SyncManager.GetLessonDetails(25).Single().LocalPath;
+            Assert.EndsWith("evacuation-plan.pdf", pdf);
+            app.Phone.Back();
+
+            // the slides downloaded as their PDF: "View" shows the PDF in the lesson's viewer
+            OpenCourse("Store safety");
+            Open("Evacuation plan");
+            Assert.True(app.Phone.Tap(LocResources.AppResource.ViewLessonTxt));
+            var viewer = (PDFViewer)Screen.Find("ExternalWebView");
+            Eventually(() => viewer.Source == pdf && viewer.IsVisible, "the PDF shown");
+            Assert.DoesNotContain("[button " + LocResources.AppResource.ViewLessonTxt + "]", app.Phone.Read());
+            Eventually(() => Items().Single(i => i.Id == 25).CompletionPercentage == 100 && ServerCompletion(102)[25] == "100", "the lesson complete");
+            app.Phone.Back();
+        }
+
+        [Fact]
         public void TheDiscussionEntryShowsOnlyWhenCommentsAreEnabled()
         {
             OpenCourse("Store safety");
@@ -212,6 +240,40 @@ namespace ValdaRen.Tests
                 PCLAppConfig.ConfigurationManager.AppSettings["IsCommentDisabled"] = "false";
                 app.Phone.Back();
             }
+        }
+
+        [Fact]
+        public void TheLessonPagesFindEachAssetTheyLoadAndThePlayerScriptMakesOnePlayerPerVideoElement()
+        {
+            // the Android head's assets as the build carries them: file:///android_asset/x is Assets/x
+            var assets = Path.Combine(AppContext.BaseDirectory, "Assets");
+            string Asset(string url) => Path.Combine(assets, new Uri(url).AbsolutePath.Substring("/android_asset/".Length));
+            var pages = new[] { Droid.Helpers.DroidConstants.PdfJsFilePath, Droid.Helpers.DroidConstants.OfficeFilesPath }.Select(Asset).ToList();
+            var files = System.Text.RegularExpressions.Regex.Matches(AzureMediaPlayer.AMPHtmlString, "file:///android_asset/[^\"]+").Select(m => Asset(m.Value))
+                .Concat(pages)
+                .Concat(pages.SelectMany(page => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(page), "(?:src|href)=\"([^\"]+)\"|workerSrc = \"([^\"]+)\"")
+                    .Select(m => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(page), m.Groups[1].Value + m.Groups[2].Value)))))
+                .ToList();
+            Assert.Equal(10, files.Count);
+            Assert.All(files, f => Assert.True(File.Exists(f), f));
+
+            // the player page's scripts and calls, with a stand-in amp(): one player per <video>, made again once replay puts in a
+            // fresh one; no telemetry
+            const string script = @"
+                const byId = { azuremediaplayer: { tagName: 'VIDEO', outerHTML: '<video id=""azuremediaplayer""></video>' } }, made = [];
+                const page = { document: { getElementById: id => byId[id] }, amp: (element, options) => { made.push(options); return { element }; } };
+                require('vm').createContext(page);
+                process.argv.slice(1).forEach(file => require('vm').runInContext(require('fs').readFileSync(file, 'utf8'), page));
+                const first = page.globalAMPPlayer.getInstance('300px', 'poster.png', 'True');
+                byId.azuremediaplayer = { tagName: 'DIV' };
+                const same = page.globalAMPPlayer.getInstance('', '', 'false') === first;
+                const html = page.gettextchild.getvideochild();
+                byId.azuremediaplayer = { tagName: 'VIDEO' };
+                const fresh = page.globalAMPPlayer.getInstance('', '', 'false') !== first;
+                console.log([same, fresh, made.length, JSON.stringify(made[0]), html, typeof page.globalAppInsights].join(' '));";
+            var node = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("node") { ArgumentList = { "-e", script, Path.Combine(assets, "amp-appInsights.js"), Path.Combine(assets, "AMPPlayer.js") }, RedirectStandardOutput = true });
+            Assert.Equal("true true 2 {\"autoplay\":true,\"controls\":true,\"width\":\"100%\",\"height\":\"300px\",\"poster\":\"poster.png\"} <video id=\"azuremediaplayer\"></video> undefined",
+                node.StandardOutput.ReadToEnd().Trim());
         }
 
         /// <summary>Taps the course's certificate tile (the list's footer).</summary>

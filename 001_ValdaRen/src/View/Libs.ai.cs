@@ -33,6 +33,9 @@ namespace ValdaRen.View
                                 item.Title = lessonsViewModel.CombinedItems[SelectedItemIndex].Title;
                                 item.ServerCourseId = lessonsViewModel.CombinedItems[SelectedItemIndex].ServerCourseId;
                                 ExternalWebView.Source = result;
+                                ExternalWebViewStackLayout.IsVisible = ExternalWebView.IsVisible = true;
+                                lessonsViewModel.ViewLessonVisible = false;
+                                RefreshExternalVideoView(ExternalWebView);
                                 // The spinner is cleared only on this path. If any check above
                                 // fails, IsDownloadingLoader stays as it was.
                                 lessonsViewModel.IsDownloadingLoader = false;

@@ -1140,8 +1140,9 @@ namespace ValdaRen.ViewModel
                                 {
                                     // A stored local pdf is shown inline, while any other stored
                                     // type goes to the device viewer. With no stored path, the
-                                    // inline view gets the online content URL.
-                                    if (UtilityHelper.GetFileTypeForLesson(fileExtension) == EnumHelper.FileType.pdf)
+                                    // inline view gets the online content URL. The stored file's
+                                    // own type decides: a document may be downloaded as its PDF.
+                                    if (UtilityHelper.GetFileTypeForLesson(lesson.LocalPath.Substring(lesson.LocalPath.LastIndexOf(".") + 1)) == EnumHelper.FileType.pdf)
                                         ShowInlinePdfView(lesson.LocalPath, lesson.Id);
                                     else
                                         ShowDefaultView(lesson.LocalPath, viewerEventArgs.FileType, lesson.Id);

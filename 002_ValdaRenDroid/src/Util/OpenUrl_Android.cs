@@ -272,6 +272,8 @@ namespace ValdaRen.Droid.Util
         {
             try
             {
+                // The file is handed on as what it is: a downloaded zip is kept unpacked, as its index page.
+                fileType = Path.HasExtension(filePath) ? Path.GetExtension(filePath).Substring(1) : fileType;
                 string documentsPath = GetPublicStorageFolderPath(string.Empty);
                 string localFilepath = filePath;
                 // The match is an exact string compare against the public folder listing. Files

@@ -543,7 +543,9 @@ namespace ValdaRen.Manager.ClientManager
 
                     string fileName = UtilityHelper.GetFilename(lessonLocal.LessonContentUrl);
 
-                    string localFilePath = DependencyService.Get<IOpenUrl>().IsFileExists(fileName);
+                    // A downloaded zip is kept unpacked: its file is the lesson's stored path, not the zip's name.
+                    string localFilePath = DependencyService.Get<IOpenUrl>().IsFileExists(fileName)
+                        ?? (lessonLocal.isLocal == ConversionHelper.ConvertValue<int>(EnumHelper.LessonStatus.Local) && System.IO.File.Exists(lessonLocal.LocalPath) ? lessonLocal.LocalPath : null);
                     string downloadedFilePath = string.Empty;
                     bool isLocal = false;
 
