@@ -1,6 +1,9 @@
 // Stand-in for what Xamarin.Forms' Android platform does to pages when it shows them: the pages on screen
 // (the top modal page, or the main page, down through navigation, tabbed and flyout pages) are
-// platform-enabled and get Appearing; pages that leave the screen get Disappearing.
+// platform-enabled and get Appearing; pages that leave the screen get Disappearing. The page tree on screen
+// is laid out at the screen's size (Device.Info), as the platform's renderers do: its elements are
+// platform-enabled (so Xamarin.Forms lays out their children when they change) and the outermost page is
+// given the screen.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -64,6 +67,23 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var page in now.Where(p => !before.Contains(p)))
                 page.SendAppearing();
+            if (now.Count > 0)
+                LayOut(now[0]);
+        }
+
+        /// <summary>Lays out the page tree at the screen's size; a flyout page's detail fills the screen.</summary>
+        static void LayOut(Page page)
+        {
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            foreach (var element in page.Descendants().Prepend(page).OfType<VisualElement>())
+            {
+                element.IsPlatformEnabled = true;
+                if (element is FlyoutPage flyoutPage)
+                    ((IFlyoutPageController)flyoutPage).FlyoutBounds = ((IFlyoutPageController)flyoutPage).DetailBounds = screen;
+                else if (element is MasterDetailPage masterDetailPage)
+                    ((IMasterDetailPageController)masterDetailPage).MasterBounds = ((IMasterDetailPageController)masterDetailPage).DetailBounds = screen;
+            }
+            page.Layout(screen);
         }
 
         void OnPagePropertyChanged(object sender, PropertyChangedEventArgs e)

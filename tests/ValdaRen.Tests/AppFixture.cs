@@ -11,7 +11,7 @@ namespace ValdaRen.Tests
     /// One phone per test run, as the example plays it: stubs/Server on this machine, a fresh HOME, and the
     /// app started through MainActivity. The app keeps its state between tests, as a phone does.
     /// </summary>
-    public sealed class AppFixture : IDisposable
+    public class AppFixture : IDisposable
     {
         /// <summary>stubs/Server on a free port of this machine; app.config's BaseURL is pointed at it.</summary>
         public readonly string ServerUrl;
@@ -26,7 +26,10 @@ namespace ValdaRen.Tests
 
         public string Home { get; }
 
-        public AppFixture()
+        public AppFixture() : this(false) { }
+
+        /// <summary>The same on a tablet (the device's tablet setting) when asked.</summary>
+        protected AppFixture(bool tablet)
         {
             Home = Directory.CreateTempSubdirectory("valdaren-home-").FullName;
             Environment.SetEnvironmentVariable("HOME", Home);
@@ -44,7 +47,7 @@ namespace ValdaRen.Tests
                     appConfig.ReadToEnd().Replace("http://127.0.0.1:5080", ServerUrl))));
             serverDll = Path.Combine(root, "stubs", "Server", "bin", config, "net10.0", "ValdaRen.Server.dll");
             StartServer("--user", "asha");
-            Phone.Start();
+            Phone.Start(tablet);
         }
 
         /// <summary>Starts stubs/Server anew (its state is lost) with the given options, e.g. --user demo.</summary>
@@ -67,6 +70,9 @@ namespace ValdaRen.Tests
                 catch (SocketException) when (DateTime.UtcNow < until) { }
             }
         }
+
+        /// <summary>What the courses tab shows once loaded: the phone's course list (a tablet's grid has no name).</summary>
+        protected virtual string CoursesTab => "#CourseListView";
 
         /// <summary>Brings the app to the courses tab, signing in from the language screen when it shows.</summary>
         public string AtCourses()
@@ -92,12 +98,12 @@ namespace ValdaRen.Tests
                     Phone.Tap("ContinueBtn");
                     WhileLoading();
                 }
-                for (int i = 0; i < 5 && !Phone.Read().Contains("#CourseListView"); i++)
+                for (int i = 0; i < 5 && !Phone.Read().Contains(CoursesTab); i++)
                     Phone.Back();
-                if (Phone.Read().Contains("#CourseListView"))
+                if (Phone.Read().Contains(CoursesTab))
                     break;
             }
-            return WaitFor("#CourseListView", 60);
+            return WaitFor(CoursesTab, 60);
         }
 
         /// <summary>Runs the phone until the screen shows the text (or fails after the time).</summary>
