@@ -1,0 +1,97 @@
+using System.Linq;
+using ValdaRen.Example;
+using ValdaRen.Helpers;
+using ValdaRen.LocResources;
+using ValdaRen.Manager;
+using ValdaRen.Model;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ValdaRen.Tests
+{
+    /// <summary>The app on a tablet: one per run, as AppFixture's phone.</summary>
+    public sealed class TabletFixture : AppFixture
+    {
+        public TabletFixture() : base(true) { }
+
+        protected override string CoursesTab => "#NotificationAutomationId";
+    }
+
+    [CollectionDefinition("Tablet")]
+    public class TabletCollection : ICollectionFixture<TabletFixture> { }
+
+    /// <summary>My courses and the catalogue on a tablet: the course grids CourseView and UnRegisteredTabletCoursesView build for the screen's size.</summary>
+    [Collection("Tablet")]
+    public class TabletTests
+    {
+        readonly AppFixture app;
+
+        public TabletTests(TabletFixture app) { this.app = app; }
+
+        /// <summary>Taps a course's tile (beside its name, which expands the title): the grid selects its course.</summary>
+        bool TapTile(string name)
+        {
+            var label = Screen.Controls(Screen.Top).Select(c => c.Item1).OfType<Label>().FirstOrDefault(l => l.Text == name);
+            for (Element e = label; e != null; e = e.Parent)
+                if (e.Parent is CollectionView grid)
+                {
+                    grid.SelectedItem = e.BindingContext;
+                    app.Phone.Settle();
+                    return true;
+                }
+            return false;
+        }
+
+        /// <summary>The course names the grid on screen shows, in order.</summary>
+        static string[] Tiles() =>
+            ((CollectionView)Screen.Controls(Screen.Top).Select(c => c.Item1).First(e => e is CollectionView)).ItemsSource.Cast<Course>().Select(c => c.Name).ToArray();
+
+        [Fact]
+        public void MyCoursesShowInTheGridAndATileOpensItsLessons()
+        {
+            app.AtCourses();
+            app.Phone.Settle(500);
+            Assert.Equal(new[] { "Customer care basics", "Store safety" }, Tiles());
+
+            Assert.True(TapTile("Store safety"));
+            var screen = app.WaitFor("(LessonsView)");
+            Assert.Contains("== Store safety", screen);
+            Assert.Contains("Safety checklist", screen);
+            app.Phone.Back();
+            app.AtCourses();
+        }
+
+        [Fact]
+        public void TheTabletCatalogueAddsACourseAndSearchFiltersIt()
+        {
+            app.AtCourses();
+            Assert.True(app.Phone.Tap(AutomationConstants.FindMoreCourses));
+            var screen = app.WaitFor("(UnRegisteredTabletCoursesView)");
+            Assert.Equal(new[] { "Customer care basics", "Spreadsheet skills", "Store safety" }, Tiles());
+
+            // typing filters the grid by name; clearing shows all again
+            var search = (Entry)Screen.Find(AutomationConstants.SearchTextEntryAutomationId);
+            search.Text = "SHEET";
+            app.Phone.Settle();
+            Assert.Equal(new[] { "Spreadsheet skills" }, Tiles());
+            search.Text = "";
+            app.Phone.Settle();
+            Assert.Equal(3, Tiles().Length);
+
+            // a tile shows the course's lessons; Add registers it and opens them
+            Assert.True(app.Phone.Tap("Office skills"));
+            Assert.True(TapTile("Spreadsheet skills"));
+            screen = app.WaitFor("(CourseDetailsPopupView)");
+            Assert.Contains("Formulas", screen);
+            Assert.True(app.Phone.Tap(AppResource.AddTxt));
+            screen = app.WaitFor("(LessonsView)");
+            Assert.Contains("== Spreadsheet skills", screen);
+            Assert.Contains(ClientAbstractionLayer.Instance().GetDefaultClient().GetAllCoursesFromDB(), c => c.Id == 201 && c.RegistrationStatus);
+            app.Phone.Back();
+            Assert.Contains(AppResource.AddedTxt, app.WaitFor("(UnRegisteredTabletCoursesView)"));
+            app.Phone.Back();
+            app.AtCourses();
+            Assert.Contains("Spreadsheet skills", Tiles());
+        }
+    }
+}
