@@ -128,7 +128,14 @@ namespace ValdaRen.Tests
                 var screen = app.WaitFor("Spreadsheet course is live.");
                 InOrder(screen, "Store meeting on Friday at 9.", "Welcome to the new season.", "Holiday hours posted.", "Spreadsheet course is live.");
                 Assert.DoesNotContain("A new course was added", screen);
+                Assert.DoesNotContain("Team photos are online.", screen);
                 Assert.Equal("noticeboard_icon.png", ((FileImageSource)board.IconImageSource).File);
+
+                // the end of the list loads the older page, then there is none
+                ScrollToEnd("NoticeBoardList");
+                InOrder(app.WaitFor("Team photos are online."), "Canteen menu changed.", "Team photos are online.");
+                ScrollToEnd("NoticeBoardList");
+                Assert.Contains("-- toast: " + LocResources.AppResource.NoMoreAnnouncementsNotFound, app.Phone.Read());
 
                 Assert.True(app.Phone.Tap("Holiday hours posted."));
                 var list = (ListView)Screen.Find("NoticeBoardList");
@@ -141,6 +148,64 @@ namespace ValdaRen.Tests
                 tabs.CurrentPage = tabs.Children[0];
                 app.Phone.Settle();
             }
+        }
+
+        /// <summary>
+        /// Pull to refresh on the course list of a server started anew, which knows no token of the app's: the courses'
+        /// call signs in again (the notifications' fetch that follows fails with the old token), so it is pulled again.
+        /// </summary>
+        void RefreshCoursesFromANewServer()
+        {
+            var list = (ListView)Screen.Find("CourseListView");
+            var token = Settings.AuthData;
+            ((IListViewController)list).SendRefreshing();
+            Until(app, () => Settings.AuthData != token && !list.IsRefreshing, "signing in to the new server");
+            ((IListViewController)list).SendRefreshing();
+            Until(app, () => !list.IsRefreshing, "the course list's refresh");
+        }
+
+        [Fact]
+        public void WithNoneTheBellAndTheBoardSaySoAndNewUnreadOnesShowOnTheBellAgain()
+        {
+            app.AtCourses();
+            UntilAllStored(app);
+            var tabs = Tabs;
+            var bell = tabs.Children[0].ToolbarItems.Single(t => t.AutomationId == "NotificationAutomationId");
+            try
+            {
+                // a server with no notification, and none kept on the phone
+                var root = AppContext.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
+                    root = Path.GetDirectoryName(root);
+                var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
+                data["Notifications"] = new System.Text.Json.Nodes.JsonArray();
+                File.WriteAllText(Path.Combine(app.Home, "no-notifications.json"), data.ToJsonString());
+                app.StartServer("--user", "asha", "--data", Path.Combine(app.Home, "no-notifications.json"));
+                RefreshCoursesFromANewServer();
+                using (var db = new SQLite.SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "valdarendb.db3")))
+                    db.Execute("DELETE FROM Notification");
+
+                Assert.True(app.Phone.Tap("NotificationAutomationId"));
+                app.WaitFor(LocResources.AppResource.NotificationsNotFound);
+                Assert.Equal("bell.png", ((FileImageSource)bell.IconImageSource).File);
+                app.Phone.Back();
+
+                tabs.CurrentPage = tabs.Children.OfType<NoticeBoardView>().Single();
+                app.Phone.Settle();
+                ((IListViewController)Screen.Find("NoticeBoardList")).SendRefreshing();
+                app.WaitFor(LocResources.AppResource.AnnouncementsNotFound);
+            }
+            finally
+            {
+                tabs.CurrentPage = tabs.Children[0];
+                app.AtCourses();
+                app.StartServer("--user", "asha");
+                // the server's notifications are stored again, all unread
+                RefreshCoursesFromANewServer();
+                UntilAllStored(app);
+            }
+            // the bell, opened before, shows them
+            Until(app, () => ((FileImageSource)bell.IconImageSource).File == "bell_unread.png", "the unread bell");
         }
     }
 }

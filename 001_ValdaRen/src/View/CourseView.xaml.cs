@@ -269,7 +269,7 @@ namespace ValdaRen.View
 
         async void NotificationsItem_Activated(object sender, EventArgs e)
         {
-            ((ToolbarItem)sender).Icon = "bell.png";
+            CoursesViewModelLocator.CoursesViewModel.NotificationsStatusIcon = "bell.png";
             await Navigation.PushAsync(new NotificationsView());
         }
 
