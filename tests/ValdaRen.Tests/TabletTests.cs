@@ -50,7 +50,7 @@ namespace ValdaRen.Tests
         public void MyCoursesShowInTheGridAndATileOpensItsLessons()
         {
             app.AtCourses();
-            app.Phone.Settle(500);
+            app.WaitFor("Store safety");
             Assert.Equal(new[] { "Customer care basics", "Store safety" }, Tiles());
 
             Assert.True(TapTile("Store safety"));
@@ -66,7 +66,8 @@ namespace ValdaRen.Tests
         {
             app.AtCourses();
             Assert.True(app.Phone.Tap(AutomationConstants.FindMoreCourses));
-            var screen = app.WaitFor("(UnRegisteredTabletCoursesView)");
+            app.WaitFor("(UnRegisteredTabletCoursesView)");
+            app.WaitFor("Spreadsheet skills");
             Assert.Equal(new[] { "Customer care basics", "Spreadsheet skills", "Store safety" }, Tiles());
 
             // typing filters the grid by name; clearing shows all again
@@ -81,7 +82,7 @@ namespace ValdaRen.Tests
             // a tile shows the course's lessons; Add registers it and opens them
             Assert.True(app.Phone.Tap("Office skills"));
             Assert.True(TapTile("Spreadsheet skills"));
-            screen = app.WaitFor("(CourseDetailsPopupView)");
+            var screen = app.WaitFor("(CourseDetailsPopupView)");
             Assert.Contains("Formulas", screen);
             Assert.True(app.Phone.Tap(AppResource.AddTxt));
             screen = app.WaitFor("(LessonsView)");
@@ -91,6 +92,7 @@ namespace ValdaRen.Tests
             Assert.Contains(AppResource.AddedTxt, app.WaitFor("(UnRegisteredTabletCoursesView)"));
             app.Phone.Back();
             app.AtCourses();
+            app.WaitFor("Spreadsheet skills");
             Assert.Contains("Spreadsheet skills", Tiles());
         }
     }
