@@ -81,6 +81,7 @@ namespace ValdaRen.Tests
 
             // a tile shows the course's lessons; Add registers it and opens them
             Assert.True(app.Phone.Tap("Office skills"));
+            Assert.Equal(new[] { "Spreadsheet skills" }, Tiles());
             Assert.True(TapTile("Spreadsheet skills"));
             var screen = app.WaitFor("(CourseDetailsPopupView)");
             Assert.Contains("Formulas", screen);
