@@ -9,7 +9,10 @@ using Xunit;
 
 namespace ValdaRen.Tests
 {
-    /// <summary>The app on a tablet: one per run, as AppFixture's phone.</summary>
+    /// <summary>
+    /// The app on a tablet (the device's tablet setting), as AppFixture's phone otherwise. The app keeps its state in
+    /// statics, so this needs a process without another phone: tests/run.sh runs each test class in its own.
+    /// </summary>
     public sealed class TabletFixture : AppFixture
     {
         public TabletFixture() : base(true) { }
