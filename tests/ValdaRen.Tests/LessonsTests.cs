@@ -63,6 +63,7 @@ namespace ValdaRen.Tests
         List<CourseItem> OpenCourse(string name)
         {
             AtCourses();
+            app.WaitFor(name); // on a fresh start the list fills from the server after the tab shows
             TapRow("CourseListView", i => ((Course)i).Name == name);
             app.WaitFor("(LessonsView)");
             for (var until = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < until && Items().Count == 0; )
