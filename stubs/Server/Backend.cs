@@ -23,6 +23,8 @@ namespace ValdaRen.Server
         private static readonly string[] SignedExtensions = { ".doc", ".docx", ".ppt", ".pptx", ".xls", ".xlsx", ".pdf", ".epub", ".html" };
         private static readonly string[] NotificationStatusNames = { "Unread", "Read", "ActionPerformed" };
         private static readonly string[] Providers = { "AADHAAR", "EMAIL", "PHONE", "AZUREAD", "KAIZALA", "ALL" };
+        /// <summary>The longest post the forum stores, as its message column holds.</summary>
+        private const int MaxPostLength = 1000;
         private static readonly JsonDocumentOptions Lenient = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
 
         private readonly object gate = new object();
@@ -818,7 +820,7 @@ namespace ValdaRen.Server
             return Results.Json(forumPosts.Where(p => p.LessonId == lessonId).OrderBy(p => p.DatePosted).Select(p => PostJson(ctx, p)).ToList());
         }
 
-        /// <summary>POST v1/lessons/{id}/forums: {"PostMessage":"…","ParentPost":null or a comment's Id}.</summary>
+        /// <summary>POST v1/lessons/{id}/forums: {"PostMessage":"…","ParentPost":null or a comment's Id}; 400 for a blank or too long message.</summary>
         private IResult PostForum(HttpContext ctx, UserState user, int lessonId, JsonNode body)
         {
             var course = CourseOfItem(lessonId, "Lesson");
@@ -831,6 +833,10 @@ namespace ValdaRen.Server
             if (string.IsNullOrWhiteSpace(message))
             {
                 return Results.Json(new { Message = "PostMessage expected" }, statusCode: 400);
+            }
+            if (message.Length > MaxPostLength)
+            {
+                return Results.Json(new { Message = "PostMessage is longer than " + MaxPostLength + " characters" }, statusCode: 400);
             }
             ForumPost parent = null;
             if (parentId != null)

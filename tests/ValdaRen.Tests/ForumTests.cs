@@ -146,6 +146,28 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void ACommentOrReplyTheServerRefusesShowsItsPostError()
+        {
+            OpenForum(Course, Lesson);
+            Wait(FirstComment);
+            // the server stores no post longer than 1000 characters and answers 400
+            var text = "Long " + new string('x', 1000);
+            app.Phone.Type("CommentEntryBox", text);
+            app.Phone.Tap("PostCommentIcon");
+            Wait("-- toast: " + AppResource.CommentPostError);
+
+            app.Phone.Tap("PostedCommentReplyAutomationID");
+            app.Phone.Type("CommentEntryBox", text);
+            app.Phone.Tap("PostCommentIcon");
+            Wait("-- toast: " + AppResource.ReplyCommentPostError);
+
+            Assert.DoesNotContain(ServerPosts(LessonId), p => p.GetProperty("PostMessage").GetString() == text);
+            Assert.DoesNotContain(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId),
+                c => c.PostMessage == text || c.RepliesList.Any(r => r.PostMessage == text));
+            app.Phone.Back();
+        }
+
+        [Fact]
         public void ANotificationAboutAReplyOpensTheForumWithThatThreadHighlighted()
         {
             OpenForum(Course, Lesson);
