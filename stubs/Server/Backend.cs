@@ -20,6 +20,9 @@ namespace ValdaRen.Server
         /// <summary>HttpContext.Items key of the request path before it was unescaped.</summary>
         public const string PathAsSent = "PathAsSent";
 
+        /// <summary>The sign-in of this user (--user cancel) is cancelled on the sign-in page.</summary>
+        public const string CancelUser = "cancel";
+
         private static readonly string[] SignedExtensions = { ".doc", ".docx", ".ppt", ".pptx", ".xls", ".xlsx", ".pdf", ".epub", ".html" };
         private static readonly string[] NotificationStatusNames = { "Unread", "Read", "ActionPerformed" };
         private static readonly string[] Providers = { "AADHAAR", "EMAIL", "PHONE", "AZUREAD", "KAIZALA", "ALL" };
@@ -145,6 +148,11 @@ namespace ValdaRen.Server
             if (string.IsNullOrEmpty(login))
             {
                 login = defaultUser;
+            }
+            if (login == CancelUser)
+            {
+                // The user cancels on the sign-in page: the service goes back to the app without a token.
+                return Results.Redirect(RedirectUrl(ctx));
             }
             lock (gate)
             {

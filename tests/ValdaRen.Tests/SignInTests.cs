@@ -163,6 +163,39 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void AFailedRefreshBringsTheSignInBackWhichRetriesANullTokenThenReloadsThePage()
+        {
+            app.AtCourses();
+            try
+            {
+                // a new server knows no token of the app's, and its user cancels on the sign-in page
+                app.StartServer("--user", "cancel");
+                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                var screen = app.WaitFor("-- dialog: " + AppResource.ErrorOccuredText);
+                Assert.Contains(AppResource.LoginFailureText, screen);
+                Assert.Contains("(WelcomeView)", screen);
+                Assert.Null(Settings.AuthData);
+
+                // signed in again, the courses page asks the server anew: Asha is now in course 201 too
+                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                app.Phone.Tap(AppResource.DismissText);
+                app.WaitFor("Spreadsheet skills");
+                Assert.DoesNotContain("(WelcomeView)", app.Phone.Read());
+                Assert.NotNull(Settings.AuthData);
+            }
+            finally
+            {
+                if (Phone.Dialog != null)
+                {
+                    app.StartServer("--user", "asha");
+                    app.Phone.Tap(AppResource.DismissText);
+                }
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
+        [Fact]
         public void AnUnknownUserIsToldSoAndCanSignInAgain()
         {
             AtLanguages();
