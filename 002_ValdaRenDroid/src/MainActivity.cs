@@ -18,6 +18,9 @@ namespace ValdaRen.Droid
     [Activity(Label = "@string/app_name", Icon = "@drawable/icon", Theme = "@style/MainTheme", MainLauncher = true,
         LaunchMode = LaunchMode.SingleTop,
         ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    // The browser's sign-in (WebAuthenticator) comes back here at the redirect address, on BaseURL's host.
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },
+        DataScheme = "http", DataHost = "127.0.0.1", DataPath = "/ExternalAuthentication/Redirect")]
     public class MainActivity : FormsAppCompatActivity
     {
         /// <summary>

@@ -115,8 +115,17 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
         public virtual void OnBackPressed() => Finish();
 
+        /// <summary>The activities created and not yet destroyed, the newest last.</summary>
+        internal static IReadOnlyList<Activity> Running
+        {
+            get { lock (running) return running.ToList(); }
+        }
+
+        static readonly List<Activity> running = new List<Activity>();
+
         public void PerformCreate(Bundle savedInstanceState)
         {
+            lock (running) running.Add(this);
             OnCreate(savedInstanceState);
             Application.Dispatch(c => c.OnActivityCreated(this, savedInstanceState));
         }
@@ -148,6 +157,7 @@ namespace Android.App
         public void PerformDestroy()
         {
             OnDestroy();
+            lock (running) running.Remove(this);
             Application.Dispatch(c => c.OnActivityDestroyed(this));
         }
 

@@ -58,6 +58,8 @@ namespace Android.Content
         {
             lock (startedActivities)
                 startedActivities.Add(intent);
+            if (Browser.Opens(intent))
+                _ = Browser.Load(new System.Uri(intent.Data.ToString()));
         }
 
         public string GetString(int resId) => Resources.GetString(resId);

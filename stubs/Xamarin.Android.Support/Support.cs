@@ -75,11 +75,11 @@ namespace Android.Support.V4.Content
 
 namespace Android.Support.CustomTabs
 {
-    /// <summary>Binds to a browser's Custom Tabs service. No browser is installed on this device, so binding fails.</summary>
+    /// <summary>Binds to a browser's Custom Tabs service: the device's browser (Android.Content.Browser) has one.</summary>
     public class CustomTabsActivityManager : Java.Lang.Object
     {
         public CustomTabsActivityManager(Activity activity) { }
 
-        public bool BindService(string packageName = null) => false;
+        public bool BindService(string packageName = null) => (packageName ?? Android.Content.Browser.PackageName) == Android.Content.Browser.PackageName;
     }
 }

@@ -185,6 +185,8 @@ namespace ValdaRen.Tests
             var comments = (IEnumerable<ValdaRen.Model.ForumComment>)((Xamarin.Forms.ListView)Example.Screen.Find("CommentsList")).ItemsSource;
             Assert.All(comments, c => Assert.Equal(c.RepliesList.Any(r => r.Id == replyId), c.IsHighlightSelectedItem));
             Assert.Contains(comments, c => c.Id == "p1" && c.IsHighlightSelectedItem);
+            // back to the notifications, then to the courses tab
+            app.Phone.Back();
             app.Phone.Back();
         }
 

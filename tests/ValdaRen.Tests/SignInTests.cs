@@ -4,6 +4,7 @@ using ValdaRen.Example;
 using ValdaRen.Helpers;
 using ValdaRen.LocResources;
 using ValdaRen.Manager;
+using ValdaRen.Manager.ClientManager;
 using ValdaRen.View;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
@@ -196,6 +197,28 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void EmailSignsInThroughTheBrowserAndComesBackAtTheRedirect()
+        {
+            AtLanguages();
+            try
+            {
+                StartAppWith(EnumHelper.IdentityProvider.EMAIL);
+                app.WaitFor("#languageslistview");
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("Hi Asha!");
+                Assert.True(Settings.IsLoggedIn);
+                Assert.NotNull(Settings.AuthData);
+                var browser = Android.Content.Context.StartedActivities.Last();
+                Assert.Equal(Android.Content.Intent.ActionView, browser.Action);
+                Assert.StartsWith(app.ServerUrl + "/ExternalAuthentication/Login?language=en-US", browser.Data.ToString());
+            }
+            finally
+            {
+                StartAppWith(EnumHelper.IdentityProvider.LINKEDIN);
+            }
+        }
+
+        [Fact]
         public void AnUnknownUserIsToldSoAndCanSignInAgain()
         {
             AtLanguages();
@@ -269,6 +292,16 @@ namespace ValdaRen.Tests
                 app.Phone.Tap(AppResource.YesTitle);
             }
             return app.WaitFor("#languageslistview");
+        }
+
+        /// <summary>The app as a new install reads it: app.config's IdentityProvider, the provider chosen from it, the app started.</summary>
+        void StartAppWith(EnumHelper.IdentityProvider provider)
+        {
+            PCLAppConfig.ConfigurationManager.AppSettings["IdentityProvider"] = provider.ToString();
+            StringConstants.identityProviders = provider;
+            typeof(ClientAbstractionLayer).GetField("defaultClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(ClientAbstractionLayer.Instance(), new Lazy<ClientConfigurationManager>(() => new ClientConfigurationManager(StringConstants.loginFlowType)));
+            app.Phone.Relaunch();
         }
 
         /// <summary>Opens the side menu with its button, unless it shows, and taps Logout.</summary>
