@@ -146,6 +146,10 @@ namespace ValdaRen.Example
             var dialog = Dialog;
             if (dialog != null)
                 dialog.Cancel();
+            else if (Xamarin.Auth.WebRedirectAuthenticator.SendBackPressed())
+            {
+                // a sign-in page in front of the app takes the back key
+            }
             else if (Xamarin.Forms.Application.Current?.MainPage is Xamarin.Forms.FlyoutPage menu && menu.IsPresented)
                 menu.IsPresented = false; // an open drawer takes the back key, as Android's DrawerLayout does
             else

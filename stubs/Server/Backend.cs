@@ -23,6 +23,9 @@ namespace ValdaRen.Server
         /// <summary>The sign-in of this user (--user cancel) is cancelled on the sign-in page.</summary>
         public const string CancelUser = "cancel";
 
+        /// <summary>Nobody signs in (--user none): the sign-in page waits for the user.</summary>
+        public const string NoUser = "none";
+
         private static readonly string[] SignedExtensions = { ".doc", ".docx", ".ppt", ".pptx", ".xls", ".xlsx", ".pdf", ".epub", ".html" };
         private static readonly string[] NotificationStatusNames = { "Unread", "Read", "ActionPerformed" };
         private static readonly string[] Providers = { "AADHAAR", "EMAIL", "PHONE", "AZUREAD", "KAIZALA", "ALL" };
@@ -148,6 +151,11 @@ namespace ValdaRen.Server
             if (string.IsNullOrEmpty(login))
             {
                 login = defaultUser;
+            }
+            if (login == NoUser)
+            {
+                // Nobody signs in: the sign-in page stays, waiting.
+                return Results.Content(Files.Html("Sign in", "Sign in with your work account."), "text/html; charset=utf-8");
             }
             if (login == CancelUser)
             {

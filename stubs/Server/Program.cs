@@ -3,7 +3,7 @@
 // recommendedJobs and basicJobApplications calls, and the files the API lists. Bound to 127.0.0.1
 // (--urls http://127.0.0.1:5080 by default); state in memory; content from data.json beside the program
 // (--data <path> to use another file, --user <login> to sign in another user of that file by default,
-// --user cancel for a user who cancels on the sign-in page).
+// --user cancel for a user who cancels on the sign-in page, --user none for a sign-in page left waiting).
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Auth (Xamarin.Auth.WebRedirectAuthenticator): a web sign-in that starts at
 // InitialUrl and ends when the browser reaches RedirectUrl, whose fragment carries the tokens. The
 // browser a phone would show is the device's part; its plain stand-in here (Run, started by
-// OAuthLoginPresenter.Login) loads the pages with HttpClient and follows the server's redirects.
+// OAuthLoginPresenter.Login) loads the pages with HttpClient and follows the server's redirects; a page
+// with none waits for the user, and the device's back key there (SendBackPressed) leaves the sign-in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,9 @@ namespace Xamarin.Auth
         /// The browser's cookies, kept from one sign-in to the next unless ClearCookiesBeforeLogin is set.
         /// </summary>
         private static CookieContainer cookies = new CookieContainer();
+
+        /// <summary>The sign-in whose page shows, waiting for the user; null when none does.</summary>
+        private static volatile WebRedirectAuthenticator showing;
 
         private const int MaxPages = 50;
         private SynchronizationContext context;
@@ -72,8 +76,24 @@ namespace Xamarin.Auth
         }
 
         /// <summary>
+        /// The device's back key: while a sign-in page shows, it leaves the sign-in screen, which ends that
+        /// sign-in with "BackPressed"; false when no sign-in page shows.
+        /// </summary>
+        public static bool SendBackPressed()
+        {
+            var authenticator = showing;
+            if (authenticator == null)
+            {
+                return false;
+            }
+            authenticator.OnError("BackPressed");
+            return true;
+        }
+
+        /// <summary>
         /// Loads InitialUrl and follows each redirect (HTTP, or a page's meta refresh) until RedirectUrl
-        /// is reached; the events are raised on the context Run was called on (the UI thread).
+        /// is reached or a page waits for the user; the events are raised on the context Run was called on
+        /// (the UI thread).
         /// </summary>
         internal async Task Run()
         {
@@ -100,6 +120,12 @@ namespace Xamarin.Auth
                             if (next == null && response.IsSuccessStatusCode)
                             {
                                 next = MetaRefresh(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+                            }
+                            if (next == null && response.IsSuccessStatusCode)
+                            {
+                                // the page shows and waits for the user
+                                showing = this;
+                                return;
                             }
                             if (next == null)
                             {
@@ -167,6 +193,10 @@ namespace Xamarin.Auth
                 return;
             }
             finished = true;
+            if (showing == this)
+            {
+                showing = null;
+            }
             if (context != null && context != SynchronizationContext.Current)
             {
                 context.Post(_ => raise(), null);

@@ -219,6 +219,31 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void BackOnTheSignInPageShowsTheExitPromptAndBackAgainExits()
+        {
+            AtLanguages();
+            try
+            {
+                // nobody signs in: the sign-in page stays in front of the welcome page
+                app.StartServer("--user", "none");
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("(WelcomeView)");
+                app.Phone.Back();
+                var screen = app.WaitFor(AppResource.PressBackToExit);
+                Assert.DoesNotContain("(WelcomeView)", screen);
+                Assert.False(app.Phone.Activity.IsFinishing);
+                app.Phone.Back();
+                Assert.True(app.Phone.Activity.IsFinishing);
+                Assert.False(Settings.IsLoggedIn);
+            }
+            finally
+            {
+                app.StartServer("--user", "asha");
+                app.Phone.Relaunch();
+            }
+        }
+
+        [Fact]
         public void AnUnknownUserIsToldSoAndCanSignInAgain()
         {
             AtLanguages();

@@ -54,6 +54,7 @@ namespace ValdaRen.View
                     if (token.Equals("BackPressed"))
                     {
                         MainPage.ShouldExitApp = true;
+                        MessagingCenter.Send(string.Empty, StringConstants.ExitAppMsg);
                           OnBackButtonPressed();
                         return;
                     }
