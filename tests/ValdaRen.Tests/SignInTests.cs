@@ -197,23 +197,39 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
-        public void EmailSignsInThroughTheBrowserAndComesBackAtTheRedirect()
+        public void EmailSignsInThroughTheBrowserAndAgainWhenItsRefreshIsRefused()
         {
-            AtLanguages();
+            app.AtCourses();
             try
             {
                 StartAppWith(EnumHelper.IdentityProvider.EMAIL);
+                app.AtCourses();
+                TapSignOut();
+                app.Phone.Tap(AppResource.YesTitle);
                 app.WaitFor("#languageslistview");
+                var opened = Android.Content.Context.StartedActivities.Count;
                 app.Phone.Tap("ContinueBtn");
                 app.WaitFor("Hi Asha!");
                 Assert.True(Settings.IsLoggedIn);
                 Assert.NotNull(Settings.AuthData);
+                Assert.True(Android.Content.Context.StartedActivities.Count > opened);
                 var browser = Android.Content.Context.StartedActivities.Last();
                 Assert.Equal(Android.Content.Intent.ActionView, browser.Action);
                 Assert.StartsWith(app.ServerUrl + "/ExternalAuthentication/Login?language=en-US", browser.Data.ToString());
+
+                // a new server knows neither token: the refresh is refused, the browser signs in again, the courses reload
+                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                app.WaitFor("Spreadsheet skills");
+                Assert.True(Android.Content.Context.StartedActivities.Count > opened + 1);
+                app.Phone.Settle(1000);
+                var screen = app.Phone.Read();
+                Assert.DoesNotContain("-- dialog", screen);
+                Assert.DoesNotContain("(WelcomeView)", screen);
             }
             finally
             {
+                app.StartServer("--user", "asha");
                 StartAppWith(EnumHelper.IdentityProvider.LINKEDIN);
             }
         }

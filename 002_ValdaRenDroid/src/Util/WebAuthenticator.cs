@@ -18,9 +18,8 @@ namespace ValdaRen.Droid.Util
 
         public static Task<AuthResult> NavigateAsync(Uri initialUri, Uri redirectUri, Activity activity)
         {
-            // A sign-in still waiting is given up for the new one.
-            tcsResponse?.TrySetCanceled();
-            tcsResponse = new TaskCompletionSource<AuthResult>();
+            // A sign-in still waiting takes the result of the new one.
+            tcsResponse = tcsResponse ?? new TaskCompletionSource<AuthResult>();
             currentRedirectUri = redirectUri;
 
             var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(initialUri.OriginalString));
