@@ -58,7 +58,7 @@ namespace Android.Content
                     }
                 }
             }
-            catch (HttpRequestException)
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
             {
                 // the browser shows that the page could not be reached
             }
