@@ -161,6 +161,20 @@ namespace ValdaRen.Tests
             app.Phone.Tap("PostCommentIcon");
             Wait("-- toast: " + AppResource.ReplyCommentPostError);
 
+            // and on the thread's reply page, once another learner's reply makes the thread
+            var reply = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            PostAs("demo", LessonId, reply, "p1");
+            ((Xamarin.Forms.IListViewController)Example.Screen.Find("CommentsList")).SendRefreshing();
+            Wait(reply);
+            Assert.True(app.Phone.Tap("MoreCommentsButton"));
+            Wait("(ReplyViewPhone)");
+            app.Phone.Tap("ReplyLabel");
+            app.Phone.Type("CommentEntryBox", text);
+            Assert.True(app.Phone.Tap("PostReplyCommentIcon"));
+            Wait("-- toast: " + AppResource.ReplyCommentPostError);
+            app.Phone.Back();
+            Wait("(ForumsView)");
+
             Assert.DoesNotContain(ServerPosts(LessonId), p => p.GetProperty("PostMessage").GetString() == text);
             Assert.DoesNotContain(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId),
                 c => c.PostMessage == text || c.RepliesList.Any(r => r.PostMessage == text));
