@@ -20,9 +20,17 @@ namespace ValdaRen.Server
         /// <summary>HttpContext.Items key of the request path before it was unescaped.</summary>
         public const string PathAsSent = "PathAsSent";
 
+        /// <summary>The sign-in of this user (--user cancel) is cancelled on the sign-in page.</summary>
+        public const string CancelUser = "cancel";
+
+        /// <summary>Nobody signs in (--user none): the sign-in page waits for the user.</summary>
+        public const string NoUser = "none";
+
         private static readonly string[] SignedExtensions = { ".doc", ".docx", ".ppt", ".pptx", ".xls", ".xlsx", ".pdf", ".epub", ".html" };
         private static readonly string[] NotificationStatusNames = { "Unread", "Read", "ActionPerformed" };
         private static readonly string[] Providers = { "AADHAAR", "EMAIL", "PHONE", "AZUREAD", "KAIZALA", "ALL" };
+        /// <summary>The longest post the forum stores, as its message column holds.</summary>
+        private const int MaxPostLength = 1000;
         private static readonly JsonDocumentOptions Lenient = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
 
         private readonly object gate = new object();
@@ -147,6 +155,16 @@ namespace ValdaRen.Server
             if (string.IsNullOrEmpty(login))
             {
                 login = defaultUser;
+            }
+            if (login == NoUser)
+            {
+                // Nobody signs in: the sign-in page stays, waiting.
+                return Results.Content(Files.Html("Sign in", "Sign in with your work account."), "text/html; charset=utf-8");
+            }
+            if (login == CancelUser)
+            {
+                // The user cancels on the sign-in page: the service goes back to the app without a token.
+                return Results.Redirect(RedirectUrl(ctx));
             }
             lock (gate)
             {
@@ -822,7 +840,7 @@ namespace ValdaRen.Server
             return Results.Json(forumPosts.Where(p => p.LessonId == lessonId).OrderBy(p => p.DatePosted).Select(p => PostJson(ctx, p)).ToList());
         }
 
-        /// <summary>POST v1/lessons/{id}/forums: {"PostMessage":"…","ParentPost":null or a comment's Id}.</summary>
+        /// <summary>POST v1/lessons/{id}/forums: {"PostMessage":"…","ParentPost":null or a comment's Id}; 400 for a blank or too long message.</summary>
         private IResult PostForum(HttpContext ctx, UserState user, int lessonId, JsonNode body)
         {
             var course = CourseOfItem(lessonId, "Lesson");
@@ -835,6 +853,10 @@ namespace ValdaRen.Server
             if (string.IsNullOrWhiteSpace(message))
             {
                 return Results.Json(new { Message = "PostMessage expected" }, statusCode: 400);
+            }
+            if (message.Length > MaxPostLength)
+            {
+                return Results.Json(new { Message = "PostMessage is longer than " + MaxPostLength + " characters" }, statusCode: 400);
             }
             ForumPost parent = null;
             if (parentId != null)

@@ -146,6 +146,42 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void ACommentOrReplyTheServerRefusesShowsItsPostError()
+        {
+            OpenForum(Course, Lesson);
+            Wait(FirstComment);
+            // the server stores no post longer than 1000 characters and answers 400
+            var text = "Long " + new string('x', 1000);
+            app.Phone.Type("CommentEntryBox", text);
+            app.Phone.Tap("PostCommentIcon");
+            Wait("-- toast: " + AppResource.CommentPostError);
+
+            app.Phone.Tap("PostedCommentReplyAutomationID");
+            app.Phone.Type("CommentEntryBox", text);
+            app.Phone.Tap("PostCommentIcon");
+            Wait("-- toast: " + AppResource.ReplyCommentPostError);
+
+            // and on the thread's reply page, once another learner's reply makes the thread
+            var reply = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            PostAs("demo", LessonId, reply, "p1");
+            ((Xamarin.Forms.IListViewController)Example.Screen.Find("CommentsList")).SendRefreshing();
+            Wait(reply);
+            Assert.True(app.Phone.Tap("MoreCommentsButton"));
+            Wait("(ReplyViewPhone)");
+            app.Phone.Tap("ReplyLabel");
+            app.Phone.Type("CommentEntryBox", text);
+            Assert.True(app.Phone.Tap("PostReplyCommentIcon"));
+            Wait("-- toast: " + AppResource.ReplyCommentPostError);
+            app.Phone.Back();
+            Wait("(ForumsView)");
+
+            Assert.DoesNotContain(ServerPosts(LessonId), p => p.GetProperty("PostMessage").GetString() == text);
+            Assert.DoesNotContain(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId),
+                c => c.PostMessage == text || c.RepliesList.Any(r => r.PostMessage == text));
+            app.Phone.Back();
+        }
+
+        [Fact]
         public void ANotificationAboutAReplyOpensTheForumWithThatThreadHighlighted()
         {
             OpenForum(Course, Lesson);
@@ -163,6 +199,8 @@ namespace ValdaRen.Tests
             var comments = (IEnumerable<ValdaRen.Model.ForumComment>)((Xamarin.Forms.ListView)Example.Screen.Find("CommentsList")).ItemsSource;
             Assert.All(comments, c => Assert.Equal(c.RepliesList.Any(r => r.Id == replyId), c.IsHighlightSelectedItem));
             Assert.Contains(comments, c => c.Id == "p1" && c.IsHighlightSelectedItem);
+            // back to the notifications, then to the courses tab
+            app.Phone.Back();
             app.Phone.Back();
         }
 

@@ -4,6 +4,7 @@ using ValdaRen.Example;
 using ValdaRen.Helpers;
 using ValdaRen.LocResources;
 using ValdaRen.Manager;
+using ValdaRen.Manager.ClientManager;
 using ValdaRen.View;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
@@ -163,6 +164,102 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void AFailedRefreshBringsTheSignInBackWhichRetriesANullTokenThenReloadsThePage()
+        {
+            app.AtCourses();
+            try
+            {
+                // a new server knows no token of the app's, and its user cancels on the sign-in page
+                app.StartServer("--user", "cancel");
+                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                var screen = app.WaitFor("-- dialog: " + AppResource.ErrorOccuredText);
+                Assert.Contains(AppResource.LoginFailureText, screen);
+                Assert.Contains("(WelcomeView)", screen);
+                Assert.Null(Settings.AuthData);
+
+                // signed in again, the courses page asks the server anew: Asha is now in course 201 too
+                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                app.Phone.Tap(AppResource.DismissText);
+                app.WaitFor("Spreadsheet skills");
+                Assert.DoesNotContain("(WelcomeView)", app.Phone.Read());
+                Assert.NotNull(Settings.AuthData);
+            }
+            finally
+            {
+                if (Phone.Dialog != null)
+                {
+                    app.StartServer("--user", "asha");
+                    app.Phone.Tap(AppResource.DismissText);
+                }
+                SignOutNow();
+                app.StartServer("--user", "asha");
+            }
+        }
+
+        [Fact]
+        public void EmailSignsInThroughTheBrowserAndAgainWhenItsRefreshIsRefused()
+        {
+            app.AtCourses();
+            try
+            {
+                StartAppWith(EnumHelper.IdentityProvider.EMAIL);
+                app.AtCourses();
+                TapSignOut();
+                app.Phone.Tap(AppResource.YesTitle);
+                app.WaitFor("#languageslistview");
+                var opened = Android.Content.Context.StartedActivities.Count;
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("Hi Asha!");
+                Assert.True(Settings.IsLoggedIn);
+                Assert.NotNull(Settings.AuthData);
+                Assert.True(Android.Content.Context.StartedActivities.Count > opened);
+                var browser = Android.Content.Context.StartedActivities.Last();
+                Assert.Equal(Android.Content.Intent.ActionView, browser.Action);
+                Assert.StartsWith(app.ServerUrl + "/ExternalAuthentication/Login?language=en-US", browser.Data.ToString());
+
+                // a new server knows neither token: the refresh is refused, the browser signs in again, the courses reload
+                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                app.WaitFor("Spreadsheet skills");
+                Assert.True(Android.Content.Context.StartedActivities.Count > opened + 1);
+                app.Phone.Settle(1000);
+                var screen = app.Phone.Read();
+                Assert.DoesNotContain("-- dialog", screen);
+                Assert.DoesNotContain("(WelcomeView)", screen);
+            }
+            finally
+            {
+                app.StartServer("--user", "asha");
+                StartAppWith(EnumHelper.IdentityProvider.LINKEDIN);
+            }
+        }
+
+        [Fact]
+        public void BackOnTheSignInPageShowsTheExitPromptAndBackAgainExits()
+        {
+            AtLanguages();
+            try
+            {
+                // nobody signs in: the sign-in page stays in front of the welcome page
+                app.StartServer("--user", "none");
+                app.Phone.Tap("ContinueBtn");
+                app.WaitFor("(WelcomeView)");
+                app.Phone.Back();
+                var screen = app.WaitFor(AppResource.PressBackToExit);
+                Assert.DoesNotContain("(WelcomeView)", screen);
+                Assert.False(app.Phone.Activity.IsFinishing);
+                app.Phone.Back();
+                Assert.True(app.Phone.Activity.IsFinishing);
+                Assert.False(Settings.IsLoggedIn);
+            }
+            finally
+            {
+                app.StartServer("--user", "asha");
+                app.Phone.Relaunch();
+            }
+        }
+
+        [Fact]
         public void AnUnknownUserIsToldSoAndCanSignInAgain()
         {
             AtLanguages();
@@ -236,6 +333,16 @@ namespace ValdaRen.Tests
                 app.Phone.Tap(AppResource.YesTitle);
             }
             return app.WaitFor("#languageslistview");
+        }
+
+        /// <summary>The app as a new install reads it: app.config's IdentityProvider, the provider chosen from it, the app started.</summary>
+        void StartAppWith(EnumHelper.IdentityProvider provider)
+        {
+            PCLAppConfig.ConfigurationManager.AppSettings["IdentityProvider"] = provider.ToString();
+            StringConstants.identityProviders = provider;
+            typeof(ClientAbstractionLayer).GetField("defaultClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(ClientAbstractionLayer.Instance(), new Lazy<ClientConfigurationManager>(() => new ClientConfigurationManager(StringConstants.loginFlowType)));
+            app.Phone.Relaunch();
         }
 
         /// <summary>Opens the side menu with its button, unless it shows, and taps Logout.</summary>
