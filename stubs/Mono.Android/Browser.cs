@@ -33,10 +33,11 @@ namespace Android.Content
             {
                 for (int page = 0; page < MaxPages; page++)
                 {
-                    var activity = Android.App.Activity.Running.LastOrDefault(a => Claims(a.GetType(), url));
+                    var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url.OriginalString)).AddCategory(Intent.CategoryBrowsable);
+                    var activity = Android.App.Activity.Running.LastOrDefault(a => a.GetType().GetCustomAttributes<Android.App.IntentFilterAttribute>(true)
+                        .Any(f => Android.Content.PM.PackageManager.Matches(f, intent, 0)));
                     if (activity != null)
                     {
-                        var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url.OriginalString)).AddCategory(Intent.CategoryBrowsable);
                         new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
                         {
                             // the browser was in front: the app comes back with the address
@@ -63,12 +64,5 @@ namespace Android.Content
                 // the browser shows that the page could not be reached
             }
         }
-
-        static bool Claims(Type activity, Uri url) =>
-            activity.GetCustomAttributes<Android.App.IntentFilterAttribute>(true).Any(f =>
-                f.Actions.Contains(Intent.ActionView) && f.Categories?.Contains(Intent.CategoryBrowsable) == true
-                && (f.DataSchemes ?? new[] { f.DataScheme }).Contains(url.Scheme, StringComparer.OrdinalIgnoreCase)
-                && (f.DataHost == null || string.Equals(f.DataHost, url.Host, StringComparison.OrdinalIgnoreCase))
-                && (f.DataPath == null || f.DataPath == url.AbsolutePath));
     }
 }

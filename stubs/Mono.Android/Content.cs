@@ -467,14 +467,17 @@ namespace Android.Content.PM
         }
 
         // An app activity's filter takes an intent of its action and categories (the default one for MatchDefaultOnly), with
-        // no data or data of one of its schemes; these filters name no MIME type, so they take no typed intent.
-        static bool Matches(Android.App.IntentFilterAttribute filter, Intent intent, PackageInfoFlags flags)
+        // no data or data of one of its schemes (and of its host and path, where it names them); these filters name no
+        // MIME type, so they take no typed intent.
+        internal static bool Matches(Android.App.IntentFilterAttribute filter, Intent intent, PackageInfoFlags flags)
         {
             var categories = filter.Categories ?? new string[0];
             var schemes = (filter.DataSchemes ?? new string[0]).Concat(filter.DataScheme != null ? new[] { filter.DataScheme } : new string[0]).ToList();
             return filter.Actions.Contains(intent.Action) && intent.Categories.All(categories.Contains)
                 && (!flags.HasFlag(PackageInfoFlags.MatchDefaultOnly) || categories.Contains(Intent.CategoryDefault))
-                && intent.Type == null && (intent.Data == null ? schemes.Count == 0 : schemes.Contains(intent.Data.Scheme));
+                && intent.Type == null && (intent.Data == null ? schemes.Count == 0 : schemes.Contains(intent.Data.Scheme, StringComparer.OrdinalIgnoreCase)
+                    && (filter.DataHost == null || string.Equals(filter.DataHost, intent.Data.Host, StringComparison.OrdinalIgnoreCase))
+                    && (filter.DataPath == null || filter.DataPath == intent.Data.Path));
         }
 
         static IEnumerable<Android.App.IntentFilterAttribute> AppActivityFilters()

@@ -268,6 +268,8 @@ namespace Android.Net
 
         public string Scheme => uriString.Contains(":") ? uriString.Substring(0, uriString.IndexOf(':')) : null;
 
+        public string Host => System.Uri.TryCreate(uriString, UriKind.Absolute, out var u) ? u.Host : null;
+
         public string Path => System.Uri.TryCreate(uriString, UriKind.Absolute, out var u) ? u.AbsolutePath : uriString;
 
         public override string ToString() => uriString;
