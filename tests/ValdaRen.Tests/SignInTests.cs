@@ -144,6 +144,7 @@ namespace ValdaRen.Tests
         public void AnExpiredTokenIsRefreshedAndTheCallRetried()
         {
             app.AtCourses();
+            app.WaitFor("Store safety"); // the first load from the server is over before the server goes
             try
             {
                 // a new server knows no token of the app's; there the user is also enrolled in course 201
