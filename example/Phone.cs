@@ -17,11 +17,16 @@ namespace ValdaRen.Example
 
         SynchronizationContext main;
 
-        /// <summary>The last toast shown, until the next screen is read.</summary>
+        /// <summary>The last toast shown, until the next touch.</summary>
         public string Toast { get; set; }
 
-        /// <summary>Starts the app as the launcher does: MainActivity through OnCreate, OnStart and OnResume.</summary>
-        public void Start(bool tablet = false)
+        /// <summary>How many activities had been started before the last touch; those started since show under the screen.</summary>
+        int startedBefore;
+
+        static NotificationManager StatusBar => (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
+
+        /// <summary>Starts the app as the launcher does: MainActivity through OnCreate (then <paramref name="loaded"/>), OnStart and OnResume.</summary>
+        public void Start(bool tablet = false, Action loaded = null)
         {
             Looper.PrepareMainLooper();
             main = SynchronizationContext.Current;
@@ -29,6 +34,7 @@ namespace ValdaRen.Example
             Android.Widget.Toast.ToastShown += text => Toast = text;
             Activity = new MainActivity();
             Activity.PerformCreate(null);
+            loaded?.Invoke();
             Activity.PerformStart();
             Activity.PerformResume();
             Settle();
@@ -81,7 +87,7 @@ namespace ValdaRen.Example
         /// <summary>The dialog on top of the screen, if one shows.</summary>
         public static AlertDialog Dialog => Android.App.Dialog.Showing.OfType<AlertDialog>().LastOrDefault();
 
-        /// <summary>The screen as text: a dialog over the page, the page, and a toast.</summary>
+        /// <summary>The screen as text: a dialog over the page, the page, a toast, what the app started outside itself, and the status bar's notifications.</summary>
         public string Read()
         {
             var text = Screen.Render();
@@ -97,14 +103,31 @@ namespace ValdaRen.Example
             }
             if (Toast != null)
                 text += "-- toast: " + Toast + "\n";
+            foreach (var intent in Context.StartedActivities.Skip(startedBefore))
+                text += "-- started: " + Describe(intent) + "\n";
+            foreach (var notification in StatusBar.ActiveNotifications)
+                text += "-- notification: " + notification.Title + ": " + notification.Text + "\n";
             return text;
+        }
+
+        /// <summary>An intent as text: its action, data, type and categories (Android's own names shortened), and a chooser's target.</summary>
+        static string Describe(Intent intent) =>
+            string.Join(" ", new[] { intent.Action, intent.Data?.ToString(), intent.Type }.Concat(intent.Categories).Where(s => s != null)
+                .Select(s => s.StartsWith("android.intent.") ? s.Substring(s.LastIndexOf('.') + 1) : s))
+            + (intent.Extras?.Get(Intent.ExtraIntent) is Intent target ? " (" + Describe(target) + ")" : "");
+
+        /// <summary>What a touch does first: the main thread takes it, and the last toast and started activities go.</summary>
+        void Touch()
+        {
+            SynchronizationContext.SetSynchronizationContext(main);
+            Toast = null;
+            startedBefore = Context.StartedActivities.Count;
         }
 
         /// <summary>Taps a control by AutomationId, x:Name or text; a dialog's button or item first when one shows.</summary>
         public bool Tap(string what)
         {
-            SynchronizationContext.SetSynchronizationContext(main);
-            Toast = null;
+            Touch();
             var dialog = Dialog;
             bool done;
             if (dialog != null)
@@ -128,11 +151,40 @@ namespace ValdaRen.Example
             return done;
         }
 
+        /// <summary>Taps a list row (or a collection's item) that shows the text, beside its controls.</summary>
+        public bool TapRow(string what)
+        {
+            Touch();
+            var done = Screen.TapRow(what);
+            Settle();
+            return done;
+        }
+
+        /// <summary>Taps the status bar's notification whose title or text is (else holds) the text.</summary>
+        public bool TapNotification(string what)
+        {
+            Touch();
+            var all = StatusBar.ActiveNotifications;
+            var notification = all.FirstOrDefault(n => n.Title == what || n.Text == what)
+                ?? all.FirstOrDefault(n => n.Title?.Contains(what) == true || n.Text?.Contains(what) == true);
+            if (notification != null)
+                StatusBar.Tap(notification);
+            Settle();
+            return notification != null;
+        }
+
+        /// <summary>Switches the phone's network connection on or off.</summary>
+        public void Network(bool on)
+        {
+            Touch();
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = on;
+            Settle();
+        }
+
         /// <summary>Types into an entry found by AutomationId, x:Name or text, then presses return.</summary>
         public bool Type(string what, string text)
         {
-            SynchronizationContext.SetSynchronizationContext(main);
-            Toast = null;
+            Touch();
             var done = Screen.Type(what, text);
             Settle();
             return done;
@@ -141,8 +193,7 @@ namespace ValdaRen.Example
         /// <summary>The hardware back button: closes a dialog or the side menu, else goes to the activity.</summary>
         public void Back()
         {
-            SynchronizationContext.SetSynchronizationContext(main);
-            Toast = null;
+            Touch();
             var dialog = Dialog;
             if (dialog != null)
                 dialog.Cancel();

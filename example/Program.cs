@@ -1,22 +1,30 @@
 // The example plays the phone: it starts the app through MainActivity and shows each screen as text;
-// typed commands stand for touch. Option: --tablet makes the device a tablet.
+// typed commands stand for touch and for what the device is given (a photo, the network). Options: --tablet
+// makes the device a tablet; --jobs turns ViewJobs on, with LinkedIn's job calls going to the local server;
+// --store-version <version> is the version the store lists for the app.
 using System;
+using System.IO;
 using System.Threading;
 using Android.OS;
+using ValdaRen.Helpers;
 
 namespace ValdaRen.Example
 {
     public static class Program
     {
-        const string Help = "commands: tap <id|name|text>  |  type <id|name|text> = <text>  |  back  |  quit";
+        const string Help = "commands: tap <id|name|text>  |  tap row <text>  |  tap notification <text>  |  type <id|name|text> = <text>"
+            + "  |  back  |  photo <file>  |  network on|off  |  quit";
 
         public static void Main(string[] args)
         {
             var phone = new Phone();
-            phone.Start(Array.IndexOf(args, "--tablet") >= 0);
+            int store = Array.IndexOf(args, "--store-version");
+            if (store >= 0 && store + 1 < args.Length)
+                Android.Content.Store.Version = args[store + 1];
+            phone.Start(Array.IndexOf(args, "--tablet") >= 0, Array.IndexOf(args, "--jobs") >= 0 ? ViewJobs : (Action)null);
             Console.WriteLine(Help);
             string shown = null;
-            while (!phone.Activity.IsFinishing)
+            while (true) // until quit, or the app finishes (ReadLine shows its last screen)
             {
                 var line = ReadLine(phone, ref shown);
                 if (line == null || line.Trim() == "quit")
@@ -24,17 +32,44 @@ namespace ValdaRen.Example
                 line = line.Trim();
                 if (line == "back")
                     phone.Back();
+                else if (line == "network on" || line == "network off")
+                    phone.Network(line == "network on");
+                else if (line.StartsWith("photo "))
+                    Report(Photo(line.Substring(6).Trim()));
+                else if (line.StartsWith("tap row "))
+                    Report(phone.TapRow(line.Substring(8).Trim()));
+                else if (line.StartsWith("tap notification "))
+                    Report(phone.TapNotification(line.Substring(17).Trim()));
                 else if (line.StartsWith("tap "))
                     Report(phone.Tap(line.Substring(4).Trim()));
-                else if (line.StartsWith("type ") && line.Contains(" = "))
+                else if (line.StartsWith("type ") && (line + " ").Contains(" = "))
                 {
-                    int at = line.IndexOf(" = ");
-                    Report(phone.Type(line.Substring(5, at - 5).Trim(), line.Substring(at + 3)));
+                    // "type <entry> =" types an empty text (clears the entry)
+                    int at = (line + " ").IndexOf(" = ");
+                    Report(phone.Type(line.Substring(5, at - 5).Trim(), line.Substring(Math.Min(at + 3, line.Length))));
                 }
                 else if (line.Length > 0)
                     Console.WriteLine(Help);
             }
             phone.Stop();
+        }
+
+        /// <summary>ViewJobs on, once MainActivity has loaded the app (and its settings) and before the tabs are built; LinkedIn's two job calls go to the server at BaseURL, which answers them.</summary>
+        static void ViewJobs()
+        {
+            PCLAppConfig.ConfigurationManager.AppSettings["ViewJobs"] = "true";
+            StringConstants.ViewJobs = true;
+            StringConstants.RecommendedJobUrl = DeploymentConstants.BaseUrl + "/v2/recommendedJobs?q=byMember&start={0}&count={1}";
+            StringConstants.LinkedInApiUrl = DeploymentConstants.BaseUrl + "/";
+        }
+
+        /// <summary>The image file the device's camera and gallery hand back on the next take or pick.</summary>
+        static bool Photo(string file)
+        {
+            if (!File.Exists(file))
+                return false;
+            Plugin.Media.CrossMedia.Current.PhotoPath = Path.GetFullPath(file);
+            return true;
         }
 
         static void Report(bool done)

@@ -50,12 +50,8 @@ namespace ValdaRen.Example
                 return "(no page)";
             var sb = new StringBuilder();
             sb.AppendLine("== " + (page.Title ?? page.GetType().Name) + " (" + page.GetType().Name + ")");
-            var root = Application.Current?.MainPage;
-            if (root is TabbedPage || (root as MasterDetailPage)?.Detail is NavigationPage nav && nav.CurrentPage is TabbedPage)
-            {
-                var tabs = root as TabbedPage ?? (TabbedPage)((NavigationPage)((MasterDetailPage)root).Detail).CurrentPage;
+            if (Tabs() is TabbedPage tabs)
                 sb.AppendLine("tabs: " + string.Join(" | ", tabs.Children.Select(c => (c == tabs.CurrentPage ? "*" : "") + (c.Title ?? c.GetType().Name))));
-            }
             if (Hamburger() is MasterDetailPage menu)
                 sb.AppendLine("[button menu]" + Id(menu.Master.IconImageSource));
             foreach (var item in ToolbarItems(page))
@@ -67,6 +63,13 @@ namespace ValdaRen.Example
                     sb.AppendLine(new string(' ', Math.Min(depth, 12)) + line);
             }
             return sb.ToString();
+        }
+
+        /// <summary>The tabbed page whose tab bar shows: the main page, or the page on top of the side menu's detail.</summary>
+        static TabbedPage Tabs()
+        {
+            var root = Application.Current?.MainPage;
+            return root as TabbedPage ?? ((root as MasterDetailPage)?.Detail as NavigationPage)?.CurrentPage as TabbedPage;
         }
 
         static IEnumerable<ToolbarItem> ToolbarItems(Page page)
@@ -119,7 +122,7 @@ namespace ValdaRen.Example
             return null;
         }
 
-        /// <summary>Every visible control under a page, rows of lists made from their templates.</summary>
+        /// <summary>Every visible control under a page, rows of lists made from their templates between the lists' header and footer.</summary>
         public static IEnumerable<(Element, int)> Controls(Element root, int depth = 0)
         {
             if (root is VisualElement ve && !ve.IsVisible)
@@ -128,9 +131,13 @@ namespace ValdaRen.Example
                 yield return (root, depth);
             if (root is ListView list)
             {
+                foreach (var c in Controls(((IListViewController)list).HeaderElement, depth + 1))
+                    yield return c;
                 foreach (var row in Rows(list))
                     foreach (var c in Controls(row.View, depth + 1))
                         yield return c;
+                foreach (var c in Controls(((IListViewController)list).FooterElement, depth + 1))
+                    yield return c;
                 yield break;
             }
             if (root is Xamarin.Forms.CarouselView carousel)
@@ -272,12 +279,17 @@ namespace ValdaRen.Example
                 && root.Detail is NavigationPage nav && nav.Navigation.NavigationStack.Count == 1 ? root : null;
         }
 
-        /// <summary>Taps a control as a finger would: a button's click, a tap gesture, a list row, a toolbar item, the menu button.</summary>
+        /// <summary>Taps a control as a finger would: a button's click, a tap gesture, a list row, a toolbar item, the menu button, a tab, an entry (it takes the focus).</summary>
         public static bool Tap(string what)
         {
             if (Hamburger() is MasterDetailPage menu && (what == "menu" || what == menu.Master.IconImageSource?.AutomationId))
             {
                 menu.IsPresented = true;
+                return true;
+            }
+            if (Tabs() is TabbedPage tabs && Top == Shown(tabs) && tabs.Children.FirstOrDefault(c => c.Title == what || c.AutomationId == what) is Page tab)
+            {
+                tabs.CurrentPage = tab;
                 return true;
             }
             var target = Find(what);
@@ -289,6 +301,7 @@ namespace ValdaRen.Example
                 case ImageButton ib: ib.SendClicked(); return true;
                 case CheckBox cb: cb.IsChecked = !cb.IsChecked; return true;
                 case Switch sw: sw.IsToggled = !sw.IsToggled; return true;
+                case InputView input: input.Focus(); return true;
             }
             // the nearest element up the tree that answers a tap: a gesture, else the list row that holds it
             for (var e = target as Element; e != null; e = e.Parent)
@@ -318,6 +331,32 @@ namespace ValdaRen.Example
             }
             return false;
         }
+
+        /// <summary>Taps a list row (or a collection's item) in its free space: the first that shows the text, whole, else in part.</summary>
+        public static bool TapRow(string what)
+        {
+            var page = Top;
+            if (page == null)
+                return false;
+            foreach (var whole in new[] { true, false })
+                foreach (var (element, _) in Controls(page))
+                {
+                    if (element is ListView list && Rows(list).FirstOrDefault(r => r.Index >= 0 && Shows(r.View, what, whole)) is Row row)
+                    {
+                        list.NotifyRowTapped(row.Group, row.Index, row.Cell);
+                        return true;
+                    }
+                    if (element is SelectableItemsView items && items.SelectionMode != SelectionMode.None && ItemViews(items).FirstOrDefault(v => Shows(v, what, whole)) is View item)
+                    {
+                        items.SelectedItem = item.BindingContext;
+                        return true;
+                    }
+                }
+            return false;
+        }
+
+        static bool Shows(View view, string what, bool whole) =>
+            Controls(view).Any(c => TextOf(c.Item1) is string text && (whole ? text == what : text.Contains(what)));
 
         /// <summary>Types text into an entry, editor or search bar, then presses the keyboard's return key.</summary>
         public static bool Type(string what, string text)

@@ -349,6 +349,7 @@ namespace Android.App
         public int ProgressMax { get; set; }
         public int Progress { get; set; }
         public PendingIntent ContentIntent { get; set; }
+        public bool AutoCancel { get; set; }
     }
 
     public enum NotificationImportance
@@ -400,6 +401,16 @@ namespace Android.App
             lock (active) active[(tag, id)] = notification;
         }
 
+        /// <summary>The user taps the notification in the status bar: its intent is sent, and an auto-cancel one goes.</summary>
+        public void Tap(Notification notification)
+        {
+            if (notification.AutoCancel)
+                lock (active)
+                    foreach (var key in active.Where(n => n.Value == notification).Select(n => n.Key).ToList())
+                        active.Remove(key);
+            notification.ContentIntent?.Send();
+        }
+
         public void Cancel(int id) => Cancel(null, id);
 
         public void Cancel(string tag, int id)
@@ -426,6 +437,25 @@ namespace Android.App
         public Intent Intent { get; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
+
+        /// <summary>
+        /// Starts the intent as Android does: a single-top activity of the app that is on top gets it as a new
+        /// intent (paused and resumed around it); anything else is started.
+        /// </summary>
+        public void Send()
+        {
+            var top = Activity.Running.LastOrDefault();
+            if (top != null && Intent.Component == top.GetType()
+                && top.GetType().GetCustomAttributes(typeof(ActivityAttribute), true).OfType<ActivityAttribute>().Any(a => a.LaunchMode == LaunchMode.SingleTop))
+                new Handler(Looper.MainLooper).Post(() =>
+                {
+                    top.PerformPause();
+                    top.PerformNewIntent(Intent);
+                    top.PerformResume();
+                });
+            else
+                Application.Context.StartActivity(Intent);
+        }
     }
 }
 

@@ -2,7 +2,7 @@
 // machine does not have: an http(s) address an activity starts with ACTION_VIEW is loaded over HTTP and its
 // redirects followed. When a redirect reaches an address an activity of the app claims with its intent
 // filter (ACTION_VIEW, BROWSABLE, scheme, host, path), Android hands it to the app: that activity, running,
-// gets it as a new intent and resumes. A page with no redirect stays open in the browser.
+// gets it as a new intent and resumes. A page with no redirect (and the store's, from its stand-in) stays open in the browser.
 using System;
 using System.Linq;
 using System.Net;
@@ -49,7 +49,7 @@ namespace Android.Content
                         });
                         return;
                     }
-                    if (url.Scheme != "http" && url.Scheme != "https")
+                    if (url.Scheme != "http" && url.Scheme != "https" || Store.Serves(url))
                         return;
                     using (var response = await client.GetAsync(url).ConfigureAwait(false))
                     {

@@ -56,6 +56,9 @@ namespace Android.Content
 
         public virtual void StartActivity(Intent intent)
         {
+            // an intent for this app alone that none of its activities takes finds no activity, as on Android
+            if (intent.Package == PackageName && intent.Component == null && !PackageManager.AppActivityFilters().Any(f => PackageManager.Matches(f, intent, 0)))
+                throw new ActivityNotFoundException("No Activity found to handle " + intent.Data);
             lock (startedActivities)
                 startedActivities.Add(intent);
             if (Browser.Opens(intent))
@@ -480,7 +483,7 @@ namespace Android.Content.PM
                     && (filter.DataPath == null || filter.DataPath == intent.Data.Path));
         }
 
-        static IEnumerable<Android.App.IntentFilterAttribute> AppActivityFilters()
+        internal static IEnumerable<Android.App.IntentFilterAttribute> AppActivityFilters()
         {
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
             {

@@ -404,8 +404,8 @@ namespace Android.Graphics.Drawables
 
 namespace Xamarin.Android.Net
 {
-    /// <summary>Android's HttpClient handler: this machine's network stack; with the phone offline
-    /// (CrossConnectivity) a request fails as Android's does, with UnknownHostException.</summary>
+    /// <summary>Android's HttpClient handler: this machine's network stack (the store's pages from its stand-in);
+    /// with the phone offline (CrossConnectivity) a request fails as Android's does, with UnknownHostException.</summary>
     public class AndroidClientHandler : System.Net.Http.HttpClientHandler
     {
         protected override System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
@@ -413,6 +413,10 @@ namespace Xamarin.Android.Net
             if (!Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
             {
                 throw new Java.Net.UnknownHostException("Unable to resolve host \"" + request.RequestUri?.Host + "\": No address associated with hostname");
+            }
+            if (global::Android.Content.Store.Serves(request.RequestUri))
+            {
+                return System.Threading.Tasks.Task.FromResult(global::Android.Content.Store.Get(request.RequestUri));
             }
             return base.SendAsync(request, cancellationToken);
         }

@@ -15,7 +15,7 @@ namespace Android.Support.V4.App
 
             public Builder(Context context, string channelId) { notification.ChannelId = channelId; }
 
-            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Builder SetAutoCancel(bool autoCancel) { notification.AutoCancel = autoCancel; return this; }
             public Builder SetSmallIcon(int icon) => this;
             public Builder SetLargeIcon(Android.Graphics.Bitmap icon) => this;
             public Builder SetColor(int argb) => this;
@@ -36,6 +36,7 @@ namespace Android.Support.V4.App
             {
                 ChannelId = notification.ChannelId, Title = notification.Title, Text = notification.Text,
                 ProgressMax = notification.ProgressMax, Progress = notification.Progress, ContentIntent = notification.ContentIntent,
+                AutoCancel = notification.AutoCancel,
             };
         }
     }

@@ -3,7 +3,8 @@
 // platform-enabled and get Appearing; pages that leave the screen get Disappearing. The page tree on screen
 // is laid out at the screen's size (Device.Info), as the platform's renderers do: its elements are
 // platform-enabled (so Xamarin.Forms lays out their children when they change) and the outermost page is
-// given the screen.
+// given the screen. A text input on screen takes the focus when asked (Focus, Unfocus), as its renderer's native
+// view does, and the one that had it loses it.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -27,6 +28,8 @@ namespace Xamarin.Forms.Platform.Android
             application.DescendantRemoved += (s, e) => PostRefresh();
             application.ModalPushed += (s, e) => PostRefresh();
             application.ModalPopped += (s, e) => PostRefresh();
+            // a popup page too comes on screen with its own renderers
+            application.PageAppearing += (s, page) => TakeFocusRequests(page);
         }
 
         /// <summary>The pages on screen, outermost first.</summary>
@@ -75,6 +78,7 @@ namespace Xamarin.Forms.Platform.Android
         static void LayOut(Page page)
         {
             var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            TakeFocusRequests(page);
             foreach (var element in page.Descendants().Prepend(page).OfType<VisualElement>())
             {
                 element.IsPlatformEnabled = true;
@@ -84,6 +88,27 @@ namespace Xamarin.Forms.Platform.Android
                     ((IMasterDetailPageController)masterDetailPage).MasterBounds = ((IMasterDetailPageController)masterDetailPage).DetailBounds = screen;
             }
             page.Layout(screen);
+        }
+
+        static VisualElement focused;
+
+        static void TakeFocusRequests(Page page)
+        {
+            foreach (var input in page.Descendants().OfType<InputView>())
+            {
+                input.FocusChangeRequested -= OnFocusChangeRequested;
+                input.FocusChangeRequested += OnFocusChangeRequested;
+            }
+        }
+
+        static void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            var element = (VisualElement)sender;
+            if (e.Focus && focused != null && focused != element)
+                ((IElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+            focused = e.Focus ? element : null;
+            e.Result = true;
         }
 
         void OnPagePropertyChanged(object sender, PropertyChangedEventArgs e)

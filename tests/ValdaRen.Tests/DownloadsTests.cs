@@ -42,6 +42,12 @@ namespace ValdaRen.Tests
             Assert.StartsWith(app.Home, lesson.LocalPath);
             app.Phone.Back();
 
+            // the status bar's notification of the finished download opens Downloads, and goes
+            Assert.Contains("-- notification: Handling complaints: " + StringConstants.NotificationDownloadDoneMsg, app.Phone.Read());
+            Assert.True(app.Phone.TapNotification("Handling complaints"));
+            Assert.DoesNotContain("-- notification: Handling complaints", app.WaitFor("(DownloadsView)"));
+            app.Phone.Back();
+
             CrossConnectivity.Current.IsConnected = false;
             try
             {

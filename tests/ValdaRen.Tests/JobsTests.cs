@@ -39,10 +39,8 @@ namespace ValdaRen.Tests
                 App.MoveToCoursesViewAfterLogin();
                 app.Phone.Settle();
                 app.WaitFor("#CourseListView");
-                var jobs = Tabs.Children.First(c => c.AutomationId == "JobsPage");
-                Tabs.CurrentPage = jobs;
-                app.Phone.Settle();
-                body(jobs);
+                Assert.True(app.Phone.Tap("JobsPage"));
+                body(Tabs.CurrentPage);
             }
             finally
             {
@@ -83,7 +81,7 @@ namespace ValdaRen.Tests
             App.MoveToCoursesViewAfterLogin();
             app.Phone.Settle();
             app.WaitFor("#CourseListView");
-            Tabs.CurrentPage = Tabs.Children.First(c => c.AutomationId == "JobsPage");
+            Assert.True(app.Phone.Tap("JobsPage"));
             app.WaitFor(text);
         }
 

@@ -280,10 +280,7 @@ namespace ValdaRen.Tests
         /// <summary>Taps the course's certificate tile (the list's footer).</summary>
         void TapCertificate()
         {
-            var page = Screen.Top;
-            var tile = (Xamarin.Forms.View)page.GetType().GetField("CertificateStack", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(page);
-            Assert.True(tile.IsVisible);
-            tile.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(tile);
+            Assert.True(app.Phone.Tap("CertificateStack"));
             app.Phone.Settle(1000);
         }
 

@@ -123,8 +123,7 @@ namespace ValdaRen.Tests
                 Until(app, () => ((FileImageSource)board.IconImageSource).File == "noticeboard_unread.png", "the unread notice board icon");
             try
             {
-                tabs.CurrentPage = board;
-                app.Phone.Settle();
+                Assert.True(app.Phone.Tap(board.Title));
                 var screen = app.WaitFor("Spreadsheet course is live.");
                 InOrder(screen, "Store meeting on Friday at 9.", "Welcome to the new season.", "Holiday hours posted.", "Spreadsheet course is live.");
                 Assert.DoesNotContain("A new course was added", screen);

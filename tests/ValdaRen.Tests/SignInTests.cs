@@ -110,7 +110,7 @@ namespace ValdaRen.Tests
                 app.Phone.Tap("ContinueBtn");
 
                 // the dropdown opens its popup on focus; Done only on one of its values
-                Focus("RegistrationFlowDropDownType");
+                Assert.True(app.Phone.Tap("RegistrationFlowDropDownType"));
                 Assert.IsType<ProfileEditPopupView>(Screen.Top);
                 app.Phone.Type("DropdownEntry", "north");
                 Assert.False(Enabled("DonePickerBtn"));
@@ -261,6 +261,38 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void ANewerVersionInTheStoreAsksToUpdateAfterSignInNoClosesTheAppYesOpensTheStorePage()
+        {
+            app.AtCourses();
+            try
+            {
+                // the dialog can't be cancelled
+                Android.Content.Store.Version = "2.0";
+                app.Phone.Relaunch();
+                app.WaitFor("-- dialog: " + StringConstants.NewUpdate);
+                app.Phone.Back();
+                Assert.True(app.Phone.Tap(StringConstants.NoTitle));
+                Assert.True(app.Phone.Activity.IsFinishing);
+
+                // the store app can't take it (the intent names this app): the store's web page
+                app.Phone.Relaunch();
+                app.WaitFor("-- dialog: " + StringConstants.NewUpdate);
+                Assert.True(app.Phone.Tap(StringConstants.YesTitle));
+                Assert.True(app.Phone.Activity.IsFinishing);
+                Assert.Contains("-- started: VIEW https://play.google.com/store/apps/details?id=com.valdaren.app&hl=en\n", app.Phone.Read());
+
+                Android.Content.Store.Version = "1.0";
+                app.Phone.Relaunch();
+                Assert.DoesNotContain("-- dialog:", app.AtCourses());
+            }
+            finally
+            {
+                Android.Content.Store.Version = null;
+                app.Phone.Relaunch();
+            }
+        }
+
+        [Fact]
         public void AnUnknownUserIsToldSoAndCanSignInAgain()
         {
             AtLanguages();
@@ -365,15 +397,6 @@ namespace ValdaRen.Tests
                 app.Phone.Settle(100, 500);
             App.SetMainPageToLogin();
             app.WaitFor("#languageslistview");
-        }
-
-        /// <summary>Touches an entry: it takes the focus, as the platform gives it.</summary>
-        void Focus(string id)
-        {
-            var key = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey",
-                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            ((VisualElement)Screen.Find(id)).SetValue(key, true);
-            app.Phone.Settle();
         }
 
         static bool Enabled(string id) => ((VisualElement)Screen.Find(id)).IsEnabled;

@@ -31,20 +31,6 @@ namespace ValdaRen.Tests
 
         public TabletTests(TabletFixture app) { this.app = app; }
 
-        /// <summary>Taps a course's tile (beside its name, which expands the title): the grid selects its course.</summary>
-        bool TapTile(string name)
-        {
-            var label = Screen.Controls(Screen.Top).Select(c => c.Item1).OfType<Label>().FirstOrDefault(l => l.Text == name);
-            for (Element e = label; e != null; e = e.Parent)
-                if (e.Parent is CollectionView grid)
-                {
-                    grid.SelectedItem = e.BindingContext;
-                    app.Phone.Settle();
-                    return true;
-                }
-            return false;
-        }
-
         /// <summary>The course names the grid on screen shows, in order.</summary>
         static string[] Tiles() =>
             ((CollectionView)Screen.Controls(Screen.Top).Select(c => c.Item1).First(e => e is CollectionView)).ItemsSource.Cast<Course>().Select(c => c.Name).ToArray();
@@ -56,7 +42,7 @@ namespace ValdaRen.Tests
             app.WaitFor("Store safety");
             Assert.Equal(new[] { "Customer care basics", "Store safety" }, Tiles());
 
-            Assert.True(TapTile("Store safety"));
+            Assert.True(app.Phone.TapRow("Store safety"));
             var screen = app.WaitFor("(LessonsView)");
             Assert.Contains("== Store safety", screen);
             Assert.Contains("Safety checklist", screen);
@@ -85,7 +71,7 @@ namespace ValdaRen.Tests
             // a tile shows the course's lessons; Add registers it and opens them
             Assert.True(app.Phone.Tap("Office skills"));
             Assert.Equal(new[] { "Spreadsheet skills" }, Tiles());
-            Assert.True(TapTile("Spreadsheet skills"));
+            Assert.True(app.Phone.TapRow("Spreadsheet skills"));
             var screen = app.WaitFor("(CourseDetailsPopupView)");
             Assert.Contains("Formulas", screen);
             Assert.True(app.Phone.Tap(AppResource.AddTxt));
