@@ -314,20 +314,28 @@ namespace ValdaRen.Example
                         tap.SendTapped(v);
                     return true;
                 }
-                if (e.Parent is ListView list)
+                if (TapAsRow(e))
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>Taps the list row or collection item that the element is the view of; false when it is neither.</summary>
+        static bool TapAsRow(Element e)
+        {
+            if (e.Parent is ListView list)
+            {
+                var row = Rows(list).FirstOrDefault(r => r.Cell == e);
+                if (row != null && row.Index >= 0)
                 {
-                    var row = Rows(list).FirstOrDefault(r => r.Cell == e);
-                    if (row != null && row.Index >= 0)
-                    {
-                        list.NotifyRowTapped(row.Group, row.Index, row.Cell);
-                        return true;
-                    }
-                }
-                if (e.Parent is CollectionView cv && cv.SelectionMode != SelectionMode.None)
-                {
-                    cv.SelectedItem = e.BindingContext;
+                    list.NotifyRowTapped(row.Group, row.Index, row.Cell);
                     return true;
                 }
+            }
+            if (e.Parent is CollectionView cv && cv.SelectionMode != SelectionMode.None)
+            {
+                cv.SelectedItem = e.BindingContext;
+                return true;
             }
             return false;
         }
@@ -340,23 +348,12 @@ namespace ValdaRen.Example
                 return false;
             foreach (var whole in new[] { true, false })
                 foreach (var (element, _) in Controls(page))
-                {
-                    if (element is ListView list && Rows(list).FirstOrDefault(r => r.Index >= 0 && Shows(r.View, what, whole)) is Row row)
-                    {
-                        list.NotifyRowTapped(row.Group, row.Index, row.Cell);
-                        return true;
-                    }
-                    if (element is SelectableItemsView items && items.SelectionMode != SelectionMode.None && ItemViews(items).FirstOrDefault(v => Shows(v, what, whole)) is View item)
-                    {
-                        items.SelectedItem = item.BindingContext;
-                        return true;
-                    }
-                }
+                    if (TextOf(element) is string text && (whole ? text == what : text.Contains(what)))
+                        for (var e = element; e != null; e = e.Parent)
+                            if (TapAsRow(e))
+                                return true;
             return false;
         }
-
-        static bool Shows(View view, string what, bool whole) =>
-            Controls(view).Any(c => TextOf(c.Item1) is string text && (whole ? text == what : text.Contains(what)));
 
         /// <summary>Types text into an entry, editor or search bar, then presses the keyboard's return key.</summary>
         public static bool Type(string what, string text)

@@ -28,8 +28,13 @@ namespace Xamarin.Forms.Platform.Android
             application.DescendantRemoved += (s, e) => PostRefresh();
             application.ModalPushed += (s, e) => PostRefresh();
             application.ModalPopped += (s, e) => PostRefresh();
-            // a popup page too comes on screen with its own renderers
-            application.PageAppearing += (s, page) => TakeFocusRequests(page);
+            // a popup page, which is not laid out here, too comes on screen with its own renderers
+            application.PageAppearing += (s, page) =>
+            {
+                if (!shown.Contains(page))
+                    foreach (var element in page.Descendants().OfType<VisualElement>())
+                        TakeFocusRequests(element);
+            };
         }
 
         /// <summary>The pages on screen, outermost first.</summary>
@@ -78,10 +83,10 @@ namespace Xamarin.Forms.Platform.Android
         static void LayOut(Page page)
         {
             var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
-            TakeFocusRequests(page);
             foreach (var element in page.Descendants().Prepend(page).OfType<VisualElement>())
             {
                 element.IsPlatformEnabled = true;
+                TakeFocusRequests(element);
                 if (element is FlyoutPage flyoutPage)
                     ((IFlyoutPageController)flyoutPage).FlyoutBounds = ((IFlyoutPageController)flyoutPage).DetailBounds = screen;
                 else if (element is MasterDetailPage masterDetailPage)
@@ -92,9 +97,10 @@ namespace Xamarin.Forms.Platform.Android
 
         static VisualElement focused;
 
-        static void TakeFocusRequests(Page page)
+        /// <summary>A text input's renderer answers its focus requests (once, however often it is laid out).</summary>
+        static void TakeFocusRequests(VisualElement element)
         {
-            foreach (var input in page.Descendants().OfType<InputView>())
+            if (element is InputView input)
             {
                 input.FocusChangeRequested -= OnFocusChangeRequested;
                 input.FocusChangeRequested += OnFocusChangeRequested;
