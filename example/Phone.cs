@@ -124,8 +124,8 @@ namespace ValdaRen.Example
             startedBefore = Context.StartedActivities.Count;
         }
 
-        /// <summary>Taps a control by AutomationId, x:Name or text; a dialog's button or item first when one shows.</summary>
-        public bool Tap(string what)
+        /// <summary>Taps a control by AutomationId, x:Name or text (the nth of those that fit); a dialog's button or item first when one shows.</summary>
+        public bool Tap(string what, int nth = 1)
         {
             Touch();
             var dialog = Dialog;
@@ -146,7 +146,7 @@ namespace ValdaRen.Example
                     done = false;
             }
             else
-                done = Screen.Tap(what);
+                done = Screen.Tap(what, nth);
             Settle();
             return done;
         }
@@ -181,11 +181,35 @@ namespace ValdaRen.Example
             Settle();
         }
 
-        /// <summary>Types into an entry found by AutomationId, x:Name or text, then presses return.</summary>
-        public bool Type(string what, string text)
+        /// <summary>Types into an entry found by AutomationId, x:Name or text (the nth of those that fit), then presses return.</summary>
+        public bool Type(string what, string text, int nth = 1)
         {
             Touch();
-            var done = Screen.Type(what, text);
+            var done = Screen.Type(what, text, nth);
+            Settle();
+            return done;
+        }
+
+        /// <summary>Pulls a list (AutomationId, x:Name) down to refresh it.</summary>
+        public bool Pull(string what)
+        {
+            Touch();
+            var done = Screen.Pull(what);
+            Settle();
+            return done;
+        }
+
+        /// <summary>
+        /// The video on screen plays to its end. Nothing plays it here: the player page's WebView makes the calls its
+        /// script makes on the player's ended event (AzureMediaPlayer's _ampEventHandler) to the interface the app
+        /// added, with the player's time (unknown here, so 0).
+        /// </summary>
+        public bool VideoEnd()
+        {
+            Touch();
+            var player = Screen.Controls(Screen.Top).Select(c => c.Item1).OfType<ValdaRen.View.ContentViews.JSEnabledWebView>().FirstOrDefault();
+            var page = player == null ? null : (Xamarin.Forms.Platform.Android.Platform.GetRenderer(player)?.View as Android.Views.ViewGroup)?.GetChildAt(0) as Android.Webkit.WebView;
+            var done = page != null && page.CallInterface("jsBridge", "invokeActionUpdate", "ended", 0) && page.CallInterface("jsBridge", "invokeAction", "ended", 0);
             Settle();
             return done;
         }

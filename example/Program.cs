@@ -12,8 +12,8 @@ namespace ValdaRen.Example
 {
     public static class Program
     {
-        const string Help = "commands: tap <id|name|text>  |  tap row <text>  |  tap notification <text>  |  type <id|name|text> = <text>"
-            + "  |  back  |  photo <file>  |  network on|off  |  quit";
+        const string Help = "commands: tap <id|name|text> [@n]  |  tap row <text>  |  tap notification <text>  |  type <id|name|text> [@n] = <text>"
+            + "  |  pull <list>  |  video end  |  back  |  photo <file>  |  network on|off  |  quit";
 
         public static void Main(string[] args)
         {
@@ -41,13 +41,21 @@ namespace ValdaRen.Example
                 else if (line.StartsWith("tap notification "))
                     Report(phone.TapNotification(line.Substring(17).Trim()));
                 else if (line.StartsWith("tap "))
-                    Report(phone.Tap(line.Substring(4).Trim()));
+                {
+                    var (what, nth) = Nth(line.Substring(4));
+                    Report(phone.Tap(what, nth));
+                }
                 else if (line.StartsWith("type ") && (line + " ").Contains(" = "))
                 {
                     // "type <entry> =" types an empty text (clears the entry)
                     int at = (line + " ").IndexOf(" = ");
-                    Report(phone.Type(line.Substring(5, at - 5).Trim(), line.Substring(Math.Min(at + 3, line.Length))));
+                    var (what, nth) = Nth(line.Substring(5, at - 5));
+                    Report(phone.Type(what, line.Substring(Math.Min(at + 3, line.Length)), nth));
                 }
+                else if (line.StartsWith("pull "))
+                    Report(phone.Pull(line.Substring(5).Trim()));
+                else if (line == "video end")
+                    Report(phone.VideoEnd());
                 else if (line.Length > 0)
                     Console.WriteLine(Help);
             }
@@ -70,6 +78,14 @@ namespace ValdaRen.Example
                 return false;
             Plugin.Media.CrossMedia.Current.PhotoPath = Path.GetFullPath(file);
             return true;
+        }
+
+        /// <summary>"name @2" is the second control of that name on screen; a name alone, the first.</summary>
+        static (string, int) Nth(string what)
+        {
+            what = what.Trim();
+            int at = what.LastIndexOf(" @");
+            return at > 0 && int.TryParse(what.Substring(at + 2), out var nth) && nth > 0 ? (what.Substring(0, at).Trim(), nth) : (what, 1);
         }
 
         static void Report(bool done)

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -56,14 +57,24 @@ namespace ValdaRen.Example
                 sb.AppendLine("[button menu]" + Id(menu.Master.IconImageSource));
             foreach (var item in ToolbarItems(page))
                 sb.AppendLine("[toolbar " + (item.Text ?? "") + "]" + Id(item));
+            var lists = new List<ListView>();
             foreach (var (element, depth) in Controls(page))
             {
                 var line = Describe(element);
                 if (line != null)
                     sb.AppendLine(new string(' ', Math.Min(depth, 12)) + line);
+                if (element is ListView list)
+                    lists.Add(list);
             }
+            // the screen has no height: each row shown comes on screen, and its list raises ItemAppearing the first time
+            foreach (var list in lists)
+                foreach (var row in Rows(list))
+                    if (appeared.Add(row.Cell))
+                        list.SendCellAppearing(row.Cell);
             return sb.ToString();
         }
+
+        static readonly HashSet<Cell> appeared = new HashSet<Cell>();
 
         /// <summary>The tabbed page whose tab bar shows: the main page, or the page on top of the side menu's detail.</summary>
         static TabbedPage Tabs()
@@ -95,6 +106,7 @@ namespace ValdaRen.Example
                 case Switch sw: return "[switch " + (sw.IsToggled ? "on" : "off") + "]" + Id(sw);
                 case CheckBox cb: return "[check " + (cb.IsChecked ? "x" : " ") + "]" + Id(cb);
                 case ListView lv: return "[list]" + Id(lv);
+                case Image i when TextOf(i) is string picture: return "[tap " + picture + "]" + Id(i);
                 case View v when Tappable(v): return "[tap]" + Id(v);
                 default: return null;
             }
@@ -247,26 +259,38 @@ namespace ValdaRen.Example
             return views;
         }
 
-        /// <summary>Finds a visible control by AutomationId, x:Name or text (the first that fits), or a toolbar item.</summary>
-        public static object Find(string what)
+        /// <summary>Finds a toolbar item or a visible control by AutomationId, x:Name or text: the nth (from 1) in the screen's order of the first of these that fits.</summary>
+        public static object Find(string what, int nth = 1)
         {
             var page = Top;
             if (page == null)
                 return null;
-            var item = ToolbarItems(page).FirstOrDefault(t => t.AutomationId == what || t.Text == what || NameOf(t) == what);
-            if (item != null)
-                return item;
+            var items = ToolbarItems(page).Where(t => t.AutomationId == what || t.Text == what || NameOf(t) == what).ToList();
+            if (items.Count > 0)
+                return items.ElementAtOrDefault(nth - 1);
             var all = Controls(page).Select(c => c.Item1).ToList();
-            return all.FirstOrDefault(e => e.AutomationId == what)
-                ?? all.FirstOrDefault(e => NameOf(e) == what)
-                ?? all.FirstOrDefault(e => TextOf(e) == what)
-                ?? all.FirstOrDefault(e => TextOf(e)?.Contains(what) == true);
+            foreach (var fits in new Func<Element, bool>[] { e => e.AutomationId == what, e => NameOf(e) == what, e => TextOf(e) == what, e => TextOf(e)?.Contains(what) == true })
+            {
+                var found = all.Where(fits).ToList();
+                if (found.Count > 0)
+                    return found.ElementAtOrDefault(nth - 1);
+            }
+            return null;
         }
 
+        /// <summary>A label's or button's text; a tapped image's picture by its file name.</summary>
         static string TextOf(Element e) => e switch
         {
             Label l => l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text,
             Button b => b.Text,
+            Image i when Tappable(i) => i.Source switch
+            {
+                FileImageSource file => Path.GetFileName(file.File),
+                // an embedded resource, resource://Namespace.Folder.name.svg
+                UriImageSource uri when uri.Uri.Scheme == "resource" => string.Join(".", uri.Uri.OriginalString.Split('.').TakeLast(2)),
+                UriImageSource uri => Path.GetFileName(uri.Uri.AbsolutePath),
+                _ => null,
+            },
             _ => null,
         };
 
@@ -280,7 +304,7 @@ namespace ValdaRen.Example
         }
 
         /// <summary>Taps a control as a finger would: a button's click, a tap gesture, a list row, a toolbar item, the menu button, a tab, an entry (it takes the focus).</summary>
-        public static bool Tap(string what)
+        public static bool Tap(string what, int nth = 1)
         {
             if (Hamburger() is MasterDetailPage menu && (what == "menu" || what == menu.Master.IconImageSource?.AutomationId))
             {
@@ -292,7 +316,7 @@ namespace ValdaRen.Example
                 tabs.CurrentPage = tab;
                 return true;
             }
-            var target = Find(what);
+            var target = Find(what, nth);
             switch (target)
             {
                 case null: return false;
@@ -356,15 +380,24 @@ namespace ValdaRen.Example
         }
 
         /// <summary>Types text into an entry, editor or search bar, then presses the keyboard's return key.</summary>
-        public static bool Type(string what, string text)
+        public static bool Type(string what, string text, int nth = 1)
         {
-            switch (Find(what))
+            switch (Find(what, nth))
             {
                 case Entry en: en.Text = text; en.SendCompleted(); return true;
                 case SearchBar sb: sb.Text = text; sb.OnSearchButtonPressed(); return true;
                 case Editor ed: ed.Text = text; ed.SendCompleted(); return true;
                 default: return false;
             }
+        }
+
+        /// <summary>Pulls a list down, as a finger does where pull to refresh is on: the list begins its refresh.</summary>
+        public static bool Pull(string what)
+        {
+            if (!(Find(what) is ListView list) || !list.IsPullToRefreshEnabled)
+                return false;
+            list.BeginRefresh();
+            return true;
         }
     }
 }

@@ -12,7 +12,8 @@ namespace FFImageLoading.Svg.Forms
         private const string ResourceScheme = "resource://";
 
         /// <summary>
-        /// "resource://Name" is the embedded resource Name of the assembly that holds it; an absolute
+        /// "resource://Name" is the embedded resource Name of the assembly that holds it, kept as that address (as
+        /// Xamarin.Forms' own converter keeps it when the XAML gives it), for the renderer to load; an absolute
         /// http(s) address is loaded from there; anything else is an image file (a path or the name of a
         /// bundled image). Null or empty gives null.
         /// </summary>
@@ -32,7 +33,7 @@ namespace FFImageLoading.Svg.Forms
                 var name = text.Substring(ResourceScheme.Length);
                 var assembly = AppDomain.CurrentDomain.GetAssemblies()
                     .FirstOrDefault(a => !a.IsDynamic && a.GetManifestResourceNames().Contains(name));
-                return assembly == null ? null : ImageSource.FromResource(name, assembly);
+                return assembly == null ? null : ImageSource.FromUri(new Uri(text));
             }
             if (Uri.TryCreate(text, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {

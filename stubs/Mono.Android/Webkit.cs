@@ -1,7 +1,11 @@
 // Stand-in for Mono.Android's Android.Webkit: the members 002 calls. There is no browser engine on this
-// machine: a WebView keeps what it was told to load and the scripts it was asked to run, and runs nothing.
+// machine: a WebView keeps what it was told to load and the scripts it was asked to run, and runs nothing;
+// the device stand-in makes a page script's calls to an interface the app added (CallInterface).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
@@ -67,6 +71,25 @@ namespace Android.Webkit
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => Url = baseUrl;
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback) => scripts.Add(script);
+
+        /// <summary>
+        /// A call the page's script makes to an interface the app added (name.method(args)): the interface's
+        /// method exported under that name runs on the WebView's bridge thread, and the script waits for it.
+        /// False when there is no such interface or method.
+        /// </summary>
+        public bool CallInterface(string name, string method, params object[] args)
+        {
+            if (!interfaces.TryGetValue(name, out var target))
+                return false;
+            var exported = target.GetType().GetMethods().FirstOrDefault(m => m.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name == method
+                && m.GetCustomAttribute<JavascriptInterfaceAttribute>() != null);
+            if (exported == null)
+                return false;
+            var bridge = new Thread(() => exported.Invoke(target, args)) { Name = "JavaBridge" };
+            bridge.Start();
+            bridge.Join();
+            return true;
+        }
     }
 
     public class WebViewClient : Java.Lang.Object

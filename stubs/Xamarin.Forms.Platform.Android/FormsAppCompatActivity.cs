@@ -21,7 +21,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             FormsApplication.SetCurrentApplication(application);
-            presenter = new PagePresenter(application);
+            presenter = new PagePresenter(application, this);
             presenter.Refresh();
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (sender, arguments) => ShowAlert(arguments));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (sender, arguments) => ShowActionSheet(arguments));

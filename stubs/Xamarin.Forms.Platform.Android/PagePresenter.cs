@@ -4,10 +4,12 @@
 // is laid out at the screen's size (Device.Info), as the platform's renderers do: its elements are
 // platform-enabled (so Xamarin.Forms lays out their children when they change) and the outermost page is
 // given the screen. A text input on screen takes the focus when asked (Focus, Unfocus), as its renderer's native
-// view does, and the one that had it loses it.
+// view does, and the one that had it loses it. An element on screen whose type has a renderer registered
+// (ExportRenderer) gets it once, as the platform makes it.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Android.Content;
 using Android.OS;
 using FormsApplication = Xamarin.Forms.Application;
 
@@ -16,13 +18,15 @@ namespace Xamarin.Forms.Platform.Android
     sealed class PagePresenter
     {
         readonly FormsApplication application;
+        readonly Context context;
         readonly HashSet<Page> watched = new HashSet<Page>();
         List<Page> shown = new List<Page>();
         bool refreshPosted;
 
-        public PagePresenter(FormsApplication application)
+        public PagePresenter(FormsApplication application, Context context)
         {
             this.application = application;
+            this.context = context;
             application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(FormsApplication.MainPage)) PostRefresh(); };
             application.DescendantAdded += (s, e) => PostRefresh();
             application.DescendantRemoved += (s, e) => PostRefresh();
@@ -33,7 +37,10 @@ namespace Xamarin.Forms.Platform.Android
             {
                 if (!shown.Contains(page))
                     foreach (var element in page.Descendants().OfType<VisualElement>())
+                    {
                         TakeFocusRequests(element);
+                        MakeRenderer(element);
+                    }
             };
         }
 
@@ -80,19 +87,26 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>Lays out the page tree at the screen's size; a flyout page's detail fills the screen.</summary>
-        static void LayOut(Page page)
+        void LayOut(Page page)
         {
             var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
             foreach (var element in page.Descendants().Prepend(page).OfType<VisualElement>())
             {
                 element.IsPlatformEnabled = true;
                 TakeFocusRequests(element);
+                MakeRenderer(element);
                 if (element is FlyoutPage flyoutPage)
                     ((IFlyoutPageController)flyoutPage).FlyoutBounds = ((IFlyoutPageController)flyoutPage).DetailBounds = screen;
                 else if (element is MasterDetailPage masterDetailPage)
                     ((IMasterDetailPageController)masterDetailPage).MasterBounds = ((IMasterDetailPageController)masterDetailPage).DetailBounds = screen;
             }
             page.Layout(screen);
+        }
+
+        void MakeRenderer(VisualElement element)
+        {
+            if (Platform.GetRenderer(element) == null && Internals.Registrar.Registered.GetHandlerTypeForObject(element) != null)
+                Platform.CreateRendererWithContext(element, context);
         }
 
         static VisualElement focused;

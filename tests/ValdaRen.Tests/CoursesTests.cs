@@ -109,7 +109,7 @@ namespace ValdaRen.Tests
             results.AddEventHandler(manager, listener);
             try
             {
-                ((IListViewController)list).SendRefreshing();
+                Assert.True(app.Phone.Pull("CourseListView"));
                 var expected = (server < 100 ? (int)server + "% " : "") + AppResource.CourseProgressCompleted;
                 for (var until = System.DateTime.UtcNow.AddSeconds(20); !seen.Contains(server) && System.DateTime.UtcNow < until; )
                     app.Phone.Settle(100, 500);
@@ -255,13 +255,10 @@ namespace ValdaRen.Tests
             Assert.Contains(AppResource.FindMoreCoursesInvalidSearchMsg, screen);
             Assert.DoesNotContain("#CourseName", screen);
 
-            // the clear icon beside the entry shows all courses again
-            var clear = ((IElementController)search.Parent).LogicalChildren.OfType<Xamarin.Forms.View>()
-                .Single(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                .GestureRecognizers.OfType<TapGestureRecognizer>().First();
-            clear.Command.Execute(clear.CommandParameter);
-            app.Phone.Settle();
+            // the search icon, now the clear icon beside the entry, shows all courses again
+            Assert.True(app.Phone.Tap("close_icon_white.svg"));
             Assert.Equal("", search.Text);
+            Assert.Contains("[tap search_white.svg]", app.Phone.Read());
             Assert.Equal(all, Courses("UnRegCourseList"));
             Assert.DoesNotContain(AppResource.FindMoreCoursesInvalidSearchMsg, app.Phone.Read());
             app.Phone.Back();

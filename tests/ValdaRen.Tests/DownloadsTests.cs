@@ -219,14 +219,14 @@ namespace ValdaRen.Tests
             app.Phone.Tap("Customer care basics");
             app.WaitFor("Handling complaints");
 
-            Assert.True(TapCommand("ListItemTappedCommand", "Handling complaints"));
+            Assert.True(app.Phone.Tap("Handling complaints"));
             app.WaitFor("== Customer care basics (LessonsView)");
             app.Phone.Back();
             app.WaitFor("== " + AppResource.DownloadsMenuTitle);
             app.Phone.Tap("Customer care basics");
             app.WaitFor("Handling complaints");
 
-            Assert.True(TapCommand("DeleteCommand", "Handling complaints"));
+            Assert.True(TapDelete("Handling complaints"));
             app.WaitFor("-- dialog: " + AppResource.DeleteLessonAlertTitle);
             app.Phone.Tap(AppResource.Cancel);
             Assert.Contains("Handling complaints", app.Phone.Read());
@@ -236,13 +236,13 @@ namespace ValdaRen.Tests
             // every downloaded lesson is deleted, course by course, then the empty state shows
             for (int i = 0; i < 10 && !app.Phone.Read().Contains(AppResource.NoDownloadsHeaderMessage); i++)
             {
-                if (TapCommand("DeleteCommand", null))
+                if (app.Phone.Tap("delete.svg"))
                 {
                     app.WaitFor("-- dialog: " + AppResource.DeleteLessonAlertTitle);
                     app.Phone.Tap(AppResource.Delete);
                 }
                 else
-                    TapCommand("ExpandCollapseCommand", null);
+                    Assert.True(app.Phone.Tap("Customer care basics") || app.Phone.Tap("Store safety"));
             }
             app.WaitFor(AppResource.NoDownloadsHeaderMessage);
             WaitUntil(() => !File.Exists(path));
@@ -304,13 +304,13 @@ namespace ValdaRen.Tests
             app.Phone.Tap("Store safety");
             app.WaitFor("Spill report form");
 
-            Assert.True(TapCommand("ListItemTappedCommand", "Spill report form"));
+            Assert.True(app.Phone.Tap("Spill report form"));
             app.WaitFor(AppResource.NoAppToOpenFileMsg);
             app.Phone.Tap(AppResource.OKTitle);
             Assert.Contains("== " + AppResource.DownloadsMenuTitle, app.Phone.Read());
 
             using (new Viewer())
-                Assert.True(TapCommand("ListItemTappedCommand", "Spill report form"));
+                Assert.True(app.Phone.Tap("Spill report form"));
             var (file, mime) = Viewed();
             Assert.Equal("application/vnd.openxmlformats-officedocument.wordprocessingml.document", mime);
             Assert.Contains("Spill report form", File.ReadAllText(file));
@@ -415,6 +415,7 @@ namespace ValdaRen.Tests
         void OpenCourse(string name)
         {
             AtCourses();
+            app.WaitFor(name); // on a fresh start the list fills from the server after the tab shows
             TapRow("CourseListView", name);
             app.WaitFor("== " + name + " (LessonsView)");
             app.WaitFor("#LessonsList");
@@ -463,18 +464,11 @@ namespace ValdaRen.Tests
             app.Phone.Settle(100, 1000);
         }
 
-        /// <summary>Taps the control whose tap runs the command, on the row of that title (any row when null).</summary>
-        bool TapCommand(string command, string title)
+        /// <summary>Taps the delete icon on the row of that title: the icons of the rows above it come first on screen.</summary>
+        bool TapDelete(string title)
         {
-            var tap = Screen.Controls((Element)Screen.Top).Select(c => c.Item1).OfType<Xamarin.Forms.View>()
-                .SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>())
-                .FirstOrDefault(t => t.Command == Screen.Top.BindingContext.GetType().GetProperty(command).GetValue(Screen.Top.BindingContext)
-                    && (title == null || (t.CommandParameter as CourseItem)?.Title == title));
-            if (tap == null)
-                return false;
-            tap.Command.Execute(tap.CommandParameter);
-            app.Phone.Settle();
-            return true;
+            var screen = app.Phone.Read();
+            return app.Phone.Tap("delete.svg", screen.Substring(0, screen.IndexOf(title)).Split("[tap delete.svg]").Length);
         }
 
         void WaitUntil(Func<bool> done, int seconds = 20)

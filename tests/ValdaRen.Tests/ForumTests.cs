@@ -33,7 +33,7 @@ namespace ValdaRen.Tests
             // Another learner's comment shows on pulling the list down.
             var other = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
             PostAs("demo", LessonId, other, null);
-            ((Xamarin.Forms.IListViewController)Example.Screen.Find("CommentsList")).SendRefreshing();
+            Assert.True(app.Phone.Pull("CommentsList"));
             Assert.Contains(FirstComment, Wait(other));
             Assert.Contains(DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(LessonId), c => c.PostMessage == other);
             app.Phone.Back();
@@ -164,7 +164,7 @@ namespace ValdaRen.Tests
             // and on the thread's reply page, once another learner's reply makes the thread
             var reply = "Demo " + Guid.NewGuid().ToString("N").Substring(0, 8);
             PostAs("demo", LessonId, reply, "p1");
-            ((Xamarin.Forms.IListViewController)Example.Screen.Find("CommentsList")).SendRefreshing();
+            Assert.True(app.Phone.Pull("CommentsList"));
             Wait(reply);
             Assert.True(app.Phone.Tap("MoreCommentsButton"));
             Wait("(ReplyViewPhone)");

@@ -85,13 +85,13 @@ namespace ValdaRen.Tests
             app.WaitFor(text);
         }
 
-        /// <summary>Taps the Apply button of the open description (not the applied mark, which reads the same).</summary>
-        Button TapApply(Button apply = null)
+        /// <summary>Taps the Apply button of the open description: the applied marks of the jobs above it read the same, so it is the nth Apply on screen.</summary>
+        Button TapApply()
         {
-            apply ??= Screen.Controls(Screen.Top).Select(c => c.Item1).OfType<Button>().First(b => b.Text == AppResource.ApplyBtnText);
-            app.Phone.Toast = null;
-            apply.SendClicked();
-            app.Phone.Settle();
+            var lines = app.Phone.Read().Split('\n').Select(l => l.Trim()).ToList();
+            int nth = lines.Take(lines.IndexOf("[button " + AppResource.ApplyBtnText + "]")).Count(l => l == AppResource.ApplyBtnText) + 1;
+            var apply = Assert.IsType<Button>(Screen.Find(AppResource.ApplyBtnText, nth));
+            Assert.True(app.Phone.Tap(AppResource.ApplyBtnText, nth));
             return apply;
         }
 
@@ -157,10 +157,12 @@ namespace ValdaRen.Tests
                 }
                 Assert.False((bool)ServerJobs().First(j => (int)j["Id"] == (int)job["Id"])["IsApplied"]);
 
-                // a second tap on the same Apply button, once the first has applied
-                TapApply(apply);
+                // online it applies; the same button tapped again once it has (a quick second tap) is refused
+                TapApply();
                 Assert.Equal(AppResource.JobApplyStatusUpdateSuccess, app.Phone.Toast);
-                TapApply(apply);
+                app.Phone.Toast = null;
+                apply.SendClicked();
+                app.Phone.Settle();
                 Assert.Equal(AppResource.JobAlreadyApplied, app.Phone.Toast);
             });
         }

@@ -143,7 +143,7 @@ namespace ValdaRen.Tests
             Open("Safety briefing");
             using (new NoNetwork())
             {
-                Player().InvokeOnVideoCompletedAction(false);
+                Assert.True(app.Phone.VideoEnd());
                 Eventually(() => Ticked("Safety briefing") && !Items()[1].IsLockedItem, "the checklist unlocked");
                 Assert.True(Items()[2].IsLockedItem && Items()[4].IsLockedItem);
                 Assert.Equal("0", ServerCompletion(102)[21]);
@@ -175,13 +175,16 @@ namespace ValdaRen.Tests
                 Eventually(() => item.CompletionPercentage == 100 && Ticked(title), title + " ticked");
             }
 
-            // the video plays in the player page with the course's token; the player reports its end through the bridge
+            // the video plays in the player page with the course's token; the player's page reports its end through the bridge
             var video = Open("Welcome to customer care");
             var player = Player();
             Assert.False(string.IsNullOrEmpty(player.secureToken));
             Assert.EndsWith("/files/lessons/101/welcome.mp4", player.playURL);
-            player.InvokeOnVideoCompletedAction(false);
+            Assert.True(app.Phone.VideoEnd());
             Eventually(() => video.CompletionPercentage == 100 && Ticked("Welcome to customer care"), "the video ticked");
+            // the end of a complete video counts down to the next lesson, which opens
+            Assert.True(app.Phone.VideoEnd());
+            app.WaitFor("[tap Handling complaints] #LessonTitle");
 
             var server = ServerCompletion(101);
             Assert.All(new[] { 11, 12, 13, 14 }, id => Assert.Equal("100", server[id]));

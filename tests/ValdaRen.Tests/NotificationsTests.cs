@@ -40,15 +40,6 @@ namespace ValdaRen.Tests
         internal static void UntilAllStored(AppFixture app) =>
             Until(app, () => DBAbstractionLayer.Instance().GetDefaultDB().GetNotifications(DateTime.UtcNow, false, false, 100).Count >= 16, "the notifications refresh");
 
-        /// <summary>Scrolls the list through every row, as the phone's list raises ItemAppearing for each row it shows.</summary>
-        void ScrollToEnd(string list)
-        {
-            var view = (ListView)Screen.Find(list);
-            foreach (var row in Screen.Rows(view).ToList())
-                view.SendCellAppearing(row.Cell);
-            app.Phone.Settle();
-        }
-
         static void InOrder(string screen, params string[] texts)
         {
             for (int i = 1; i < texts.Length; i++)
@@ -61,16 +52,10 @@ namespace ValdaRen.Tests
             app.AtCourses();
             UntilAllStored(app);
             Assert.True(app.Phone.Tap("NotificationAutomationId"));
-            var screen = app.WaitFor("Customer care basics is due in a week.");
-            InOrder(screen, "Store meeting on Friday at 9.", "A new course was added: Spreadsheet skills.", "Welcome to the new season.", "Customer care basics is due in a week.");
-            Assert.DoesNotContain("Uniform policy updated.", screen);
-
-            // the end of the list loads the older page, then there is none
-            ScrollToEnd("NotificationsList");
-            screen = app.WaitFor("Your lesson Handling complaints was graded.");
-            InOrder(screen, "Customer care basics is due in a week.", "Uniform policy updated.", "The safety practice quiz is due soon.", "Your lesson Handling complaints was graded.");
-            ScrollToEnd("NotificationsList");
-            Assert.Contains("-- toast: " + LocResources.AppResource.NoMoreNotificationsNotFound, app.Phone.Read());
+            // the first page's last row comes on screen and loads the older page, whose last row finds none older
+            var screen = app.WaitFor("-- toast: " + LocResources.AppResource.NoMoreNotificationsNotFound);
+            InOrder(screen, "Store meeting on Friday at 9.", "A new course was added: Spreadsheet skills.", "Welcome to the new season.", "Customer care basics is due in a week.",
+                "Uniform policy updated.", "The safety practice quiz is due soon.", "Your lesson Handling complaints was graded.");
             Until(app, () => OnServer().All(n => n.Status != (int)EnumHelper.NotificationStatus.Unread), "shown rows read on the server");
 
             // an announcement opens the notice board tab and is acted on
@@ -95,14 +80,13 @@ namespace ValdaRen.Tests
             app.AtCourses();
             UntilAllStored(app);
             Assert.True(app.Phone.Tap("NotificationAutomationId"));
-            ScrollToEnd("NotificationsList");
             app.WaitFor("Your lesson Handling complaints was graded.");
             Assert.True(app.Phone.Tap("Your lesson Handling complaints was graded."));
             var lessons = Assert.IsType<LessonsView>(Screen.Top);
             Until(app, () => ServerStatus(16) == (int)EnumHelper.NotificationStatus.ActionPerformed, "action performed on the server");
             app.Phone.Back();
 
-            ScrollToEnd("NotificationsList");
+            app.WaitFor("Ravi replied");
             Assert.True(app.Phone.Tap("Ravi replied to your comment on Welcome to customer care."));
             Assert.IsType<ForumsView>(Screen.Top);
             app.WaitFor("Great start, the captions help.");
@@ -124,17 +108,11 @@ namespace ValdaRen.Tests
             try
             {
                 Assert.True(app.Phone.Tap(board.Title));
-                var screen = app.WaitFor("Spreadsheet course is live.");
-                InOrder(screen, "Store meeting on Friday at 9.", "Welcome to the new season.", "Holiday hours posted.", "Spreadsheet course is live.");
+                // the first page's last row comes on screen and loads the older page, whose last row finds none older
+                var screen = app.WaitFor("-- toast: " + LocResources.AppResource.NoMoreAnnouncementsNotFound);
+                InOrder(screen, "Store meeting on Friday at 9.", "Welcome to the new season.", "Holiday hours posted.", "Spreadsheet course is live.", "Canteen menu changed.", "Team photos are online.");
                 Assert.DoesNotContain("A new course was added", screen);
-                Assert.DoesNotContain("Team photos are online.", screen);
                 Assert.Equal("noticeboard_icon.png", ((FileImageSource)board.IconImageSource).File);
-
-                // the end of the list loads the older page, then there is none
-                ScrollToEnd("NoticeBoardList");
-                InOrder(app.WaitFor("Team photos are online."), "Canteen menu changed.", "Team photos are online.");
-                ScrollToEnd("NoticeBoardList");
-                Assert.Contains("-- toast: " + LocResources.AppResource.NoMoreAnnouncementsNotFound, app.Phone.Read());
 
                 Assert.True(app.Phone.Tap("Holiday hours posted."));
                 var list = (ListView)Screen.Find("NoticeBoardList");
@@ -157,9 +135,9 @@ namespace ValdaRen.Tests
         {
             var list = (ListView)Screen.Find("CourseListView");
             var token = Settings.AuthData;
-            ((IListViewController)list).SendRefreshing();
+            Assert.True(app.Phone.Pull("CourseListView"));
             Until(app, () => Settings.AuthData != token && !list.IsRefreshing, "signing in to the new server");
-            ((IListViewController)list).SendRefreshing();
+            Assert.True(app.Phone.Pull("CourseListView"));
             Until(app, () => !list.IsRefreshing, "the course list's refresh");
         }
 
@@ -191,7 +169,7 @@ namespace ValdaRen.Tests
 
                 tabs.CurrentPage = tabs.Children.OfType<NoticeBoardView>().Single();
                 app.Phone.Settle();
-                ((IListViewController)Screen.Find("NoticeBoardList")).SendRefreshing();
+                Assert.True(app.Phone.Pull("NoticeBoardList"));
                 app.WaitFor(LocResources.AppResource.AnnouncementsNotFound);
             }
             finally

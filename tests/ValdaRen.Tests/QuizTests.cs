@@ -173,7 +173,7 @@ namespace ValdaRen.Tests
             OpenCourse("Customer care basics");
             app.Phone.Settle(500);
             app.AtCourses();
-            ((ListView)Screen.Find("CourseListView")).RefreshCommand.Execute(null);
+            Assert.True(app.Phone.Pull("CourseListView"));
             app.Phone.Settle(500);
         }
 

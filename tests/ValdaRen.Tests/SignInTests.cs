@@ -152,7 +152,7 @@ namespace ValdaRen.Tests
                 var expired = Settings.AuthData;
 
                 // pull to refresh: GET v1/Courses answers 401, the provider signs in anew, the call is made again
-                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                Assert.True(app.Phone.Pull("CourseListView"));
                 app.WaitFor("Spreadsheet skills");
                 Assert.NotEqual(expired, Settings.AuthData);
                 Assert.Contains("\"Value\":\"Asha\"", ServerProfile());
@@ -172,7 +172,7 @@ namespace ValdaRen.Tests
             {
                 // a new server knows no token of the app's, and its user cancels on the sign-in page
                 app.StartServer("--user", "cancel");
-                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                Assert.True(app.Phone.Pull("CourseListView"));
                 var screen = app.WaitFor("-- dialog: " + AppResource.ErrorOccuredText);
                 Assert.Contains(AppResource.LoginFailureText, screen);
                 Assert.Contains("(WelcomeView)", screen);
@@ -220,7 +220,7 @@ namespace ValdaRen.Tests
 
                 // a new server knows neither token: the refresh is refused, the browser signs in again, the courses reload
                 StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
-                ((IListViewController)(ListView)Screen.Find("CourseListView")).SendRefreshing();
+                Assert.True(app.Phone.Pull("CourseListView"));
                 app.WaitFor("Spreadsheet skills");
                 Assert.True(Android.Content.Context.StartedActivities.Count > opened + 1);
                 app.Phone.Settle(1000);

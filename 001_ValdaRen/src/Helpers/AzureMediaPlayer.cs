@@ -418,6 +418,7 @@ namespace ValdaRen.Helpers
 
              if (amp.eventName.ended == evt.type) {
                    clearInterval(setIntervalId);
+                   invokeCSharpActionUpdate(evt.type, videoProgressDuration);
              }
 
              // Don't trigger force landscape in case of vertical videos
