@@ -136,7 +136,8 @@ namespace ValdaRen.Tests
             var list = (ListView)Screen.Find("CourseListView");
             var token = Settings.AuthData;
             Assert.True(app.Phone.Pull("CourseListView"));
-            Until(app, () => Settings.AuthData != token && !list.IsRefreshing, "signing in to the new server");
+            // the refresh token fails there too: the tokens go, the sign-in page shows over the list and signs in again
+            Until(app, () => Settings.AuthData != null && Settings.AuthData != token && Screen.Find("CourseListView") == list && !list.IsRefreshing, "signing in to the new server");
             Assert.True(app.Phone.Pull("CourseListView"));
             Until(app, () => !list.IsRefreshing, "the course list's refresh");
         }
