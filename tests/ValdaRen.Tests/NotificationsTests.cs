@@ -46,6 +46,13 @@ namespace ValdaRen.Tests
                 Assert.True(screen.IndexOf(texts[i - 1]) >= 0 && screen.IndexOf(texts[i - 1]) < screen.IndexOf(texts[i]), texts[i - 1] + " before " + texts[i]);
         }
 
+        /// <summary>The row of the list that shows the message shows its sender too.</summary>
+        static void RowShowsSender(string list, string message, string sender)
+        {
+            var row = Screen.Rows((ListView)Screen.Find(list)).Single(r => ((Notification)r.Item).Message == message);
+            Assert.Contains(Screen.Controls(row.View).Select(c => c.Item1).OfType<Label>(), l => l.Text == sender);
+        }
+
         [Fact]
         public void BellListsNewestFirstPagesOlderMarksShownReadAndTapOpensTheNoticeBoard()
         {
@@ -56,6 +63,8 @@ namespace ValdaRen.Tests
             var screen = app.WaitFor("-- toast: " + LocResources.AppResource.NoMoreNotificationsNotFound);
             InOrder(screen, "Store meeting on Friday at 9.", "A new course was added: Spreadsheet skills.", "Welcome to the new season.", "Customer care basics is due in a week.",
                 "Uniform policy updated.", "The safety practice quiz is due soon.", "Your lesson Handling complaints was graded.");
+            // a first-page row still shows its sender once the older page has loaded
+            RowShowsSender("NotificationsList", "Store meeting on Friday at 9.", "Meera");
             Until(app, () => OnServer().All(n => n.Status != (int)EnumHelper.NotificationStatus.Unread), "shown rows read on the server");
 
             // an announcement opens the notice board tab and is acted on
@@ -112,6 +121,7 @@ namespace ValdaRen.Tests
                 var screen = app.WaitFor("-- toast: " + LocResources.AppResource.NoMoreAnnouncementsNotFound);
                 InOrder(screen, "Store meeting on Friday at 9.", "Welcome to the new season.", "Holiday hours posted.", "Spreadsheet course is live.", "Canteen menu changed.", "Team photos are online.");
                 Assert.DoesNotContain("A new course was added", screen);
+                RowShowsSender("NoticeBoardList", "Store meeting on Friday at 9.", "Meera");
                 Assert.Equal("noticeboard_icon.png", ((FileImageSource)board.IconImageSource).File);
 
                 Assert.True(app.Phone.Tap("Holiday hours posted."));

@@ -13,7 +13,6 @@ namespace ValdaRen.Model
     public class Notification : INotifyPropertyChanged
     {
         private int status;
-        private NotificationDetails details;
         private bool isHighlightSelectedItem;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -78,11 +77,7 @@ namespace ValdaRen.Model
         /// DetailsJSON parsed; filled by NotificaitonHelper.ParseNotificationDetails.
         /// </summary>
         [Ignore]
-        public NotificationDetails Details
-        {
-            get { return details; }
-            set { details = value; RaisePropertyChanged("Details"); }
-        }
+        public NotificationDetails Details { get; set; }
 
         [Ignore]
         public bool IsHighlightSelectedItem
