@@ -20,7 +20,7 @@ namespace ValdaRen.Helpers
             try
             {
                 // After the alert the method returns null, so callers must check for null.
-                if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
+                if (mode == EnumHelper.PickPhotoMode.Camera && (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported))
                 {
                     await UtilityHelper.ShowErrorAlert(AppResource.CameraFailureHeader, AppResource.CameraFailureMsg, AppResource.OKTitle, null);
                     return null;
