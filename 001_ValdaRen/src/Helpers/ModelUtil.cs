@@ -21,6 +21,8 @@ namespace ValdaRen.Helpers
 
         public static bool PrepareCourseItemList(ObservableCollectionExtended<CourseItem> courseItemData, ObservableCollection<CourseItem> result)
         {
+            dataUpdated = false;
+
             // With either list null, nothing is touched and the current flag is returned.
             if (courseItemData == null || result == null)
             {
@@ -145,6 +147,8 @@ namespace ValdaRen.Helpers
                 {
                     lesson._id = storedLesson._id;
                     lesson.CourseId = storedLesson.CourseId;
+                    courseItem._courseItemid = lessonCourseItem._courseItemid;
+                    courseItem.CourseId = lessonCourseItem.CourseId;
 
                     //check download link
                     if (lesson.LessonDownloadUrl == storedLesson.LessonDownloadUrl)
@@ -190,6 +194,8 @@ namespace ValdaRen.Helpers
                 {
                     quiz._id = storedQuiz._id;
                     quiz.CourseId = storedQuiz.CourseId;
+                    courseItem._courseItemid = quizCourseItem._courseItemid;
+                    courseItem.CourseId = quizCourseItem.CourseId;
                     courseItemData[index] = courseItem;
                     dataUpdated = true;
                 }
