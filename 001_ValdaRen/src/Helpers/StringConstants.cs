@@ -105,13 +105,12 @@ namespace ValdaRen.Helpers
         }
 
         /// <summary>
-        /// The argument is taken as DateTime ticks of 100 nanoseconds each, because new
-        /// DateTime(long) reads ticks. A value outside the tick range throws
-        /// ArgumentOutOfRangeException.
+        /// The argument is taken as milliseconds since BaseDate. A value outside the DateTime
+        /// range throws ArgumentOutOfRangeException.
         /// </summary>
         public static string ConvertDateInMillisToStr(long dateMillies)
         {
-            DateTime dateInMillis = new DateTime(dateMillies);
+            DateTime dateInMillis = BaseDate.AddMilliseconds(dateMillies);
             return dateInMillis.ToString("HH:mm dd-MM-yyyy", CultureInfo.InvariantCulture);
         }
 
