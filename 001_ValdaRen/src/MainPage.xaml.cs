@@ -256,6 +256,7 @@ namespace ValdaRen
                         {
                             // The navigation bar is restored so the error view can be left.
                             NavigationPage.SetHasNavigationBar(this, true);
+                            CoursesViewModelLocator.MainPageModel.IsLoading = false;
                             CoursesViewModelLocator.MainPageModel.ErrorMessage = AppResource.ServiceFailureError;
                             CoursesViewModelLocator.MainPageModel.ErrorMessageVisible = true;
                         });
@@ -286,6 +287,7 @@ namespace ValdaRen
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             NavigationPage.SetHasNavigationBar(this, true);
+                            CoursesViewModelLocator.MainPageModel.IsLoading = false;
                             CoursesViewModelLocator.MainPageModel.ErrorMessage = AppResource.ServiceFailureError;
                             CoursesViewModelLocator.MainPageModel.ErrorMessageVisible = true;
                         });
