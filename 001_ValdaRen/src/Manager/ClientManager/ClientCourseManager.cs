@@ -196,10 +196,17 @@ namespace ValdaRen.Manager.ClientManager
                     return ClientConstants.ClientConfigUserResponse.RELOGIN;
                 }
 
-                courseLocalList = DBAbstractionLayer.Instance().GetDefaultDB().GetAllCourses();
-                if (courseLocalList.Count > 0)
+                try
                 {
-                    return ClientConstants.ClientConfigUserResponse.SUCCESS;
+                    courseLocalList = DBAbstractionLayer.Instance().GetDefaultDB().GetAllCourses();
+                    if (courseLocalList.Count > 0)
+                    {
+                        return ClientConstants.ClientConfigUserResponse.SUCCESS;
+                    }
+                }
+                catch (DBManagerError)
+                {
+                    // ignored
                 }
 
                 if (serviceError.InnerException != null)
@@ -231,8 +238,8 @@ namespace ValdaRen.Manager.ClientManager
             }
             catch (DBManagerError dbError)
             {
-                // courseLocalList is still null here, because a database error can only come from
-                // the local read in the service catch.
+                // courseLocalList is still null here, because the local read in the service catch
+                // handles its own database errors.
                 if (courseLocalList.Count > 0)
                 {
                     return ClientConstants.ClientConfigUserResponse.SUCCESS;
@@ -447,7 +454,7 @@ namespace ValdaRen.Manager.ClientManager
                 {
                     // When cached courses were already shown, a server failure is not reported to
                     // the view. The returned task is never started or awaited.
-                    if (savedCoursesList.Count > 0)
+                    if (savedCoursesList?.Count > 0)
                     {
                         return new Task<bool>(()=> { return true; });
                     }
@@ -463,7 +470,7 @@ namespace ValdaRen.Manager.ClientManager
                 }
                 catch(DBManagerError)
                 {
-                    if (savedCoursesList.Count > 0)
+                    if (savedCoursesList?.Count > 0)
                     {
                         return new Task<bool>(() => { return true; });
                     }
