@@ -52,6 +52,7 @@ namespace ValdaRen.Manager.ClientManager
                 catch (DBManagerError)
                 {
                     //DBManager logs the error already
+                    savedUnregisteredCategoryList = new List<Category>();
                 }
 
                 try
