@@ -41,8 +41,7 @@ namespace ValdaRen.Manager.ClientManager
                 try
                 {
                     savedForumCommentList = DBAbstractionLayer.Instance().GetDefaultDB().GetForumCommentsForLesson(lessonId);
-                    // Null is checked here, but the catch blocks below read Count without that
-                    // check.
+                    // Null is checked here and again in the catch blocks below.
                     if (savedForumCommentList != null && savedForumCommentList.Count > 0)
                     {
                         UpdateForumCommentView(savedForumCommentList, EnumHelper.Status.Success, string.Empty);
@@ -66,7 +65,7 @@ namespace ValdaRen.Manager.ClientManager
                 {
                     // Once cached comments are shown, failures are not reported, so the cached
                     // view stays.
-                    if (savedForumCommentList.Count > 0)
+                    if (savedForumCommentList != null && savedForumCommentList.Count > 0)
                     {
                         return;
                     }
@@ -78,7 +77,7 @@ namespace ValdaRen.Manager.ClientManager
                 }
                 catch (DBManagerError ex)
                 {
-                    if (savedForumCommentList.Count > 0)
+                    if (savedForumCommentList != null && savedForumCommentList.Count > 0)
                     {
                         return;
                     }
@@ -272,6 +271,10 @@ namespace ValdaRen.Manager.ClientManager
 
             try
             {
+                if (savedForumCommentList == null)
+                {
+                    savedForumCommentList = new List<ForumComment>();
+                }
                 foreach (ForumComment serverForumComment in serverForumCommentList)
                 {
                     if (!savedForumCommentList.Any(p => p.Id.Equals(serverForumComment.Id)))
@@ -290,9 +293,9 @@ namespace ValdaRen.Manager.ClientManager
                             serverForumComment._id = savedForumComment._id;
                             updateCommentList.Add(serverForumComment);
 
-                            foreach (Reply reply in savedForumComment.RepliesList)
+                            foreach (Reply reply in savedForumComment.RepliesList ?? new List<Reply>())
                             {
-                                if (!serverForumComment.RepliesList.Any(p => p.Id == reply.Id))
+                                if (serverForumComment.RepliesList == null || !serverForumComment.RepliesList.Any(p => p.Id == reply.Id))
                                 {
                                     deleteRepliesCommentList.Add(reply);
                                 }
