@@ -139,7 +139,7 @@ namespace ValdaRen.Manager.ClientManager
                     // stored job whose Id is missing from this server list and rewrites stored
                     // jobs whose contents differ, so a local job absent from the returned page is
                     // removed.
-                    this.CompareJobsList(serverJobsList, savedJobsList);
+                    if (null != savedJobsList) { this.CompareJobsList(serverJobsList, savedJobsList); }
                     // Set job details on server call success
                     foreach (var job in serverJobsList)
                     {
