@@ -630,12 +630,13 @@ namespace ValdaRen.Server
             }
             var lesson = course.Items.First(i => i.Id == lessonId && i.ItemType == "Lesson");
             var blobUrl = Property(body as JsonObject, "BlobUrl")?.ToString();
-            if (lesson.File == null || blobUrl == null || !Uri.TryCreate(blobUrl, UriKind.Absolute, out var uri)
-                || !string.Equals(Uri.UnescapeDataString(uri.AbsolutePath), "/files/" + lesson.File, StringComparison.OrdinalIgnoreCase))
+            var file = new[] { lesson.File, lesson.Download }.FirstOrDefault(f => f != null && blobUrl != null && Uri.TryCreate(blobUrl, UriKind.Absolute, out var uri)
+                && string.Equals(Uri.UnescapeDataString(uri.AbsolutePath), "/files/" + f, StringComparison.OrdinalIgnoreCase));
+            if (file == null)
             {
                 return Results.Json(new { Message = "BlobUrl is not a file of lesson " + lessonId }, statusCode: 400);
             }
-            return Results.Json(new { BlobUrl = LessonFileUrl(ctx, lesson.File) });
+            return Results.Json(new { BlobUrl = LessonFileUrl(ctx, file) });
         }
 
         /// <summary>GET v1/Courses/{id}/Token: a token for the course's videos, valid for an hour.</summary>

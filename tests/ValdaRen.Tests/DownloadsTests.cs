@@ -99,6 +99,29 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void AnExpiredLinkIsRenewedBeforeTheDownloadWhichFetchesTheLessonsOwnFile()
+        {
+            // the slides lesson downloads as its PDF, a file of its own; both links the lesson holds have expired
+            Forget(25);
+            OpenCourse("Store safety"); // the device holds the course's items, whose status is then set
+            app.Phone.Back();
+            SetStatus("completed", 21, 22, 24);
+            SetStatus("notCompleted", 25);
+            OpenCourse("Store safety");
+            TapRow("LessonsList", "Evacuation plan");
+            var shown = Item(25).LessonData;
+            shown.LessonContentUrl = shown.LessonContentUrl.Split('?')[0] + "?se=2000-01-01T00%3A00%3A00Z&sig=0";
+            shown.LessonDownloadUrl = shown.LessonDownloadUrl.Split('?')[0] + "?se=2000-01-01T00%3A00%3A00Z&sig=0";
+            TapQuick("DownloadImage");
+            app.WaitFor("Downloaded");
+            var lesson = Lesson(25);
+            Assert.Equal(Local, lesson.isLocal);
+            Assert.EndsWith("evacuation-plan.pdf", lesson.LocalPath);
+            Assert.StartsWith("%PDF", File.ReadAllText(lesson.LocalPath));
+            app.Phone.Back();
+        }
+
+        [Fact]
         public void DownloadingACourseAsksThenQueuesItAndStoresEachOfItsLessons()
         {
             Forget(21, 22);

@@ -221,7 +221,11 @@ namespace ValdaRen.Manager.ClientManager
                                 if (UtilityHelper.CheckRefreshBlobUrl(lesson.LessonContentUrl))
                                 {
                                     var refreshedUrl = await GetValidBlobUrl(lesson.LessonContentUrl, lesson.Id);
+                                    // The download link is renewed too: it is the content link or another
+                                    // file of the lesson.
+                                    lesson.LessonDownloadUrl = lessonUrl == lesson.LessonContentUrl ? refreshedUrl : await GetValidBlobUrl(lessonUrl, lesson.Id);
                                     lesson.LessonContentUrl = refreshedUrl;
+                                    formattedLessonUrl = FormatUrl(lesson.LessonDownloadUrl);
                                     UpdateAllCoursesLessonUrl(courseId);
                                 }
                                 //If lesson has text tracks, download them first
@@ -315,7 +319,7 @@ namespace ValdaRen.Manager.ClientManager
                         }
 
                         //just get the filetype
-                        string fileType = lessonUrl.Substring(lessonUrl.LastIndexOf(".") + 1);
+                        string fileType = fileName.Substring(fileName.LastIndexOf(".") + 1);
 
                         ViewerEventArgs viewerArgs = new ViewerEventArgs()
                         {
@@ -494,7 +498,7 @@ namespace ValdaRen.Manager.ClientManager
                     }
 
                     //just get the filetype
-                    string fileType = lessonUrl.Substring(lessonUrl.LastIndexOf(".") + 1);
+                    string fileType = fileName.Substring(fileName.LastIndexOf(".") + 1);
 
                     ViewerEventArgs viewerArgs = new ViewerEventArgs()
                     {
@@ -646,8 +650,8 @@ namespace ValdaRen.Manager.ClientManager
                         StatusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error
                     };
 
-                    ViewDownloadListener?.Invoke(this, viewerArgs);
-                    ViewDownloadListener = null;
+                    ViewPlayListener?.Invoke(this, viewerArgs);
+                    ViewPlayListener = null;
 
                     return false;
                 }
