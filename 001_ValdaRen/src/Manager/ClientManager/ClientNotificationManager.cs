@@ -126,7 +126,10 @@ namespace ValdaRen.Manager.ClientManager
                                                                                                         adminOnlyNotifications: false,
                                                                                                         retrieveAnnouncementsOnly: false,
                                                                                                         limit: 10);
-                            UpdateNotificationsView(mergedNotificationList, Status.Success, string.Empty);
+                            if (mergedNotificationList != null)
+                            {
+                                UpdateNotificationsView(mergedNotificationList, Status.Success, string.Empty);
+                            }
                         }
                     }
                     catch (ServiceManagerError serviceError)
@@ -194,7 +197,7 @@ namespace ValdaRen.Manager.ClientManager
                                                                                      .GetDefaultService()
                                                                                      .GetNotificationsForUser(createdBefore,
                                                                                                               adminOnlyNotifications: false,
-                                                                                                              retrieveAnnouncementsOnly: false);
+                                                                                                              retrieveAnnouncementsOnly: true);
                     List<ServerNotificationEntity> serverAnnouncementList = null;
                     List<Notification> mergedAnnouncementList = null;
                     // Reports not-found only when the local list exists and is empty, matching the
@@ -220,7 +223,10 @@ namespace ValdaRen.Manager.ClientManager
                                                                                                     adminOnlyNotifications: false,
                                                                                                     retrieveAnnouncementsOnly: true,
                                                                                                     limit: 10);
-                        UpdateAnnouncementView(mergedAnnouncementList, Status.Success, string.Empty);
+                        if (mergedAnnouncementList != null)
+                        {
+                            UpdateAnnouncementView(mergedAnnouncementList, Status.Success, string.Empty);
+                        }
                     }
                 }
                 catch (ServiceManagerError serviceError)
@@ -600,7 +606,8 @@ namespace ValdaRen.Manager.ClientManager
                     // Match by NotificationId, the server key, not by _id. Each lookup scans the
                     // whole local list, so the work grows with server rows times local rows; with
                     // the limit of 10 locally this stays small.
-                    if (!localNotificationList.Any(notification => notification.NotificationId == serverNotification.NotificationId))
+                    if (localNotificationList == null
+                        || !localNotificationList.Any(notification => notification.NotificationId == serverNotification.NotificationId))
                     {
                         insertedNotificationList.Add(new Notification(serverNotification));
                     }
@@ -611,7 +618,7 @@ namespace ValdaRen.Manager.ClientManager
                         // result depends on how that type overrides Equals.
                         if (!serverNotification.Equals(localNotification))
                         {
-                            updatedNotificationList.Add(localNotification);
+                            updatedNotificationList.Add(GetNotificationElementFromUpdatedServerElement(serverNotification, localNotification));
                         }
                     }
                 }
@@ -626,6 +633,7 @@ namespace ValdaRen.Manager.ClientManager
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException("MergeNotificationsAndPublishChangesToLocalDatabase: ", ex);
+                mergedNotificationList = null;
             }
             return mergedNotificationList;
         }
