@@ -53,11 +53,7 @@ namespace ValdaRen.Tests
         /// <summary>Starts stubs/Server anew (its state is lost) with the given options, e.g. --user demo.</summary>
         public void StartServer(params string[] options)
         {
-            if (server != null)
-            {
-                server.Kill(true);
-                server.WaitForExit();
-            }
+            StopServer();
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var a in new[] { serverDll, "--urls", ServerUrl }.Concat(options))
                 info.ArgumentList.Add(a);
@@ -68,6 +64,16 @@ namespace ValdaRen.Tests
             {
                 try { using (new TcpClient("127.0.0.1", port)) break; }
                 catch (SocketException) when (DateTime.UtcNow < until) { }
+            }
+        }
+
+        /// <summary>Stops stubs/Server: the phone's calls to it are refused until it starts again.</summary>
+        public void StopServer()
+        {
+            if (server != null && !server.HasExited)
+            {
+                server.Kill(true);
+                server.WaitForExit();
             }
         }
 
@@ -123,7 +129,7 @@ namespace ValdaRen.Tests
         public void Dispose()
         {
             Phone.Stop();
-            server.Kill(true);
+            StopServer();
         }
     }
 

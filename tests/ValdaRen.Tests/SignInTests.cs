@@ -324,6 +324,33 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void ASignInThatCannotReachTheServiceIsToldSoAndTriedAgain()
+        {
+            AtLanguages();
+            try
+            {
+                app.StopServer();
+                app.Phone.Tap("ContinueBtn");
+                var screen = app.WaitFor("-- dialog: " + AppResource.ErrorOccuredText);
+                Assert.Contains(AppResource.LoginFailureText, screen);
+                Assert.Null(Settings.AuthData);
+
+                app.StartServer("--user", "asha");
+                app.Phone.Tap(AppResource.DismissText);
+                app.WaitFor("Hi Asha!");
+                Assert.NotNull(Settings.AuthData);
+            }
+            finally
+            {
+                if (Phone.Dialog != null)
+                {
+                    app.StartServer("--user", "asha");
+                    app.Phone.Tap(AppResource.DismissText);
+                }
+            }
+        }
+
+        [Fact]
         public void ANewlyMandatoryFieldIsAskedUntilSaved()
         {
             AtLanguages();

@@ -129,8 +129,7 @@ namespace ValdaRen.Manager.ClientManager
                 {
                     var propList = e.Account.Properties;
                     // The indexer throws KeyNotFoundException if a token is missing. The catch
-                    // below logs it and leaves the Task incomplete, so the awaiting Login never
-                    // finishes.
+                    // below logs it and completes the Task with the exception.
                     var userAccessToken = propList["access_token"];
                     var userRefreshToken = propList["refresh_token"];
 
@@ -153,6 +152,7 @@ namespace ValdaRen.Manager.ClientManager
             catch (Exception a)
             {
                 ExceptionHandler.HandleException("Error on ExternalAuthenticationProvider.OnAuthCompleted ", a);
+                TaskCompletionSource?.TrySetException(a);
             }
         }
 
@@ -169,12 +169,14 @@ namespace ValdaRen.Manager.ClientManager
             {
                 if (e != null)
                 {
-                    // Only "BackPressed" and messages containing "1379" complete the Task. Any
-                    // other message leaves Login pending.
-                    if (e.Message.Equals("BackPressed"))
+                    // "BackPressed" and messages containing "1379" complete the Task with that
+                    // code. Any other message completes it with null.
+                    if (e.Message == "BackPressed")
                         TaskCompletionSource.SetResult("BackPressed");
-                    else if (e.Message.Contains("1379"))
+                    else if (e.Message != null && e.Message.Contains("1379"))
                         TaskCompletionSource.SetResult("1379");
+                    else
+                        TaskCompletionSource.SetResult(null);
                 }
                 else
                     TaskCompletionSource.SetResult(e?.Message);
