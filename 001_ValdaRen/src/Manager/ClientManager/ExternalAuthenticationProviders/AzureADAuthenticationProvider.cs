@@ -13,9 +13,10 @@ namespace ValdaRen.Manager.ClientManager.ExternalAuthenticationProviders
 
         public override async Task RefreshToken()
         {
-            // The wait result is ignored. After 10 s the body runs anyway and Release is still
-            // called, which can push the count above 1 and throw SemaphoreFullException.
-            await semaphoreSlim.WaitAsync(semaphoreWaitTimeoutMilliSeconds);
+            // If the wait times out, another refresh still holds the lock, so this call returns
+            // without running the body or releasing.
+            if (!await semaphoreSlim.WaitAsync(semaphoreWaitTimeoutMilliSeconds))
+                return;
             try
             {
                 string refreshToken = AccountStoreHelper.GetAccountStoreHelper().GetUserRefreshTokenFromAccount();
