@@ -19,9 +19,10 @@ namespace ValdaRen.Manager.ClientManager.ExternalAuthenticationProviders
         public override async Task RefreshToken()
         {
             // This shares the static semaphore with the AzureAD and Phone providers, so their
-            // refreshes run one at a time. The wait result is ignored, and a timeout still leads
-            // to a Release.
-            await semaphoreSlim.WaitAsync(semaphoreWaitTimeoutMilliSeconds);
+            // refreshes run one at a time. On a wait timeout the refresh is skipped and nothing
+            // is released.
+            if (!await semaphoreSlim.WaitAsync(semaphoreWaitTimeoutMilliSeconds))
+                return;
             try
             {
                 string refreshToken = AccountStoreHelper.GetAccountStoreHelper().GetUserRefreshTokenFromAccount();
