@@ -16,7 +16,8 @@ namespace ValdaRen.Manager.ClientManager.ExternalAuthenticationProviders
         /// </summary>
         public override async System.Threading.Tasks.Task RefreshToken()
         {
-            await semaphoreSlim.WaitAsync(semaphoreWaitTimeoutMilliSeconds);
+            if (!await semaphoreSlim.WaitAsync(semaphoreWaitTimeoutMilliSeconds))
+                return;
             try
             {
                 string refreshToken = AccountStoreHelper.GetAccountStoreHelper().GetUserRefreshTokenFromAccount();
