@@ -623,6 +623,7 @@ namespace ValdaRen.Manager.DBManager
                                         }
                                         // Update goes by the _id on the incoming object. An
                                         // incoming object without the stored _id matches no row.
+                                        notification._id = dbNotification._id;
                                         numberOfRows = database.Update(notification);
                                     }
                                     else
@@ -870,6 +871,7 @@ namespace ValdaRen.Manager.DBManager
                 // the old UserProfile table in place.
                 database.RunInTransaction(() =>
                 {
+                    database.CreateTable<ProfileElement>();
                     // Getting the existing UserModel data
                     string query = "SELECT * FROM UserProfile";
                     // SQLite-net maps result columns to properties by name, so UserProfileTemp
@@ -1897,8 +1899,9 @@ namespace ValdaRen.Manager.DBManager
                                 int numberOfRows = 0;
                                 if (secondaryContentListFromDatabase.Count == 1)
                                 {
-                                    // Update goes by the incoming object's _id, which is not
+                                    // Update goes by the incoming object's _id, which is
                                     // copied from the stored row here.
+                                    secondaryContent._id = secondaryContentListFromDatabase.First()._id;
                                     numberOfRows = database.Update(secondaryContent);
                                 }
                                 else
@@ -3094,10 +3097,11 @@ namespace ValdaRen.Manager.DBManager
 
                     foreach (var questionEntity in questionEntities)
                     {
-                        // Id is not copied, so each re-inserted question keeps its text and
-                        // answers under a default server Id.
+                        // Id is copied, so each re-inserted question keeps its server Id
+                        // together with its text and answers.
                         Question question = new Question()
                         {
+                            Id = questionEntity.Id,
                             QuizId = questionEntity.QuizId,
                             QuestionTypeId = questionEntity.QuestionTypeId,
                             QuestionContent = questionEntity.QuestionContent,
