@@ -121,6 +121,12 @@ namespace ValdaRen.Manager.DBManager
                         // The item to update is matched by MappingId. For example, an update with
                         // MappingId 7 replaces only the stored item whose MappingId is 7.
                         UserProfileItem itemToBeUpdated = allUserProfileItems?.FirstOrDefault(x => x.MappingId == userProfileItems[0].MappingId);
+                        if (itemToBeUpdated == null)
+                        {
+                            allUserProfileItems = allUserProfileItems ?? new List<UserProfileItem>();
+                            allUserProfileItems.Add(userProfileItems[0]);
+                            itemToBeUpdated = userProfileItems[0];
+                        }
 
                         // A Multiselect value is copied into a new List<string>, so the stored
                         // profile does not share the caller's list. This needs Value to be a
