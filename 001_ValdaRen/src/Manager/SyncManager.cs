@@ -178,11 +178,14 @@ namespace ValdaRen.Manager
                                 //refresh blob url
                                 if (UtilityHelper.CheckRefreshBlobUrl(lesson.LessonContentUrl))
                                 {
-                                    // The expired content link is replaced before the download
-                                    // starts. The stored links for the whole course are refreshed
-                                    // in the background.
+                                    // The expired content link, and the download link with it
+                                    // (the same link or another file of the lesson), are
+                                    // replaced before the download starts. The stored links for
+                                    // the whole course are refreshed in the background.
                                     var validBlobUrl = await GetValidBlobUrl(lesson.LessonContentUrl, lesson.Id);
+                                    lesson.LessonDownloadUrl = lessonUrl == lesson.LessonContentUrl ? validBlobUrl : await GetValidBlobUrl(lessonUrl, lesson.Id);
                                     lesson.LessonContentUrl = validBlobUrl;
+                                    formattedLessonUrl = FormatUrl(lesson.LessonDownloadUrl);
                                     //Update all course list with updated url
                                     UpdateAllCoursesLessonUrl(courseId);
                                 }
