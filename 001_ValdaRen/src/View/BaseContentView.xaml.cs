@@ -40,10 +40,10 @@ namespace ValdaRen.View
                 trackEventListener.TrackPageVisit(0);
             }
             DateTime CurrentTime = DateTime.Now;
-            // .Minutes is only the minutes part of the span, 0 to 59, so a gap of 1 h 5 min gives
-            // 5. Both sides must be in the same time kind, as CurrentTime is local.
+            // TotalMinutes counts the whole span, so a gap of 1 h 5 min gives 65.
+            // Both sides must be in the same time kind, as CurrentTime is local.
             if (callTime != null)
-                DiffTime = (CurrentTime - (DateTime)callTime).Minutes;
+                DiffTime = (int)(CurrentTime - (DateTime)callTime).TotalMinutes;
         }
         protected override void OnDisappearing()
         {
