@@ -85,6 +85,11 @@ namespace ValdaRen.Tests
             Assert.True(screen.Split(FirstComment).Length > 2, screen);
             Assert.True(app.Phone.Tap("CloseImgIcon"));
             Assert.DoesNotContain("#CloseImgIcon", app.Phone.Read());
+            var comment = "Comment " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            app.Phone.Type("CommentEntryBox", comment);
+            app.Phone.Tap("PostCommentIcon");
+            Wait("-- toast: " + AppResource.CommentSentText);
+            Assert.Contains(ServerPosts(LessonId), p => p.GetProperty("PostMessage").GetString() == comment && p.GetProperty("ParentPost").ValueKind == JsonValueKind.Null);
 
             var reply = "Reply " + Guid.NewGuid().ToString("N").Substring(0, 8);
             app.Phone.Tap("PostedCommentReplyAutomationID");

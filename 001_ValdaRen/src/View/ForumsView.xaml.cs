@@ -72,6 +72,7 @@ namespace ValdaRen.View
 
         void CloseImgIconTapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
+            viewModel.CurrentCommentForReply = null;
             viewModel.IsReplyOnExistingComment = false;
             CommentEntry.CornerRadius = 30;
         }

@@ -100,6 +100,7 @@ namespace ValdaRen.View.ContentViews
 
         void CloseImgIconTapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
+            viewModel.CurrentCommentForReply = null;
             viewModel.IsReplyOnExistingComment = false;
             CommentEntry.CornerRadius = 30;
         }
