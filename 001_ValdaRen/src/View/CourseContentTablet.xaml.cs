@@ -330,7 +330,9 @@ namespace ValdaRen.View
         {
             // This reads the currently selected item. For a quiz, LessonData is null and no video
             // is paused.
-            var currentLesson = courseContentModelTablet.courseLessons[SelectedItemIndex].CourseMenuItem.LessonData;
+            var currentLesson = (SelectedItemIndex >= 0 && SelectedItemIndex < courseContentModelTablet.courseLessons.Count)
+                ? courseContentModelTablet.courseLessons[SelectedItemIndex].CourseMenuItem.LessonData
+                : null;
             if (currentLesson != null)
             {
                 string url = currentLesson.LessonContentUrl;
