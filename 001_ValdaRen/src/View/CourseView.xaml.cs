@@ -159,7 +159,7 @@ namespace ValdaRen.View
                 // A null or empty field list leaves the greeting unchanged and shows no popup.
                 if (currentUserFieldsDetails.Item1 != null && currentUserFieldsDetails.Item1.Any())
                 {
-					UpdateUserFirstName(currentUserFieldsDetails.Item1);
+					Device.BeginInvokeOnMainThread(() => UpdateUserFirstName(currentUserFieldsDetails.Item1));
                     // Only mandatory fields that pass ProfileFieldTypeHelper count. The popup gets
                     // the full field list, not just these.
                     var mandatoryFields = currentUserFieldsDetails.Item1.Where(x => x.Mandatory && UtilityHelper.ProfileFieldTypeHelper(x)).ToList();
