@@ -358,7 +358,7 @@ namespace ValdaRen.Helpers
         /// </summary>
         public static EnumHelper.IdentityProvider identityProviders =
             !String.IsNullOrEmpty(DeploymentConstants.IdentityProviderString) ?
-            (EnumHelper.IdentityProvider)Enum.Parse(typeof(EnumHelper.IdentityProvider), DeploymentConstants.IdentityProviderString.ToUpper()) :
+            (EnumHelper.IdentityProvider)Enum.Parse(typeof(EnumHelper.IdentityProvider), DeploymentConstants.IdentityProviderString.ToUpperInvariant()) :
             EnumHelper.IdentityProvider.LINKEDIN;
 
         public static string NotificationDownloadingMsg = AppResource.NotificationDownloading;

@@ -52,7 +52,7 @@ namespace ValdaRen.View
         {
             try
             {
-                if ((EnumHelper.IdentityProvider)Enum.Parse(typeof(EnumHelper.IdentityProvider), DeploymentConstants.IdentityProviderString.ToUpper()) == EnumHelper.IdentityProvider.EMAIL && !DependencyService.Get<IAuthenticator>().IsChromeEnabled())
+                if ((EnumHelper.IdentityProvider)Enum.Parse(typeof(EnumHelper.IdentityProvider), DeploymentConstants.IdentityProviderString.ToUpperInvariant()) == EnumHelper.IdentityProvider.EMAIL && !DependencyService.Get<IAuthenticator>().IsChromeEnabled())
                 {
                     await mainPage.DisplayAlert(string.Empty, AppResource.EnableChromeText, AppResource.OKTitle);
                 }
