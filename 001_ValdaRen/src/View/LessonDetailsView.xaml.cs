@@ -143,21 +143,24 @@ namespace ValdaRen.View
                 }
 
             }
-            // The discussion tap reads this.lesson and lessonDetailsViewModel, so tapping before a
-            // lesson is set would fail.
+            // The discussion tap reads this.lesson and lessonDetailsViewModel only when a lesson
+            // is set; items without a lesson open the forum as a full page.
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += (s, e) => {
-                var completeFileName = UtilityHelper.GetFilename(this.lesson.LessonContentUrl);
-                var fileFormat = completeFileName.Substring(completeFileName.LastIndexOf(".") + 1);
-                // Pause only when the lesson is a video, so playback does not go on behind the
-                // forum screen.
-                if (!checkFileFormat(fileFormat))
+                if (this.lesson != null)
                 {
-                    DependencyService.Get<IOpenUrl>().PauseVideo();
+                    var completeFileName = UtilityHelper.GetFilename(this.lesson.LessonContentUrl);
+                    var fileFormat = completeFileName.Substring(completeFileName.LastIndexOf(".") + 1);
+                    // Pause only when the lesson is a video, so playback does not go on behind the
+                    // forum screen.
+                    if (!checkFileFormat(fileFormat))
+                    {
+                        DependencyService.Get<IOpenUrl>().PauseVideo();
+                    }
                 }
 
                 // Tablets show the forum as a popup over the lesson; phones push a full page.
-                if (lessonDetailsViewModel.TabletView)
+                if (lessonDetailsViewModel != null && lessonDetailsViewModel.TabletView)
                 {
                     this.Navigation.PushPopupAsync(new ForumTabletPopup(combineData));
                 }
