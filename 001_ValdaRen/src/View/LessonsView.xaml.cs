@@ -420,7 +420,7 @@ namespace ValdaRen.View
         }
         /// <summary>
         /// An open popup is closed instead of leaving the page. A mandatory profile popup blocks
-        /// back navigation entirely: false is returned without popping it.
+        /// back navigation entirely: true is returned without popping it.
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
@@ -429,7 +429,7 @@ namespace ValdaRen.View
                 var confirmationPopupView = PopupNavigation.Instance.PopupStack.FirstOrDefault();
                 if (confirmationPopupView is MandatoryProfileFieldsPopupView)
                 {
-                    return false;
+                    return true;
                 }
                 else
                 {
