@@ -36,8 +36,8 @@ namespace ValdaRen.View
                                 ExternalWebViewStackLayout.IsVisible = ExternalWebView.IsVisible = true;
                                 lessonsViewModel.ViewLessonVisible = false;
                                 RefreshExternalVideoView(ExternalWebView);
-                                // The spinner is cleared only on this path. If any check above
-                                // fails, IsDownloadingLoader stays as it was.
+                                // The spinner is cleared here; if any check above fails, the
+                                // finally below clears IsDownloadingLoader.
                                 lessonsViewModel.IsDownloadingLoader = false;
                             }
                         }
@@ -48,6 +48,13 @@ namespace ValdaRen.View
             {
                 lessonsViewModel.IsDownloadingLoader = false;
                 ExceptionHandler.HandleException("Error on LessonsView.ShowPdfView ", ex);
+            }
+            finally
+            {
+                if (lessonsViewModel != null)
+                {
+                    lessonsViewModel.IsDownloadingLoader = false;
+                }
             }
         }
     }
