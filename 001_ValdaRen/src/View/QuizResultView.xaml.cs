@@ -39,7 +39,7 @@ namespace ValdaRen.View
 
             RetryButton.Clicked += async (sender, e) =>
             {
-                await Navigation.PushAsync(new QuizDetailsView(completedQuiz, CurrentServerCourseItemId, null));
+                await Navigation.PushAsync(new QuizDetailsView(completedQuiz, CurrentServerCourseItemId, UpdateQuizStatus));
                 // The details page is pushed before this page is removed, so going back from the
                 // retried quiz skips the old result.
                 Navigation.RemovePage(this);
