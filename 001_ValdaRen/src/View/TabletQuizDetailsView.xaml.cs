@@ -56,11 +56,13 @@ namespace ValdaRen.View
             {
                 // Set the template in code before the view model receives the carousel.
                 carousel.ItemTemplate = new DataTemplate(typeof(CarouselContentView));
-                 selectedQuiz.Title = combineData.Title;
+                if (combineData != null)
+                    selectedQuiz.Title = combineData.Title;
                 quizViewModel = new QuizDetailsViewModel(selectedQuiz, carousel);
                 this.BindingContext = quizViewModel;
                 quizViewModel.IsQuizSubmittedUpdate += IsQuizSubmittedUpdate;
-                ServerCourseItemId = combineData.Id;
+                if (combineData != null)
+                    ServerCourseItemId = combineData.Id;
             }
         }
 
@@ -85,7 +87,9 @@ namespace ValdaRen.View
         }
         private void updateQuizCompletedStatus(int quizId)
         {
-           var quizlesson = courseLessons.FirstOrDefault(p => p.Id == quizId );
+           var quizlesson = courseLessons?.FirstOrDefault(p => p.Id == quizId );
+           if (quizlesson == null)
+               return;
 
             // Mark the lesson complete before recalculating, so it is counted among the completed
             // lessons.
