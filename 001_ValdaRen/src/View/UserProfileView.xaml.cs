@@ -362,6 +362,8 @@ namespace ValdaRen.View
                 if (userProfileViewModel != null)
                 {
                     var selectedProfileField = profileFieldsList.FirstOrDefault(x => x.MappingId == editElement.MappingId);
+                    MessagingCenter.Unsubscribe<ProfileEditPopupModel, object>(this, "messageDropdownData");
+                    MessagingCenter.Unsubscribe<ProfileEditPopupView, object>(this, "messageDropdownData");
                     if(editElement.Type == "Multiselect")
                     {
                         // The subscription is removed inside the callback after the first value,
@@ -521,7 +523,9 @@ namespace ValdaRen.View
                         {
                             // Resets the first blank mandatory entry's text to empty, which raises
                             // its validator so the alert appears.
-                            profileMandatoryEntryList.FirstOrDefault(x => string.IsNullOrWhiteSpace(x.Text)).Text = string.Empty;
+                            var blankEntry = profileMandatoryEntryList.FirstOrDefault(x => string.IsNullOrWhiteSpace(x.Text));
+                            if (blankEntry != null)
+                                blankEntry.Text = string.Empty;
                             return profile.Name;
                         }
                     }
