@@ -794,7 +794,7 @@ namespace ValdaRen.ViewModel
                             // An exam quiz never opens directly from the list. It goes through
                             // ShowExaminationView so the completion, attempt and connectivity
                             // checks run first.
-                            ShowExaminationView(itemForSelection.QuizData, currentCourse.Name);
+                            ShowExaminationView(itemForSelection.QuizData, currentCourse.Name, courseLessons.IndexOf(selectedItem));
                         }
                     }
                 }
