@@ -181,9 +181,9 @@ namespace ValdaRen.ViewModel
                     }
                     ErrorMessageVisible = DownloadedCourseList.Count > 0 ? false : true;
                 }
-                catch (Exception ex) { IsLoading = IsRefreshing = false; ExceptionHandler.HandleException("Error in DownloadsViewModel.OnDownloadsResult", ex); }
+                catch (Exception ex) { IsLoading = false; isRefreshing = false; RaisePropertyChanged("IsRefreshing"); ExceptionHandler.HandleException("Error in DownloadsViewModel.OnDownloadsResult", ex); }
                 // Runs on both success and failure so the spinners always stop.
-                IsLoading = IsRefreshing = false;
+                IsLoading = false; isRefreshing = false; RaisePropertyChanged("IsRefreshing");
             });
         }
 
