@@ -128,12 +128,15 @@ namespace ValdaRen.ViewModel
         }
 
         /// <summary>
-        /// Rebuilds the job's group so the expanded row picks up the new status. The job must
-        /// already be in JobsData, or First throws.
+        /// Rebuilds the job's group so the expanded row picks up the new status. If the job is
+        /// no longer in JobsData, nothing is changed.
         /// </summary>
         public void UpdateExpandableHeader(Job selectedJob, EnumHelper.JobApplyStatus status)
         {
-            int index = JobsData.IndexOf(JobsData.First(p => p.job.Id == selectedJob.Id));
+            JobGroup existingJob = JobsData.FirstOrDefault(p => p.job.Id == selectedJob.Id);
+            if (existingJob == null)
+                return;
+            int index = JobsData.IndexOf(existingJob);
             JobGroup updatedJob = new JobGroup
             {
                 job = selectedJob
