@@ -443,6 +443,10 @@ namespace ValdaRen.ViewModel
                 {
                     return;
                 }
+                if (lesson.isLocal != ConversionHelper.ConvertValue<int>(EnumHelper.LessonStatus.Local))
+                {
+                    ResetActiveBarIndicator();
+                }
                 string path = viewerEventArgs.LocalFilePath;
                 if (path == null)
                 {
@@ -578,7 +582,7 @@ namespace ValdaRen.ViewModel
                 DependencyService.Get<IOpenUrl>().DeleteTempFiles();
                 IsDownloadingLoader = true;
                 // This also marks a lesson that is not local as Downloading while it is opened;
-                // OpenPdf does not reset that state when a path is returned.
+                // OpenPdf resets that state when the reply for this lesson arrives.
                 ShowActiveBarIndicator();
                 if (!await iClientConfigurationManager.OpenLesson(lesson.Id, lesson.LessonContentUrl, coursePvtId, lesson.Title, new ClientConstants.LessonPlayListener(OpenPdf)))
                 {
