@@ -455,14 +455,15 @@ namespace ValdaRen.ViewModel
                         if (viewEventArgs.LearningFlowType)
                         {
                             LearningFlowType = true;
+                            LastDispIndex = -1;
                             foreach (var item in CombinedItems)
                             {
                                 var index = CombinedItems.IndexOf(item);
                                 if (item.CompletionPercentage != 100)
                                 {
-                                    // LastDispIndex is only lowered from its current value here.
-                                    // The -1 test below turns "nothing incomplete" into
-                                    // int.MaxValue only when no earlier result has set it.
+                                    // LastDispIndex is reset above and set here to the first
+                                    // incomplete index. The -1 test below turns "nothing
+                                    // incomplete" into int.MaxValue.
                                     LastDispIndex = index;
                                     break;
                                 }
@@ -641,7 +642,7 @@ namespace ValdaRen.ViewModel
                     lesson.isLocal = Convert.ToInt32(EnumHelper.LessonStatus.Online);
                     var lessons = new List<Lesson> { lesson };
                     IClientConfigurationManager.SetLessonDetails(lessons, lesson.Id);
-                    DeleteDownloadedLesson(lesson);
+                    IClientConfigurationManager.DeleteDownloadedLesson(lesson, (sender, e) => { });
                 }
             }
             else
@@ -1173,8 +1174,8 @@ namespace ValdaRen.ViewModel
                     Result = new ObservableCollection<string> { localPath }
                 };
                 IsShowPdf?.Invoke(this, viewEventArgs);
-                // The completion update runs on a pool thread, off the UI thread.
-                Task.Run(async () =>
+                // The completion update runs on the UI thread, since it changes bound properties.
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await UpdateLessonCompletedStatus(lessonId);
                 });
@@ -1836,8 +1837,10 @@ namespace ValdaRen.ViewModel
         private void StartTimer(int lessonId, int selectedLesson)
         {
             CourseItem completedLesson = CombinedItems.FirstOrDefault(p => { return p.Id == lessonId; });
-            // A new Timer is created for every countdown. StopTimer only disables the one
-            // currently held in the field.
+            // A countdown still running is stopped first; a new Timer is created for every
+            // countdown.
+            StopTimer();
+            count = 0;
             timer = new Timer()
             {
                 Interval = 40,
@@ -1920,8 +1923,8 @@ namespace ValdaRen.ViewModel
                 // 100 = 75. An empty list gives 0.0 / 0.0, which is NaN rather than an exception.
                 double percent = (double)(items.Where(CI => CI.CompletionPercentage == 100).Count()) / (double)(items.Count) * 100;
                 SelectedCourse.CompletionPercentage = percent;
-                // Certificate properties are bound to the view, and this method is reached from a
-                // Task.Run path, so the recompute is posted to the main thread.
+                // Certificate properties are bound to the view, so the recompute is posted to the
+                // main thread.
                 Device.BeginInvokeOnMainThread(() => { UpdateCertificateStatus(); });
             }
             catch (Exception)
@@ -1963,9 +1966,15 @@ namespace ValdaRen.ViewModel
                     if (IClientConfigurationManager != null)
                     {
                         secureTokenRequestSent = true;
-                        await IClientConfigurationManager.GetVideoLessonCourseToken(SelectedCourse);
-                        // The flag is cleared only after the request completes normally.
-                        secureTokenRequestSent = false;
+                        try
+                        {
+                            await IClientConfigurationManager.GetVideoLessonCourseToken(SelectedCourse);
+                        }
+                        finally
+                        {
+                            // The flag is cleared once the request ends, normally or not.
+                            secureTokenRequestSent = false;
+                        }
                         token = SelectedCourse.VideoLessonToken;
                     }
                 }
@@ -2032,7 +2041,7 @@ namespace ValdaRen.ViewModel
             {
                 if (downloadView)
                 {
-                    LessonsViewInstance.ComputeDownloadCourseToolbarItem(EnumHelper.CourseToolBarItemEnum.DownloadCompleteToolbarItem);
+                    LessonsViewInstance?.ComputeDownloadCourseToolbarItem(EnumHelper.CourseToolBarItemEnum.DownloadCompleteToolbarItem);
                 }
                 else if (SelectedCourse != null)
                 {
