@@ -219,10 +219,9 @@ namespace ValdaRen.ViewModel
             {
                 if (profElement != null)
                 {
-                    // Required-field validation checks the text passed in, not the checkbox state.
-                    // So for Multiselect, obj must carry the joined selection for the check to
-                    // mean anything.
-                    if (string.IsNullOrWhiteSpace(obj) && profElement.Mandatory)
+                    // Required-field validation checks the text passed in, or the checkbox state
+                    // for Multiselect.
+                    if ((profElement.Type == "Multiselect" ? ProfilePossibleValues?.Any(x => x.IsSelected) != true : string.IsNullOrWhiteSpace(obj)) && profElement.Mandatory)
                     {
                         await UtilityHelper.ShowErrorAlert(LocResources.AppResource.ProfileMenuTitle, string.Format(LocResources.AppResource.ProfileMandatoryFields, profElement.Name), LocResources.AppResource.OKTitle);
                         EnableDoneAction = true;
@@ -325,7 +324,7 @@ namespace ValdaRen.ViewModel
                     ClientAbstractionLayer.Instance().GetDefaultClient();
                 if (profElement != null)
                 {
-                    if (profElement.Mandatory && string.IsNullOrWhiteSpace(editValue))
+                    if (profElement.Mandatory && (profElement.Type == "Multiselect" ? ProfilePossibleValues?.Any(x => x.IsSelected) != true : string.IsNullOrWhiteSpace(editValue)))
                     {
                         string fieldName = string.Empty;
                         // MappingId -1 and -2 are the first and last name fields. They use
