@@ -110,7 +110,7 @@ namespace ValdaRen.ViewModel
             {
                 IsRefreshing = true;
                 // Refresh reuses the submit listener; the server returns the lesson's comments and
-                // the first one is taken as the current comment.
+                // the one with the current comment's Id is taken as the current comment.
                 iClientConfigurationManager.GetForumCommentsForLesson(courseItem.Id, SubmitForumDataListener);
             }
             catch (Exception e)
@@ -146,9 +146,9 @@ namespace ValdaRen.ViewModel
                 IsRefreshing = false;
                 if (eventArgs.Status == EnumHelper.Status.Success)
                 {
-                    // On success the refreshed comment replaces the current one; its RepliesList
-                    // drives the sync below, so an empty result would leave CurrentComment null.
-                    CurrentComment = eventArgs.Result.FirstOrDefault();
+                    // On success the refreshed comment with the same Id replaces the current one;
+                    // its RepliesList drives the sync below, and if none matches the current one stays.
+                    CurrentComment = eventArgs.Result.FirstOrDefault(c => c.Id.Equals(CurrentComment.Id)) ?? CurrentComment;
 
                     //Below two statement Updating the list as per the latest replies.
                     foreach (var reply in CurrentComment.RepliesList)
