@@ -249,6 +249,9 @@ namespace ValdaRen.Tests
             Assert.True(app.Phone.Type(AutomationConstants.SearchTextEntryAutomationId, "complaints"));
             Assert.Contains(string.Format(AppResource.SearchResults, "complaints"), app.Phone.Read());
             Assert.Equal(new[] { "Customer care basics" }, Courses("UnRegCourseList"));
+            // a course several of whose lessons hold the term shows once
+            Assert.True(app.Phone.Type(AutomationConstants.SearchTextEntryAutomationId, "in"));
+            Assert.Equal(all.OrderBy(n => n), Courses("UnRegCourseList").OrderBy(n => n));
 
             Assert.True(app.Phone.Type(AutomationConstants.SearchTextEntryAutomationId, "nothing like this"));
             screen = app.Phone.Read();

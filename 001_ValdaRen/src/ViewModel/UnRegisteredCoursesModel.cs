@@ -301,14 +301,17 @@ namespace ValdaRen.ViewModel
                         }
                         foreach (var item in searchResult.LessonSearchResults.Results)
                         {
-                            // Not removed after a match, so a course with several matching lessons
-                            // is added once per lesson. LastLessonId ends on the last matching
+                            // Not removed after a match, but a course with several matching
+                            // lessons is added only once. LastLessonId ends on the last matching
                             // lesson.
                             var course = availableCoursesInDB.FirstOrDefault(c => c.Id == int.Parse(item.CourseId));
                             if (course != null)
                             {
                                 course.LastLessonId = item.LessonId;
-                                searchCoursesList.Add(course);
+                                if (!searchCoursesList.Contains(course))
+                                {
+                                    searchCoursesList.Add(course);
+                                }
                             }
                         }
 
