@@ -219,7 +219,7 @@ namespace ValdaRen.Droid.CustomRenderers
                         VideoProgressDuration, e.NewElement.AutoPlay, e.NewElement.IsVerticalVideo, e.NewElement.VideoTextTracks);
                 }
 
-                androidWebview.Settings.MediaPlaybackRequiresUserGesture = e.NewElement.AutoPlay;
+                androidWebview.Settings.MediaPlaybackRequiresUserGesture = !e.NewElement.AutoPlay;
 
                 // Stored last, so bridge callbacks and token requests do nothing until setup has
                 // finished.
