@@ -33,7 +33,8 @@ namespace ValdaRen.Droid.CustomRenderers
             if (e.NewElement != null)
             {
                 var customWebView = Element as PDFViewer;
-                Control.Settings.AllowUniversalAccessFromFileURLs = true;
+                Control.Settings.AllowUniversalAccessFromFileURLs = false;
+                Control.Settings.AllowFileAccessFromFileURLs = true;
                 Control.Settings.JavaScriptEnabled = true;
                 Control.Settings.DomStorageEnabled = true;
 
@@ -60,6 +61,11 @@ namespace ValdaRen.Droid.CustomRenderers
                             if (!customWebView.Source.StartsWith("http"))
                             {
                                 fileId = string.Format("{0}{1}", "file://", customWebView.Source);
+                            }
+                            else
+                            {
+                                // The app's own PDF.js page reads a PDF from the web.
+                                Control.Settings.AllowUniversalAccessFromFileURLs = true;
                             }
                             Control.LoadUrl(string.Format(DroidConstants.PdfJsFilePath, fileId));
                         }
