@@ -76,7 +76,7 @@ namespace ValdaRen.Droid.CustomRenderers
                     //If the layout is RTL and the ScrollView changes direction to the child render by AKALayoutDirectionFixer fix its child render wrong postioning
                     if (LayoutDirection == LayoutDirection.Rtl && uiContainner.ChildCount == 1)
                     {
-                        var uiChild = (ViewGroup)uiContainner.GetChildAt(0);
+                        var uiChild = uiContainner.GetChildAt(0);
 
                         // The width is read before the container is re-laid out, so the child
                         // keeps the width it had.
