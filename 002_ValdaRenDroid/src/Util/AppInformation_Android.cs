@@ -100,13 +100,12 @@ namespace ValdaRen.Droid.Util
             try
             {
                 string curVersion = GetVersionNumber();
-                // Versions are compared as integers with the dots removed. For example, "1.2.10"
-                // becomes 1210 and "1.3.0" becomes 130. A non-numeric version throws, and the
-                // check then returns false.
-                int currentVersionNumber = Convert.ToInt32(curVersion.Replace(".", string.Empty).Trim(), System.Globalization.CultureInfo.InvariantCulture);//Current Version Number of the App				
+                // Versions are compared part by part as integers. For example, "1.3.0" is newer
+                // than "1.2.10". A non-numeric version throws, and the check then returns false.
+                int[] currentVersionNumber = ParseVersion(curVersion);//Current Version Number of the App				
                 // If the page is empty or the pattern does not match, this keeps the current
                 // number and no update is reported.
-                int playStoreVersionNumber = currentVersionNumber;//Defaults to the current version number				
+                int[] playStoreVersionNumber = currentVersionNumber;//Defaults to the current version number				
 
                 using (var client = new HttpClient(new AndroidClientHandler()))
                 {
@@ -129,7 +128,7 @@ namespace ValdaRen.Droid.Util
                             var group = Regex.Match(playstoreResponse, "<div[^>]*>Current Version</div><span[^>]*><div[^>]*><span[^>]*>(.*?)<").Groups[1];//Has only one string:The version number
                             if (group.Success)
                             {
-                                playStoreVersionNumber = Convert.ToInt32(group.Value.ToString().Replace(".", string.Empty).Trim(), System.Globalization.CultureInfo.InvariantCulture);//PlayStore Version Number
+                                playStoreVersionNumber = ParseVersion(group.Value.ToString());//PlayStore Version Number
                             }
                             else
                             {
@@ -145,13 +144,39 @@ namespace ValdaRen.Droid.Util
                     }
                 }
                 // Only a strictly greater store number counts as an update.
-                return currentVersionNumber < playStoreVersionNumber ? true : false;
+                return CompareVersions(currentVersionNumber, playStoreVersionNumber) < 0 ? true : false;
             }
             catch (Exception e)
             {
                 AppCenterSDK_Android.Instance.TrackCustomException(e);
                 return false;
             }
+        }
+
+        private static int[] ParseVersion(string version)
+        {
+            string[] parts = version.Trim().Split('.');
+            int[] numbers = new int[parts.Length];
+            for (int i = 0; i < parts.Length; i++)
+            {
+                numbers[i] = Convert.ToInt32(parts[i].Trim(), CultureInfo.InvariantCulture);
+            }
+            return numbers;
+        }
+
+        private static int CompareVersions(int[] a, int[] b)
+        {
+            int length = Math.Max(a.Length, b.Length);
+            for (int i = 0; i < length; i++)
+            {
+                int x = i < a.Length ? a[i] : 0;
+                int y = i < b.Length ? b[i] : 0;
+                if (x != y)
+                {
+                    return x.CompareTo(y);
+                }
+            }
+            return 0;
         }
 
         /// <summary>
