@@ -67,6 +67,10 @@ namespace Android.Content
 
         public string GetString(int resId) => Resources.GetString(resId);
 
+        /// <summary>The app's own folder on shared storage: Android/data/&lt;package&gt;/files, or its subfolder of that type.</summary>
+        public virtual Java.IO.File GetExternalFilesDir(string type) =>
+            new Java.IO.File(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.Path, "Android", "data", PackageName, "files", type ?? string.Empty));
+
         /// <summary>The path of a database of this app: a file in the app's files folder.</summary>
         public virtual Java.IO.File GetDatabasePath(string name) =>
             new Java.IO.File(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), name));

@@ -32,7 +32,7 @@ namespace ValdaRen.Droid.Util
             var sourcePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), sqliteFilename);
             if (File.Exists(sourcePath))
             {
-                string extStorageDirectory = Android.OS.Environment.GetExternalStoragePublicDirectory("").Path;
+                string extStorageDirectory = Android.App.Application.Context.GetExternalFilesDir(null).Path;
                 var directoryPath = Path.Combine(extStorageDirectory, "ValdaRen");
                 if (!Directory.Exists(directoryPath))
                 {
