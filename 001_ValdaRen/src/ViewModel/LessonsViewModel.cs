@@ -273,7 +273,7 @@ namespace ValdaRen.ViewModel
 
         private void Resize_Screen_clicked()
         {
-            // I_MOB-1568 For Unlock all lesson , windows should not resize.
+            // For Unlock all lesson , windows should not resize.
             if (!IsLandscapeMode)
             {
                 ShowLessonsList = true;
@@ -1656,7 +1656,7 @@ namespace ValdaRen.ViewModel
 
         public void SetLayoutParams()
         {
-            // I_MOB-1568 : Lesson display page should have landscape aspect ratio in all cases when the first page is displayed.
+            // Lesson display page should have landscape aspect ratio in all cases when the first page is displayed.
             double rowHeight = UtilityHelper.CalculateHeightAsPerAspectRatio(DeviceWidth, DeviceHeight, 16, 9, out double sideMargin);
             FirstRowHeight = new GridLength(rowHeight);
             // Equal side margins hold the top view at the 16:9 height computed above.
@@ -1680,7 +1680,7 @@ namespace ValdaRen.ViewModel
         /// </summary>
         public void SetHorizontalLayoutParams()
         {
-            // I_MOB-1568 : Lesson display page should have landscape aspect ratio in all cases when the first page is displayed.
+            // Lesson display page should have landscape aspect ratio in all cases when the first page is displayed.
             double rowHeight = UtilityHelper.CalculateHeightAsPerAspectRatio(DeviceWidth, DeviceHeight, 16, 9, out double sideMargin);
             if (Device.Idiom == TargetIdiom.Phone)
             {

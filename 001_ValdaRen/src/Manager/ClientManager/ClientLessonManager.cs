@@ -122,7 +122,6 @@ namespace ValdaRen.Manager.ClientManager
                         }
                         catch (Exception e)
                         {
-                            /* Mobile_334 */
                             UpdateDeletedLessonView(EnumHelper.Status.Failure, AppResource.DeleteDownloadLessonErrorMessage);
                         }
                     }
@@ -157,7 +156,6 @@ namespace ValdaRen.Manager.ClientManager
                 }
                 catch (Exception e)
                 {
-                    /* Mobile_334 */
                     UpdateDeletedLessonView(EnumHelper.Status.Failure, AppResource.DeleteDownloadLessonErrorMessage);
                 }
             });
