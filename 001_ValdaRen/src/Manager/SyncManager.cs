@@ -57,11 +57,11 @@ namespace ValdaRen.Manager
 
                     if (course != null)
                     {
-                        // Only lessons with ItemType 0 that are not external links and whose
-                        // isLocal is not 3 are downloaded. The same filter decides removal from
-                        // the queue.
+                        // Only lessons of type CourseItemType.Lesson that are not external links
+                        // and whose isLocal is not LessonStatus.Local are downloaded. The same
+                        // filter decides removal from the queue.
                         List<CourseItem> lessonsItemsList = DBAbstractionLayer.Instance().GetDefaultDB().GetCourseContent(course)?.CourseItems
-                               ?.Where(x => x != null && x.ItemType == 0 && x.LessonData.isLocal != 3 && x.LessonData.FileType !=
+                               ?.Where(x => x != null && x.ItemType == (int)CourseItemType.Lesson && x.LessonData.isLocal != ConversionHelper.ConvertValue<int>(LessonStatus.Local) && x.LessonData.FileType !=
                                    StringConstants.ExternalLink).ToList();
 
                         foreach (var item in lessonsItemsList)
@@ -76,19 +76,19 @@ namespace ValdaRen.Manager
                             // lesson details are keyed on it.
                             lessonData.Id = item.Id;
                             var downloadingResult = await DownloadLessonLocally(lessonData, item.CourseId, item.Title);
-                            // Status 1 means the lesson is stored and the screens are told. Status
-                            // 2 moves on to the next lesson unless the device went offline. Any
-                            // other value, including the offline status 3 and null, ends this
-                            // pass.
-                            if (downloadingResult?.StatusCode == 1)
+                            // Data_Fetch_Success means the lesson is stored and the screens are
+                            // told. Data_Fetch_Error moves on to the next lesson unless the device
+                            // went offline. Any other value, including No_Internet_Connectivity
+                            // and null, ends this pass.
+                            if (downloadingResult?.StatusCode == (int)ErrorHelper.StatusCodes.Data_Fetch_Success)
                             {
                                 MessagingCenter.Send(downloadingResult, "CourseDownloadCompleted");
                             }
-                            else if (downloadingResult?.StatusCode != 2)
+                            else if (downloadingResult?.StatusCode != (int)ErrorHelper.StatusCodes.Data_Fetch_Error)
                             {
                                 break;
                             }
-                            else if (downloadingResult?.StatusCode == 2)
+                            else if (downloadingResult?.StatusCode == (int)ErrorHelper.StatusCodes.Data_Fetch_Error)
                             {
                                 if (!CrossConnectivity.Current.IsConnected)
                                 {
@@ -115,7 +115,7 @@ namespace ValdaRen.Manager
             try
             {
                 var allLessonCount = DBAbstractionLayer.Instance().GetDefaultDB().GetCourseContent(course)?.CourseItems
-               ?.Where(x => x.ItemType == 0 && x.LessonData.isLocal != 3 &&
+               ?.Where(x => x.ItemType == (int)CourseItemType.Lesson && x.LessonData.isLocal != ConversionHelper.ConvertValue<int>(LessonStatus.Local) &&
                x.LessonData.FileType != StringConstants.ExternalLink).ToList();
                 // Lessons that are still pending keep the course in the queue, so a later pass
                 // picks it up again.
@@ -150,7 +150,7 @@ namespace ValdaRen.Manager
         private static async Task<ViewerEventArgs> DownloadLessonLocally(Lesson lesson, int courseId, string lessonName)
         {
             string lessonUrl = lesson.LessonDownloadUrl;
-            int statusCode = 1;
+            int statusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Success;
             if (!string.IsNullOrEmpty(lessonUrl))
             {
                 Lesson lessonLocal = lesson;
@@ -227,14 +227,14 @@ namespace ValdaRen.Manager
                         {
                             localPath = null;
                             // Offline with no local copy: there is no path, the lesson is saved as
-                            // Online, and status 3 is returned.
-                            statusCode = 3;
+                            // Online, and No_Internet_Connectivity is returned.
+                            statusCode = (int)ErrorHelper.StatusCodes.No_Internet_Connectivity;
                         }
                     }
                     else
                     {
-                        // An existing file is reused with status 1. No subtitles are fetched, so
-                        // the saved track list is empty.
+                        // An existing file is reused with Data_Fetch_Success. No subtitles are
+                        // fetched, so the saved track list is empty.
                         localPath = file;
                     }
 
@@ -270,22 +270,22 @@ namespace ValdaRen.Manager
                 catch (Exception)
                 {
                     // Any failure while fetching or saving marks the lesson Online and returns
-                    // status 2. The caller then moves on to the next lesson while the device is
-                    // still connected.
+                    // Data_Fetch_Error. The caller then moves on to the next lesson while the
+                    // device is still connected.
                     lessonLocal.isLocal = ConversionHelper.ConvertValue<int>(LessonStatus.Online);
                     //change lesson data
                     SetLessonDetails(new List<Lesson> { lessonLocal }, lessonLocal.Id);
                     return new ViewerEventArgs
                     {
                         LocalFilePath = null,
-                        StatusCode = 2,
+                        StatusCode = (int)ErrorHelper.StatusCodes.Data_Fetch_Error,
                     };
                 }
             }
             else
             {
-                // An empty download URL yields null. In the caller, null?.StatusCode is not 2, so
-                // the whole course loop stops at this lesson.
+                // An empty download URL yields null. In the caller, null?.StatusCode is not
+                // Data_Fetch_Error, so the whole course loop stops at this lesson.
                 return null;
             }
 

@@ -306,9 +306,9 @@ namespace ValdaRen.View
 
 		private void UpdateUserFirstName(List<UserProfileItem> updatedProfileFields)
 		{
-			// The field with MappingId -1 supplies the first name. The greeting becomes "Hi
-			// <name>!" using the localized "Hi".
-			string firstName = updatedProfileFields.Where(x => x.MappingId == -1)?.FirstOrDefault()?.Value?.ToString();
+			// The field with MappingId ProfileFields.FirstName supplies the first name. The
+			// greeting becomes "Hi <name>!" using the localized "Hi".
+			string firstName = updatedProfileFields.Where(x => x.MappingId == (int)EnumHelper.ProfileFields.FirstName)?.FirstOrDefault()?.Value?.ToString();
 			if (!string.IsNullOrEmpty(firstName))
 			{
                 string userGreetName = string.Format(CultureInfo.InvariantCulture, "{0} {1}!", AppResource.Hi, firstName);

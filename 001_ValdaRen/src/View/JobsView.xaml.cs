@@ -117,8 +117,9 @@ namespace ValdaRen.View
 
         public void GetAllJobs()
         {
-            // Loads only when no successful load time is recorded or DiffTime exceeds 30.
-            if (callTime == null || DiffTime > 30)
+            // Loads only when no successful load time is recorded or DiffTime exceeds
+            // ApiWaitingDuration.
+            if (callTime == null || DiffTime > StringConstants.ApiWaitingDuration)
             {
                 jobsViewModel.GetAllJobs();
             }
@@ -139,7 +140,7 @@ namespace ValdaRen.View
         {
             base.OnAppearing();
 
-            if (callTime != null || DiffTime > 30)
+            if (callTime != null || DiffTime > StringConstants.ApiWaitingDuration)
             {
                 GetAllJobs();
             }

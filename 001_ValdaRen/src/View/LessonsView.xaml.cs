@@ -186,10 +186,10 @@ namespace ValdaRen.View
         {
             if (lessonsViewModel.CourseObj != null && SelectedQuiz != null && SelectedQuiz.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam) && lessonsViewModel.CombinedItems != null)
             {
-                // An exam stays locked while any lesson or practice quiz (QuizType 0) is below
-                // 100% completion. Quiz items with null QuizData would throw here, since the
+                // An exam stays locked while any lesson or practice quiz (QuizType.Practice) is
+                // below 100% completion. Quiz items with null QuizData would throw here, since the
                 // filter dereferences it for every quiz item.
-                if (lessonsViewModel.CombinedItems.Where(ci => (ci.ItemType == ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Lesson) || (ci.ItemType == ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Quiz) && ci.QuizData.QuizType == 0)) && ci.CompletionPercentage < 100).Count() > 0)
+                if (lessonsViewModel.CombinedItems.Where(ci => (ci.ItemType == ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Lesson) || (ci.ItemType == ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Quiz) && ci.QuizData.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Practice))) && ci.CompletionPercentage < 100).Count() > 0)
                 {
                     await UtilityHelper.ShowErrorAlert(string.Empty, ValdaRen.LocResources.AppResource.UnlockQuizMessage, ValdaRen.LocResources.AppResource.OKTitle);
                 }

@@ -90,8 +90,8 @@ namespace ValdaRen.View
         {
             base.OnAppearing();
             // RefreshData forces a fetch. Otherwise a fetch happens only once callTime is set and
-            // DiffTime exceeds 30.
-            if (RefreshData || (callTime != null && DiffTime > 30))
+            // DiffTime exceeds ApiWaitingDuration.
+            if (RefreshData || (callTime != null && DiffTime > StringConstants.ApiWaitingDuration))
             {
                 NoticeBoardViewModelObj.GetAnnouncements();
                 // Cleared after the fetch so a forced refresh runs once per request.

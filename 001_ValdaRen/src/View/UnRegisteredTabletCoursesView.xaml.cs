@@ -137,8 +137,8 @@ namespace ValdaRen.View
             Button btn = (Button)sender;
             Course selectedCourse = (Course)btn.CommandParameter;
             int response = (int)await unRegisteredCoursesModel.RegisterCourse(selectedCourse);
-            // Any nonzero result is treated as a failed registration.
-            if (response != 0)
+            // Any result other than Status.Success is treated as a failed registration.
+            if (response != (int)EnumHelper.Status.Success)
             {
                 await Application.Current.MainPage.DisplayAlert(selectedCourse.Name, LocResources.AppResource.CourseRegisterFailure, LocResources.AppResource.OKTitle);
             }

@@ -53,9 +53,9 @@ namespace ValdaRen.View
 
             if (profileFieldsList != null)
             {
-                // The item with MappingId -5 carries the privacy-terms address instead of a field
-                // to fill; blank values leave the link hidden.
-                var privacy = profileFieldsList.Where(x => x.MappingId == -5).FirstOrDefault();
+                // The item with MappingId ProfileFields.PrivacyTerms carries the privacy-terms
+                // address instead of a field to fill; blank values leave the link hidden.
+                var privacy = profileFieldsList.Where(x => x.MappingId == (int)EnumHelper.ProfileFields.PrivacyTerms).FirstOrDefault();
                 if (privacy != null)
                 {
                     if (!string.IsNullOrWhiteSpace(privacy.Value?.ToString()))
@@ -69,7 +69,7 @@ namespace ValdaRen.View
             {
                 // Items with these ids and non-editable items are copied straight into the saved
                 // list without being shown, so they are still sent when the profile is updated.
-                int[] profileElementsToRemove = { -3, -4, -5 };
+                int[] profileElementsToRemove = { (int)EnumHelper.ProfileFields.UniqueId, (int)EnumHelper.ProfileFields.ProfilePicUrl, (int)EnumHelper.ProfileFields.PrivacyTerms };
                 var profileElementsToDisplay = profileFieldsList.Where(x => profileElementsToRemove.Contains(x.MappingId)).ToList();
                 profileElementsToDisplay.AddRange(profileFieldsList.Where(x => !profileElementsToRemove.Contains(x.MappingId)).Where(x => !x.Editable).ToList());
                 foreach (var profile in profileElementsToDisplay)
@@ -129,8 +129,8 @@ namespace ValdaRen.View
                     StackLayout profileHeaderStack = new StackLayout() { Orientation = StackOrientation.Horizontal, Spacing = 10 };
                     Image arrowImg = new Image() { Source = "profile_arrow_icon.png", Aspect = Aspect.AspectFit, WidthRequest = 20, HeightRequest = 20, Margin = new Thickness(10, 0, 0, 0) };
 
-                    string profileFieldTitle = profileField.MappingId == -1 ? AppResource.FirstName : 
-                        profileField.MappingId == -2 ? AppResource.LastName : profileField.Name;
+                    string profileFieldTitle = profileField.MappingId == (int)EnumHelper.ProfileFields.FirstName ? AppResource.FirstName : 
+                        profileField.MappingId == (int)EnumHelper.ProfileFields.LastName ? AppResource.LastName : profileField.Name;
                     Label profileItem = new Label() { Text = profileFieldTitle, TextColor = UtilityHelper.GetColorFromKey("ProfileHeaderColor"),
                         LineBreakMode = LineBreakMode.WordWrap, HorizontalOptions = LayoutOptions.StartAndExpand, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) };
 
@@ -448,7 +448,7 @@ namespace ValdaRen.View
             else
             {
                 // The privacy item is left out of what is sent.
-                List<UserProfileItem> profileFields = userProfileViewModel.ProfileElementsList.Where(profile => profile.MappingId != -5).ToList();
+                List<UserProfileItem> profileFields = userProfileViewModel.ProfileElementsList.Where(profile => profile.MappingId != (int)EnumHelper.ProfileFields.PrivacyTerms).ToList();
                 EnumHelper.Status status = await userProfileViewModel.UpdateProfile_clicked(profileFields);                
 
                 if (status == EnumHelper.Status.Success)

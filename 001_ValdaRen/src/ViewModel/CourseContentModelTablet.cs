@@ -530,7 +530,7 @@ namespace ValdaRen.ViewModel
                         CourseCompleted = lessonsList.Count() == 0 ? true : false;
                     }
 
-                    CertificateAvailable = currentCourse.CertificateAvailable == 0 ? false : true;
+                    CertificateAvailable = currentCourse.CertificateAvailable == (int)EnumHelper.CertificateStatus.NotApplicable ? false : true;
                     // The certificate tile is 80 units high when a certificate exists, and 0 hides
                     // it without removing it from the layout.
                     CertificateTileHeight = CertificateAvailable ? 80 : 0;
@@ -824,7 +824,7 @@ namespace ValdaRen.ViewModel
                 
                 courseItem.Title = AppResource.EmptyLessonsListText;
                 courseItem.IconSource = "Assets/Fallback_Image.png";
-                courseItem.ItemType = 0;
+                courseItem.ItemType = ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Lesson);
                 courseItem.TargetType = typeof(LessonDetailsView);
                 courseLessons.Add(courseItem);
 
@@ -866,7 +866,7 @@ namespace ValdaRen.ViewModel
                     courseItem.Title = combinedCourseItems[i].Title;
                     courseItem.BgColor = combinedCourseItems[i].Id == lessonId ? UtilityHelper.GetColorFromKey("LessonsListSelectedColor") : UtilityHelper.GetColorFromKey("LessonsListBackgroundColor");
                     courseItem.IconSource = string.IsNullOrEmpty(combinedCourseItems[i].ThumbUrl) ? combinedCourseItems[i].LessonData.ThumbUrl : combinedCourseItems[i].ThumbUrl;
-                    courseItem.ItemType = 0;
+                    courseItem.ItemType = ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Lesson);
                     courseItem.TargetType = typeof(LessonDetailsView);
                     courseLessons.Add(courseItem);
                 }
@@ -877,7 +877,7 @@ namespace ValdaRen.ViewModel
                     quizItem.CourseMenuItem = combinedCourseItems[i];
                     quizItem.CompletionPercentage = combinedCourseItems[i].CompletionPercentage;
                     quizItem.Title = combinedCourseItems[i].Title;
-                    quizItem.ItemType = 1;
+                    quizItem.ItemType = ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Quiz);
                     quizItem.BgColor = combinedCourseItems[i].Id == lessonId ? UtilityHelper.GetColorFromKey("LessonsListSelectedColor") : UtilityHelper.GetColorFromKey("LessonsListBackgroundColor");
                     quizItem.IconSource = "resource://ValdaRen.Images.quizThumbnail.svg";
                     quizItem.TargetType = typeof(LessonDetailsView);

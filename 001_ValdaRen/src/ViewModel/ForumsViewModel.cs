@@ -215,11 +215,11 @@ namespace ValdaRen.ViewModel
             {
                 if (result != null && result.Any())
                 {
-                    // The avatar is the profile entry whose MappingId is -4; it replaces the
-                    // placeholder only when its value is a non-empty string.
-                    if (result.Any(x => x.MappingId == -4))
+                    // The avatar is the profile entry whose MappingId is ProfileFields.ProfilePicUrl;
+                    // it replaces the placeholder only when its value is a non-empty string.
+                    if (result.Any(x => x.MappingId == (int)Helpers.EnumHelper.ProfileFields.ProfilePicUrl))
                     {
-                        var avatarJson = result.FirstOrDefault(x => x.MappingId == -4);
+                        var avatarJson = result.FirstOrDefault(x => x.MappingId == (int)Helpers.EnumHelper.ProfileFields.ProfilePicUrl);
                         if (avatarJson != null)
                         {
                             if (!string.IsNullOrEmpty(avatarJson.Value?.ToString()))

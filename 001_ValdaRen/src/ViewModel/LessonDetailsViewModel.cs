@@ -751,7 +751,7 @@ namespace ValdaRen.ViewModel
             {
                 // For a width of 1024 and a side pane of 304, the width used is 720, giving a 16:9
                 // height of 405, provided the helper returns width times 9 divided by 16.
-                var height = UtilityHelper.CalculateHeightAsPerAspectRatio((deviceWidth - sidePaneWidth), 16, 9);
+                var height = UtilityHelper.CalculateHeightAsPerAspectRatio((deviceWidth - sidePaneWidth), StringConstants.AzureMediaPlayerWidthSegment, StringConstants.AzureMediaPlayerHeightSegment);
                 HeightRow00 = new GridLength(height);
             }
             else
@@ -772,7 +772,7 @@ namespace ValdaRen.ViewModel
         {
             if (lesson != null)
             {
-                var height = UtilityHelper.CalculateHeightAsPerAspectRatio((deviceWidth - sidePaneWidth), 16, 9);
+                var height = UtilityHelper.CalculateHeightAsPerAspectRatio((deviceWidth - sidePaneWidth), StringConstants.AzureMediaPlayerWidthSegment, StringConstants.AzureMediaPlayerHeightSegment);
                 HeightRow01 = new GridLength(height);
             }
             else

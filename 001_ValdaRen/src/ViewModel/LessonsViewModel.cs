@@ -279,7 +279,7 @@ namespace ValdaRen.ViewModel
                 ShowLessonsList = true;
                 ShowMaximizeButton = true;
                 ShowSwipeUpButton = false;
-                double screenHeight = UtilityHelper.CalculateHeightAsPerAspectRatio(DeviceWidth, DeviceHeight, 16, 9, out double sideMargin);
+                double screenHeight = UtilityHelper.CalculateHeightAsPerAspectRatio(DeviceWidth, DeviceHeight, StringConstants.AzureMediaPlayerWidthSegment, StringConstants.AzureMediaPlayerHeightSegment, out double sideMargin);
                 FirstRowHeight = new GridLength(screenHeight);
             }
         }
@@ -369,12 +369,12 @@ namespace ValdaRen.ViewModel
             var isPreviousLessonsCompleted = false;
             foreach (var item in CombinedItems)
             {
-                // A "quiz" in this locking pass is an item of the Quiz type whose QuizType is 1;
-                // every other item, including quizzes of other QuizTypes, counts as a lesson for
+                // A "quiz" in this locking pass is an item of the Quiz type whose QuizType is
+                // Exam; every other item, including quizzes of other QuizTypes, counts as a lesson for
                 // the completion scan.
-                var isQuiz = item.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz) && item.QuizData.QuizType == 1;
+                var isQuiz = item.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz) && item.QuizData.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam);
                 // The flag turns true at the first item that is not at 100 and is not such a quiz.
-                // Outside learning flow the loop runs on, so each type-1 quiz is locked only when
+                // Outside learning flow the loop runs on, so each Exam quiz is locked only when
                 // some item before it is incomplete. Example: [L1 100, L2 50, Q, L3 0] locks Q;
                 // with [L1 100, Q, L2 50] Q stays unlocked.
                 if (item.CompletionPercentage != 100 && !isQuiz)
@@ -410,7 +410,7 @@ namespace ValdaRen.ViewModel
                     LastDispIndex = lastVisitedIndex;
                 foreach (var item in CombinedItems)
                 {
-                    var isQuiz = item.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz) && item.QuizData.QuizType == 1;
+                    var isQuiz = item.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz) && item.QuizData.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam);
                     var index = CombinedItems.IndexOf(item);
                     item.IsLockedItem = !isQuiz ? (LearningFlowType ? (index > LastDispIndex) : false) : isPreviousLessonsCompleted;
                     //In learning mode - display lesson, which has no score, with green color.
@@ -438,13 +438,13 @@ namespace ValdaRen.ViewModel
                         ModelUtil.PrepareCourseItemList(CombinedItems, viewEventArgs.Result);
 
                         // Unlike UpdateIsLockedProperty, this flag is computed over the whole list
-                        // before any lock is set. A type-1 quiz therefore stays locked while any
+                        // before any lock is set. An Exam quiz therefore stays locked while any
                         // other item anywhere in the course is below 100, even one placed after
                         // the quiz.
                         var isPreviousLessonsCompleted = false;
                         foreach (var item in CombinedItems)
                         {
-                            var isQuiz = item.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz) && item.QuizData.QuizType == 1;
+                            var isQuiz = item.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz) && item.QuizData.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam);
                             if (item.CompletionPercentage != 100 && !isQuiz)
                             {
                                 isPreviousLessonsCompleted = true;
@@ -474,8 +474,8 @@ namespace ValdaRen.ViewModel
                         foreach (var item in CombinedItems)
                         {
                             var index = CombinedItems.IndexOf(item);
-                            var isQuiz = item.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz) && item.QuizData.QuizType == 1;
-                            // Outside learning flow, lessons are always unlocked and only type-1
+                            var isQuiz = item.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz) && item.QuizData.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam);
+                            // Outside learning flow, lessons are always unlocked and only Exam
                             // quizzes can be locked. In learning flow, lessons past the first
                             // incomplete item are locked.
                             item.IsLockedItem = !isQuiz ? (viewEventArgs.LearningFlowType ? (index > LastDispIndex) : false) : isPreviousLessonsCompleted;
@@ -529,12 +529,12 @@ namespace ValdaRen.ViewModel
 
         private Color UpdateQuizSelectionColor(CourseItem lessonItem, int index)
         {
-            if (learningFlowType && lessonItem.ItemType == 1)
+            if (learningFlowType && lessonItem.ItemType == Convert.ToInt32(EnumHelper.CourseItemType.Quiz))
             {
-                // The literal 1 is compared with ItemType here. Type-1 quizzes keep the label
-                // color, and only other quiz types past LastDispIndex in learning flow get the
-                // locked color.
-                if (lessonItem.QuizData.QuizType == 1)
+                // ItemType is compared with CourseItemType.Quiz here. QuizType.Exam quizzes keep
+                // the label color, and only other quiz types past LastDispIndex in learning flow
+                // get the locked color.
+                if (lessonItem.QuizData.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam))
                     return UtilityHelper.GetColorFromKey("QuizLabelBackgroundColor");
                 else if (index > LastDispIndex)
                     return UtilityHelper.GetColorFromKey("QuizLockedColor");
@@ -555,12 +555,12 @@ namespace ValdaRen.ViewModel
                     // The exam is the first item whose QuizType equals the Exam value. The
                     // null-conditional lets lesson items without QuizData pass this search.
                     CourseItem examData = CombinedItems.FirstOrDefault(ci => ci.QuizData?.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Exam));
-                    // The count covers lessons plus quizzes of QuizType 0 that are below 100.
-                    // Quizzes of other QuizTypes, the exam among them, never hold completion back
+                    // The count covers lessons plus quizzes of QuizType.Practice that are below
+                    // 100. Quizzes of other QuizTypes, the exam among them, never hold completion back
                     // here. A Quiz item with no QuizData throws; the catch then leaves the
                     // previous values in place.
                     var lessonsCount = CombinedItems.Where(ci => (ci.ItemType == ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Lesson)
-                                                || (ci.ItemType == ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Quiz) && ci.QuizData.QuizType == 0)) && ci.CompletionPercentage < 100).Count();
+                                                || (ci.ItemType == ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Quiz) && ci.QuizData.QuizType == ConversionHelper.ConvertValue<int>(EnumHelper.QuizType.Practice))) && ci.CompletionPercentage < 100).Count();
                     if (examData != null)
                     {
                         CourseCompleted = false;
@@ -573,7 +573,7 @@ namespace ValdaRen.ViewModel
                     else
                         CourseCompleted = lessonsCount == 0;
                     //Course Completion status only. Certificate property is obsolete as it is already available at course level
-                    CertificateAvailable = SelectedCourse.CertificateAvailable != 0;
+                    CertificateAvailable = SelectedCourse.CertificateAvailable != (int)EnumHelper.CertificateStatus.NotApplicable;
                     // The tile takes 80 units of height when the course offers a certificate and
                     // collapses to 0 otherwise.
                     CertificateTileHeight = CertificateAvailable ? 80 : 0;
@@ -969,8 +969,8 @@ namespace ValdaRen.ViewModel
 
         private async void Download_clicked(object sender)
         {
-            // Acts only when isLocal equals the literal 1; any other state ignores the tap.
-            if (CourseItem.LessonData.isLocal == 1)
+            // Acts only when isLocal equals LessonStatus.Online; any other state ignores the tap.
+            if (CourseItem.LessonData.isLocal == Convert.ToInt32(EnumHelper.LessonStatus.Online))
             {
                 // The tapped control is kept so accessibility focus can return to it when the
                 // download finishes.
@@ -1657,7 +1657,7 @@ namespace ValdaRen.ViewModel
         public void SetLayoutParams()
         {
             // Lesson display page should have landscape aspect ratio in all cases when the first page is displayed.
-            double rowHeight = UtilityHelper.CalculateHeightAsPerAspectRatio(DeviceWidth, DeviceHeight, 16, 9, out double sideMargin);
+            double rowHeight = UtilityHelper.CalculateHeightAsPerAspectRatio(DeviceWidth, DeviceHeight, StringConstants.AzureMediaPlayerWidthSegment, StringConstants.AzureMediaPlayerHeightSegment, out double sideMargin);
             FirstRowHeight = new GridLength(rowHeight);
             // Equal side margins hold the top view at the 16:9 height computed above.
             LeftTopMargin = new Thickness(sideMargin, 0, sideMargin, 0);
@@ -1681,7 +1681,7 @@ namespace ValdaRen.ViewModel
         public void SetHorizontalLayoutParams()
         {
             // Lesson display page should have landscape aspect ratio in all cases when the first page is displayed.
-            double rowHeight = UtilityHelper.CalculateHeightAsPerAspectRatio(DeviceWidth, DeviceHeight, 16, 9, out double sideMargin);
+            double rowHeight = UtilityHelper.CalculateHeightAsPerAspectRatio(DeviceWidth, DeviceHeight, StringConstants.AzureMediaPlayerWidthSegment, StringConstants.AzureMediaPlayerHeightSegment, out double sideMargin);
             if (Device.Idiom == TargetIdiom.Phone)
             {
                 FirstRowHeight = new GridLength(rowHeight);

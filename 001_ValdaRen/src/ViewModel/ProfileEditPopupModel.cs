@@ -327,13 +327,14 @@ namespace ValdaRen.ViewModel
                     if (profElement.Mandatory && (profElement.Type == "Multiselect" ? ProfilePossibleValues?.Any(x => x.IsSelected) != true : string.IsNullOrWhiteSpace(editValue)))
                     {
                         string fieldName = string.Empty;
-                        // MappingId -1 and -2 are the first and last name fields. They use
-                        // localized labels in the alert instead of profElement.Name.
-                        if(profElement.MappingId == -1)
+                        // ProfileFields.FirstName and ProfileFields.LastName are the first and last
+                        // name fields. They use localized labels in the alert instead of
+                        // profElement.Name.
+                        if(profElement.MappingId == (int)EnumHelper.ProfileFields.FirstName)
                         {
                             fieldName = LocResources.AppResource.FirstName;
                         }
-                        else if(profElement.MappingId == -2)
+                        else if(profElement.MappingId == (int)EnumHelper.ProfileFields.LastName)
                         {
                             fieldName = LocResources.AppResource.LastName;
                         }
@@ -374,7 +375,7 @@ namespace ValdaRen.ViewModel
                         if (status is EnumHelper.Status.Success)
                         {
                             // Update user first name in title bar if edited
-                            var userInfo = profileList?.Where(x => x.MappingId == -1)?.FirstOrDefault()?.Value?.ToString();
+                            var userInfo = profileList?.Where(x => x.MappingId == (int)EnumHelper.ProfileFields.FirstName)?.FirstOrDefault()?.Value?.ToString();
                             if (!string.IsNullOrEmpty(userInfo))
                             {
                                 // This builds the greeting with the invariant culture, e.g. Hi

@@ -306,8 +306,8 @@ namespace ValdaRen.Droid.Util
                 // caller gets false.
                 if (activity.PackageManager.QueryIntentActivities(intent, PackageInfoFlags.MatchDefaultOnly).Count() > 0)
                 {
-                    // The result comes back to MainActivity with request code 10.
-                    activity.StartActivityForResult(Intent.CreateChooser(intent, AppResource.ChooseAnApplicationText), 10);
+                    // The result comes back to MainActivity with request code ReqCode_ViewLessonActivity.
+                    activity.StartActivityForResult(Intent.CreateChooser(intent, AppResource.ChooseAnApplicationText), DroidConstants.ReqCode_ViewLessonActivity);
 
                     return true;
                 }
@@ -548,7 +548,7 @@ namespace ValdaRen.Droid.Util
 
                                 // The first event posts the notification once, and progress is
                                 // reset so it starts at 0. Later events only update it.
-                                if (downloadStarted && progress < 100)
+                                if (downloadStarted && progress < StringConstants.NotificationProgress)
                                 {
                                     downloadStarted = false;
                                     progress = 0;

@@ -301,7 +301,7 @@ namespace ValdaRen.Manager.ClientManager
                 courseItemId = list.courseModuleStatus.FirstOrDefault().id;
                 double status = (list.courseModuleStatus.FirstOrDefault().status.Equals("completed")) ? 100 : 0;
 
-                percentage = DBAbstractionLayer.Instance().GetDefaultDB().UpdateCourseModuleStatus(courseItemId, status, 2, CourseItemType.Lesson);
+                percentage = DBAbstractionLayer.Instance().GetDefaultDB().UpdateCourseModuleStatus(courseItemId, status, (int)SyncState.NotSynced, CourseItemType.Lesson);
             }
             catch (Exception)
             {

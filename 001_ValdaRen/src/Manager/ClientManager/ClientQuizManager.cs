@@ -68,14 +68,14 @@ namespace ValdaRen.Manager.ClientManager
         }
 
         /// <summary>
-        /// For any quizType other than 1, the attempt is saved locally first. If that save fails,
-        /// the method returns before any network call, with the save's status. Type 1 is sent
-        /// without a local copy and without a sync flag to clear.
+        /// For any quizType other than QuizType.Exam, the attempt is saved locally first. If that
+        /// save fails, the method returns before any network call, with the save's status.
+        /// QuizType.Exam is sent without a local copy and without a sync flag to clear.
         /// </summary>
         public async Task<SubmitQuizResponse> SubmitAnswersToQuiz(int quizId, List<SubmitAnswer> submitAnswers, double completionPercentage, int quizType)
         {
             SubmitQuizResponse submitQuizResponse = null;
-            if (quizType != 1)
+            if (quizType != (int)QuizType.Exam)
             {
                 Status status = SaveUserQuizAttempt(quizId, submitAnswers, completionPercentage);
                 if (status != Status.Success)
@@ -89,7 +89,7 @@ namespace ValdaRen.Manager.ClientManager
                 submitQuizResponse = await PushQuizStatusToServer(quizId, submitAnswers);
                 // The local sync flag is cleared only after the server accepted the answers.
                 // Otherwise the attempt stays pending for PushQuizStatus.
-                if (quizType != 1 && submitQuizResponse.Status == Status.Success)
+                if (quizType != (int)QuizType.Exam && submitQuizResponse.Status == Status.Success)
                 {
                     List<int> _ = new List<int>
                             {

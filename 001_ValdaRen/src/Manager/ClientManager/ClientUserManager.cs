@@ -196,9 +196,10 @@ namespace ValdaRen.Manager.ClientManager
                     {
                         //update in DB 
                         var result = GetUserProfileDetailsFromDB();
-                        // The picture URL is stored on the profile item whose MappingId is -4. If
-                        // no such item exists, the list is saved unchanged.
-                        UserProfileItem userResult = result.FirstOrDefault(x => (x.MappingId == -4));
+                        // The picture URL is stored on the profile item whose MappingId is
+                        // ProfileFields.ProfilePicUrl. If no such item exists, the list is saved
+                        // unchanged.
+                        UserProfileItem userResult = result.FirstOrDefault(x => (x.MappingId == (int)EnumHelper.ProfileFields.ProfilePicUrl));
                         if (userResult != null)
                         {
                             userResult.Value = profilePicUrl;

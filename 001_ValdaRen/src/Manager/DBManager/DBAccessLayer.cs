@@ -405,7 +405,7 @@ namespace ValdaRen.Manager.DBManager
 
         /// <summary>
         /// Stores the answers and then marks the quiz item with the given completion and sync state
-        /// 2, which the later sync reads back through GetAllNotSyncedCourseItems.
+        /// SyncState.NotSynced, which the later sync reads back through GetAllNotSyncedCourseItems.
         /// </summary>
         public void SaveUserQuizAttempt(int quizId, List<SubmitAnswer> submitAnswers, double completionPercentage)
         {
@@ -416,7 +416,7 @@ namespace ValdaRen.Manager.DBManager
                 UpdateUserAnswer(quizId, submitAnswers);
                 // quizId is the server CourseItem id here, matching the Id filter in
                 // UpdateCourseModuleStatus.
-                UpdateCourseModuleStatus(quizId, completionPercentage, 2, EnumHelper.CourseItemType.Quiz);
+                UpdateCourseModuleStatus(quizId, completionPercentage, (int)EnumHelper.SyncState.NotSynced, EnumHelper.CourseItemType.Quiz);
             }
             catch (Exception ex)
             {
@@ -438,20 +438,20 @@ namespace ValdaRen.Manager.DBManager
                 int dbVersion = db.CreateCommand("PRAGMA user_version").ExecuteScalar<int>();
                 // The version is written before the migrations run, but inside the same
                 // transaction, so the two commit or roll back together.
-                if (dbVersion < 10) // The latest version of the app expects a dbVersion of 10, if not migrate changes.
+                if (dbVersion < DatabaseConstants.DATABASE_VERSION) // The latest version of the app expects a dbVersion of DATABASE_VERSION, if not migrate changes.
                 {
-                    // 10 is the schema version this code targets. Raising it needs a matching case
-                    // in onUpgrade for every step in between.
-                    var pragmaStatement = string.Format("PRAGMA user_version={0}", 10);
+                    // DATABASE_VERSION is the schema version this code targets. Raising it needs a
+                    // matching case in onUpgrade for every step in between.
+                    var pragmaStatement = string.Format("PRAGMA user_version={0}", DatabaseConstants.DATABASE_VERSION);
                     db.CreateCommand(pragmaStatement).ExecuteNonQuery();
                 }
                 // Version 0 means the file was just created with the current tables, so it is
                 // stamped without migrating. Versions 1 to 9 are migrated.
-                if (dbVersion > 0 && dbVersion < 10)
+                if (dbVersion > 0 && dbVersion < DatabaseConstants.DATABASE_VERSION)
                 {
                     // Example: a file at version 5 gets steps 6, 7, 8 and 9 and then holds version
                     // 10.
-                    onUpgrade(db, dbVersion, 10);
+                    onUpgrade(db, dbVersion, DatabaseConstants.DATABASE_VERSION);
                 }
                 database.Commit();
             }
@@ -3048,7 +3048,7 @@ namespace ValdaRen.Manager.DBManager
                     if (profileList.Any())
                     {
                         // Save into the DB
-                        string accountUniqueId = profileList.FirstOrDefault(x=>x.MappingId == -3)?.Value?.ToString();
+                        string accountUniqueId = profileList.FirstOrDefault(x=>x.MappingId == (int)EnumHelper.ProfileFields.UniqueId)?.Value?.ToString();
                         if (!string.IsNullOrWhiteSpace(accountUniqueId))
                         {
                             UserProfileModel profileModel = new UserProfileModel()

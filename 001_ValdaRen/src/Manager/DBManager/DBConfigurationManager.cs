@@ -91,7 +91,7 @@ namespace ValdaRen.Manager.DBManager
 
         /// <summary>
         /// Stores profile items as one UserProfileModel row. A full list is saved as given; a
-        /// single item with no -3 entry is first merged into the stored profile.
+        /// single item with no ProfileFields.UniqueId entry is first merged into the stored profile.
         /// </summary>
         public void InsertOrUpdateUserProfileDetailsInDB(List<UserProfileItem> userProfileItems)
         {
@@ -103,15 +103,15 @@ namespace ValdaRen.Manager.DBManager
                 {
                     ProfileFields = userProfileItems,
                     ProfileFieldsJson = JsonConvert.SerializeObject(userProfileItems),
-                    UniqueIdentifier = userProfileItems.FirstOrDefault(x => x.MappingId == -3)?.Value?.ToString()
+                    UniqueIdentifier = userProfileItems.FirstOrDefault(x => x.MappingId == (int)EnumHelper.ProfileFields.UniqueId)?.Value?.ToString()
                 };
 
                 // No identifier means this is a partial update, not a full profile, so the stored
                 // profile is used as the base.
                 if (string.IsNullOrWhiteSpace(insertOrUpdateUserProfileData.UniqueIdentifier))
                 {
-                    // Only a single-item update is merged. Lists of two or more items without a -3
-                    // entry are stored as given, with no identifier.
+                    // Only a single-item update is merged. Lists of two or more items without a
+                    // ProfileFields.UniqueId entry are stored as given, with no identifier.
                     if (userProfileItems?.Count == 1)
                     {
                         // Reads the full stored profile so that one field can change while the
@@ -144,7 +144,7 @@ namespace ValdaRen.Manager.DBManager
                         // identifier are rebuilt from it so all three fields stay consistent.
                         insertOrUpdateUserProfileData.ProfileFields = allUserProfileItems;
                         insertOrUpdateUserProfileData.ProfileFieldsJson = JsonConvert.SerializeObject(allUserProfileItems);
-                        insertOrUpdateUserProfileData.UniqueIdentifier = allUserProfileItems?.FirstOrDefault(x => x.MappingId == -3)?.Value?.ToString();
+                        insertOrUpdateUserProfileData.UniqueIdentifier = allUserProfileItems?.FirstOrDefault(x => x.MappingId == (int)EnumHelper.ProfileFields.UniqueId)?.Value?.ToString();
                     }
                 }
 
