@@ -220,7 +220,7 @@ namespace ValdaRen.Helpers
         {
             if (item.Type == StringConstants.ProfileMultiSelectType)
             {
-                return JArray.FromObject(item.Value ?? new JArray()).Count() == 0 ? true : false;
+                return JArray.FromObject(item.Value ?? new JArray()).Count() == 0;
             }
             return string.IsNullOrWhiteSpace(item.Value?.ToString());
         }

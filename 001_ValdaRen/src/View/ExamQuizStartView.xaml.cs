@@ -27,7 +27,7 @@ namespace ValdaRen.View
 
         async void StartExamQuiz()
         {
-            if (StringConstants.EnableExamAudit == true)
+            if (StringConstants.EnableExamAudit)
             {
                 var picview = new ExamPicInstructionsView()
                 { InovkeStartExamQuiz = () => { ShowQuizDetailsView(); } };

@@ -621,7 +621,7 @@ namespace ValdaRen.View
                 // The frame clips the thumbnail to its rounded corners.
                 var lockedView = new Frame
                 {
-                    CornerRadius = (int)(4),
+                    CornerRadius = 4,
                     Padding = 0,
                     Content = rowView,
                     IsClippedToBounds = true,
@@ -633,7 +633,7 @@ namespace ValdaRen.View
 
                 var playIconFrame = new Frame
                 {
-                    CornerRadius = (int)(4),
+                    CornerRadius = 4,
                     Padding = 0,
                     VerticalOptions = LayoutOptions.Center,
                     BackgroundColor = Color.Transparent

@@ -137,7 +137,7 @@ namespace ValdaRen.View
                         {
                             muList.IsSelected = !muList.IsSelected;
                         }
-                        if (muList.IsSelected == true)
+                        if (muList.IsSelected)
                         {
                             mult.Add(muList.ProfileValue);
                         }

@@ -84,9 +84,9 @@ namespace ValdaRen.View
                             // other 75%.
                             gridWidth = (int)(width * 0.75);
                         }
-                        int numberOfColumns = (int)(gridWidth / 200);
+                        int numberOfColumns = gridWidth / 200;
                         while ((gridWidth - numberOfColumns * 200) < numberOfColumns * 20) numberOfColumns--;
-                        int availableSpace = (int)(gridWidth - (200 * numberOfColumns));
+                        int availableSpace = gridWidth - (200 * numberOfColumns);
                         int requiredSpace = (numberOfColumns * 20);
                         int remainingSpace = availableSpace - requiredSpace;
                         // Leftover width is split evenly to centre the grid. In the example above,

@@ -122,7 +122,7 @@ namespace ValdaRen.View
                 {
                     // The field counts as filled unless it is mandatory and the helper reports it
                     // as not filled, so optional fields always enable Continue.
-                    var isMandatoryFieldFilled = profileField.Mandatory && UtilityHelper.ProfileFieldTypeHelper(profileField) ? false : true;
+                    var isMandatoryFieldFilled = !(profileField.Mandatory && UtilityHelper.ProfileFieldTypeHelper(profileField));
                     ShouldEnableNextButton(isMandatoryFieldFilled);
                     userProfileViewModel.ProgressPercentage += profileFieldsPercentage;
 

@@ -527,10 +527,10 @@ namespace ValdaRen.ViewModel
                     {
                         // Without an exam, finishing every lesson and practice quiz is enough. An
                         // empty list also counts as completed.
-                        CourseCompleted = lessonsList.Count() == 0 ? true : false;
+                        CourseCompleted = lessonsList.Count() == 0;
                     }
 
-                    CertificateAvailable = currentCourse.CertificateAvailable == (int)EnumHelper.CertificateStatus.NotApplicable ? false : true;
+                    CertificateAvailable = currentCourse.CertificateAvailable != (int)EnumHelper.CertificateStatus.NotApplicable;
                     // The certificate tile is 80 units high when a certificate exists, and 0 hides
                     // it without removing it from the layout.
                     CertificateTileHeight = CertificateAvailable ? 80 : 0;

@@ -652,7 +652,7 @@ namespace ValdaRen.ViewModel
         
             // Pull-to-refresh shows its own spinner, so the full-page loading indicator is only
             // shown when the load was not started by a refresh.
-            IsLoading = isRefreshing ? false : true;
+            IsLoading = !isRefreshing;
            
             // Subscribe a listener
             MessagingCenter.Subscribe<CoursesViewModel>(this, "fetchCoursesComplete", sender =>

@@ -179,7 +179,7 @@ namespace ValdaRen.ViewModel
                             }
                         }
                     }
-                    ErrorMessageVisible = DownloadedCourseList.Count > 0 ? false : true;
+                    ErrorMessageVisible = DownloadedCourseList.Count == 0;
                 }
                 catch (Exception ex) { IsLoading = false; isRefreshing = false; RaisePropertyChanged("IsRefreshing"); ExceptionHandler.HandleException("Error in DownloadsViewModel.OnDownloadsResult", ex); }
                 // Runs on both success and failure so the spinners always stop.
@@ -254,7 +254,7 @@ namespace ValdaRen.ViewModel
                                 ExecuteRefreshItemsCommand(selectedCourse);
                             }
                         }
-                        ErrorMessageVisible = DownloadedCourseList?.Count > 0 ? false : true;
+                        ErrorMessageVisible = !(DownloadedCourseList?.Count > 0);
                     }
                     else
                         await Application.Current.MainPage.DisplayAlert(courseItem.Title, e.ErrorText, AppResource.OKTitle);

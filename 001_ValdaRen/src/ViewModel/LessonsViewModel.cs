@@ -1020,7 +1020,7 @@ namespace ValdaRen.ViewModel
                     // becomes 0.45, and the bar hides at 100.
                     double progressInDouble = Convert.ToDouble(progress) / 100;
                     DownloadProgress = progressInDouble;
-                    ShowProgress = !(Convert.ToDouble(progressInDouble) >= 1);
+                    ShowProgress = !(progressInDouble >= 1);
                 }
             }
 
@@ -1864,7 +1864,7 @@ namespace ValdaRen.ViewModel
         {
             // Each tick adds 0.01. With a 40 ms interval, going from 0 to 1 takes 101 ticks, about
             // 101 × 40 ms ≈ 4 seconds, which matches the summary above.
-            ShowNextLessonProgress = Convert.ToDouble(count / 100.0);
+            ShowNextLessonProgress = count / 100.0;
             count = count + 1;
             // count / 100.0 is exactly 1.0 only at count 100, so the equality holds. This runs on
             // a System.Timers pool thread, and InvokeLessonData posts the view change to the main
@@ -2133,7 +2133,6 @@ namespace ValdaRen.ViewModel
         {
             if (eventArgs != null)
             {
-                var id = eventArgs.Id;
                 var progress = eventArgs.Progress;
                 // Progress is scaled the same way, for example 45 becomes 0.45. Events are applied
                 // whatever their Id.

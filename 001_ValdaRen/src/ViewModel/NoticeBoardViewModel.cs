@@ -250,7 +250,7 @@ namespace ValdaRen.ViewModel
             {
                 if (NoticeBoardAnnouncements.Any(n => n.NotificationId == notification.NotificationId))
                 {
-                    var localMatchNotification = NoticeBoardAnnouncements.Where(n => n.NotificationId == notification.NotificationId).ToList().FirstOrDefault();
+                    var localMatchNotification = NoticeBoardAnnouncements.Where(n => n.NotificationId == notification.NotificationId).FirstOrDefault();
                     NoticeBoardAnnouncements.Remove(localMatchNotification);
                     NoticeBoardAnnouncements.Add(notification);
                 }

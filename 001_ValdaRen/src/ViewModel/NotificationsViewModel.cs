@@ -240,7 +240,7 @@ namespace ValdaRen.ViewModel
             {
                 if (Notifications.Any(n => n.NotificationId == notification.NotificationId))
                 {
-                    var localMatchNotification = Notifications.Where(n => n.NotificationId == notification.NotificationId).ToList().FirstOrDefault();
+                    var localMatchNotification = Notifications.Where(n => n.NotificationId == notification.NotificationId).FirstOrDefault();
                     Notifications.Remove(localMatchNotification);
                     Notifications.Add(notification);
                 }

@@ -694,7 +694,7 @@ namespace ValdaRen.ViewModel
         private void HandleUnRegisterBannerVisibility()
         {
             // The banner shows only when there is no error and nothing is loading.
-            UnRegisterBannerVisible = errorMessageVisible || IsLoading ? false : true;
+            UnRegisterBannerVisible = !(errorMessageVisible || IsLoading);
         }
         #endregion
 

@@ -71,7 +71,7 @@ namespace ValdaRen.Droid.CustomRenderers
                     // playback, and no source call is made for them.
                     if (url.Contains("getrin"))
                     {
-                        string scriptGetrin = string.Format("javascript:showRinBlock()");
+                        string scriptGetrin = "javascript:showRinBlock()";
                         Control.LoadUrl(scriptGetrin);
                     }
                     else
@@ -323,7 +323,7 @@ namespace ValdaRen.Droid.CustomRenderers
 
                 if (url.Contains("getrin"))
                 {
-                    string scriptGetrin = string.Format("javascript:showRinBlock()");
+                    string scriptGetrin = "javascript:showRinBlock()";
                     Control.LoadUrl(scriptGetrin);
                 }
                 else

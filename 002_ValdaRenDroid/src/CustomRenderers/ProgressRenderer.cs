@@ -36,8 +36,6 @@ namespace ValdaRen.Droid.CustomRenderers
 
         void UpdateBarColor()
         {
-            var progressBar = Element as Xamarin.Forms.ProgressBar;
-
             Control.IndeterminateDrawable.SetColorFilter(Android.Graphics.Color.Gray, Android.Graphics.PorterDuff.Mode.SrcIn);
             Control.ProgressDrawable.SetColorFilter(Android.Graphics.Color.Gray, Android.Graphics.PorterDuff.Mode.SrcIn);
 

@@ -71,7 +71,7 @@ namespace ValdaRen.Droid.CustomRenderers
                 {
                     //Determines the first child of the root ViewGroup of the PaltformRenderer of the ScrollView.
                     var horizontalScrollView = (HorizontalScrollView)GetChildAt(0);
-                    var uiContainner = (ViewGroup)((ViewGroup)horizontalScrollView).GetChildAt(0);
+                    var uiContainner = (ViewGroup)horizontalScrollView.GetChildAt(0);
 
                     //If the layout is RTL and the ScrollView changes direction to the child render by AKALayoutDirectionFixer fix its child render wrong postioning
                     if (LayoutDirection == LayoutDirection.Rtl && uiContainner.ChildCount == 1)

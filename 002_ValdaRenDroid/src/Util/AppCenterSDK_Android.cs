@@ -49,9 +49,8 @@ namespace ValdaRen.Droid.Util
                 Analytics.SetEnabledAsync(true);
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var ex = e.Message;
             }
         }
 

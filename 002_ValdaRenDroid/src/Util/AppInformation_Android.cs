@@ -128,7 +128,7 @@ namespace ValdaRen.Droid.Util
                             var group = Regex.Match(playstoreResponse, "<div[^>]*>Current Version</div><span[^>]*><div[^>]*><span[^>]*>(.*?)<").Groups[1];//Has only one string:The version number
                             if (group.Success)
                             {
-                                playStoreVersionNumber = ParseVersion(group.Value.ToString());//PlayStore Version Number
+                                playStoreVersionNumber = ParseVersion(group.Value);//PlayStore Version Number
                             }
                             else
                             {
@@ -144,7 +144,7 @@ namespace ValdaRen.Droid.Util
                     }
                 }
                 // Only a strictly greater store number counts as an update.
-                return CompareVersions(currentVersionNumber, playStoreVersionNumber) < 0 ? true : false;
+                return CompareVersions(currentVersionNumber, playStoreVersionNumber) < 0;
             }
             catch (Exception e)
             {

@@ -76,7 +76,7 @@ namespace ValdaRen.Droid.Util
                 name = WebUtility.UrlDecode(name);
             }
             // Always the public Downloads directory, created on first use.
-            string path = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).Path);
+            string path = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).Path;
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);

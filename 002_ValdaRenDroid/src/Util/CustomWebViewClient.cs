@@ -92,7 +92,7 @@ namespace ValdaRen.Droid.Util
                     // playback.
                     if (playUrl.Contains("getrin"))
                     {
-                        string functionString = $"javascript:showRinBlock()";
+                        string functionString = "javascript:showRinBlock()";
                         view.LoadUrl(functionString);
                     }
                     else

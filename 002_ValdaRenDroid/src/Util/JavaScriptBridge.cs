@@ -88,7 +88,7 @@ namespace ValdaRen.Droid.Util
             {
                 // data must not be null; this method catches nothing. Any value other than
                 // "update", ignoring case, passes true.
-                hybridRenderer.updateCourseModuleStatus(progress, data.Equals("update", StringComparison.OrdinalIgnoreCase) ? false : true);
+                hybridRenderer.updateCourseModuleStatus(progress, !data.Equals("update", StringComparison.OrdinalIgnoreCase));
             }
         }
     }

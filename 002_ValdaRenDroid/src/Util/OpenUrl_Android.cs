@@ -334,7 +334,7 @@ namespace ValdaRen.Droid.Util
         {
             var wv = WebViewMgr.GetInstance(MainActivity.Instance, string.Empty);
             // The "javascript:" URL runs pausePlayer in the page loaded in that WebView.
-            wv.LoadUrl(string.Format("javascript:pausePlayer()"));
+            wv.LoadUrl("javascript:pausePlayer()");
         }
 
         #endregion View URL

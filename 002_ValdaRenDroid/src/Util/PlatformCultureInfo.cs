@@ -16,16 +16,15 @@ namespace ValdaRen.Droid.Util
         public void SetCurrentCulture(string languageCulture)
         {
 
-            string dotnetLanguageCode = AndroidToDotnetLanguage(languageCulture.ToString().Replace("_", "-"));
+            string dotnetLanguageCode = AndroidToDotnetLanguage(languageCulture.Replace("_", "-"));
             CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(dotnetLanguageCode);
             CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(dotnetLanguageCode);
         }
 
         public CultureInfo GetCurrentCultureInfo()
         {
-            string cultureStr = "en";
             var androidLocale = Locale.Default;
-            cultureStr = AndroidToDotnetLanguage(androidLocale.ToString().Replace("_", "-"));
+            string cultureStr = AndroidToDotnetLanguage(androidLocale.ToString().Replace("_", "-"));
             CultureInfo ci = null;
             try
             {

@@ -42,8 +42,8 @@ namespace ValdaRen.Manager.ClientManager
         /// </summary>
         public void MergeLocalCompletionPercentage(Course server, Course local)
         {
-            Course serverCourse = (Course)server;
-            Course localCourse = (Course)local;
+            Course serverCourse = server;
+            Course localCourse = local;
             if (Compare(serverCourse, localCourse) == 1)
             {
                 serverCourse.CompletionPercentage = localCourse.CompletionPercentage;

@@ -400,7 +400,7 @@ namespace ValdaRen.Manager.ClientManager
                         UpdateCourseItemsView(null, Status.RefreshTokenFailure, null);
                     }
                 }
-            } while (breakFromLoop == false);
+            } while (!breakFromLoop);
             return serverCourseContent;
         }
 

@@ -42,8 +42,8 @@ namespace ValdaRen.Manager.ClientManager
         /// </summary>
         public void MergeLocalCompletionPercentage(CourseItem server, CourseItem local)
         {
-            CourseItem serverCourseItem = (CourseItem)server;
-            CourseItem localCourseItem = (CourseItem)local;
+            CourseItem serverCourseItem = server;
+            CourseItem localCourseItem = local;
             if (Compare(serverCourseItem, localCourseItem) == 1)
             {
                 serverCourseItem.CompletionPercentage = localCourseItem.CompletionPercentage;

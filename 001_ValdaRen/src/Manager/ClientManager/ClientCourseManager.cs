@@ -111,7 +111,7 @@ namespace ValdaRen.Manager.ClientManager
             courseData.ErrorText = errorText;
             // A null list gives a null count, and null == 0 is false, so NoConent stays false for
             // null.
-            courseData.NoConent = (couresList?.Count == 0) ? true : false;
+            courseData.NoConent = couresList?.Count == 0;
             courseData.BroadcastCoursesPresent = broadcastCoursesPresent;
             if (status != EnumHelper.Status.RefreshTokenFailure && 
                 ViewCourseListener == null)

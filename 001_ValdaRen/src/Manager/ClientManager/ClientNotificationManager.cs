@@ -386,7 +386,7 @@ namespace ValdaRen.Manager.ClientManager
                         // NotificationId.
                         foreach (var notificationStatus in response)
                         {
-                            if (notificationStatus.Status == true)
+                            if (notificationStatus.Status)
                             {
                                 syncedNotificationNotificationIds.Add(notificationStatus._id);
                             }
@@ -449,7 +449,7 @@ namespace ValdaRen.Manager.ClientManager
                         List<int> syncedNotificationNotificationIds = new List<int>();
                         foreach (var notificationStatus in response)
                         {
-                            if (notificationStatus.Status == true)
+                            if (notificationStatus.Status)
                             {
                                 syncedNotificationNotificationIds.Add(notificationStatus._id);
                             }

@@ -643,13 +643,13 @@ namespace ValdaRen.Manager.DBManager
                             List<Lesson> lesson = database.Query<Lesson>(lessonQuery, courseItem._courseItemid);
                             // Joined by the local CourseItem key. A lesson item without a row gets
                             // null LessonData.
-                            courseItem.LessonData = lesson.ToList().FirstOrDefault();
+                            courseItem.LessonData = lesson.FirstOrDefault();
                         }
                         else if (courseItem.ItemType == ConversionHelper.ConvertValue<int>(EnumHelper.CourseItemType.Quiz))
                         {
                             //Get the Quiz for this CourseItem
                             List<Quiz> quiz = database.Query<Quiz>(quizQuery, courseItem._courseItemid);
-                            courseItem.QuizData = quiz.ToList().FirstOrDefault();
+                            courseItem.QuizData = quiz.FirstOrDefault();
                         }
                     }
                 }
