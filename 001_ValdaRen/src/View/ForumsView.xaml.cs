@@ -189,12 +189,12 @@ namespace ValdaRen.View
         {
             if (viewEventArgs.Status == EnumHelper.Status.Success)
             {
-                var existingGStackLength = Navigation.NavigationStack;
+                var navigationStack = Navigation.NavigationStack;
 
                 // The comment events are static and shared by every comment row, so the reply page
                 // is pushed only when the top of the navigation stack is a ForumsView, not when
                 // another page sits above it.
-                if (existingGStackLength.Count > 0 && existingGStackLength[existingGStackLength.Count - 1].GetType() == typeof(ForumsView))
+                if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1].GetType() == typeof(ForumsView))
                 {
                     currentActiveComment = viewEventArgs.Result.FirstOrDefault();
                     viewModel.RegisterListenerForReplyUpdate();

@@ -136,10 +136,10 @@ namespace ValdaRen.View
 
                     if (!profileField.Mandatory)
                     {
-                        Span konListSpan = new Span { Text = profileFieldTitle+" "};
+                        Span fieldTitleSpan = new Span { Text = profileFieldTitle+" "};
                         Span optionalSpan = new Span { Text = "(Optional)", FontAttributes = FontAttributes.Italic, TextColor = Color.Gray, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) };
                         var fs = new FormattedString();
-                        fs.Spans.Add(konListSpan);
+                        fs.Spans.Add(fieldTitleSpan);
                         fs.Spans.Add(optionalSpan);
                         profileItem.FormattedText = fs;
                     }

@@ -49,7 +49,7 @@ namespace ValdaRen.ViewModel
         private bool showErrorSnackbar;
         private bool showSuccessSnackbar;
         private Thickness leftTopMargin = new Thickness(0, 0, 0, 0);
-        private bool _lessonList;
+        private bool showLessonsList;
         private int noInternetImageHeight;
         private bool certificateAvailable = false;
         private int certificateTileHeight;
@@ -237,11 +237,11 @@ namespace ValdaRen.ViewModel
         {
             get
             {
-                return _lessonList;
+                return showLessonsList;
             }
             set
             {
-                _lessonList = value;
+                showLessonsList = value;
                 RaisePropertyChanged("ShowLessonsList");
             }
         }

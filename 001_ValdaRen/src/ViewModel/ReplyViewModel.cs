@@ -93,7 +93,7 @@ namespace ValdaRen.ViewModel
         {
             this.courseItem = courseItem;
             ReplyList = new ObservableCollectionExtended<Reply>();
-            OnRefreshCommand = new Command(OnAnnouncementListPullToRefresh);
+            OnRefreshCommand = new Command(OnRepliesPullToRefresh);
             ForumHead = ForumTopic;
             CurrentComment = new ForumComment();
             CurrentComment = comment;
@@ -104,7 +104,7 @@ namespace ValdaRen.ViewModel
             iClientConfigurationManager = ClientAbstractionLayer.Instance().GetDefaultClient();
         }
 
-        private async void OnAnnouncementListPullToRefresh(object obj)
+        private async void OnRepliesPullToRefresh(object obj)
         {
             try
             {

@@ -303,14 +303,14 @@ namespace ValdaRen.Droid.Util
 
             Intent intent = new Intent();
             intent.SetAction(Intent.ActionView);
-            Java.IO.File contentUri = new Java.IO.File(DownloadFolderPath(certificateName));
+            Java.IO.File certificateFile = new Java.IO.File(DownloadFolderPath(certificateName));
             // Fix for - (FileUriExposedException: file:///.../TP.docx exposed beyond app through Intent.getData())
-            var url = FileProvider.GetUriForFile(context, authorities, contentUri);
+            var contentUri = FileProvider.GetUriForFile(context, authorities, certificateFile);
             string extension = certificateName.Substring(certificateName.LastIndexOf(".") + 1);
             // Lets the app that opens the file read the content URI.
             intent.SetFlags(ActivityFlags.GrantReadUriPermission);
             // The MIME type comes from the extension and is null for unknown extensions.
-            intent.SetDataAndType(url, MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension));
+            intent.SetDataAndType(contentUri, MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension));
             PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.UpdateCurrent);
             builder.SetContentTitle(certificateName);
             builder.SetContentText($"{NotificationDownloadingMsg} : {progress}%");

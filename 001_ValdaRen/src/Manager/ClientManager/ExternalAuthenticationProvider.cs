@@ -149,10 +149,10 @@ namespace ValdaRen.Manager.ClientManager
                         TaskCompletionSource.SetResult(null);
                 }
             }
-            catch (Exception a)
+            catch (Exception ex)
             {
-                ExceptionHandler.HandleException("Error on ExternalAuthenticationProvider.OnAuthCompleted ", a);
-                TaskCompletionSource?.TrySetException(a);
+                ExceptionHandler.HandleException("Error on ExternalAuthenticationProvider.OnAuthCompleted ", ex);
+                TaskCompletionSource?.TrySetException(ex);
             }
         }
 

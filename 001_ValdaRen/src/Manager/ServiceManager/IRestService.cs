@@ -175,12 +175,12 @@ namespace ValdaRen.Manager.ServiceManager
             List<Course> courseList = new List<Course>();
             try
             {
-                HttpResponseMessage momResult = await (await GetServicesApi()).GetUserCourses("v1/Courses",
+                HttpResponseMessage httpResponse = await (await GetServicesApi()).GetUserCourses("v1/Courses",
                    "Bearer " + Settings.AuthData);
 
-                if (momResult.StatusCode == System.Net.HttpStatusCode.OK)
+                if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    string data = await momResult.Content.ReadAsStringAsync();
+                    string data = await httpResponse.Content.ReadAsStringAsync();
                     JObject collectionResult = JObject.Parse(data);
                     JArray results = (JArray)collectionResult["Courses"];
 
@@ -200,7 +200,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Get, momResult, new RefitSettings());
+                    throw await ApiException.Create(httpResponse.RequestMessage, HttpMethod.Get, httpResponse, new RefitSettings());
                 }
 
             }
@@ -221,19 +221,19 @@ namespace ValdaRen.Manager.ServiceManager
             CKBSearchResponse searchResult = new CKBSearchResponse();
             try
             {
-                HttpResponseMessage momResult = await (await GetServicesApi()).GetCKBSearchResults("v1/content", searchString,
+                HttpResponseMessage httpResponse = await (await GetServicesApi()).GetCKBSearchResults("v1/content", searchString,
                    "Bearer " + Settings.AuthData);
 
-                if (momResult.StatusCode == System.Net.HttpStatusCode.OK)
+                if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    string data = await momResult.Content.ReadAsStringAsync();
+                    string data = await httpResponse.Content.ReadAsStringAsync();
 
                     searchResult = JsonConvert.DeserializeObject<CKBSearchResponse>(data);
 
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Get, momResult, new RefitSettings());
+                    throw await ApiException.Create(httpResponse.RequestMessage, HttpMethod.Get, httpResponse, new RefitSettings());
                 }
 
             }
@@ -509,17 +509,17 @@ namespace ValdaRen.Manager.ServiceManager
             SubmitQuizResponse submitQuizResponse = null;
             try
             {
-                var momResult = await (await GetServicesApi()).SubmitAnswersToQuiz("v1/quizzes", quizId,
+                var httpResponse = await (await GetServicesApi()).SubmitAnswersToQuiz("v1/quizzes", quizId,
                    "Bearer " + Settings.AuthData, jsonBody);
 
-                if (!momResult.StatusCode.Equals(System.Net.HttpStatusCode.OK))
+                if (!httpResponse.StatusCode.Equals(System.Net.HttpStatusCode.OK))
                 {
                     // This failure response is never returned, because the throw that follows ends
                     // in HandleServiceException.
                     submitQuizResponse = new SubmitQuizResponse {  Status = EnumHelper.Status.Failure };
-                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Post, momResult, new RefitSettings());
+                    throw await ApiException.Create(httpResponse.RequestMessage, HttpMethod.Post, httpResponse, new RefitSettings());
                 }
-                submitQuizResponse = JsonConvert.DeserializeObject<SubmitQuizResponse>(await momResult.Content.ReadAsStringAsync());
+                submitQuizResponse = JsonConvert.DeserializeObject<SubmitQuizResponse>(await httpResponse.Content.ReadAsStringAsync());
 
             }
             catch (Exception ex)
@@ -545,10 +545,10 @@ namespace ValdaRen.Manager.ServiceManager
                     "Bearer " + Settings.AuthData,
                     JsonConvert.SerializeObject(list, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None }));
 
-                var momResult = await httpResponseMsg.Content.ReadAsStringAsync();
+                var responseBody = await httpResponseMsg.Content.ReadAsStringAsync();
                 // The body is deserialized before the status is checked, so a non-JSON error body
                 // fails here and never reaches the status check.
-                responselist = JsonConvert.DeserializeObject<CourseModuleResponseList>(momResult, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None });
+                responselist = JsonConvert.DeserializeObject<CourseModuleResponseList>(responseBody, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None });
 
                 if (!httpResponseMsg.StatusCode.Equals(System.Net.HttpStatusCode.OK))
                 {
@@ -729,10 +729,10 @@ namespace ValdaRen.Manager.ServiceManager
 
             try
             {
-                var momResult = await (await GetServicesApi()).GetForumCommentsForLesson("v1/lessons", lessonId, "Bearer " + Settings.AuthData);
-                if (momResult.StatusCode == System.Net.HttpStatusCode.OK)
+                var httpResponse = await (await GetServicesApi()).GetForumCommentsForLesson("v1/lessons", lessonId, "Bearer " + Settings.AuthData);
+                if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    var response = await momResult.Content.ReadAsStringAsync();
+                    var response = await httpResponse.Content.ReadAsStringAsync();
                     var forumComments = JsonConvert.DeserializeObject<IEnumerable<ServerForumComment>>(response, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None });
                     // Newtonsoft.Json builds a List<T> when asked for IEnumerable<T>, which is
                     // what this cast relies on. A JSON null body leaves the result null.
@@ -740,7 +740,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Get, momResult, new RefitSettings());
+                    throw await ApiException.Create(httpResponse.RequestMessage, HttpMethod.Get, httpResponse, new RefitSettings());
                 }
 
             }
@@ -772,17 +772,17 @@ namespace ValdaRen.Manager.ServiceManager
                 };
                 var jsonBody = jsonBodyObject.ToString();
 
-                var momResult = await (await GetServicesApi()).SubmitForumCommentForLesson("v1/lessons", lessonId, "Bearer " + Settings.AuthData, jsonBody);
+                var httpResponse = await (await GetServicesApi()).SubmitForumCommentForLesson("v1/lessons", lessonId, "Bearer " + Settings.AuthData, jsonBody);
 
                 //make sure data has been returned from the server before parsing it
-                if (momResult.StatusCode == System.Net.HttpStatusCode.OK)
+                if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    var response = await momResult.Content.ReadAsStringAsync();
+                    var response = await httpResponse.Content.ReadAsStringAsync();
                     forumCommentInfo = JsonConvert.DeserializeObject<ServerForumComment>(response, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None });
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Post, momResult, new RefitSettings());
+                    throw await ApiException.Create(httpResponse.RequestMessage, HttpMethod.Post, httpResponse, new RefitSettings());
                 }
             }
             catch (Exception ex)
@@ -1094,15 +1094,15 @@ namespace ValdaRen.Manager.ServiceManager
 
             try
             {
-                var momResult = await (await GetServicesApi()).GetNotifications("v1/notifications", "Bearer " + Settings.AuthData,
+                var httpResponse = await (await GetServicesApi()).GetNotifications("v1/notifications", "Bearer " + Settings.AuthData,
                     Convert.ToString(createdBefore, CultureInfo.InvariantCulture), adminOnlyNotifications, retrieveAnnouncementsOnly);
                 //make sure data has been returned from the server before parsing it
-                if (momResult.StatusCode == System.Net.HttpStatusCode.OK)
+                if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    var response = await momResult.Content.ReadAsStringAsync();
+                    var response = await httpResponse.Content.ReadAsStringAsync();
                     responseEntity = JsonConvert.DeserializeObject<NotificationServiceResponseEntity>(response, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None });
                 }
-                else if (momResult.StatusCode == System.Net.HttpStatusCode.NoContent)
+                else if (httpResponse.StatusCode == System.Net.HttpStatusCode.NoContent)
                 {
                     // 204 is turned into a marker entity rather than an error, so the paging loop
                     // can stop cleanly.
@@ -1115,7 +1115,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Get, momResult, new RefitSettings());
+                    throw await ApiException.Create(httpResponse.RequestMessage, HttpMethod.Get, httpResponse, new RefitSettings());
                 }
 
             }
@@ -1159,12 +1159,12 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 jsonstr += "]}";
 
-                var momResult = await (await GetServicesApi()).UpdateNotificationStatus("v1/notifications", "Bearer " + Settings.AuthData, jsonstr);
+                var httpResponse = await (await GetServicesApi()).UpdateNotificationStatus("v1/notifications", "Bearer " + Settings.AuthData, jsonstr);
 
                 //make sure data has been returned from the server before parsing it
-                if (momResult.StatusCode == System.Net.HttpStatusCode.OK || momResult.StatusCode == System.Net.HttpStatusCode.PartialContent)
+                if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK || httpResponse.StatusCode == System.Net.HttpStatusCode.PartialContent)
                 {
-                    var result = momResult.Content.ReadAsStringAsync().Result;
+                    var result = httpResponse.Content.ReadAsStringAsync().Result;
                     response = JsonConvert.DeserializeObject<List<NotificationStatusUpdateResponse>>(result, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None });
                     // Copies the local _id back onto each response entry, so callers can match
                     // results to local rows. Ids the server returns that were not sent keep their
@@ -1182,7 +1182,7 @@ namespace ValdaRen.Manager.ServiceManager
                 }
                 else
                 {
-                    throw await ApiException.Create(momResult.RequestMessage, HttpMethod.Put, momResult, new RefitSettings());
+                    throw await ApiException.Create(httpResponse.RequestMessage, HttpMethod.Put, httpResponse, new RefitSettings());
                 }
             }
             catch (Exception ex)
