@@ -630,8 +630,8 @@ namespace ValdaRen.Server
             }
             var lesson = course.Items.First(i => i.Id == lessonId && i.ItemType == "Lesson");
             var blobUrl = Property(body as JsonObject, "BlobUrl")?.ToString();
-            var file = new[] { lesson.File, lesson.Download }.FirstOrDefault(f => f != null && blobUrl != null && Uri.TryCreate(blobUrl, UriKind.Absolute, out var uri)
-                && string.Equals(Uri.UnescapeDataString(uri.AbsolutePath), "/files/" + f, StringComparison.OrdinalIgnoreCase));
+            var path = blobUrl != null && Uri.TryCreate(blobUrl, UriKind.Absolute, out var uri) ? Uri.UnescapeDataString(uri.AbsolutePath) : null;
+            var file = new[] { lesson.File, lesson.Download }.FirstOrDefault(f => f != null && string.Equals(path, "/files/" + f, StringComparison.OrdinalIgnoreCase));
             if (file == null)
             {
                 return Results.Json(new { Message = "BlobUrl is not a file of lesson " + lessonId }, statusCode: 400);
