@@ -115,9 +115,9 @@ namespace ValdaRen.Manager.ClientManager
                 }
                 catch (ServiceManagerError serviceManagerError)
                 {
-                    // savedCourseItemsList is null when the first database read failed, and this
-                    // check then throws inside the catch.
-                    if (savedCourseItemsList.Count > 0)
+                    // savedCourseItemsList is null when the first database read failed; the view
+                    // is then told of the failure.
+                    if (savedCourseItemsList != null && savedCourseItemsList.Count > 0)
                         return;
 
                     var errorInfo = serviceManagerError.GetErrorInfo();
@@ -125,7 +125,7 @@ namespace ValdaRen.Manager.ClientManager
                 }
                 catch (DBManagerError dbManagerError)
                 {
-                    if (savedCourseItemsList.Count > 0)
+                    if (savedCourseItemsList != null && savedCourseItemsList.Count > 0)
                         return;
 
                     // updatedCourseItemsList is null if saving failed, so the view gets content
@@ -456,10 +456,11 @@ namespace ValdaRen.Manager.ClientManager
             List<CourseItem> updatedCourseItemList = null; List<CourseItem> deleteList = new List<CourseItem>(); List<CourseItem> updateList = new List<CourseItem>(); List<CourseItem> insertList = new List<CourseItem>();
             try
             {
+                // savedCourseItemList is null when the first read failed; then every server item
+                // is new.
+                savedCourseItemList = savedCourseItemList ?? new List<CourseItem>();
                 foreach (var serverCourseItem in serverCourseItemList)
                 {
-                    // savedCourseItemList is null when the first read failed, and calling Any on
-                    // it throws, which is wrapped below.
                     if (!savedCourseItemList.Any(p => p.Id == serverCourseItem.Id))
                     {
                         insertList.Add(serverCourseItem);
@@ -490,10 +491,15 @@ namespace ValdaRen.Manager.ClientManager
                 DBAbstractionLayer.Instance().GetDefaultDB().SetAllCourseItems(insertList, updateList, deleteList, courseObj);
                 updatedCourseItemList = DBAbstractionLayer.Instance().GetDefaultDB().GetCourseContent(courseObj).CourseItems;
             }
+            catch (DBManagerError)
+            {
+                //DBManager logs the error already
+                throw;
+            }
             catch (Exception e)
             {
-                // Rethrown as a plain Exception, so callers reach the general handler rather than
-                // the database or service error branches.
+                // Any other error is wrapped as a plain Exception, so callers reach the general
+                // handler; a DBManagerError is let through unchanged above.
                 throw new Exception("Exception Inside ClientCourseContentManager.CompareAndSaveCourseItemList : " + e.Message + "\n" + e.StackTrace, e);
             }
             return updatedCourseItemList;
