@@ -430,21 +430,13 @@ namespace ValdaRen.Manager.DBManager
         /// <param name="db"></param>
         private void CheckNotifyDatabaseUpgrade(SQLiteConnection db)
         {
-            // The version check, the version bump and every migration step run inside one
-            // transaction, so a failed migration also rolls back the new user_version.
+            // The version check, every migration step and the version bump run inside one
+            // transaction. The steps' own inserts commit it as they go, so the new user_version is
+            // written last: a failed migration leaves the old version, and the migration runs again.
             try
             {
                 database.BeginTransaction();
                 int dbVersion = db.CreateCommand("PRAGMA user_version").ExecuteScalar<int>();
-                // The version is written before the migrations run, but inside the same
-                // transaction, so the two commit or roll back together.
-                if (dbVersion < DatabaseConstants.DATABASE_VERSION) // The latest version of the app expects a dbVersion of DATABASE_VERSION, if not migrate changes.
-                {
-                    // DATABASE_VERSION is the schema version this code targets. Raising it needs a
-                    // matching case in onUpgrade for every step in between.
-                    var pragmaStatement = string.Format("PRAGMA user_version={0}", DatabaseConstants.DATABASE_VERSION);
-                    db.CreateCommand(pragmaStatement).ExecuteNonQuery();
-                }
                 // Version 0 means the file was just created with the current tables, so it is
                 // stamped without migrating. Versions 1 to 9 are migrated.
                 if (dbVersion > 0 && dbVersion < DatabaseConstants.DATABASE_VERSION)
@@ -452,6 +444,13 @@ namespace ValdaRen.Manager.DBManager
                     // Example: a file at version 5 gets steps 6, 7, 8 and 9 and then holds version
                     // 10.
                     onUpgrade(db, dbVersion, DatabaseConstants.DATABASE_VERSION);
+                }
+                if (dbVersion < DatabaseConstants.DATABASE_VERSION) // The latest version of the app expects a dbVersion of DATABASE_VERSION, if not migrate changes.
+                {
+                    // DATABASE_VERSION is the schema version this code targets. Raising it needs a
+                    // matching case in onUpgrade for every step in between.
+                    var pragmaStatement = string.Format("PRAGMA user_version={0}", DatabaseConstants.DATABASE_VERSION);
+                    db.CreateCommand(pragmaStatement).ExecuteNonQuery();
                 }
                 database.Commit();
             }
