@@ -291,7 +291,7 @@ namespace ValdaRen.Server
 
         private IEnumerable<CourseData> Courses()
         {
-            return data.Categories.SelectMany(c => c.Courses);
+            return data.Categories.SelectMany(c => c.Courses).DistinctBy(c => c.ProductId);
         }
 
         private CourseData FindCourse(int courseId)

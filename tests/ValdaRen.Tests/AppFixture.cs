@@ -67,6 +67,22 @@ namespace ValdaRen.Tests
             }
         }
 
+        /// <summary>Starts stubs/Server anew for asha with stubs/Server/data.json as changed.</summary>
+        public void StartServerWith(Action<System.Text.Json.Nodes.JsonNode> change)
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
+                root = Path.GetDirectoryName(root);
+            var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
+            change(data);
+            var dataFile = Path.Combine(Home, "data.json");
+            File.WriteAllText(dataFile, data.ToJsonString());
+            StartServer("--user", "asha", "--data", dataFile);
+        }
+
+        public static System.Text.Json.Nodes.JsonNode Asha(System.Text.Json.Nodes.JsonNode data) =>
+            data["Users"].AsArray().First(u => (string)u["Login"] == "asha");
+
         /// <summary>Stops stubs/Server: the phone's calls to it are refused until it starts again.</summary>
         public void StopServer()
         {

@@ -130,6 +130,56 @@ namespace ValdaRen.Tests
         }
 
         [Fact]
+        public void ACourseThatLeavesOneOfItsTwoCategoriesKeepsItsLessons()
+        {
+            app.AtCourses();
+            app.WaitFor("Store safety");
+            var client = ClientAbstractionLayer.Instance().GetDefaultClient();
+            var db = DBAbstractionLayer.Instance().GetDefaultDB();
+            var loaded = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            client.GetCourseContentFromService(client.GetCourseDetails(101), (s, e) => { if (e.Status == EnumHelper.Status.Success) loaded.TrySetResult(true); });
+            Assert.True(loaded.Task.Wait(System.TimeSpan.FromSeconds(30)));
+            int Items() => db.GetCourseContent(client.GetCourseDetails(101)).CourseItems.Count;
+            var items = Items();
+            Assert.True(items > 0);
+            // Asha takes Spreadsheet skills too, of Office skills, which lists Customer care basics as well when asked
+            void OfficeLists(bool customerCare) => app.StartServerWith(data =>
+            {
+                if (customerCare)
+                    data["Categories"][1]["Courses"].AsArray().Add(data["Categories"][0]["Courses"][0].DeepClone());
+                AppFixture.Asha(data)["Registered"].AsArray().Add(201);
+            });
+            // pull to refresh, until the database holds Office skills with those courses (none: not at all)
+            void Synced(params int[] office)
+            {
+                Assert.True(app.Phone.Pull("CourseListView"));
+                NotificationsTests.Until(app, () => office.SequenceEqual(db.GetCategoriesByRegistrationStatus(EnumHelper.CourseRegistrationStatus.Registered)
+                    .Where(c => c.Id == 2).SelectMany(c => c.categoryCourses).Select(c => c.Course.Id).OrderBy(id => id)), "Office skills synced");
+            }
+            try
+            {
+                OfficeLists(true);
+                Synced(101, 201);
+                // its link to Office skills goes
+                OfficeLists(false);
+                Synced(201);
+                Assert.Equal(items, Items());
+                // Office skills goes, with both courses (Asha takes neither of its own)
+                OfficeLists(true);
+                Synced(101, 201);
+                app.StartServer("--user", "asha");
+                Synced();
+                Assert.Equal(items, Items());
+            }
+            finally
+            {
+                app.StartServer("--user", "asha");
+                app.Phone.Pull("CourseListView");
+                app.WaitFor("Store safety");
+            }
+        }
+
+        [Fact]
         public void AUserWithNoCourseIsToldNoCoursesWereFound()
         {
             app.AtCourses();

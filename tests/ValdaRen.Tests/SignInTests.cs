@@ -148,7 +148,7 @@ namespace ValdaRen.Tests
             try
             {
                 // a new server knows no token of the app's; there the user is also enrolled in course 201
-                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                app.StartServerWith(data => AppFixture.Asha(data)["Registered"].AsArray().Add(201));
                 var expired = Settings.AuthData;
 
                 // pull to refresh: GET v1/Courses answers 401, the provider signs in anew, the call is made again
@@ -179,7 +179,7 @@ namespace ValdaRen.Tests
                 Assert.Null(Settings.AuthData);
 
                 // signed in again, the courses page asks the server anew: Asha is now in course 201 too
-                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                app.StartServerWith(data => AppFixture.Asha(data)["Registered"].AsArray().Add(201));
                 app.Phone.Tap(AppResource.DismissText);
                 app.WaitFor("Spreadsheet skills");
                 Assert.DoesNotContain("(WelcomeView)", app.Phone.Read());
@@ -219,7 +219,7 @@ namespace ValdaRen.Tests
                 Assert.StartsWith(app.ServerUrl + "/ExternalAuthentication/Login?language=en-US", browser.Data.ToString());
 
                 // a new server knows neither token: the refresh is refused, the browser signs in again, the courses reload
-                StartServerWith(data => Asha(data)["Registered"].AsArray().Add(201));
+                app.StartServerWith(data => AppFixture.Asha(data)["Registered"].AsArray().Add(201));
                 Assert.True(app.Phone.Pull("CourseListView"));
                 app.WaitFor("Spreadsheet skills");
                 Assert.True(Android.Content.Context.StartedActivities.Count > opened + 1);
@@ -357,10 +357,10 @@ namespace ValdaRen.Tests
             try
             {
                 // the server now asks every user for a Zone, which Asha has not given
-                StartServerWith(data =>
+                app.StartServerWith(data =>
                 {
                     data["ProfileFields"].AsArray().First(f => (string)f["Name"] == "Zone")["Mandatory"] = true;
-                    Asha(data)["Profile"].AsObject().Remove("Zone");
+                    AppFixture.Asha(data)["Profile"].AsObject().Remove("Zone");
                 });
                 app.Phone.Tap("ContinueBtn");
                 app.WaitFor("(MandatoryProfileFieldsPopupView)");
@@ -439,19 +439,5 @@ namespace ValdaRen.Tests
         }
 
         /// <summary>Starts the server anew (user asha) on a copy of its data changed as given.</summary>
-        void StartServerWith(Action<System.Text.Json.Nodes.JsonNode> change)
-        {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
-                root = Path.GetDirectoryName(root);
-            var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
-            change(data);
-            var dataFile = Path.Combine(app.Home, "data.json");
-            File.WriteAllText(dataFile, data.ToJsonString());
-            app.StartServer("--user", "asha", "--data", dataFile);
-        }
-
-        static System.Text.Json.Nodes.JsonNode Asha(System.Text.Json.Nodes.JsonNode data) =>
-            data["Users"].AsArray().First(u => (string)u["Login"] == "asha");
     }
 }

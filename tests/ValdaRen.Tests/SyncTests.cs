@@ -41,8 +41,9 @@ namespace ValdaRen.Tests
             CrossConnectivity.Current.IsConnected = false;
             try
             {
-                // the calls LessonsView and QuizResultView make: a lesson completed, a practice quiz submitted
-                Task.Run(() => client.UpdateCourseModuleStatus(new ModulesList { courseModuleStatus = new List<CourseModule> { new CourseModule { id = 22, type = "lesson", status = "completed" } } })).Wait();
+                // the calls LessonsView and QuizResultView make: a lesson completed (and played to its end again), a practice quiz submitted
+                for (int i = 0; i < 2; i++)
+                    Task.Run(() => client.UpdateCourseModuleStatus(new ModulesList { courseModuleStatus = new List<CourseModule> { new CourseModule { id = 22, type = "lesson", status = "completed" } } })).Wait();
                 Task.Run(() => client.SubmitAnswersToQuiz(23, new List<SubmitAnswer> { new SubmitAnswer { QuestionId = 231, Answer = 0 } }, 100, (int)EnumHelper.QuizType.Practice)).Wait();
                 // a notification read and tapped
                 Assert.True(app.Phone.Tap("NotificationAutomationId"));
@@ -62,6 +63,7 @@ namespace ValdaRen.Tests
             app.Phone.Back();
             app.WaitFor("#CourseListView");
             NotificationsTests.Until(app, () => db.GetAllUnsyncedNotifications().Count == 0 && db.GetAllNotSyncedCourseItems().Count == 0, "everything synced");
+            Assert.Equal(0, client.GetCourseDetails(102).EntitiesSyncCounter); // nothing of the course left waiting
             Assert.Equal((int)EnumHelper.NotificationStatus.ActionPerformed, NotificationsTests.ServerStatus(11));
             Assert.Equal("100", (string)ServerItem(102, 22)["CompletionPercentage"]);
             Assert.Equal("100", (string)ServerItem(102, 23)["CompletionPercentage"]);

@@ -294,7 +294,7 @@ namespace ValdaRen.Manager.DBManager
             List<Quiz> quizList = null;
             try
             {
-                quizList = database.Table<Quiz>().Where(v => v.CourseItemId == quizId).ToList();
+                quizList = database.Table<Quiz>().Where(v => v.Id == quizId).ToList();
             }
             catch (Exception ex)
             {
@@ -737,10 +737,13 @@ namespace ValdaRen.Manager.DBManager
                             {
                                 string query = "UPDATE CourseItem SET CompletionPercentage = ?, SyncStateEnum = ?  WHERE CourseItem.Id == ? AND CourseItem.ItemType == ?;";
                                 database.Query<CourseItem>(query, completionPercentage, syncState, courseItemId, (int)type);
-                                // Every accepted change raises the course counter once.
-                                // ClearSyncState lowers it by the same amount once the change has
-                                // been sent.
-                                UpdateCourseEntitiesSyncCounter(courseItem.ServerCourseId);
+                                // An item that was synced raises the course counter once; one
+                                // already waiting adds nothing, as ClearSyncState lowers it once
+                                // per item when the change has been sent.
+                                if (courseItem.SyncStateEnum == (int)EnumHelper.SyncState.Synced)
+                                {
+                                    UpdateCourseEntitiesSyncCounter(courseItem.ServerCourseId);
+                                }
                                 // The item just updated becomes the course's last lesson, whatever
                                 // its type.
                                 UpdateLocalCourseLastLesson(courseItem.ServerCourseId, courseItemId);
@@ -995,11 +998,11 @@ namespace ValdaRen.Manager.DBManager
 
         /// <summary>
         /// Loads every lesson item with children and keeps those whose lesson is downloaded. An
-        /// item without LessonData throws here.
+        /// item without LessonData is not downloaded.
         /// </summary>
         public List<CourseItem> GetDownloadedCourseItemLessons()
         {
-            List<CourseItem> downloadedCourseItemLessons = SQLiteNetExtensions.Extensions.ReadOperations.GetAllWithChildren<CourseItem>(database, e => e.ItemType == (int)EnumHelper.CourseItemType.Lesson).Where(x => x.LessonData.isLocal == (int)EnumHelper.LessonStatus.Local).ToList();
+            List<CourseItem> downloadedCourseItemLessons = SQLiteNetExtensions.Extensions.ReadOperations.GetAllWithChildren<CourseItem>(database, e => e.ItemType == (int)EnumHelper.CourseItemType.Lesson).Where(x => x.LessonData != null && x.LessonData.isLocal == (int)EnumHelper.LessonStatus.Local).ToList();
 
             return downloadedCourseItemLessons;
         }
@@ -1604,13 +1607,12 @@ namespace ValdaRen.Manager.DBManager
                                     // no longer counts this category.
                                     database.Delete(category_Course);
 
-                                    // Course items are removed for every unlinked association,
-                                    // even when another category still links to the course.
-                                    DeleteAllCourseItemsWithinTransaction(GetCourseContent(category_Course.Course).CourseItems, category_Course.Course.Id);
-
                                     //Check if the course assoc with the selected course exists in category course table
                                     if (GetAllCategoryCoursesByCoursePrimaryKey(category_Course.Course._id).Count == 0)
                                     {
+                                        // Course items go with the course, only when no other
+                                        // category still links to it.
+                                        DeleteAllCourseItemsWithinTransaction(GetCourseContent(category_Course.Course).CourseItems, category_Course.Course.Id);
                                         database.Delete(category_Course.Course);
                                     }
                                 }
@@ -1644,10 +1646,9 @@ namespace ValdaRen.Manager.DBManager
                  database.Delete(deleteCategoryCourseItem);
 
                 //Check if the course assoc with the selected course exists in category course table
-                DeleteAllCourseItemsWithinTransaction(GetCourseContent(deleteCategoryCourseItem.Course).CourseItems, deleteCategoryCourseItem.Course.Id);
-
                 if (GetAllCategoryCoursesByCoursePrimaryKey(deleteCategoryCourseItem.Course._id).Count == 0)
                  {
+                      DeleteAllCourseItemsWithinTransaction(GetCourseContent(deleteCategoryCourseItem.Course).CourseItems, deleteCategoryCourseItem.Course.Id);
                       database.Delete(deleteCategoryCourseItem.Course);
                  }
              }
