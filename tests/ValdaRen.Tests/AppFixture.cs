@@ -67,7 +67,7 @@ namespace ValdaRen.Tests
             }
         }
 
-        /// <summary>Starts stubs/Server anew for asha with stubs/Server/data.json as changed.</summary>
+        /// <summary>Starts stubs/Server anew (user asha) on a copy of its data changed as given.</summary>
         public void StartServerWith(Action<System.Text.Json.Nodes.JsonNode> change)
         {
             var root = AppContext.BaseDirectory;

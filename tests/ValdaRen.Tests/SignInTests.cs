@@ -437,7 +437,5 @@ namespace ValdaRen.Tests
                 return http.GetStringAsync(app.ServerUrl + "/api/v2/Profile").Result;
             }
         }
-
-        /// <summary>Starts the server anew (user asha) on a copy of its data changed as given.</summary>
     }
 }
