@@ -87,7 +87,7 @@ namespace ValdaRen.Example
         /// <summary>The dialog on top of the screen, if one shows.</summary>
         public static AlertDialog Dialog => Android.App.Dialog.Showing.OfType<AlertDialog>().LastOrDefault();
 
-        /// <summary>The screen as text: a dialog over the page, the page, a toast, what the app started outside itself, and the status bar's notifications.</summary>
+        /// <summary>The screen as text: a dialog over the page, the page, a toast, a sign-in page, what the app started outside itself, and the status bar's notifications.</summary>
         public string Read()
         {
             var text = Screen.Render();
@@ -103,6 +103,8 @@ namespace ValdaRen.Example
             }
             if (Toast != null)
                 text += "-- toast: " + Toast + "\n";
+            if (Xamarin.Auth.WebRedirectAuthenticator.IsShowing)
+                text += "-- sign-in page\n";
             foreach (var intent in Context.StartedActivities.Skip(startedBefore))
                 text += "-- started: " + Describe(intent) + "\n";
             foreach (var notification in StatusBar.ActiveNotifications)

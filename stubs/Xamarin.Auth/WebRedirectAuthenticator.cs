@@ -24,6 +24,9 @@ namespace Xamarin.Auth
         /// <summary>The sign-in whose page shows, waiting for the user; null when none does.</summary>
         private static volatile WebRedirectAuthenticator showing;
 
+        /// <summary>True while a sign-in page shows in front of the app.</summary>
+        public static bool IsShowing => showing != null;
+
         private const int MaxPages = 50;
         private SynchronizationContext context;
         private bool finished;

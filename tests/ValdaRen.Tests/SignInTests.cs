@@ -244,7 +244,7 @@ namespace ValdaRen.Tests
                 // nobody signs in: the sign-in page stays in front of the welcome page
                 app.StartServer("--user", "none");
                 app.Phone.Tap("ContinueBtn");
-                app.WaitFor("(WelcomeView)");
+                app.WaitFor("-- sign-in page");
                 app.Phone.Back();
                 var screen = app.WaitFor(AppResource.PressBackToExit);
                 Assert.DoesNotContain("(WelcomeView)", screen);
