@@ -28,6 +28,9 @@ namespace Xamarin.Auth
         public static bool IsShowing => showing != null;
 
         private const int MaxPages = 50;
+
+        /// <summary>A phone raises every sign-in's events on its one UI thread; without its context they still come one at a time.</summary>
+        private static readonly object RaiseLock = new object();
         private SynchronizationContext context;
         private bool finished;
 
@@ -206,7 +209,10 @@ namespace Xamarin.Auth
             }
             else
             {
-                raise();
+                lock (RaiseLock)
+                {
+                    raise();
+                }
             }
         }
     }
