@@ -22,6 +22,9 @@ namespace ValdaRen.Tests
 
         string serverDll;
 
+        /// <summary>The folder of ValdaRen.sln.</summary>
+        readonly string root;
+
         public Phone Phone { get; } = new Phone();
 
         public string Home { get; }
@@ -33,7 +36,7 @@ namespace ValdaRen.Tests
         {
             Home = Directory.CreateTempSubdirectory("valdaren-home-").FullName;
             Environment.SetEnvironmentVariable("HOME", Home);
-            var root = AppContext.BaseDirectory;
+            root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
                 root = Path.GetDirectoryName(root);
             var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
@@ -70,9 +73,6 @@ namespace ValdaRen.Tests
         /// <summary>Starts stubs/Server anew (user asha) on a copy of its data changed as given.</summary>
         public void StartServerWith(Action<System.Text.Json.Nodes.JsonNode> change)
         {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
-                root = Path.GetDirectoryName(root);
             var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
             change(data);
             var dataFile = Path.Combine(Home, "data.json");

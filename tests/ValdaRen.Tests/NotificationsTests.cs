@@ -162,13 +162,7 @@ namespace ValdaRen.Tests
             try
             {
                 // a server with no notification, and none kept on the phone
-                var root = AppContext.BaseDirectory;
-                while (!File.Exists(Path.Combine(root, "ValdaRen.sln")))
-                    root = Path.GetDirectoryName(root);
-                var data = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Server", "data.json")));
-                data["Notifications"] = new System.Text.Json.Nodes.JsonArray();
-                File.WriteAllText(Path.Combine(app.Home, "no-notifications.json"), data.ToJsonString());
-                app.StartServer("--user", "asha", "--data", Path.Combine(app.Home, "no-notifications.json"));
+                app.StartServerWith(data => data["Notifications"] = new System.Text.Json.Nodes.JsonArray());
                 RefreshCoursesFromANewServer();
                 using (var db = new SQLite.SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "valdarendb.db3")))
                     db.Execute("DELETE FROM Notification");
